@@ -1,0 +1,269 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using ExitGames.Client.Photon;
+
+public class RiftInstructionProcessor 
+{
+	// process the instructions
+	public static void run(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
+	{
+		string instruction = System.Convert.ToString(_h[(object)"0"]);
+		if(instruction == "factory")
+		{
+			runFactory(_h, _asMaster);
+		}
+		else if(instruction == "ability")
+		{
+			runAbility(_h, _asMaster);
+		}
+		else if(instruction == "resurrect")
+		{
+			runResurrect(_h, _asMaster);
+		}
+		else if(instruction == "cloneCraft")
+		{
+			runCloneCraft(_h, _asMaster);
+		}
+		else if(instruction == "pylonHeal")
+		{
+			runPylonHeal(_h, _asMaster);
+		}
+		else if(instruction == "wave")
+		{
+			runWave(_h, _asMaster);
+		}
+		else if(instruction == "kill_sync")
+		{
+			runKillSync(_h, _asMaster);
+		}
+	}
+	
+	private static void runKillSync(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
+	{
+		foreach(DictionaryEntry pair in _h)
+		{
+			if(pair.Key.ToString() == "0") continue;
+			
+			Game.CONTROLLER.context.getModule<RiftConnectedPlayerManager>().setKillCount(pair.Key.ToString(), System.Convert.ToInt32(pair.Value));
+		}
+	}
+	
+	private static void runWave(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
+	{
+		Game.CONTROLLER.context.getModule<RiftGameState>().wave = System.Convert.ToInt32(_h[(object)"wave"]);
+	}
+	
+	private static void runPylonHeal(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
+	{
+		if(_asMaster)
+		{
+			int amount = System.Convert.ToInt32(_h[(object)"amount"]);
+			
+			BasePylon p = null;
+			BasePylon[] pylons = Game.CONTROLLER.context.getModule<PlayerManager>().gameObject.GetComponentsInChildren<BasePylon>();
+			foreach(BasePylon pylon in pylons)
+			{
+				if(pylon.vitals.isDestroyed) continue;
+				
+				if(p == null || pylon.vitals.platingRemaining < p.vitals.platingRemaining)
+				{
+					p = pylon;
+				}
+			}
+			
+			if(p != null)
+			{
+				p.vitals.restorePlating(amount);
+			}
+		}
+	}
+	
+	private static void runResurrect(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
+	{
+		string agentId = System.Convert.ToString(_h[(object)"agent"]);
+		GameObject agentGO = (Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(agentId) as Component).gameObject;
+		float health = System.Convert.ToSingle(_h[(object)"health"]);
+		int pid = System.Convert.ToInt32(_h[(object)"player"]);
+
+		GameObject go = Game.CONTROLLER.context.getModule<ItemFactory>().resurrect (agentGO, health);
+		if(go == null) return;
+		
+		if(_asMaster)
+		{
+			string id = Game.CONTROLLER.context.getModule<RiftIdManager>().allocate( pid, go.GetComponent<BaseItem>() );
+			_h[(object)"riftId"] = id;
+			Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h );
+			
+			go.AddComponent<RiftAgent>().id = id;
+		}
+		else 
+		{
+			Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h[(object)"riftId"] as string, go.GetComponent<BaseItem>() );
+			go.AddComponent<RiftAgent>().id = _h[(object)"riftId"] as string;
+		}
+		
+		go.GetComponent<BaseItem>().team = agentGO.GetComponent<BaseItem>().team;
+	}
+	
+	private static void runCloneCraft(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
+	{
+		float health = System.Convert.ToSingle(_h[(object)"health"]);
+		int pid = System.Convert.ToInt32(_h[(object)"player"]);
+
+		BaseCraft creator = (BaseCraft)Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(System.Convert.ToString(_h[(object)"agent"]));
+		
+		ParadigmRow row = Game.CONTROLLER.context.getModule<RiftIdManager>().stringToRow( System.Convert.ToString(_h[(object)"row"]) );
+		
+		GameObject go = Game.CONTROLLER.context.getModule<ItemFactory>().cloneCraft(row, creator, health);
+		if(go == null) return;
+		
+		if(_asMaster)
+		{
+			string id = Game.CONTROLLER.context.getModule<RiftIdManager>().allocate( pid, go.GetComponent<BaseItem>()  );
+			_h[(object)"riftId"] = id;
+			Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h );
+			
+			go.AddComponent<RiftAgent>().id = id;
+		}
+		else 
+		{
+			Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h[(object)"riftId"] as string, go.GetComponent<BaseItem>() );
+			go.AddComponent<RiftAgent>().id = _h[(object)"riftId"] as string;
+		}
+		
+		go.GetComponent<BaseItem>().team = creator.team;
+	}
+	
+	private static void runAbility(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
+	{
+		int typeId = System.Convert.ToInt32(_h[(object)"typeId"]);
+		int level = System.Convert.ToInt32(_h[(object)"level"]);
+		
+		BaseItem creator = Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(System.Convert.ToString(_h[(object)"creator"]));
+		BaseItem other = Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(System.Convert.ToString(_h[(object)"otherItem"]));
+		
+		ParadigmRow row = Game.CONTROLLER.context.getModule<RiftIdManager>().stringToRow(System.Convert.ToString(_h[(object)"row"]));
+		
+		int pid = System.Convert.ToInt32(_h[(object)"player"]);
+		
+		// only executed as master
+		if(_asMaster)
+		{
+			Game.CONTROLLER.context.getModule<AbilityCore>().instantiateAbility(typeId, level, creator, row, other, true);
+		}
+	}
+	
+	private static void runFactory(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
+	{
+		string type = System.Convert.ToString(_h[(object)"type"]);
+		if(type == "pylon")
+		{
+			Vector3 location = (Vector3)_h[(object)"location"];
+			User owner = Game.MODEL.get(System.Convert.ToString(_h[(object)"owner"]), "user") as User;
+			GameObject go = Game.CONTROLLER.context.getModule<ItemFactory>().createPylon(owner, location);
+			go.GetComponentInChildren<BaseItem>().team = System.Convert.ToInt32(_h[(object)"team"]);
+			int pid = System.Convert.ToInt32(_h[(object)"player"]);
+			
+			if(_asMaster)
+			{
+				string id = Game.CONTROLLER.context.getModule<RiftIdManager>().allocate(pid, go.GetComponent<BaseItem>());
+				_h[(object)"riftId"] = id;
+				Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h);
+				
+				go.AddComponent<RiftAgent>().id = id;
+			}
+			else
+			{
+				Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h[(object)"riftId"] as string, go.GetComponent<BaseItem>() );
+				go.AddComponent<RiftAgent>().id = _h[(object)"riftId"] as string;
+			}
+		}
+		else if(type == "shipGroup")
+		{	
+			if(Game.CONTROLLER.context.getModule<RiftState>().isGame() == false)
+			{
+				return;
+			}
+			
+			User owner = Game.MODEL.get(System.Convert.ToString(_h[(object)"owner"]), "user") as User;
+			int shipId = System.Convert.ToInt32(_h[(object)"shipId"]);
+			Vector3 location = (Vector3)_h[(object)"location"];
+			int team = System.Convert.ToInt32(_h[(object)"team"]);
+			int pid = System.Convert.ToInt32(_h[(object)"player"]);
+			
+			List<GameObject> list = Game.CONTROLLER.context.getModule<ItemFactory>().createShipGroup(owner["ships"][shipId], location, false, true);
+			
+			if(_asMaster)
+			{
+				List<string> ids = new List<string>();
+				foreach(GameObject go in list)
+				{
+					string id = Game.CONTROLLER.context.getModule<RiftIdManager>().allocate(pid, go.GetComponent<BaseItem>());
+					ids.Add(id);
+					go.GetComponentInChildren<BaseItem>().team = team;
+				
+					go.AddComponent<RiftAgent>().id = id;
+				}
+				
+				_h[(object)"ids"] = ids.ToArray();
+				
+				Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h);
+			}
+			else
+			{
+				string[] idArray = _h[(object)"ids"] as string[];
+				int i = 0;
+				foreach(GameObject go in list)
+				{
+					Game.CONTROLLER.context.getModule<RiftIdManager>().assign( idArray[i], go.GetComponent<BaseItem>() );
+					go.AddComponent<RiftAgent>().id = idArray[i];
+					go.GetComponentInChildren<BaseItem>().team = team;
+					
+					i ++;
+				}
+			}
+			
+			// track
+			Game.CONTROLLER.context.getModule<RiftMetrics>().deployedGroup(owner.id);
+		}
+		else if(type == "capShip")
+		{
+			if(Game.CONTROLLER.context.getModule<RiftState>().isGame() == false)
+			{
+				return;
+			}
+			
+			string ownerId = System.Convert.ToString(_h[(object)"owner"]);
+			int shipId = System.Convert.ToInt32(_h[(object)"shipId"]);
+			int fleetId = System.Convert.ToInt32(_h[(object)"fleetId"]);
+			Vector3 location = (Vector3)_h[(object)"location"];
+			int team = System.Convert.ToInt32(_h[(object)"team"]);
+			
+			User owner = Game.MODEL.get(ownerId, "user") as User;
+			ParadigmRow captialShip = owner["capital_ships"][shipId];
+			ParadigmRow fleet = owner["fleets"][fleetId];
+			int pid = System.Convert.ToInt32(_h[(object)"player"]);
+			
+			GameObject go = Game.CONTROLLER.context.getModule<ItemFactory>().createCapitalShip(captialShip, fleet, location, false, false, true);
+			go.GetComponentInChildren<BaseItem>().team = team;
+			
+			if(_asMaster)
+			{
+				string id = Game.CONTROLLER.context.getModule<RiftIdManager>().allocate(pid, go.GetComponent<BaseItem>());
+				_h[(object)"riftId"] = id;
+				Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h);
+				
+				go.AddComponent<RiftAgent>().id = id;
+			}
+			else
+			{
+				Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h[(object)"riftId"] as string, go.GetComponent<BaseItem>() );
+				go.AddComponent<RiftAgent>().id = _h[(object)"riftId"] as string;
+			}
+			
+			// track
+			Game.CONTROLLER.context.getModule<RiftMetrics>().deployedGroup(owner.id );
+		}
+	}
+}
