@@ -1,0 +1,87 @@
+// Stand-in for NGUI: UICamera's event delivery (Tap), UIEventListener and EventDelegate (and the engine's LayerMask that UICamera holds).
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UnityEngine
+{
+    public struct LayerMask
+    {
+        public int value;
+        public static implicit operator int(LayerMask mask) => mask.value;
+        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
+    }
+}
+
+public class UICamera : MonoBehaviour
+{
+    public LayerMask eventReceiverMask = -1;
+    public static GameObject fallThrough;
+    static UICamera mHandler;
+
+    // The camera that delivers events: the UI camera under "UI Root".
+    public static UICamera eventHandler
+    {
+        get
+        {
+            if (mHandler == null) mHandler = GameObject.Find("UI Root/Camera").GetComponent<UICamera>();
+            return mHandler;
+        }
+    }
+
+    void Awake() { if (mHandler == null) mHandler = this; }
+
+    // Stand-in only: a tap on go as a touch would give it. What the touch cannot hit (inactive, disabled collider,
+    // a layer outside the mask, or no object) goes to fallThrough. Sends OnPress(true), OnPress(false), OnClick.
+    public static void Tap(GameObject go)
+    {
+        if (go == null || !go.activeInHierarchy || (eventHandler.eventReceiverMask.value & (1 << go.layer)) == 0
+            || NGUITools.Own<Collider>(go) is Collider c && !c.enabled) go = fallThrough;
+        Notify(go, "OnPress", true);
+        Notify(go, "OnPress", false);
+        Notify(go, "OnClick", null);
+    }
+
+    static void Notify(GameObject go, string method, object arg)
+    {
+        if (go != null && go.activeInHierarchy) go.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
+    }
+}
+
+public class UIEventListener : MonoBehaviour
+{
+    public delegate void VoidDelegate(GameObject go);
+    public delegate void BoolDelegate(GameObject go, bool state);
+    public VoidDelegate onClick;
+    public BoolDelegate onPress;
+
+    void OnClick() { onClick?.Invoke(gameObject); }
+    void OnPress(bool isPressed) { onPress?.Invoke(gameObject, isPressed); }
+
+    public static UIEventListener Get(GameObject go)
+    {
+        UIEventListener listener = go.GetComponent<UIEventListener>();
+        if (listener == null) listener = go.AddComponent<UIEventListener>();
+        return listener;
+    }
+}
+
+public class EventDelegate
+{
+    public delegate void Callback();
+    readonly Callback mCallback;
+    public EventDelegate(Callback call) { mCallback = call; }
+
+    public static EventDelegate Add(List<EventDelegate> list, Callback callback)
+    {
+        foreach (EventDelegate d in list) if (d.mCallback == callback) return d;
+        var del = new EventDelegate(callback);
+        list.Add(del);
+        return del;
+    }
+
+    // Runs every delegate of the list; the list may change while it runs.
+    internal static void Execute(List<EventDelegate> list)
+    {
+        foreach (EventDelegate d in list.ToArray()) d.mCallback?.Invoke();
+    }
+}

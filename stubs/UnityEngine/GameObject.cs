@@ -1,0 +1,142 @@
+// Stand-in for the Unity engine: GameObject, a node of the scene tree holding components; blank objects give what is asked of them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> m_Components = new List<Component>();
+        internal bool m_ActiveSelf = true, m_Blank, m_DontDestroy, m_SceneRoot, m_Dying;
+        internal string m_Tag = "Untagged";
+        readonly Transform m_Transform;
+
+        public GameObject() : this("New Game Object", true) { }
+        public GameObject(string name) : this(name, true) { }
+        public GameObject(string name, params Type[] components) : this(name, true) { foreach (Type t in components) AddComponent(t); }
+        internal GameObject(string name, bool inScene)
+        {
+            m_Name = name;
+            m_Transform = new Transform { m_GameObject = this };
+            m_Components.Add(m_Transform);
+            if (inScene) { m_SceneRoot = true; EngineLoop.s_Roots.Add(this); }
+        }
+
+        // A blank object made at a path that the code asked for (scenes and prefabs are not written).
+        internal static GameObject MakeBlank(string name, Transform parent)
+        {
+            var go = new GameObject(name, parent == null) { m_Blank = true };
+            if (parent != null) { go.m_Transform.m_Parent = parent; parent.m_Children.Add(go.m_Transform); }
+            return go;
+        }
+
+        public Transform transform => m_Transform;
+        public GameObject gameObject => this;
+        public int layer { get; set; }
+        public string tag { get => m_Tag; set => m_Tag = value; }
+        public bool CompareTag(string tag) => m_Tag == tag;
+
+        public bool activeSelf => m_ActiveSelf;
+        public bool activeInHierarchy => !m_Destroyed && m_ActiveSelf && (m_Transform.m_Parent == null ? m_SceneRoot : m_Transform.m_Parent.gameObject.activeInHierarchy);
+        internal bool ActiveChain => m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.ActiveChain);
+        public bool active { get => activeInHierarchy; set => SetActive(value); }
+
+        public void SetActive(bool value)
+        {
+            if (m_ActiveSelf == value) return;
+            bool was = activeInHierarchy;
+            m_ActiveSelf = value;
+            if (activeInHierarchy != was) EngineLoop.Activate(this, !was);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type type)
+        {
+            if (type == typeof(Transform)) return m_Transform;
+            var c = (Component)Create(type);
+            c.m_GameObject = this;
+            m_Components.Add(c);
+            if (activeInHierarchy) EngineLoop.Wake(c);
+            return c;
+        }
+
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType) ?? Blank(type);
+
+        Component Blank(Type t) => m_Blank && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && !t.ContainsGenericParameters
+            && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null ? AddComponent(t) : null;
+
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            Component c = (includeInactive || ActiveChain ? Search(typeof(T), includeInactive) : null) ?? (m_Blank ? Search(typeof(T), true) ?? Blank(typeof(T)) : null);
+            return (T)(object)c;
+        }
+
+        Component Search(Type type, bool includeInactive)
+        {
+            Component c = m_Components.FirstOrDefault(type.IsInstanceOfType);
+            foreach (Transform child in m_Transform.m_Children)
+                if (c == null && (includeInactive || child.gameObject.m_ActiveSelf)) c = child.gameObject.Search(type, includeInactive);
+            return c;
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            var list = new List<T>();
+            if (includeInactive || ActiveChain) Collect(list, includeInactive);
+            return list.ToArray();
+        }
+
+        void Collect<T>(List<T> list, bool includeInactive)
+        {
+            list.AddRange(m_Components.OfType<T>());
+            foreach (Transform child in m_Transform.m_Children)
+                if (includeInactive || child.gameObject.m_ActiveSelf) child.gameObject.Collect(list, includeInactive);
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = m_Transform; t != null; t = t.m_Parent)
+                foreach (Component c in t.gameObject.m_Components) if (c is T found) return found;
+            return default;
+        }
+
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var list = new List<T>();
+            for (Transform t = m_Transform; t != null; t = t.m_Parent)
+                if (includeInactive || t.gameObject.ActiveChain) list.AddRange(t.gameObject.m_Components.OfType<T>());
+            return list.ToArray();
+        }
+
+        // The active object at that path, else a blank one made there (a name without '/' is looked for in the whole scene first).
+        public static GameObject Find(string name)
+        {
+            string[] parts = name.TrimStart('/').Split('/');
+            GameObject go = EngineLoop.s_Roots.FirstOrDefault(r => r.m_Name == parts[0] && r.activeInHierarchy);
+            if (parts.Length == 1) return go ?? EngineLoop.AllSceneObjects().FirstOrDefault(o => o.m_Name == name && o.activeInHierarchy) ?? MakeBlank(name, null);
+            go ??= MakeBlank(parts[0], null);
+            for (int i = 1; i < parts.Length; i++)
+                go = go.m_Transform.m_Children.FirstOrDefault(c => c.gameObject.m_Name == parts[i] && c.gameObject.m_ActiveSelf)?.gameObject ?? MakeBlank(parts[i], go.m_Transform);
+            return go;
+        }
+
+        // The active object with that tag, else a blank root object named after the tag that carries it.
+        public static GameObject FindGameObjectWithTag(string tag)
+            => EngineLoop.AllSceneObjects().FirstOrDefault(o => o.m_Tag == tag && o.activeInHierarchy) ?? new GameObject(tag, true) { m_Blank = true, m_Tag = tag };
+
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            bool received = false;
+            if (activeInHierarchy)
+                foreach (Component c in m_Components.ToArray())
+                    if (c is MonoBehaviour mb && !mb.m_Destroyed) received |= EngineLoop.CallMessage(mb, methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+    }
+}
