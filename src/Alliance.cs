@@ -55,7 +55,7 @@ public class Alliance : ParadigmObject {
 
 	public static int seasonLength {		
 		get {
-			return TypeSelect.select("level_functions", (int)TypeSelect.LevelFunctions.ALLIANCE_SEASON_LENGTH).getInt("level_func");
+			return TypeSelect.select("level_functions", (int)LevelFunction.ALLIANCE_SEASON_LENGTH).getInt("level_func");
 		}
 	}
 

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Holoville.HOTween;
-using InfinityCode;
 
 /// <summary>
 /// Fleet ship card in battle. It shows an idle section before deployment and an action section

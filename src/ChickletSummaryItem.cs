@@ -1,5 +1,4 @@
 using UnityEngine;
-using InfinityCode;
 
 /// <summary>
 /// Reward drop card. It starts invisible and fades or slides in when startAnimation runs.

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SimpleJSON;
 
 /// <summary>
 /// Holds the fleet being shown in the hub and raises events when that fleet, its captain or its

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Paradigm;
 using System.Collections.Generic;
 using System;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using Paradigm;
-using Com.LuisPedroFonseca.ProCamera2D;
 
 public class ModalAPForge : Modal
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Paradigm;
-using Com.LuisPedroFonseca.ProCamera2D;
 
 public class ModalAllianceJoin : Modal
 {

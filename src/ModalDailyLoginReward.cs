@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Holoville.HOTween;
-using Motion.ControlData.Conveyor;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MiniJSON;
-using Motion.ControlData.Conveyor;
 using UnityEngine;
 
 public class ModalDialog : Modal

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using MiniJSON;
-using Paradigm;
 using UnityEngine;
 
 #endregion

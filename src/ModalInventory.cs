@@ -48,7 +48,7 @@ public class ModalInventory : Modal
             _tray = first("sharedTrayH");
         }
 
-        ParadigmRow extraSlotCosts = TypeSelect.select("level_functions", 7);
+        var extraSlotCosts = TypeSelect.select("level_functions", 7);
         string extraSlotFunc = extraSlotCosts.getString("level_func");
         // The cost formula comes from level function 7 and is evaluated with the current extra
         // slot count, then floored to a whole price; this value is what the buy-slot dialog shows.

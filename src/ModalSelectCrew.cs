@@ -1,5 +1,4 @@
 using UnityEngine;
-using UITools;
 
 /// <summary>
 /// Lists crew to pick as captain or crew of a fleet, or to swap in, and rebuilds itself whenever

@@ -119,7 +119,7 @@ public class ModalSettings : Modal {
 	}
 
 	private void setLeftBox() {
-		if (Config.PUBLISHING_SESSION.getConnectionState(PublishingEngine.AuthenticationPlatform.Facebook) == PublishingSession.STATE.NOT_CONNECTED) {
+		if (Config.PUBLISHING_SESSION.getConnectionState(PublishingEngine.AuthenticationPlatform.Facebook) == PublishingSession.ConnectedState.NotConnected) {
 			if (Config.DISTRIBUTION_PLATFORM == PublishingEngine.DistributionPlatform.Kongregate) {
 				string fbMessage = Stringuistics.get("ModalSettings", "connected_using_kongregate");
 				setText("textModalFacebook", fbMessage);

@@ -1,5 +1,4 @@
 using System;
-using DifferentMethods;
 using UnityEngine;
 
 public class ModalShipCapitalModification : Modal

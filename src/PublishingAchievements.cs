@@ -142,7 +142,7 @@ public class PublishingAchievements
         {
             
             string token = Convert.ToString(dict["google_play"]);
-            if (PublishingEngine.currentHardwarePlatform == PublishingEngine.HardwarePlatform.Browser)
+            if (PublishingEngine.currentHardwarePlatform == PublishingEngine.HardwarePlatform.WebPlayer)
             {
                 // Escapes backslashes first, then quotes, so the id stays inside the single-quoted
                 // JavaScript string; the other order would double the escapes added for quotes.

@@ -15,7 +15,7 @@ public class PublishingIAPInitializer {
 		_fail = fail;
 		if (Config.DISTRIBUTION_PLATFORM == PublishingEngine.DistributionPlatform.GooglePlay) {
 			gpb_start();
-		}else if (Config.DISTRIBUTION_PLATFORM == PublishingEngine.DistributionPlatform.Facebook) {
+		}else if (Config.DISTRIBUTION_PLATFORM == PublishingEngine.DistributionPlatform.FacebookCanvas) {
 			fbc_start();
 		}else if (Config.DISTRIBUTION_PLATFORM == PublishingEngine.DistributionPlatform.Kongregate) {
 			kong_start();

@@ -12,7 +12,7 @@ public class PublishingLeaderboards {
 		Dictionary<string,object> lb = TypeSelect.select("leaderboards", message["board"]);
 		if (PublishingEngine.CurrentSession.getConnectionState(PublishingEngine.AuthenticationPlatform.GooglePlayGameServices) == PublishingSession.ConnectedState.Connected) {
 			string playLeaderboardId = Convert.ToString(lb["google_play"]);
-			if (PublishingEngine.currentHardwarePlatform == PublishingEngine.HardwarePlatform.Web) {
+			if (PublishingEngine.currentHardwarePlatform == PublishingEngine.HardwarePlatform.WebPlayer) {
 				// Reuses the gapi client loaded by the web sign-in, so this works only after
 				// PublishingGooglePlayWeb has authorized.
 				string code = @"

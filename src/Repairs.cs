@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SS;
 /// <summary>
 /// Polls every second while live and asks the server to settle repairs once one is due.
 /// </summary>

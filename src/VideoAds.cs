@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using UnityEngine.Advertisements;
 
 public class VideoAds {
     private class VideoProviderWrapper {
@@ -40,10 +41,18 @@ public class VideoAds {
             if(_disabled){
                 callback(false);
             }else{
+                if (!Advertisement.isInitialized) Advertisement.Initialize(_appIds[Config.DISTRIBUTION_PLATFORM]);
+                callback(Advertisement.IsReady("rewardedVideo"));
             }
         }
 
         public override void videoPlay(System.Action onComplete) {
+            _playing = true;
+            _onComplete = onComplete;
+            Advertisement.Show("rewardedVideo", new ShowOptions { resultCallback = (ShowResult r) => {
+                _wait = Game.CONTROLLER.modalLauncher.general(Stringuistics.get("IAP", "please_wait"));
+                afterCheck();
+            } });
         }
 
         private void afterCheck() {

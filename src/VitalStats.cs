@@ -390,8 +390,8 @@ public class VitalStats {
 	
 	private void setDefaults() {
 		// misc constants
-		_criticalChanceCap = TypeSelect.select ("level_functions", (int)LevelFunc.CRIT_CHANCE_CAP).getFloat ("level_func");
-		_dodgeChanceCap = TypeSelect.select ("level_functions", (int)LevelFunc.DODGE_CHANCE_CAP).getFloat ("level_func");
+		_criticalChanceCap = TypeSelect.select ("level_functions", (int)LevelFunction.CRIT_CHANCE_CAP).getFloat ("level_func");
+		_dodgeChanceCap = TypeSelect.select ("level_functions", (int)LevelFunction.DODGE_CHANCE_CAP).getFloat ("level_func");
 
 		// Sub-items take this branch only when there is no host; only capital ship weapon rows get
 		// their damage, frequency and range set here.
@@ -471,10 +471,10 @@ public class VitalStats {
 			updateShipStats();
 			
 			// escort bonus damage and plating reduction
-			_damagePerAttack.addMultiplicativeBonus(new VitalStat.StatBonus("escort_damage_reduction", TypeSelect.select ("level_functions", (int)LevelFunc.ESCORT_DAMAGE_REDUCTION).getFloat ("level_func"), VitalStat.StatBonusType.PercentageValue));
+			_damagePerAttack.addMultiplicativeBonus(new VitalStat.StatBonus("escort_damage_reduction", TypeSelect.select ("level_functions", (int)LevelFunction.ESCORT_DAMAGE_REDUCTION).getFloat ("level_func"), VitalStat.StatBonusType.PercentageValue));
 			// Applied as multiplicative, so these factors compound after all equipment, prestige
 			// and VIP percentage bonuses instead of being summed with them.
-			_plating.addMultiplicativeBonus(new VitalStat.StatBonus("escort_plating_reduction", TypeSelect.select ("level_functions", (int)LevelFunc.ESCORT_PLATING_REDUCTION).getFloat ("level_func"), VitalStat.StatBonusType.PercentageValue));
+			_plating.addMultiplicativeBonus(new VitalStat.StatBonus("escort_plating_reduction", TypeSelect.select ("level_functions", (int)LevelFunction.ESCORT_PLATING_REDUCTION).getFloat ("level_func"), VitalStat.StatBonusType.PercentageValue));
 
 			// apply bonuses from equipment (weapons)
 			ParadigmRowSet weaponry = (_host as BaseEscort).row.rowSet.paradigmObject.getRowSet("weaponry").where("host_ship", Convert.ToInt32(((_host as BaseEscort).row["id"])), "=");
@@ -544,7 +544,7 @@ public class VitalStats {
 		// percentage.
 		if(_host is BaseShip) {
 			int prestigeLevelReached = (_host as BaseCraft).row.getInt ("prestige_level");
-			float prestigeStatBonus = Functions.run (TypeSelect.select("level_functions", (int)LevelFunc.PRESTIGE_STAT_BONUS).getString("level_func", true), prestigeLevelReached);
+			float prestigeStatBonus = Functions.run (TypeSelect.select("level_functions", (int)LevelFunction.PRESTIGE_STAT_BONUS).getString("level_func", true), prestigeLevelReached);
 				
 			this.movementSpeed.addAdditiveBonus(new VitalStat.StatBonus("prestigeSpeed", prestigeStatBonus, VitalStat.StatBonusType.PercentageValue));
 			this.damagePerAttack.addAdditiveBonus(new VitalStat.StatBonus("prestigeDamage", prestigeStatBonus, VitalStat.StatBonusType.PercentageValue));

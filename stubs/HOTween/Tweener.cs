@@ -83,7 +83,7 @@ namespace Holoville.HOTween
         }
 
         public void ApplyCallback(CallbackType callbackType, TweenDelegate.TweenCallback callback) => callbacks[(int)callbackType] = () => callback();
-        public void ApplyCallback(CallbackType callbackType, TweenDelegate.TweenCallbackWParms callback) => callbacks[(int)callbackType] = () => callback(new TweenEvent());
+        public void ApplyCallback(CallbackType callbackType, TweenDelegate.TweenCallbackWParms callback, params object[] callbackParms) => callbacks[(int)callbackType] = () => callback(new TweenEvent());
 
         internal override bool Dead => target is UnityEngine.Object o && o == null;
 
@@ -113,7 +113,7 @@ namespace Holoville.HOTween
             float x => x + ((float)b - x) * f,
             int x => (int)Math.Round(x + ((int)b - x) * (double)f),
             Vector3 x => x + ((Vector3)b - x) * f,
-            Color x => x + ((Color)b - x) * f,
+            Color x => Color.Lerp(x, (Color)b, f),
             _ => f < 1 ? a : b
         };
 
@@ -122,7 +122,6 @@ namespace Holoville.HOTween
             float x => x + (float)b,
             int x => x + (int)b,
             Vector3 x => x + (Vector3)b,
-            Color x => x + (Color)b,
             _ => b
         };
 

@@ -75,7 +75,7 @@ public class RaiseEventOptions
 
 public enum ReceiverGroup : byte { Others, All, MasterClient }
 public enum EventCaching : byte { DoNotCache }
-public enum CloudRegionCode { eu, us, asia, jp, none, au, usw, sa, cae, kr, @in }
+public enum CloudRegionCode { eu, us, asia }
 
 namespace ExitGames.Client.Photon
 {

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: MonoBehaviour, the base of scripts, with coroutines.
 using System.Collections;
-using System.Linq;
 
 namespace UnityEngine
 {

@@ -65,7 +65,7 @@ namespace UnityEngine
             return o;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
+        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, false, default, default, false);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => Clone(original, null, false, position, rotation, true);
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace = false) where T : Object
@@ -134,12 +134,12 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (!stub && (!f.IsPublic || f.IsDefined(typeof(NonSerializedAttribute)))) continue;
-                    if (CopyValue(f.GetValue(from), f.FieldType, stub, map, out object v)) f.SetValue(to, v);
+                    if (CopyValue(f.GetValue(from), stub, map, out object v)) f.SetValue(to, v);
                 }
             }
         }
 
-        static bool CopyValue(object value, Type declared, bool stub, Dictionary<Object, Object> map, out object result)
+        static bool CopyValue(object value, bool stub, Dictionary<Object, Object> map, out object result)
         {
             result = value;
             if (value == null) return true;
@@ -150,13 +150,13 @@ namespace UnityEngine
             if (value is Array a)
             {
                 var copy = Array.CreateInstance(t.GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) if (CopyValue(a.GetValue(i), t.GetElementType(), stub, map, out object e)) copy.SetValue(e, i);
+                for (int i = 0; i < a.Length; i++) if (CopyValue(a.GetValue(i), stub, map, out object e)) copy.SetValue(e, i);
                 result = copy; return true;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(t);
-                foreach (object e in (IList)value) list.Add(CopyValue(e, t.GetGenericArguments()[0], stub, map, out object r) ? r : null);
+                foreach (object e in (IList)value) list.Add(CopyValue(e, stub, map, out object r) ? r : null);
                 result = list; return true;
             }
             if (value is IEnumerable) return false;

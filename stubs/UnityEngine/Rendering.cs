@@ -1,58 +1,25 @@
-// Stand-in for the Unity engine: renderers, materials, meshes, sprites and textures. They keep what is set; nothing draws.
+// Stand-in for the Unity engine: renderers, materials, meshes and sprites. They keep what is set; nothing draws.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Shader : Object
-    {
-        static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
-        Shader() { }
-        public static Shader Find(string name)
-        {
-            lock (s_Shaders)
-            {
-                if (!s_Shaders.TryGetValue(name, out Shader s)) s_Shaders[name] = s = new Shader { name = name };
-                return s;
-            }
-        }
-    }
-
-    public class Texture : Object
-    {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-    }
-
-    public class Texture2D : Texture
-    {
-        Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-    }
-
     public class Sprite : Object
     {
         Sprite() { }
-        public Texture2D texture { get; internal set; }
     }
 
     public class Material : Object
     {
         readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
-        Material() { }
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { name = source.name; shader = source.shader; m_Values = new Dictionary<string, object>(source.m_Values); }
+        internal Material() { }
+        public Material(Material source) { name = source.name; renderQueue = source.renderQueue; m_Values = new Dictionary<string, object>(source.m_Values); }
 
-        public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public int renderQueue { get; set; } = 2000;
 
-        public bool HasProperty(string name) => name == "_Color" || name == "_MainTex" || m_Values.ContainsKey(name);
+        public bool HasProperty(string name) => name == "_Color" || m_Values.ContainsKey(name);
         public void SetColor(string name, Color value) => m_Values[name] = value;
         public Color GetColor(string name) => m_Values.TryGetValue(name, out object v) && v is Color c ? c : Color.white;
-        public void SetFloat(string name, float value) => m_Values[name] = value;
-        public float GetFloat(string name) => m_Values.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public void SetTexture(string name, Texture value) => m_Values[name] = value;
-        public Texture GetTexture(string name) => m_Values.TryGetValue(name, out object v) ? v as Texture : null;
     }
 
     public class Renderer : Component
@@ -69,7 +36,7 @@ namespace UnityEngine
             {
                 if (!m_Instanced)
                 {
-                    m_Shared = m_Shared != null ? new Material(m_Shared) { name = m_Shared.name + " (Instance)" } : new Material((Shader)null);
+                    m_Shared = m_Shared != null ? new Material(m_Shared) { name = m_Shared.name + " (Instance)" } : new Material();
                     m_Instanced = true;
                 }
                 return m_Shared;
@@ -90,26 +57,16 @@ namespace UnityEngine
     {
         Vector3[] m_Positions = new Vector3[2];
         public int positionCount { get => m_Positions.Length; set => System.Array.Resize(ref m_Positions, value); }
-        public void SetVertexCount(int count) => positionCount = count;
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
         public Vector3 GetPosition(int index) => m_Positions[index];
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
     }
 
-    public class TrailRenderer : Renderer
-    {
-        public float time { get; set; } = 5f;
-    }
+    public class TrailRenderer : Renderer { }
 
     public class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
 
         // The combined mesh holds every instance's vertices moved into world space (one sub-mesh).
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes)
@@ -122,7 +79,7 @@ namespace UnityEngine
                 foreach (Vector3 v in ci.mesh.vertices) verts.Add(ci.transform.MultiplyPoint3x4(v));
                 foreach (int t in ci.mesh.triangles) tris.Add(b + t);
             }
-            vertices = verts.ToArray(); triangles = tris.ToArray(); uv = new Vector2[0]; normals = new Vector3[0];
+            vertices = verts.ToArray(); triangles = tris.ToArray();
         }
     }
 
@@ -142,7 +99,6 @@ namespace UnityEngine
     public class TextMesh : Component
     {
         public string text { get; set; } = "";
-        public Color color { get; set; } = Color.white;
     }
 
     public class LensFlare : Behaviour

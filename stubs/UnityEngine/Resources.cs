@@ -12,6 +12,8 @@ namespace UnityEngine
         // Untyped loads are cast by their callers: sounds (and the mixer) under "audio/", prefabs elsewhere.
         public static Object Load(string path) => Load(path, !path.StartsWith("audio/") ? typeof(GameObject) : path.EndsWith("Mixer") ? typeof(AudioMixer) : typeof(AudioClip));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+        // The sub-assets of a sheet are not known: none.
+        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
 
         static Object Load(string path, Type type)
         {
