@@ -124,7 +124,7 @@ public class Alliance : ParadigmObject {
 
 	public int activatedMembers {
 		get {
-			ParadigmTable members = base["members"];
+			ParadigmRowSet members = base["members"];
 			int active = 0;
 			foreach(ParadigmRow member in members) {
 				int activateTime = member.getInt("activated");

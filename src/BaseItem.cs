@@ -379,11 +379,11 @@ public class BaseItem : MonoBehaviour
 
 				if (_team == 0)
 				{
-					AlliedGrid.add(this);
+					_gridPosition = AlliedGrid.add(this);
 				}
 				else if (_team == 1)
 				{
-					EnemyGrid.add(this);
+					_gridPosition = EnemyGrid.add(this);
 				}
 			}
 			

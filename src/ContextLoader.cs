@@ -264,7 +264,7 @@ public class ContextLoader
 		ParadigmRow p = Game.ME["planetary"][PLANETARY_INDEX];
 		// The planetary fleet is loaded into the model under user id "-92", which is then read
 		// back as the opponent.
-		UserSpoofer author = new UserSpoofer(Convert.ToString(p["fleet"]), "-92", "1");
+		UserSpoofer author = new UserSpoofer(Convert.ToString(p["fleet"]), "-92", "1", true);
 		User who = Game.MODEL.get("-92", "user") as User;
 		Game.CONTROLLER.context = new ContextBattle(_mode, who, _attackingFleet, who["fleets"][1], Convert.ToString(s.parsed["battle_hash"]));
 		Game.CONTROLLER.contextBattle.sector = _sectorBattle;

@@ -17,8 +17,8 @@ public class CraterManager : MonoBehaviour {
     /// </summary>
     public void makeCraters(ParadigmRowSet craters,PlanetController planet) {
        foreach(ParadigmRow crater in craters) {
-            int index = crater.GetInt("crater_graphic");
-            int num = crater.GetInt("number");
+            int index = crater.getInt("crater_graphic");
+            int num = crater.getInt("number");
             for(int i = 0; i < num; i++) {
                 this.makeCrater(index,planet);
             }

@@ -522,10 +522,10 @@ public class FleetHubState : StateMachine, IModule
 			// The inventory filter follows the slot's capacity: Inter gives interceptors, Escort
 			// gives escorts, and anything else gives ships.
 			ModalInventory.InventoryConfig.ItemFilter filter = (_slot.capacity == FleetHubBaySlot.Capacity.Inter)
-				? ModalInventory.InventoryConfig.ItemFilter.Interceptor
+				? ModalInventory.InventoryConfig.ItemFilter.UnequipedInterceptors
 				: (_slot.capacity == FleetHubBaySlot.Capacity.Escort)
-					? ModalInventory.InventoryConfig.ItemFilter.Escort
-					: ModalInventory.InventoryConfig.ItemFilter.Ship;
+					? ModalInventory.InventoryConfig.ItemFilter.UnequipedShips
+					: ModalInventory.InventoryConfig.ItemFilter.UnequipedShipsAndCapitalShips;
 			ModalInventory.InventoryConfig config = new ModalInventory.InventoryConfig()
 				.setItemFilter(filter)
 				.setInteractionMode(ModalInventory.InventoryConfig.InteractionMode.InstantSelection)

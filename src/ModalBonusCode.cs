@@ -15,7 +15,7 @@ public class ModalBonusCode:Modal
 		
 		if(_firstFill)
 		{
-			setButton(tapSubmit, "submitButton");
+			setButton(tapSubmit, null, "submitButton");
 		}
 		
 		_firstFill = false;

@@ -25,12 +25,12 @@ public class ModalCapShipRarity:Modal
 		// does not upgrade.
 		if(_firstFill)
 		{
-			setButton(() => tapFuse(1), "label1Attach");
-			setButton(() => tapFuse(2), "label2Attach");
-			setButton(() => tapFuse(3), "label3Attach");
-			setButton(() => tapFuse(4), "label4Attach");
-			setButton(() => tapFuse(5), "label5Attach");
-			setButton(() => tapFuse(6), "label6Attach");
+			setButton(() => tapFuse(1), null, "label1Attach");
+			setButton(() => tapFuse(2), null, "label2Attach");
+			setButton(() => tapFuse(3), null, "label3Attach");
+			setButton(() => tapFuse(4), null, "label4Attach");
+			setButton(() => tapFuse(5), null, "label5Attach");
+			setButton(() => tapFuse(6), null, "label6Attach");
 		}
 		
 		// Rows are looked up for rarity + 1, so cost, frame and icon all describe the rarity being

@@ -44,10 +44,10 @@ public class ModalCapitalShipSource : Modal
 			_progressBarText = first("progressBarText").GetComponent<UILabel>();
 			_noSources = first("noSources").GetComponent<UILabel>();
 
-			setButton(tapButtonAdd, "buttonAdd");
-			setButton(tapHavestButton, "havestButton");
-			setButton(tapProgressSkip, "progressSkip");
-			setButton(tapGatheringBegin, "gatheringBegin");
+			setButton(tapButtonAdd, null, "buttonAdd");
+			setButton(tapHavestButton, null, "havestButton");
+			setButton(tapProgressSkip, null, "progressSkip");
+			setButton(tapGatheringBegin, null, "gatheringBegin");
 			_traySources = new TraySources(first("traySources"), tapBoost, this);
 			_harvestButton = first("havestButton");
 			_csGathering = first("gathering");
@@ -386,7 +386,7 @@ public class ModalCapitalShipSource : Modal
 		{
 			if(_firstFill)
 			{
-				setButton(tapExtend, "buttonExtend");
+				setButton(tapExtend, null, "buttonExtend");
 			}
 
 			setImage("background", _rarity.getString("frame"));
@@ -567,7 +567,7 @@ public class ModalCapitalShipSource : Modal
 				{
 					first("openText").SetActive(false);
 					_tray.declareCollidable(first("buttonBoost"));
-					setButton(this.tapBoost, "buttonBoost");
+					setButton(this.tapBoost, null, "buttonBoost");
 				}
 			}
 			else

@@ -123,7 +123,7 @@ public class ModalContributeAPGeneral : Modal
         // this same tap once resolved; the dialog stays open until then.
         if (_currentAmount > Game.ME.currency(_currency))
         {
-            new ResolveCurrency(_currency, _currentAmount - Game.ME.currency(_currency), tapContributeButton, onNevermind: () => { }, mode: ResolveCurrency.PromptMode.Prompt);
+            new ResolveCurrency(_currency, _currentAmount - Game.ME.currency(_currency), tapContributeButton, fail: () => { }, promptMode: ResolveCurrency.PromptMode.Prompt);
         }
         else
         {

@@ -47,9 +47,9 @@ public class ModalEquipWeaponToShip : Modal
         int cost = (i == 1 ? (int)Mathf.Floor(Functions.run(c["cost_func"] as string, new object[] { level })) : System.Convert.ToInt32(c["boost_cost"]));
         chicklet.transform.Find("sharedIconWidget/textChickletCost").GetComponent<UILabel>().text = cost.ToString();
         if(i == 1)
-            UIEventListener.Get(chicklet.transform.Find("sharedMedBlueFrameEmblemTitle/sharedGreyButton/button").gameObject).onClick += (new ClickWrap<Dictionary<String, Object>>(clicked, c)).run;
+            UIEventListener.Get(chicklet.transform.Find("sharedMedBlueFrameEmblemTitle/sharedGreyButton/button").gameObject).onClick += (new ClickWrap<Dictionary<String, object>>(clicked, c)).run;
         else
-            UIEventListener.Get(chicklet.transform.Find("sharedMedBlueFrameEmblemTitle/sharedGreyButton/button").gameObject).onClick += (new ClickWrap<Dictionary<String, Object>>(clickedBoosted, c)).run;
+            UIEventListener.Get(chicklet.transform.Find("sharedMedBlueFrameEmblemTitle/sharedGreyButton/button").gameObject).onClick += (new ClickWrap<Dictionary<String, object>>(clickedBoosted, c)).run;
         chicklet.transform.Find("sharedIconWidget/icon").GetComponent<UISprite>().spriteName = TypeSelect.select("currencies", cur)["icon"] as string;
     }
 

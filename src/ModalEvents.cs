@@ -463,13 +463,13 @@ public class ModalEvents : Modal
             {
                 if (this._objective.ContainsKey("action") && progress < 1)
                 {
-                    setButton(tapPay, "buttonPay");
+                    setButton(tapPay, null, "buttonPay");
                 }
                 else if (this._objective.ContainsKey("help") && progress < 1)
                 {
                     first("iconAdd").GetComponent<UIWidget>().alpha = 0;
                     first("iconHow").GetComponent<UIWidget>().alpha = 1;
-                    setButton(tapHelp, "buttonPay");
+                    setButton(tapHelp, null, "buttonPay");
                 }
                 else if (
                     this._objective["type"].ToString().Equals("Server_Event") &&
@@ -479,7 +479,7 @@ public class ModalEvents : Modal
                     // The counter on the pay button is shown only when the player can already
                     // afford the full amount (look-ahead value at 1).
                     first("counter", first("buttonPay")).GetComponent<UIWidget>().alpha = (progress == 1 ? 1 : 0);
-                    setButton(tapPay, "buttonPay");
+                    setButton(tapPay, null, "buttonPay");
                 }
                 else
                 {
@@ -618,7 +618,7 @@ public class ModalEvents : Modal
         public EventChicklet(ParadigmRow eventRow, Tray t) : base("chickletEventsSmall", t)
         {
             _eventRow = eventRow;
-            setButton(tapMe, "background");
+            setButton(tapMe, null, "background");
             fill();
         }
 
@@ -711,9 +711,9 @@ public class ModalEvents : Modal
             _textNoQuests = first("textNoQuests").GetComponent<UILabel>();
             _textTip = first("textTip").GetComponent<UILabel>();
 
-            setButton(tapBackground, "background");
-            setButton(tapButtonDialog, "buttonDialog");
-            setButton(tapButtonFinish, "buttonFinish");
+            setButton(tapBackground, null, "background");
+            setButton(tapButtonDialog, null, "buttonDialog");
+            setButton(tapButtonFinish, null, "buttonFinish");
 
             _payoutTray = new PayoutTray(first("payoutTray"), this);
             _objectiveTray = new ObjectiveTray(first("objectiveTray"), this);

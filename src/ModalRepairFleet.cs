@@ -70,7 +70,7 @@ public class ModalRepairFleet: Modal {
         _destroyed = new List<ParadigmRow>();
         _healthy = new List<ParadigmRow>();
         // Ships sorted by level; a ship with no repair time left counts as healthy.
-        ParadigmRowSet shipsInFleet = Game.ME["ships"].where("fleet",_fleetId,Context.COMPARE.EQUAL).sort("level",true);
+        var shipsInFleet = Game.ME["ships"].where("fleet",_fleetId,Context.COMPARE.EQUAL).sort("level",true);
         foreach (ParadigmRow ship in shipsInFleet) {
             int repairTimeLeft = Repairs.shipTimeLeft(ship);
 

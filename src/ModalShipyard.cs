@@ -752,7 +752,7 @@ public class ModalShipyard : Modal {
 		
 		ModalInventory modal = null;
 		
-		ModalInventory.InventoryConfig.ItemFilter f = left ? ModalInventory.InventoryConfig.ItemFilter.ConditionalPrestigeSpaceShip : ModalInventory.InventoryConfig.ItemFilter.PrestigeSpaceShipMatchingShip;
+		ModalInventory.InventoryConfig.ItemFilter f = left ? ModalInventory.InventoryConfig.ItemFilter.MaxImmortals : ModalInventory.InventoryConfig.ItemFilter.ShipToPrestigeFilter;
 		
 		ModalInventory.InventoryConfig config = new ModalInventory.InventoryConfig 
 			()
@@ -762,7 +762,7 @@ public class ModalShipyard : Modal {
 				.setWindowMode(WindowMode.Standard)
 				.setNumColumnsPerPage(6)
 				.setNumItemsPerPage(18)
-				.setEmptyMessage(left ? ModalInventory.InventoryConfig.EmptyMessage.PrestigeLeftItemEmpty : ModalInventory.InventoryConfig.EmptyMessage.PrestigeRightItemEmpty)
+				.setEmptyMessage(left ? ModalInventory.InventoryConfig.EmptyMessage.PrestigeFirst : ModalInventory.InventoryConfig.EmptyMessage.PrestigeSecond)
 		;
 		
 		// The right slot only offers ships matching the left one, so the left ship is passed as

@@ -887,7 +887,7 @@ public class ModalShop : Modal
 	{
 		_mainScreen.SetActive(true);
 		
-		ModalViewShip shipinfo = Game.CONTROLLER.modalLauncher.viewShip(item);
+		ModalEncyclopedia shipinfo = Game.CONTROLLER.modalLauncher.viewShip(item);
 		
 		shipinfo.CLOSE += delegate (object sender, EventArgs e) {
 			_mainScreen.SetActive(false);
@@ -899,7 +899,7 @@ public class ModalShop : Modal
 	{
 		_mainScreen.SetActive(true);
 		
-		ModalViewInterceptor intinfo = Game.CONTROLLER.modalLauncher.viewInterceptor(item);
+		ModalEncyclopedia intinfo = Game.CONTROLLER.modalLauncher.viewInterceptor(item);
 		
 		intinfo.CLOSE += delegate (object sender, EventArgs e) {
 			_mainScreen.SetActive(false);

@@ -175,7 +175,7 @@ public class ModalWaveSummary : Modal
     void gotPrizes(ServerRequest s)
     {
         // The reply can arrive after the modal is gone; in that case it is ignored.
-        if (disposed)
+        if (closed)
             return;
 
         // Any code other than 1 closes the modal without showing prizes.
@@ -238,7 +238,7 @@ public class ModalWaveSummary : Modal
     void addPrize(Dictionary<string, object> drop)
     {
         // Delayed adds may fire after the modal is disposed.
-        if (disposed)
+        if (closed)
             return;
 
         GameObject go = Helpers.create("ui/chicklets/chickletItemReceivedSmall");

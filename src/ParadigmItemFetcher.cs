@@ -25,7 +25,7 @@ public class ParadigmItemFetcher
     public PaginatedParadigmRows fetchAll(ParadigmRow item = null)
     {
         _hostRow = item;
-        if(_config.itemFilter == ModalInventory.InventoryConfig.ItemFilter.AllItems)
+        if(_config.itemFilter == ModalInventory.InventoryConfig.ItemFilter.All)
         {
             addCapitalShips();
             // Only ships that are not hosted, not in a fleet and have no prestige_time are
@@ -83,7 +83,7 @@ public class ParadigmItemFetcher
             {
                 addRowset(Game.ME["capital_ship_plating"].where("host", 0));
             }
-            else if (_config.mode == ModalShipCapitalModification.MultiMode.Weapon)
+            else if (_config.mode == ModalShipCapitalModification.MultiMode.Weaponry)
             {
                 addRowset(Game.ME["capital_ship_weapons"].where("host", 0));
             }

@@ -87,7 +87,7 @@ public class RiftAgent : MonoBehaviour {
             int type = Convert.ToInt32(h["proj"]);
             BaseItem target = Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(Convert.ToString(h["t"]));
 
-            Game.CONTROLLER.context.getModule<ItemFactory>().createProjectile(type, gameObject, target.gameObject);
+            Game.CONTROLLER.context.getModule<ItemFactory>().createProjectile(type, gameObject, target.gameObject, null);
         } else if(h.ContainsKey("1up")) {
             Game.CONTROLLER.context.getModule<ItemFactory>().createOneUpText(gameObject, Convert.ToString(h["1up"]), Color.white);
         } else if(h.ContainsKey("stun")) {

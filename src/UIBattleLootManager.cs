@@ -11,7 +11,7 @@ public class UIBattleLootManager
 		public UIBattleLootManager()
 		{
 				_lootMap = new Dictionary<string, LootChicklet>();
-				_lootTray = new Tray(UnityEngine.GameObject.Find("topRight/trayTopRight"));
+				_lootTray = new Tray(UnityEngine.GameObject.Find("topRight/trayTopRight"), null);
 				// In a battle with a sector above zero the whole top-right group is hidden; the
 				// tray is still created, so addDrop keeps working on hidden chicklets.
 				if(Game.CONTROLLER.context is ContextBattle)

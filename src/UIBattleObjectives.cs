@@ -7,7 +7,7 @@ public class UIBattleObjectives
 
 		public UIBattleObjectives()
 		{
-				_tray = new Tray(UnityEngine.GameObject.Find("topLeft/trayBattleObjective"));
+				_tray = new Tray(UnityEngine.GameObject.Find("topLeft/trayBattleObjective"), null);
 				
 				if(Game.CONTROLLER.context.mode == Context.CONTEXT_MODE.FLEETRAID)
 				{

@@ -12,7 +12,7 @@ public class UIBattleSummaryCurrency
 
 		public UIBattleSummaryCurrency ()
 		{
-				_currencyTray = new Tray(UnityEngine.GameObject.Find("bottom/currencyDrop/trayCurrencyDrop"));
+				_currencyTray = new Tray(UnityEngine.GameObject.Find("bottom/currencyDrop/trayCurrencyDrop"), null);
 				
 				fillAllCurrency(); 
 		}

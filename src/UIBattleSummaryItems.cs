@@ -13,7 +13,7 @@ public class UIBattleSummaryItems
 		
 		public UIBattleSummaryItems ()
 		{
-				_itemTray = new Tray(UnityEngine.GameObject.Find("bottom/itemDrop/trayItemDrop"));
+				_itemTray = new Tray(UnityEngine.GameObject.Find("bottom/itemDrop/trayItemDrop"), null);
 				
 				_itemDrops = new List<ItemDropInfo>();
 				

@@ -7,7 +7,7 @@ public class UIBattleSummaryObjectives
 
 		public UIBattleSummaryObjectives ()
 		{
-				_tray = new Tray(UnityEngine.GameObject.Find("top/objective/trayObjective"));
+				_tray = new Tray(UnityEngine.GameObject.Find("top/objective/trayObjective"), null);
 
 				fillObjectives();
 		}

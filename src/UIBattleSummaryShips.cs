@@ -17,7 +17,7 @@ public class UIBattleSummaryShips
 		{
 				_xpDict = Game.CONTROLLER.context.getModule<Droppables>().xp.getXPLog();
 				
-				_shipTray = new Tray(UnityEngine.GameObject.Find("top/fleetUpgrade/trayFleetUpgrade"));
+				_shipTray = new Tray(UnityEngine.GameObject.Find("top/fleetUpgrade/trayFleetUpgrade"), null);
 				
 				fillAllShips();
 		}

@@ -67,7 +67,7 @@ public class UIBottomLeftButtons
   {
     if (Game.CONTROLLER.context.mode != Context.CONTEXT_MODE.ME)
     {
-      new ContextLoader(Context.CONTEXT_MODE.ME);
+      new ContextLoader(Context.CONTEXT_MODE.ME, null);
     }
   }
 

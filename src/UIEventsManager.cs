@@ -275,7 +275,7 @@ public class UIEventsManager : StateMachine {
             if (_which.getString("state").Equals("active")) {
                 List<object> objectives = ModalEvents.getObjectives(_which.getInt("type"),_which.getInt("goal"));
                 for (var i = 0; i < objectives.Count; ++i) {
-                    float progress  = ModalEvents.objectiveProgress(_which.getInt("type"),i,display:false);
+                    float progress  = ModalEvents.objectiveProgress(_which.getInt("type"),i,payLookAhead:false);
                     if (progress < 1f) {
                         incompleteIndex = i;
                         break;
@@ -294,7 +294,7 @@ public class UIEventsManager : StateMachine {
             viz.transform.Find("textGoal").GetComponent<UILabel>().text = goalText;
             viz.transform.Find("timer").GetComponent<UILabel>().text = string.Empty;
 
-            float totalProgress                         = ModalEvents.eventProgress(_which.getInt("type"),display:false);
+            float totalProgress                         = ModalEvents.eventProgress(_which.getInt("type"),lookAhead:false);
             viz.GetComponentInChildren<UIProgressBar>().value = totalProgress;
 
             updateDot();

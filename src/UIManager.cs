@@ -10,7 +10,7 @@ using UnityEngine;
 /// data events before the object goes away.
 /// </summary>
 public class UIManager : MonoBehaviour  {
-    private UIBottomMidManager _uiBottomMiddleManager;
+    private UIBottomMiddleManager _uiBottomMiddleManager;
 
     private UIToaster _toaster                  = null;
     private UISaleTimer _saleTimer;
@@ -74,7 +74,7 @@ public class UIManager : MonoBehaviour  {
         // keep firing on a destroyed object.
         WorldChatDisplay.DISPLAY_CHANGE += switchBottomRightPosition;
 
-        _uiBottomMiddleManager = new UIBottomMidManager();
+        _uiBottomMiddleManager = new UIBottomMiddleManager();
 
         // Only the fleet context shows the fleet selector layer and highlights the fleets button;
         // the base context gets the toaster instead. Any other context gets neither.
@@ -99,7 +99,7 @@ public class UIManager : MonoBehaviour  {
             _toaster = new UIToaster(gameObject.transform.Find("bottomMid").gameObject);
             // Replaces the manager created above, so the base context ends up with a fresh one
             // that has no fleet selector layer.
-            _uiBottomMiddleManager = new UIBottomMidManager();
+            _uiBottomMiddleManager = new UIBottomMiddleManager();
 
         }
 
@@ -185,7 +185,7 @@ public class UIManager : MonoBehaviour  {
             // Only reloads the player's own base when a different context is active, so tapping
             // the base button while already there does nothing.
             if (Game.CONTROLLER.context.mode != Context.CONTEXT_MODE.ME)    {
-                ContextLoader loader                = new ContextLoader(Context.CONTEXT_MODE.ME);
+                ContextLoader loader                = new ContextLoader(Context.CONTEXT_MODE.ME, null);
             }
         };
 

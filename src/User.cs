@@ -927,7 +927,7 @@ public class User : ParadigmObject
 			//check if there are any unlocked schematics
 			int has_schematic_count = 0;
 			int schematicDecodeCount = 0;
-			foreach (Dictionary<string,object> sc in TypeSelect.select("schematics")) {
+			foreach (var sc in TypeSelect.select("schematics")) {
 				if (Game.ME.currency(sc.getInt("currency")) > 0) {
 					schematicDecodeCount += 1;
 				}

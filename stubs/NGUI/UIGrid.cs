@@ -25,7 +25,7 @@ public class UIGrid : UIWidgetContainer
         return index >= 0 && index < list.Count ? list[index] : null;
     }
 
-    public void AddChild(Transform t)
+    public void AddChild(Transform t, bool sort = true)
     {
         if (t == null) return;
         t.parent = transform;

@@ -18,7 +18,7 @@ namespace UnityEngine.Analytics
 
         static AnalyticsResult Record(string method, params object[] args)
         {
-            lock (Recorded) Recorded.Add(new Call { method = method, args = args });
+            Recorded.Add(new Call { method = method, args = args });
             return AnalyticsResult.Ok;
         }
 

@@ -13,8 +13,6 @@ namespace UnityEngine
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
 
-        public int length => keys.Length;
-
         public float Evaluate(float t)
         {
             if (keys.Length == 0) return 0f;

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
 
-        public float speed { get; set; } = 1f;
         internal string currentState { get; private set; }
         internal bool isInPlayback { get; private set; }
 
@@ -16,8 +15,6 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) => m_Params[name] = value;
         public bool GetBool(string name) => m_Params.TryGetValue(name, out object v) && v is bool b && b;
-        public void SetInteger(string name, int value) => m_Params[name] = value;
-        public void SetFloat(string name, float value) => m_Params[name] = value;
         public void SetTrigger(string name) => m_Params[name] = true;
     }
 }

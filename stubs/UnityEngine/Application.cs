@@ -13,6 +13,7 @@ namespace UnityEngine
         public static bool isWebPlayer => false;
         public static bool isMobilePlatform => true;
         public static string absoluteURL => "";
+        public static string identifier => "com.game.android";
 
         public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
         public static void ExternalCall(string functionName, params object[] args) { }

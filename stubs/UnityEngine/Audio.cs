@@ -18,7 +18,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
         public int priority { get; set; } = 128;
         public float spatialBlend { get; set; }
         public float dopplerLevel { get; set; } = 1f;
@@ -28,10 +27,9 @@ namespace UnityEngine
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         // Playing from Play until Stop, or until the clip has run through once at this pitch.
-        public bool isPlaying => m_Started && clip != null && (loop || pitch == 0f || Time.time < m_StartTime + clip.length / Mathf.Abs(pitch));
+        public bool isPlaying => m_Started && clip != null && (pitch == 0f || Time.time < m_StartTime + clip.length / Mathf.Abs(pitch));
 
         public void Play() { m_Started = true; m_StartTime = Time.time; }
         public void Stop() => m_Started = false;
-        public void Pause() => m_Started = false;
     }
 }

@@ -64,16 +64,20 @@ namespace UnityEngine
             return c;
         }
 
+        // The old by-name form: a Unity component type named by its class name.
+        public Component AddComponent(string className) => AddComponent(typeof(GameObject).Assembly.GetType("UnityEngine." + className, true));
+
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType) ?? Blank(type);
 
         Component Blank(Type t) => m_Blank && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && !t.ContainsGenericParameters
             && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null ? AddComponent(t) : null;
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
+        public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+
+        public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
-            Component c = (includeInactive || ActiveChain ? Search(typeof(T), includeInactive) : null) ?? (m_Blank ? Search(typeof(T), true) ?? Blank(typeof(T)) : null);
-            return (T)(object)c;
+            return (includeInactive || ActiveChain ? Search(type, includeInactive) : null) ?? (m_Blank ? Search(type, true) ?? Blank(type) : null);
         }
 
         Component Search(Type type, bool includeInactive)

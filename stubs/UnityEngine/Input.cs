@@ -16,10 +16,8 @@ namespace UnityEngine
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition => Vector3.zero;
         public static Touch[] touches => new Touch[0];
-        public static int touchCount => 0;
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static float GetAxis(string axisName) => 0f;
-        public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
     }

@@ -9,39 +9,33 @@ namespace UnityEngine.AI
         public float acceleration { get; set; } = 8f;
         public float angularSpeed { get; set; } = 120f;
         public float radius { get; set; } = 0.5f;
-        public float stoppingDistance { get; set; }
         public int avoidancePriority { get; set; } = 50;
         public bool isStopped { get; set; }
         public bool hasPath { get; private set; }
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
-        public Vector3 velocity { get; private set; }
         public float remainingDistance => hasPath ? Vector3.Distance(transform.position, m_Destination) : 0f;
 
-        public Vector3 destination { get => m_Destination; set => SetDestination(value); }
         public bool SetDestination(Vector3 target) { m_Destination = target; hasPath = true; return true; }
-        public bool Warp(Vector3 newPosition) { transform.position = newPosition; hasPath = false; velocity = Vector3.zero; return true; }
-        public void Stop() { isStopped = true; velocity = Vector3.zero; }
+        public bool Warp(Vector3 newPosition) { transform.position = newPosition; hasPath = false; return true; }
+        public void Stop() => isStopped = true;
         public void Resume() => isStopped = false;
 
         void Update()
         {
-            if (!hasPath || isStopped) { velocity = Vector3.zero; return; }
+            if (!hasPath || isStopped) return;
             Transform t = transform;
             Vector3 from = t.position, to = Vector3.MoveTowards(from, m_Destination, speed * Time.deltaTime);
             Vector3 step = to - from;
             t.position = to;
-            velocity = Time.deltaTime > 0f ? step / Time.deltaTime : Vector3.zero;
             Vector3 flat = new Vector3(step.x, 0f, step.z);
             if (flat.sqrMagnitude > 1e-8f) t.rotation = Quaternion.RotateTowards(t.rotation, Quaternion.LookRotation(flat), angularSpeed * Time.deltaTime);
-            if (Vector3.Distance(to, m_Destination) <= Mathf.Max(stoppingDistance, 1e-4f)) { hasPath = false; velocity = Vector3.zero; }
+            if (to == m_Destination) hasPath = false;
         }
     }
 
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
-        public float distance { get; set; }
-        public bool hit { get; set; }
     }
 
     public static class NavMesh
@@ -49,7 +43,7 @@ namespace UnityEngine.AI
         // Every point is on the mesh, so the nearest point is the source itself.
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, distance = 0f, hit = true };
+            hit = new NavMeshHit { position = sourcePosition };
             return true;
         }
     }

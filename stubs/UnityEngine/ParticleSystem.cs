@@ -9,7 +9,6 @@ namespace UnityEngine
         public float duration { get; set; } = 5f;
         public bool loop { get; set; } = true;
         public float startLifetime { get; set; } = 5f;
-        public Color startColor { get; set; } = Color.white;
 
         public bool isPlaying => m_Playing && (loop || Time.time < m_StartTime + duration);
 

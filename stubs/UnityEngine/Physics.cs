@@ -6,7 +6,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         internal static readonly List<Collider> s_All = new List<Collider>();
-        public Collider() { lock (s_All) s_All.Add(this); }
+        public Collider() { s_All.Add(this); }
 
         public bool enabled { get; set; } = true;
         internal virtual Vector3 LocalCenter => Vector3.zero;
@@ -37,9 +37,7 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        internal override Vector3 LocalCenter => center;
         internal override Vector3 LocalSize => Vector3.one * (radius * 2f);
     }
 
@@ -63,9 +61,8 @@ namespace UnityEngine
         {
             hitInfo = default;
             bool found = false;
-            Collider[] all;
-            lock (Collider.s_All) { Collider.s_All.RemoveAll(c => c == null); all = Collider.s_All.ToArray(); }
-            foreach (Collider c in all)
+            Collider.s_All.RemoveAll(c => c == null);
+            foreach (Collider c in Collider.s_All.ToArray())
             {
                 if (!c.enabled || c.gameObject == null || !c.gameObject.activeInHierarchy || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 Bounds b = c.bounds;

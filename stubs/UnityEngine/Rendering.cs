@@ -1,8 +1,31 @@
-// Stand-in for the Unity engine: renderers, materials, meshes and sprites. They keep what is set; nothing draws.
+// Stand-in for the Unity engine: renderers, materials, shaders, textures, meshes and sprites. They keep what is set; nothing draws.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public class Shader : Object
+    {
+        static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
+        Shader() { }
+        public static Shader Find(string name)
+        {
+            if (!s_Shaders.TryGetValue(name, out Shader s)) s_Shaders[name] = s = new Shader { name = name };
+            return s;
+        }
+    }
+
+    public class Texture : Object
+    {
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        Texture2D() { }
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    }
+
     public class Sprite : Object
     {
         Sprite() { }
@@ -12,12 +35,15 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
         internal Material() { }
-        public Material(Material source) { name = source.name; renderQueue = source.renderQueue; m_Values = new Dictionary<string, object>(source.m_Values); }
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { name = source.name; shader = source.shader; renderQueue = source.renderQueue; m_Values = new Dictionary<string, object>(source.m_Values); }
 
+        public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => m_Values.TryGetValue("_MainTex", out object v) ? v as Texture : null; set => m_Values["_MainTex"] = value; }
         public int renderQueue { get; set; } = 2000;
 
-        public bool HasProperty(string name) => name == "_Color" || m_Values.ContainsKey(name);
+        public bool HasProperty(string name) => name == "_Color" || name == "_MainTex" || m_Values.ContainsKey(name);
         public void SetColor(string name, Color value) => m_Values[name] = value;
         public Color GetColor(string name) => m_Values.TryGetValue(name, out object v) && v is Color c ? c : Color.white;
     }

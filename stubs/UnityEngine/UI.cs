@@ -1,17 +1,12 @@
-// Stand-in for Unity's UI package (UnityEngine.UI): Text and Image keep what is set; nothing draws.
+// Stand-in for Unity's UI package (UnityEngine.UI): Text and Image keep their text and sprite; nothing draws.
 namespace UnityEngine.UI
 {
-    public class Graphic : MonoBehaviour
-    {
-        public Color color { get; set; } = Color.white;
-    }
-
-    public class Text : Graphic
+    public class Text : MonoBehaviour
     {
         public string text { get; set; } = "";
     }
 
-    public class Image : Graphic
+    public class Image : MonoBehaviour
     {
         public Sprite sprite { get; set; }
     }

@@ -32,6 +32,8 @@ namespace UnityEngine
         public bool isDone => m_Done;
         public byte[] bytes { get; private set; } = new byte[0];
         public string text => Encoding.UTF8.GetString(bytes);
+        // The downloaded image; nothing draws, so it is a blank texture.
+        public Texture2D texture => new Texture2D(0, 0);
         public string error { get; private set; }
         public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
 

@@ -6,10 +6,24 @@ using Holoville.HOTween;
 using Holoville.HOTween.Core;
 
 /// <summary>
-/// Keeps one bottom-middle panel shown at a time, sliding panels in and out by key.
+/// Keeps one bottom-middle panel shown at a time, sliding panels in and out by key. Made for a screen's bottomMid
+/// object, it holds that screen's panels (Item): the toaster, shown at first, and the alliance info and fleet
+/// selector, made when first shown.
 /// </summary>
-public class UIBottomMidManager
+public class UIBottomMiddleManager
 {
+		public enum Item
+		{
+				AllianceInfo,
+				FleetSelector,
+				Toaster
+		}
+		
+		private GameObject _bottomMid;
+		private UIToaster _toaster;
+		private UIAllianceInfo _allianceInfo;
+		private UIFleetSelector _fleetSelector;
+		
 		Dictionary<string, GameObject> _middleObjects;
 		
 		GameObject _current;
@@ -21,9 +35,37 @@ public class UIBottomMidManager
 		
 		private readonly float TWEEN_TIME = .2f;
 		
-		public UIBottomMidManager()
+		public UIBottomMiddleManager()
 		{
 				_middleObjects = new Dictionary<string, GameObject>();
+		}
+		
+		public UIBottomMiddleManager(GameObject bottomMid) : this()
+		{
+				_bottomMid = bottomMid;
+				_toaster = new UIToaster(bottomMid);
+				addLayer(Item.Toaster.ToString(), _toaster.visual);
+				displayLayer(Item.Toaster.ToString());
+		}
+		
+		public UIToaster toaster
+		{
+				get { return _toaster; }
+		}
+		
+		public void setItem(Item item)
+		{
+				if(item == Item.AllianceInfo && _allianceInfo == null)
+				{
+						_allianceInfo = new UIAllianceInfo(_bottomMid);
+						addLayer(item.ToString(), _allianceInfo.visual);
+				}
+				else if(item == Item.FleetSelector && _fleetSelector == null)
+				{
+						_fleetSelector = new UIFleetSelector(_bottomMid);
+						addLayer(item.ToString(), _fleetSelector.visual);
+				}
+				displayLayer(item.ToString());
 		}
 		
 		public void addLayer(string nameKey, GameObject obj )
@@ -130,6 +172,10 @@ public class UIBottomMidManager
 		/// </summary>
 		public void dispose()
 		{
+				if(_fleetSelector != null)
+				{
+						_fleetSelector.dispose();
+				}
 				foreach( KeyValuePair<string,GameObject> kv in _middleObjects )
 				{
 						UnityEngine.GameObject.Destroy(kv.Value);

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The Unity player's part: the first scene's object with the game's entry component, the frames paced to real
+/// time, and the player's touches and typing from commands read between frames.
+/// </summary>
+public class HeadlessPlayer
+{
+    private readonly TextWriter _out;
+    private readonly BlockingCollection<string> _commands = new BlockingCollection<string>();
+
+    public HeadlessPlayer(TextWriter output)
+    {
+        _out = output;
+    }
+
+    /// <summary>
+    /// Builds the first scene: the "Socket" object holding the Game component, built again whenever a scene loads.
+    /// </summary>
+    public void LoadFirstScene()
+    {
+        SceneManager.SceneLoaded = scene => new GameObject("Socket").AddComponent<Game>();
+        new GameObject("Socket").AddComponent<Game>();
+    }
+
+    /// <summary>
+    /// Runs frames and the commands of the input, until quit or the end of the input.
+    /// </summary>
+    public void Run(TextReader input)
+    {
+        Thread reader = new Thread(() =>
+        {
+            string line;
+            while ((line = input.ReadLine()) != null)
+            {
+                _commands.Add(line);
+            }
+            _commands.CompleteAdding();
+        });
+        reader.IsBackground = true;
+        reader.Start();
+        while (true)
+        {
+            string command;
+            if (_commands.TryTake(out command))
+            {
+                if (!Execute(command.Trim()))
+                {
+                    return;
+                }
+            }
+            else if (_commands.IsCompleted)
+            {
+                return;
+            }
+            else
+            {
+                Frames(EngineLoop.Step);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Runs the frames of that many seconds of game time, no faster than real time.
+    /// </summary>
+    public void Frames(float seconds)
+    {
+        DateTime start = DateTime.UtcNow;
+        float begin = Time.unscaledTime;
+        while (Time.unscaledTime < begin + seconds - EngineLoop.Step / 2)
+        {
+            EngineLoop.Frame();
+            double ahead = (Time.unscaledTime - begin) - (DateTime.UtcNow - start).TotalSeconds;
+            if (ahead > 0)
+            {
+                Thread.Sleep(TimeSpan.FromSeconds(ahead));
+            }
+        }
+    }
+
+    /// <summary>
+    /// One command: tap PATH, type PATH TEXT, wait SECONDS, show or quit. Returns false on quit.
+    /// </summary>
+    public bool Execute(string command)
+    {
+        string[] parts = command.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0)
+        {
+            return true;
+        }
+        string argument = parts.Length > 1 ? parts[1] : string.Empty;
+        switch (parts[0])
+        {
+            case "quit":
+                return false;
+            case "wait":
+                Frames(float.Parse(argument, CultureInfo.InvariantCulture));
+                break;
+            case "tap":
+                GameObject target = Existing(argument);
+                if (target == null)
+                {
+                    _out.WriteLine("tap: no object at " + argument);
+                }
+                else
+                {
+                    UICamera.Tap(target);
+                    EngineLoop.Frame();
+                }
+                break;
+            case "type":
+                int space = argument.IndexOf(' ');
+                GameObject field = Existing(space < 0 ? argument : argument.Substring(0, space));
+                UIInput input = field == null ? null : field.m_Components.OfType<UIInput>().FirstOrDefault();
+                if (input == null)
+                {
+                    _out.WriteLine("type: no input field at " + argument);
+                }
+                else
+                {
+                    input.value = space < 0 ? string.Empty : argument.Substring(space + 1);
+                    input.Submit();
+                    EngineLoop.Frame();
+                }
+                break;
+            case "show":
+                Show();
+                break;
+            default:
+                _out.WriteLine("unknown command: " + parts[0] + " (tap PATH, type PATH TEXT, wait SECONDS, show, quit)");
+                break;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// The object at that path if the scene holds it; unlike GameObject.Find, nothing is made.
+    /// </summary>
+    public static GameObject Existing(string path)
+    {
+        return EngineLoop.AllSceneObjects().FirstOrDefault(o => o.activeInHierarchy && PathOf(o.transform) == path);
+    }
+
+    /// <summary>
+    /// Prints the active objects under "UI Root": path, label text, and "[tap]" where a tap would reach a handler.
+    /// </summary>
+    public void Show()
+    {
+        StringBuilder text = new StringBuilder();
+        foreach (GameObject o in EngineLoop.AllSceneObjects())
+        {
+            string path = PathOf(o.transform);
+            if (!o.activeInHierarchy || !(path == "UI Root" || path.StartsWith("UI Root/", StringComparison.Ordinal)))
+            {
+                continue;
+            }
+            text.Append(path);
+            UILabel label = o.m_Components.OfType<UILabel>().FirstOrDefault();
+            if (label != null && !string.IsNullOrEmpty(label.text))
+            {
+                text.Append("  \"").Append(label.text.Replace("\n", "\\n")).Append('"');
+            }
+            if (TakesTaps(o))
+            {
+                text.Append("  [tap]");
+            }
+            text.AppendLine();
+        }
+        _out.Write(text.ToString());
+    }
+
+    private static bool TakesTaps(GameObject o)
+    {
+        Collider collider = o.m_Components.OfType<Collider>().FirstOrDefault();
+        return (collider != null && collider.enabled) || o.m_Components.Any(c => c is UIEventListener || c is UIButton);
+    }
+
+    private static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    }
+}
