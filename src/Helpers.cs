@@ -36,12 +36,17 @@ public static class Helpers
 
     /// <summary>
     /// A new instance of the prefab at that resources path, at the position given, named like the prefab (or, without
-    /// prefabName, as Unity names a copy).
+    /// prefabName, as Unity names a copy). The user interface's prefabs ("ui/...") are made under the UI root, as
+    /// NGUI's widgets need.
     /// </summary>
     public static GameObject create(string path, Vector3? position = null, bool prefabName = true)
     {
         GameObject prefab = resourceLoad(path);
         GameObject made = UnityEngine.Object.Instantiate(prefab);
+        if (path.StartsWith("ui/"))
+        {
+            made.transform.SetParent(GameObject.Find("UI Root").transform, false);
+        }
         if (prefabName)
         {
             made.name = prefab.name;

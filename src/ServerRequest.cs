@@ -25,6 +25,7 @@ public class ServerRequest
     public string raw;
     public string error;
 
+    private string _action;
     private Action<ServerRequest> _callback;
     private bool _applyChanges;
 
@@ -34,6 +35,7 @@ public class ServerRequest
     /// </summary>
     public ServerRequest(string action, Action<ServerRequest> callback, Dictionary<string, string> args = null, string endPoint = null, bool sendSession = true, bool applyChanges = true)
     {
+        _action = action == string.Empty ? "login" : action;
         _callback = callback;
         _applyChanges = applyChanges;
         WWWForm form = new WWWForm();
@@ -66,6 +68,7 @@ public class ServerRequest
         {
             error = Convert.ToString(parsed["error"]);
         }
+        Debug.Log("server: " + _action + (error == null ? string.Empty : " failed: " + error));
         if (parsed.ContainsKey("time"))
         {
             ServerTime.set(Convert.ToInt64(parsed["time"]));

@@ -180,6 +180,7 @@ public sealed class GameServer
     JsonObject Act(string action)
     {
         JsonObject reply = new JsonObject();
+        if ((action.StartsWith("FleetCrew") || action == "CaptainSwap") && Me("crew", Field("crew")) == null) return Error("no such crew");
         switch (action)
         {
             case "GetTypes":
@@ -265,6 +266,20 @@ public sealed class GameServer
                     .Where(s => Num(s.Value["start_time"]) <= Now && Now < Num(s.Value["end_time"]))
                     .Select(s => (JsonNode)new JsonObject(s.Value.AsObject().Select(c => KeyValuePair.Create(c.Key, (JsonNode)c.Value?.ToString())))).ToArray());
                 break;
+            case "FleetCrewAdd":
+                Put("crew", Field("crew"), new JsonObject { ["fleet"] = Arg("fleet_id"), ["is_captain"] = Flag("captain") ? 1 : 0 });
+                break;
+            case "FleetCrewRemove":
+                Put("crew", Field("crew"), new JsonObject { ["fleet"] = 0, ["is_captain"] = 0 });
+                break;
+            case "CaptainSwap":
+                foreach (KeyValuePair<string, JsonNode> old in Rows("crew").Where(c => Num(c.Value["fleet"]) == Arg("fleet_id") && Num(c.Value["is_captain"]) == 1).ToList())
+                    Put("crew", old.Key, new JsonObject { ["fleet"] = 0, ["is_captain"] = 0 });
+                Put("crew", Field("crew"), new JsonObject { ["fleet"] = Arg("fleet_id"), ["is_captain"] = 1 });
+                break;
+            case "LadderGetActiveIDs":
+                reply["ladders"] = new JsonArray();
+                break;
             case "SlotUnlock":
                 if (Me("fleet_slots", SlotKey()) == null)
                     Put("fleet_slots", SlotKey(), new JsonObject { ["fleet_id"] = Arg("fleet_id"), ["type"] = Arg("slot_type"), ["upgrade"] = 1, ["cons_start"] = 0, ["contains"] = 0, ["contains_type"] = "" });
@@ -285,7 +300,9 @@ public sealed class GameServer
                 break;
             case "SlotUpgradeSkip":
             case "SlotUpgradeComplete":
-                Put("fleet_slots", SlotKey(), new JsonObject { ["cons_start"] = 0, ["upgrade"] = Num(Me("fleet_slots", SlotKey())?["upgrade"]) + 1 });
+                // Only a slot under construction gets its next upgrade.
+                if (Num(Me("fleet_slots", SlotKey())?["cons_start"]) == 0) return new JsonObject { ["code"] = 0 };
+                Put("fleet_slots", SlotKey(), new JsonObject { ["cons_start"] = 0, ["upgrade"] = Num(Me("fleet_slots", SlotKey())["upgrade"]) + 1 });
                 break;
         }
         return reply;
