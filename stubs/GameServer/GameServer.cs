@@ -8,12 +8,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Text.Json.Nodes;
 
-public sealed class GameServer
+public sealed partial class GameServer
 {
     static GameServer s_Running;
 
@@ -303,6 +304,11 @@ public sealed class GameServer
                 // Only a slot under construction gets its next upgrade.
                 if (Num(Me("fleet_slots", SlotKey())?["cons_start"]) == 0) return new JsonObject { ["code"] = 0 };
                 Put("fleet_slots", SlotKey(), new JsonObject { ["cons_start"] = 0, ["upgrade"] = Num(Me("fleet_slots", SlotKey())["upgrade"]) + 1 });
+                break;
+            default:
+                // The other parts' actions: a method On<Action>(reply) in their own file of this class.
+                MethodInfo handler = typeof(GameServer).GetMethod("On" + action, BindingFlags.Instance | BindingFlags.NonPublic);
+                if (handler != null) return (JsonObject)handler.Invoke(this, new object[] { reply });
                 break;
         }
         return reply;

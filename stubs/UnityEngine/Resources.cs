@@ -1,6 +1,9 @@
 // Stand-in for the Unity engine: Resources; a prefab is a blank GameObject outside the scene, any other asset a blank instance, one per path.
+// A prefab whose view ships with the game (Resources/<path>.txt next to the program: the names of its objects, one a line,
+// indented by two spaces a level) holds those objects, blank.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine.Audio;
 
 namespace UnityEngine
@@ -19,9 +22,26 @@ namespace UnityEngine
         {
             if (s_Cache.TryGetValue((path, type), out Object o) && o) return o;
             string name = path.Substring(path.LastIndexOf('/') + 1);
-            if (type == typeof(GameObject)) o = new GameObject(name, false) { m_Blank = true };
+            if (type == typeof(GameObject)) o = Prefab(path, name);
             else { o = Object.Create(type); o.m_Name = name; }
             return s_Cache[(path, type)] = o;
+        }
+
+        static GameObject Prefab(string path, string name)
+        {
+            var prefab = new GameObject(name, false) { m_Blank = true };
+            string view = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
+            if (!File.Exists(view)) return prefab;
+            var parents = new List<Transform> { prefab.transform };
+            foreach (string line in File.ReadAllLines(view))
+            {
+                string child = line.TrimStart(' ');
+                if (child.Length == 0) continue;
+                int depth = Math.Min((line.Length - child.Length) / 2 + 1, parents.Count);
+                parents.RemoveRange(depth, parents.Count - depth);
+                parents.Add(GameObject.MakeBlank(child.TrimEnd(), parents[depth - 1]).transform);
+            }
+            return prefab;
         }
     }
 }
