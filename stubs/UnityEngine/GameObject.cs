@@ -54,12 +54,15 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Type type)
+        public Component AddComponent(Type type) => AddComponent(type, false);
+
+        Component AddComponent(Type type, bool assignReferences)
         {
             if (type == typeof(Transform)) return m_Transform;
             var c = (Component)Create(type);
             c.m_GameObject = this;
             m_Components.Add(c);
+            if (assignReferences) AssignReferences(c);
             if (activeInHierarchy) EngineLoop.Wake(c);
             return c;
         }
@@ -71,7 +74,22 @@ namespace UnityEngine
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType) ?? Blank(type);
 
         Component Blank(Type t) => m_Blank && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && !t.ContainsGenericParameters
-            && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null ? AddComponent(t) : null;
+            && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null ? AddComponent(t, true) : null;
+
+        // A game script on a scene object or prefab has the references that the scene would assign in its inspector (its
+        // public object fields) set to blank objects named after the field: an asset, or a child object (holding the
+        // component, for a component field); they are set before the script wakes.
+        void AssignReferences(Component c)
+        {
+            if (c.GetType().Assembly == typeof(GameObject).Assembly) return;
+            foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (!typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType.IsAbstract || f.GetValue(c) != null) continue;
+                if (f.FieldType == typeof(GameObject)) f.SetValue(c, m_Transform.Find(f.Name).gameObject);
+                else if (typeof(Component).IsAssignableFrom(f.FieldType)) f.SetValue(c, m_Transform.Find(f.Name).gameObject.GetComponent(f.FieldType));
+                else { Object asset = Object.Create(f.FieldType); asset.m_Name = f.Name; f.SetValue(c, asset); }
+            }
+        }
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 
