@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -118,8 +119,11 @@ public class HeadlessPlayer
                 break;
             case "type":
                 int space = argument.IndexOf(' ');
+                // Paths hold spaces too ("UI Root/..."): the path ends at the first space after an existing object's path.
+                while (space >= 0 && Existing(argument.Substring(0, space)) == null) space = argument.IndexOf(' ', space + 1);
                 GameObject field = Existing(space < 0 ? argument : argument.Substring(0, space));
-                UIInput input = field == null ? null : field.m_Components.OfType<UIInput>().FirstOrDefault();
+                // A field of a prefab's view (blank: its components are not written) is the input field that it stands for.
+                UIInput input = field == null ? null : field.m_Blank ? field.GetComponent<UIInput>() : field.m_Components.OfType<UIInput>().FirstOrDefault();
                 if (input == null)
                 {
                     _out.WriteLine("type: no input field at " + argument);
@@ -146,23 +150,39 @@ public class HeadlessPlayer
     /// </summary>
     public static GameObject Existing(string path)
     {
-        return EngineLoop.AllSceneObjects().FirstOrDefault(o => o.activeInHierarchy && PathOf(o.transform) == path);
+        int mark = path.LastIndexOf('#');
+        int nth;
+        if (mark < 0 || !int.TryParse(path.Substring(mark + 1), out nth))
+        {
+            mark = path.Length;
+            nth = 1;
+        }
+        return EngineLoop.AllSceneObjects().Where(o => o.activeInHierarchy && PathOf(o.transform) == path.Substring(0, mark)).Skip(nth - 1).FirstOrDefault();
     }
 
     /// <summary>
-    /// Prints the active objects under "UI Root": path, label text, and "[tap]" where a tap would reach a handler.
+    /// Prints the active objects under "UI Root", and those of widgets that the game moved out of it: path, label text,
+    /// and "[tap]" where a tap would reach a handler.
     /// </summary>
     public void Show()
     {
         StringBuilder text = new StringBuilder();
+        Dictionary<Transform, bool> ui = new Dictionary<Transform, bool>();
+        Dictionary<string, int> seen = new Dictionary<string, int>();
         foreach (GameObject o in EngineLoop.AllSceneObjects())
         {
             string path = PathOf(o.transform);
-            if (!o.activeInHierarchy || !(path == "UI Root" || path.StartsWith("UI Root/", StringComparison.Ordinal)))
+            Transform root = o.transform.root;
+            if (!ui.ContainsKey(root))
+            {
+                ui[root] = root.name == "UI Root" || root.gameObject.GetComponentsInChildren<UIWidget>().Length > 0;
+            }
+            if (!o.activeInHierarchy || !ui[root])
             {
                 continue;
             }
-            text.Append(path);
+            seen[path] = seen.TryGetValue(path, out int before) ? before + 1 : 1;
+            text.Append(path).Append(seen[path] > 1 ? "#" + seen[path] : string.Empty);
             UILabel label = o.m_Components.OfType<UILabel>().FirstOrDefault();
             if (label != null && !string.IsNullOrEmpty(label.text))
             {

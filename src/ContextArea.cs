@@ -57,8 +57,9 @@ public class ContextArea : Context
 
     /// <summary>
     /// A battle (any mode but a base's: HUB, VISIT, ALLIANCE) is played on the battle screen with deployment,
-    /// abilities and the battle's state, stars and loot; a base is browsed through its base state. Both have the
-    /// host's items and the camera set up on them; each subclass adds its own modules after these.
+    /// abilities and the battle's state, stars and loot. Both have the base state that takes the area's taps (a
+    /// battle's deploy or select its crafts), the host's items and the camera set up on them; each subclass adds its
+    /// own modules after these.
     /// </summary>
     public bool isBattle
     {
@@ -83,8 +84,8 @@ public class ContextArea : Context
         else
         {
             addModule(new ItemFactory(this));
-            addModule(new BaseState(this));
         }
+        addModule(new BaseState(this));
         addModule(new ItemCreator(this));
         addModule(new CameraSetterUpper(this));
     }

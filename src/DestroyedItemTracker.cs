@@ -86,21 +86,6 @@ public class DestroyedItemTracker : IModule {
 					Game.CONTROLLER.context.getModule<RiftGameState>().gameOver(false);
 				}
 			}
-			if (item is BaseCraft && item.team == 1) {
-				bool everyoneIsDead = true;
-				BaseCraft[] crafts = _context.getModule<PlayerManager> ().gameObject.GetComponentsInChildren<BaseCraft> ();
-				foreach (BaseCraft craft in crafts) {
-					if (craft.team == 1 && !craft.vitals.isDestroyed) {
-						everyoneIsDead = false;
-						break;
-					}
-				}
-				// The wave ends only when no team 1 craft is alive and the wave maker has sent
-				// everything. Otherwise later spawns would be cut off.
-				if (everyoneIsDead && Game.CONTROLLER.context.getModule<RiftGameState>().waveMaker.allSent) {
-					Game.CONTROLLER.context.getModule<RiftGameState>().waveDone();
-				}
-			}
 			// An empty id is sent when the killer is unknown or has no RiftAgent.
 			string byId = string.Empty;
 			if (byWho != null && byWho.GetComponent<RiftAgent>() != null) {
@@ -115,6 +100,21 @@ public class DestroyedItemTracker : IModule {
 					}
 					Game.CONTROLLER.context.getModule<RiftConnectedPlayerManager>().gotKill(byPlayer.id);
 					Game.CONTROLLER.context.getModule<RiftMetrics>().gotKill(byPlayer.id);
+				}
+			}
+			if (item is BaseCraft && item.team == 1) {
+				bool everyoneIsDead = true;
+				BaseCraft[] crafts = _context.getModule<PlayerManager> ().gameObject.GetComponentsInChildren<BaseCraft> ();
+				foreach (BaseCraft craft in crafts) {
+					if (craft.team == 1 && !craft.vitals.isDestroyed) {
+						everyoneIsDead = false;
+						break;
+					}
+				}
+				// The wave ends only when no team 1 craft is alive and the wave maker has sent
+				// everything. Otherwise later spawns would be cut off.
+				if (everyoneIsDead && Game.CONTROLLER.context.getModule<RiftGameState>().waveMaker.allSent) {
+					Game.CONTROLLER.context.getModule<RiftGameState>().waveDone();
 				}
 			}
 			RiftAgentUpdater updater = Game.CONTROLLER.context.getModule<RiftAgentUpdater>();

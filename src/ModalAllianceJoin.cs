@@ -161,7 +161,7 @@ public class ModalAllianceJoin : Modal
         // If the label text is not in the list, IndexOf gives -1 and the left arrow jumps to the
         // first option.
         int    index         = _minFpOptions.IndexOf(currentValue);
-        if (index != 0)
+        if (index > 0)
         {
             newFpOption = _minFpOptions[index - 1];
         }

@@ -62,6 +62,7 @@ public class ModalMissions : Modal {
 		
 			first("sharedTabButtonLeft").GetComponentInChildren<UIButton>().normalSprite = "tabDarkBlue";
 			setButton(tapSharedTabButtonLeft, null, "sharedTabButtonLeft");
+			setButton(tapSharedTabButtonRight, null, "sharedTabButtonRight");
 		
 			_sharedTrayV = new SharedTrayV(first("sharedTrayV"), this);
 		

@@ -509,7 +509,7 @@ public class ModalShop : Modal
 		int moduleTypeId = Convert.ToInt32(moduleType["id"]);
 		float buildTimeInSeconds = Functions.run(moduleType["duration_func"], 1);
 		int cost = (int)Functions.run(moduleType["cost_func"], 1);
-		int currentlyOwned = Game.ME["modules"].where("type", moduleType["id"] as string, "=").count;
+		int currentlyOwned = Game.ME["modules"].where("type", moduleTypeId, "=").count;
 		int maximumConstructable = Game.ME.maxModuleAvailableAtCurrentCommandCenterLevel(moduleTypeId);
 		int maximumPossible = Game.ME.maxModuleAvailableAtFinalCommandCenterLevel(moduleTypeId);
 		

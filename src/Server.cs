@@ -217,7 +217,8 @@ public class Server
     public void IAPAndroid(GooglePurchase purchase, Callback callback) { send("IAPAndroid", callback, "product", purchase.productId, "receipt", purchase.originalJson, "signature", purchase.signature); }
     public void ItemDestroy(ParadigmRow item, Callback callback) { send("ItemDestroy", callback, "table", item.rowSet.name, "item", item); }
     public void ItemSlotAdd(int count, Callback callback) { send("ItemSlotAdd", callback, "count", count); }
-    public void ItemUpgrade(ParadigmRow item, List<object> burn, Callback callback) { send("ItemUpgrade", callback, "table", item.rowSet.name, "item", item, "burn", burn); }
+    // The burned items go as "table:id" (rows, or the types of stacked cards and badges): a bare id does not say its table.
+    public void ItemUpgrade(ParadigmRow item, List<object> burn, Callback callback) { send("ItemUpgrade", callback, "table", item.rowSet.name, "item", item, "burn", burn.ConvertAll(b => b is ParadigmRow r ? r.rowSet.name + ":" + r["id"] : ((TypeRow<string, object>)b).typeTable.name + ":" + ((TypeRow<string, object>)b)["id"])); }
     public void LadderGet(Callback callback) { send("LadderGet", callback); }
     public void LadderGetActiveIDs(Callback callback) { send("LadderGetActiveIDs", callback); }
     public void LadderGetScore(int ladder, int count, string userId, Callback callback) { send("LadderGetScore", callback, "ladder", ladder, "count", count, "target", userId); }

@@ -13,6 +13,8 @@ public static class TargetFinder
 	public static BaseItem findTargetRift(GameObject caster, bool inRange, bool useRange, float range = 0f)
 	{
 		BaseItem self = caster.GetComponentInChildren<BaseItem>();
+		// A craft cleaned up between waves has no item left to aim from.
+		if (self == null) return null;
 		float limit = useRange ? range : self.vitals.range.value;
 		Vector2 from = self.GetPosition();
 		BaseItem best = null;

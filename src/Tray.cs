@@ -100,8 +100,9 @@ public class Tray
 	{
 		if(_disposed || visual == null || visual.GetComponentInChildren<UIScrollView>() == null) return;
 		visual.GetComponentInChildren<UIScrollView>().ResetPosition();
+		GameObject grid = visual.transform.Find("grid").gameObject;
 		Game.SINGLETON.WaitOneFrame(() => {
-			NGUITools.BringForward(visual.transform.Find("grid").gameObject);
+			NGUITools.BringForward(grid);
 		});
 	}
 

@@ -26,7 +26,7 @@ public class UIBaseIndicator
 				{
 					// The build time comes from the module's duration function at its upgrade
 					// level, floored to whole seconds to compare with server time.
-					int consTime =  (int) Mathf.Floor(Functions.run(module.getString("duration_func"), module.getFloat("upgrade"))); 
+					int consTime =  (int) Mathf.Floor(Functions.run(module.type()["duration_func"], module.getFloat("upgrade"))); 
 					int consStart = module.getInt("cons_start");
 					
 					int timeLeft = consTime - (ServerTime.get() - consStart);
@@ -42,7 +42,7 @@ public class UIBaseIndicator
 				foreach (ParadigmRow module in modulesWithFreightStored)
 				{
 					// Modules that produce nothing are skipped even if they hold currency.
-					if (module.getInt("produces") == 0)
+					if (module.type().getInt("produces") == 0)
 						continue;
 					
 					int freightStorage = (int) Functions.run(TypeSelect.select("modules",

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -8,16 +10,30 @@ using UnityEngine;
 /// </summary>
 public static class TestGame
 {
-    public static HeadlessPlayer Start()
+    /// <summary>
+    /// A template other than the default player past the tutorial makes the new player from user/&lt;template&gt;.json,
+    /// e.g. "template-new" for one who has not begun the tutorial.
+    /// </summary>
+    public static HeadlessPlayer Start(string template = null)
     {
         EngineLoop.Reset();
         BootStrap.Reinitialize();
+        // The game's static state starts afresh, as in a new process.
+        ContextLoader.ClearAllContextSwitches();
+        TutorialManager.skipped = false;
+        GameSceneFocus.getFocusList().Clear();
+        Static(typeof(Tutorial), "tutorialNumber").SetValue(null, 0);
+        Static(typeof(Modal), "_MODAL_COUNT").SetValue(null, 0);
+        ((IList)Static(typeof(Modal), "_OPEN_MODALS").GetValue(null)).Clear();
+        Environment.SetEnvironmentVariable("GAME_PLAYER_TEMPLATE", template);
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "test-prefs-" + Guid.NewGuid() + ".json");
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServer.Start());
         HeadlessPlayer player = new HeadlessPlayer(TextWriter.Null);
         player.LoadFirstScene();
         return player;
     }
+
+    static FieldInfo Static(Type type, string name) => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
 
     /// <summary>
     /// Runs frames until done holds, for at most the given seconds of game time; false if it never did.

@@ -63,7 +63,7 @@ public sealed partial class GameServer
         }
         foreach (string type in new[] { "user", "alliance" })
             foreach (string file in Directory.Exists(Path.Combine(data, type)) ? Directory.GetFiles(Path.Combine(data, type), "*.json") : new string[0])
-                if (Path.GetFileNameWithoutExtension(file) != "template")
+                if (!Path.GetFileNameWithoutExtension(file).StartsWith("template"))
                     m_Objects[type + "|" + Path.GetFileNameWithoutExtension(file)] = Fill(file, Path.GetFileNameWithoutExtension(file));
         for (int tries = 0; ; tries++)
         {
@@ -124,7 +124,8 @@ public sealed partial class GameServer
     static string Unescape(string s) => Uri.UnescapeDataString(s.Replace('+', ' '));
 
     // The payload is base64 JSON { platform: { isLoggedIn, userId, authKey } }: the logged-in platforms become the
-    // session's connections; a platform id seen before gives its user, a new one a user made from the template.
+    // session's connections; a platform id seen before gives its user, a new one a user made from the template
+    // (user/template.json, a player past the tutorial, or the user/<name>.json that GAME_PLAYER_TEMPLATE names).
     JsonObject Login()
     {
         JsonObject payload = JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(Field("payload")))).AsObject();
@@ -147,7 +148,7 @@ public sealed partial class GameServer
     string NewUser()
     {
         string id = (m_NextUser++).ToString(CultureInfo.InvariantCulture);
-        m_Objects["user|" + id] = Fill(Path.Combine(m_Data, "user", "template.json"), id);
+        m_Objects["user|" + id] = Fill(Path.Combine(m_Data, "user", (Environment.GetEnvironmentVariable("GAME_PLAYER_TEMPLATE") ?? "template") + ".json"), id);
         return id;
     }
 
@@ -211,9 +212,6 @@ public sealed partial class GameServer
                 break;
             case "SetTutorialProgress":
                 Put("users", "", new JsonObject { ["current_tutorial"] = Arg("tutorial") });
-                break;
-            case "SkipTutorial":
-                Put("users", "", new JsonObject { ["current_tutorial"] = Arg("progress") });
                 break;
             case "PreTutorialProgress":
                 Put("users", "", new JsonObject { ["t_phase"] = Arg("progress") });

@@ -44,6 +44,7 @@ public static class NGUITools
     public static void Destroy(Object obj)
     {
         if (obj == null) return;
+        if (obj is Transform t) obj = t.gameObject;
         if (obj is GameObject go) go.transform.parent = null;
         Object.Destroy(obj);
     }

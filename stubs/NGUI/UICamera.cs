@@ -28,12 +28,31 @@ public class UICamera : MonoBehaviour
         }
     }
 
+    static GameObject sPressed;
+
     void Awake() { if (mHandler == null) mHandler = this; }
+
+    void LateUpdate()
+    {
+        if (!Input.Lift()) return;
+        Notify(sPressed, "OnPress", false);
+        Notify(sPressed, "OnClick", null);
+    }
 
     // Stand-in only: a tap on go as a touch would give it. What the touch cannot hit (inactive, disabled collider,
     // a layer outside the mask, or no object) goes to fallThrough. Sends OnPress(true), OnPress(false), OnClick.
+    // An active scene object outside the UI (which this camera does not draw: neither under its root nor a widget's) is
+    // touched through fallThrough: the finger goes down on it (given the collider its prefab holds when blank), then
+    // lifts at the end of the next frame.
     public static void Tap(GameObject go)
     {
+        if (go != null && go.activeInHierarchy && go.transform.root != eventHandler.transform.root && go.GetComponentInParent<UIRect>() == null)
+        {
+            if (go.m_Blank && NGUITools.Own<Collider>(go) == null) go.AddComponent<BoxCollider>();
+            Input.Press(go);
+            Notify(sPressed = fallThrough, "OnPress", true);
+            return;
+        }
         if (go == null || !go.activeInHierarchy || (eventHandler.eventReceiverMask.value & (1 << go.layer)) == 0
             || NGUITools.Own<Collider>(go) is Collider c && !c.enabled) go = fallThrough;
         Notify(go, "OnPress", true);

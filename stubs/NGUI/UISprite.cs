@@ -6,7 +6,7 @@ public class UIAtlas : MonoBehaviour { }
 public class UISprite : UIWidget
 {
     public UIAtlas atlas;
-    public string spriteName;
+    public string spriteName = "";
 }
 
 public class UITexture : UIWidget

@@ -19,8 +19,9 @@ namespace UnityEngine
             }
         }
 
+        // A ray through the point of the last touch passes through the object touched there.
         public Ray ScreenPointToRay(Vector3 position) =>
-            ViewportPointToRay(new Vector3(position.x / Mathf.Max(1, Screen.width), position.y / Mathf.Max(1, Screen.height), 0f));
+            ViewportPointToRay(new Vector3(position.x / Mathf.Max(1, Screen.width), position.y / Mathf.Max(1, Screen.height), 0f)) with { m_Touched = Input.TouchedAt(position) };
 
         public Ray ViewportPointToRay(Vector3 position)
         {

@@ -11,7 +11,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> m_Components = new List<Component>();
-        internal bool m_ActiveSelf = true, m_Blank, m_DontDestroy, m_SceneRoot, m_Dying;
+        internal bool m_ActiveSelf = true, m_Blank, m_DontDestroy, m_SceneRoot, m_Dying, m_Built, m_Viewed;
         internal string m_Tag = "Untagged";
         readonly Transform m_Transform;
 
@@ -54,7 +54,11 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Type type) => AddComponent(type, false);
+        public Component AddComponent(Type type)
+        {
+            m_Built |= type.Assembly != typeof(GameObject).Assembly;
+            return AddComponent(type, false);
+        }
 
         Component AddComponent(Type type, bool assignReferences)
         {
@@ -73,7 +77,12 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType) ?? Blank(type);
 
-        Component Blank(Type t) => m_Blank && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && !t.ContainsGenericParameters
+        // A blank object that the game's code has put a script of its own on is built by that code: it holds no other
+        // script of the game than those put there (engine and UI components are still given).
+        // An object of a prefab's view holds the game scripts that its view names, no others; a navigation agent is only on
+        // the objects whose view names it.
+        Component Blank(Type t) => m_Blank && !((m_Built || m_Viewed) && t.Assembly != typeof(GameObject).Assembly) && t != typeof(AI.NavMeshAgent)
+            && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && !t.ContainsGenericParameters
             && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null ? AddComponent(t, true) : null;
 
         // A game script on a scene object or prefab has the references that the scene would assign in its inspector (its
@@ -95,8 +104,13 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
-            return (includeInactive || ActiveChain ? Search(type, includeInactive) : null) ?? (m_Blank ? Search(type, true) ?? Blank(type) : null);
+            return (includeInactive || ActiveChain ? Search(type, includeInactive) : null) ?? (m_Blank ? Search(type, true) ?? Widget(type) ?? Blank(type) : null);
         }
+
+        // NGUI names a widget's object after it ("Sprite" or "sprite" holds a UISprite, a list's "grid" its UIGrid or UITable):
+        // a blank child of that name gets the widget.
+        Component Widget(Type t) => t.Name.StartsWith("UI") ? m_Transform.m_Children.Select(c => c.gameObject).FirstOrDefault(g => g.m_Blank
+            && (string.Equals(g.m_Name, t.Name.Substring(2), StringComparison.OrdinalIgnoreCase) || t == typeof(UITable) && g.m_Name == "grid"))?.Blank(t) : null;
 
         Component Search(Type type, bool includeInactive)
         {
@@ -108,8 +122,9 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
+            // As Unity does, the object asked is searched whatever its own state; below it, the children active themselves.
             var list = new List<T>();
-            if (includeInactive || ActiveChain) Collect(list, includeInactive);
+            Collect(list, includeInactive);
             return list.ToArray();
         }
 
@@ -120,11 +135,12 @@ namespace UnityEngine
                 if (includeInactive || child.gameObject.m_ActiveSelf) child.gameObject.Collect(list, includeInactive);
         }
 
+        // Nothing above holding one, a blank scene root holds it (as "UI Root" holds its panel).
         public T GetComponentInParent<T>()
         {
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
                 foreach (Component c in t.gameObject.m_Components) if (c is T found) return found;
-            return default;
+            return (T)(object)m_Transform.root.gameObject.Blank(typeof(T));
         }
 
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
@@ -135,12 +151,15 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        // The active object at that path, else a blank one made there (a name without '/' is looked for in the whole scene first).
+        // The active object at that path, else a blank one made there (a name without '/' is looked for in the whole scene first;
+        // a path without a leading '/' may start below the roots, as in Unity).
         public static GameObject Find(string name)
         {
             string[] parts = name.TrimStart('/').Split('/');
             GameObject go = EngineLoop.s_Roots.FirstOrDefault(r => r.m_Name == parts[0] && r.activeInHierarchy);
             if (parts.Length == 1) return go ?? EngineLoop.AllSceneObjects().FirstOrDefault(o => o.m_Name == name && o.activeInHierarchy) ?? MakeBlank(name, null);
+            if (go == null && name[0] != '/')
+                go = EngineLoop.AllSceneObjects().FirstOrDefault(o => o.m_Name == parts[0] && o.activeInHierarchy && parts.Skip(1).Aggregate(o, (g, p) => g?.m_Transform.m_Children.FirstOrDefault(c => c.gameObject.m_Name == p && c.gameObject.m_ActiveSelf)?.gameObject) != null);
             go ??= MakeBlank(parts[0], null);
             for (int i = 1; i < parts.Length; i++)
                 go = go.m_Transform.m_Children.FirstOrDefault(c => c.gameObject.m_Name == parts[i] && c.gameObject.m_ActiveSelf)?.gameObject ?? MakeBlank(parts[i], go.m_Transform);

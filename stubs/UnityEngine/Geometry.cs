@@ -55,6 +55,7 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
         public Vector3 origin { get; }
         public Vector3 direction { get; }
+        internal GameObject m_Touched;
         public Vector3 GetPoint(float distance) => origin + direction * distance;
         public override string ToString() => "Origin: " + origin + ", Dir: " + direction;
     }

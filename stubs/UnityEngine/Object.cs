@@ -102,7 +102,7 @@ namespace UnityEngine
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
         {
             var go = new GameObject(src.m_Name, false);
-            go.m_ActiveSelf = src.m_ActiveSelf; go.m_Tag = src.m_Tag; go.layer = src.layer; go.m_Blank = src.m_Blank;
+            go.m_ActiveSelf = src.m_ActiveSelf; go.m_Tag = src.m_Tag; go.layer = src.layer; go.m_Blank = src.m_Blank; go.m_Viewed = src.m_Viewed; go.m_Built = src.m_Built;
             Transform s = src.transform, t = go.transform;
             t.m_LocalPosition = s.m_LocalPosition; t.m_LocalRotation = s.m_LocalRotation; t.m_LocalScale = s.m_LocalScale;
             map[src] = go; map[s] = t;

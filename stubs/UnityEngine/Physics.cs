@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine: colliders as world-space boxes, and Physics.Raycast against the enabled colliders of active objects.
+// Stand-in for the Unity engine: colliders as world-space boxes, and Physics.Raycast against the enabled colliders of active objects
+// (a ray through a touch hits the touched object first).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -60,6 +62,13 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             hitInfo = default;
+            // The scene's shapes are not written: a ray through a touch hits the touched object's collider first.
+            Collider t = ray.m_Touched != null ? ray.m_Touched.m_Components.OfType<Collider>().FirstOrDefault() : null;
+            if (t != null && t.enabled && t.gameObject.activeInHierarchy && (layerMask & (1 << t.gameObject.layer)) != 0)
+            {
+                hitInfo = new RaycastHit { point = t.bounds.center, distance = Vector3.Distance(ray.origin, t.bounds.center), collider = t };
+                return true;
+            }
             bool found = false;
             Collider.s_All.RemoveAll(c => c == null);
             foreach (Collider c in Collider.s_All.ToArray())

@@ -1,9 +1,11 @@
 // Stand-in for the Unity engine: Resources; a prefab is a blank GameObject outside the scene, any other asset a blank instance, one per path.
 // A prefab whose view ships with the game (Resources/<path>.txt next to the program: the names of its objects, one a line,
-// indented by two spaces a level) holds those objects, blank.
+// indented by two spaces a level, each followed by ": " and the components it holds where it holds some; a line ": ..."
+// names the prefab's own) holds those objects, blank but for those components.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine.Audio;
 
 namespace UnityEngine
@@ -32,14 +34,21 @@ namespace UnityEngine
             var prefab = new GameObject(name, false) { m_Blank = true };
             string view = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
             if (!File.Exists(view)) return prefab;
+            prefab.m_Viewed = true;
             var parents = new List<Transform> { prefab.transform };
             foreach (string line in File.ReadAllLines(view))
             {
                 string child = line.TrimStart(' ');
                 if (child.Length == 0) continue;
+                string[] parts = child.Split(':');
                 int depth = Math.Min((line.Length - child.Length) / 2 + 1, parents.Count);
                 parents.RemoveRange(depth, parents.Count - depth);
-                parents.Add(GameObject.MakeBlank(child.TrimEnd(), parents[depth - 1]).transform);
+                GameObject go = parts[0].Trim().Length == 0 ? prefab : GameObject.MakeBlank(parts[0].Trim(), parents[depth - 1]);
+                go.m_Viewed = true;
+                if (go != prefab) parents.Add(go.transform);
+                if (parts.Length > 1)
+                    foreach (string component in parts[1].Split(','))
+                        go.AddComponent(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetTypes().FirstOrDefault(t => t.Name == component.Trim() && typeof(Component).IsAssignableFrom(t))).First(t => t != null));
             }
             return prefab;
         }
