@@ -157,7 +157,21 @@ public class HeadlessPlayer
             mark = path.Length;
             nth = 1;
         }
-        return EngineLoop.AllSceneObjects().Where(o => o.activeInHierarchy && PathOf(o.transform) == path.Substring(0, mark)).Skip(nth - 1).FirstOrDefault();
+        string wanted = path.Substring(0, mark);
+        List<GameObject> found = EngineLoop.AllSceneObjects().Where(o => o.activeInHierarchy && PathOf(o.transform) == wanted).ToList();
+        if (found.Count == 0)
+        {
+            found = EngineLoop.AllSceneObjects().Where(o => o.activeInHierarchy && WithoutClone(PathOf(o.transform)) == WithoutClone(wanted)).ToList();
+        }
+        return found.Skip(nth - 1).FirstOrDefault();
+    }
+
+    /// <summary>
+    /// A path with the "(Clone)" that Unity gives copies left out, which a player may leave out too.
+    /// </summary>
+    private static string WithoutClone(string path)
+    {
+        return path.Replace("(Clone)", string.Empty);
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ public class ContextBase : ContextArea
 	}
 	
 	/* GETTERS */
-	public UIManagerVisit uiManagerVisit{get{return _uiManagerVisit ?? (_uiManagerVisit = GameObject.Find("UI Root/screenVisit").GetComponent<UIManagerVisit>());}}
+	public UIManagerVisit uiManagerVisit{get{return _uiManagerVisit ?? (_uiManagerVisit = GameObject.Find("UI Root/screenVisit(Clone)").GetComponent<UIManagerVisit>());}}
 	public string contextHash {get{return _contextHash;}}
 	public Dictionary<string,object> moreData {get{return _moreData;}}
 

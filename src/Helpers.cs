@@ -35,23 +35,22 @@ public static class Helpers
     }
 
     /// <summary>
-    /// A new instance of the prefab at that resources path, at the position given, named like the prefab (or, without
-    /// prefabName, as Unity names a copy). The user interface's prefabs ("ui/...") are made under the UI root, as
-    /// NGUI's widgets need.
+    /// A new instance of the prefab at that resources path (named as Unity names a copy, "name(Clone)"), at the position
+    /// given, in the world or, with local, relative to its parent. The user interface's prefabs ("ui/...") are made under
+    /// the UI root, as NGUI's widgets need.
     /// </summary>
-    public static GameObject create(string path, Vector3? position = null, bool prefabName = true)
+    public static GameObject create(string path, Vector3? position = null, bool local = false)
     {
-        GameObject prefab = resourceLoad(path);
-        GameObject made = UnityEngine.Object.Instantiate(prefab);
+        GameObject made = UnityEngine.Object.Instantiate(resourceLoad(path));
         if (path.StartsWith("ui/"))
         {
             made.transform.SetParent(GameObject.Find("UI Root").transform, false);
         }
-        if (prefabName)
+        if (position.HasValue && local)
         {
-            made.name = prefab.name;
+            made.transform.localPosition = position.Value;
         }
-        if (position.HasValue)
+        else if (position.HasValue)
         {
             made.transform.position = position.Value;
         }

@@ -11,7 +11,7 @@ public class BaseTests
     public void ThePlayerCollectsAndUpgradesAModuleOfTheBase()
     {
         HeadlessPlayer player = InBase();
-        Assert.Equal(new[] { "commandCenter", "carbonExtractor", "carbonStorage" }, Modules().Select(m => m.name));
+        Assert.Equal(new[] { "commandCenter", "carbonExtractor", "carbonStorage" }, Modules().Select(m => m.name.Replace("(Clone)", "")));
         Assert.All(Modules(), m => Assert.NotNull(m.cBar));
         Assert.Equal(2000.ToString("N0"), Label("UI Root/screenMain/topLeft/carbon/amount"));
 
@@ -94,7 +94,7 @@ public class BaseTests
         Assert.Equal(3, built.getInt("type"));
         Assert.True(built.getInt("cons_start") > 0);
         Assert.Equal(200, Game.ME.currency(3));
-        Assert.Equal(2, Modules().Count(m => m.name == "carbonExtractor"));
+        Assert.Equal(2, Modules().Count(m => m.name == "carbonExtractor(Clone)"));
 
         // Level 1 of an extractor takes a second to build (duration_func); then its bar goes.
         for (int i = 0; i < 8 && built.getInt("cons_start") > 0; i++) player.Frames(0.5f);

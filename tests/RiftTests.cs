@@ -15,7 +15,7 @@ public class RiftTests
     {
         StringWriter screen = new StringWriter();
         new HeadlessPlayer(screen).Show();
-        return screen.ToString().Split('\n').Select(line => line.Split("  ")[0]).FirstOrDefault(path => Regex.Replace(path, "#\\d+", "").EndsWith(end));
+        return screen.ToString().Split('\n').Select(line => line.Split("  ")[0]).FirstOrDefault(path => Regex.Replace(path, "#\\d+|\\(Clone\\)", "").EndsWith(end));
     }
 
     static string Label(string end)

@@ -9,6 +9,7 @@ public class ServerTests : IDisposable
     public ServerTests()
     {
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid() + ".json");
+        Environment.SetEnvironmentVariable("GAME_PLAYER_TEMPLATE", null);
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServer.Start());
         EngineLoop.Reset();
         Paradigm.SEND_EVENTS = true;
