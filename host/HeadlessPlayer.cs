@@ -24,12 +24,20 @@ public class HeadlessPlayer
     }
 
     /// <summary>
-    /// Builds the first scene: the "Socket" object holding the Game component, built again whenever a scene loads.
+    /// Builds the first scene: the "Socket" object holding the Game component and the music player's object, built again
+    /// whenever a scene loads.
     /// </summary>
     public void LoadFirstScene()
     {
-        SceneManager.SceneLoaded = scene => new GameObject("Socket").AddComponent<Game>();
+        SceneManager.SceneLoaded = scene => BuildScene();
+        BuildScene();
+    }
+
+    private static void BuildScene()
+    {
         new GameObject("Socket").AddComponent<Game>();
+        // The scene's music player, with the mixer and source that its inspector assigns.
+        GameObject.Find("MusicAudioSource").GetComponent<RedshiftMusicPlayer>();
     }
 
     /// <summary>

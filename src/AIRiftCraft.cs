@@ -513,7 +513,7 @@ public class AIRiftCraft : AIBase
 		{
 			// The callback can fire after the context has been torn down, so it only switches
 			// state while a battle or rift context still exists.
-			if (Game.CONTROLLER.contextBattle != null || Game.CONTROLLER.contextRift != null)
+			if (Game.CONTROLLER.contextBattle != null || Game.CONTROLLER.contextRift != null || Game.CONTROLLER.contextRush != null)
 			{	_machine.toState<AIRiftCraft.StateIdle>();
 			}
 		}

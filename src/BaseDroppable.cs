@@ -99,6 +99,7 @@ public class BaseDroppable : MonoBehaviour {
 				// Other drops send a projectile payload to the target and are delivered by the
 				// payloadDelivered callback.
 				ProjectilePayload p = new ProjectilePayload(gameObject, target, default(DamageAmount), payloadDelivered, false);
+				p.deliver();
 			}
 
 			destroyXpWithAnimation();

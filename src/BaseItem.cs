@@ -68,7 +68,7 @@ public class BaseItem : MonoBehaviour
 	protected virtual void Start()
 	{
 		// Team lists and grids are only filled in battle and rift contexts.
-		if (Game.CONTROLLER.context is ContextBattle || Game.CONTROLLER.context is ContextRift)
+		if (Game.CONTROLLER.context is ContextBattle || Game.CONTROLLER.context is ContextRift || Game.CONTROLLER.context is ContextRush)
 		{
 			// Sort teams
 			if (_team == 0)
@@ -98,7 +98,7 @@ public class BaseItem : MonoBehaviour
 
 	void doGridCheck()
 	{
-		if (Game.CONTROLLER.context is ContextBattle || Game.CONTROLLER.context is ContextRift)
+		if (Game.CONTROLLER.context is ContextBattle || Game.CONTROLLER.context is ContextRift || Game.CONTROLLER.context is ContextRush)
 		{
 			if (!_destroyed && _gridPosition != null)
 			{
@@ -388,7 +388,7 @@ public class BaseItem : MonoBehaviour
 			}
 			
 			_team = value;
-			_vitals.bar.reset();
+			vitals.bar.reset();
 		}
 	}
 

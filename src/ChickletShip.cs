@@ -102,9 +102,8 @@ public class ChickletShip : Chicklet
             fillFrameRarity();
             setShipDead(false);
             setIdle(true);
+            setChickletName();
         }
-
-        setChickletName();
 
         // Forcing the cached state to false makes the next check see a change, so the alpha gets
         // reapplied a frame later, once the modules are ready.

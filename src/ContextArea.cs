@@ -78,7 +78,6 @@ public class ContextArea : Context
             addModule(new TacticalPoints(this));
             addModule(new DestroyedItemTracker(this));
             addModule(new BattleState(this));
-            addModule(new BattleStars(this));
             addModule(new ResourceRaider(this));
         }
         else
@@ -87,6 +86,11 @@ public class ContextArea : Context
         }
         addModule(new BaseState(this));
         addModule(new ItemCreator(this));
+        // A battle's stars count the items that the creator has put in the area.
+        if (isBattle)
+        {
+            addModule(new BattleStars(this));
+        }
         addModule(new CameraSetterUpper(this));
     }
 }

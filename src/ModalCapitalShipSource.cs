@@ -150,9 +150,9 @@ public class ModalCapitalShipSource : Modal
 		
 		if(Game.ME.currency(1) < price)
 		{
-			// Passes the negative shortfall to ResolveCurrency and retries confirmSkip once that
+			// Passes the shortfall to ResolveCurrency and retries confirmSkip once that
 			// resolves.
-			new ResolveCurrency(1, Game.ME.currency(1) - price, confirmSkip, delegate{}, ResolveCurrency.PromptMode.Prompt);
+			new ResolveCurrency(1, price - Game.ME.currency(1), confirmSkip, delegate{}, ResolveCurrency.PromptMode.Prompt);
 		}
 		else
 		{

@@ -147,10 +147,9 @@ public class ModalShipyard : Modal {
 		private void begin() {
 			int cost = TypeSelect.select("level_functions",(int)LevelFunction.CAP_SHIP_BUILD_BEGIN_COST).getInt("level_func");
 			if(Game.ME.currency((int)Currency.PLATINUM) < cost) {
-				// ResolveCurrency gets the balance minus the cost, which is negative here and
-				// gives the shortfall. On success it re-runs tapBegin, so the confirmation is
-				// shown again with a fresh price.
-				new ResolveCurrency((int)Currency.PLATINUM, Game.ME.currency((int)Currency.PLATINUM) - cost, tapBegin, ()=> {
+				// ResolveCurrency gets the cost minus the balance, the shortfall. On success it re-runs
+				// tapBegin, so the confirmation is shown again with a fresh price.
+				new ResolveCurrency((int)Currency.PLATINUM, cost - Game.ME.currency((int)Currency.PLATINUM), tapBegin, ()=> {
 					;
 				}, ResolveCurrency.PromptMode.Prompt);
 			} else {
@@ -179,7 +178,7 @@ public class ModalShipyard : Modal {
 			int cost = Functions.skipCost(timeLeft);
 			
 			if(Game.ME.currency((int)Currency.TIBANNA) < cost) {
-				new ResolveCurrency((int)Currency.TIBANNA, Game.ME.currency((int)Currency.TIBANNA) - cost, confirmRush, ()=> {;}, ResolveCurrency.PromptMode.Prompt);
+				new ResolveCurrency((int)Currency.TIBANNA, cost - Game.ME.currency((int)Currency.TIBANNA), confirmRush, ()=> {;}, ResolveCurrency.PromptMode.Prompt);
 			} else {
 				Game.CONTROLLER.server.CapitalShipBuildSkip(csComplete);
 			}
@@ -827,7 +826,7 @@ public class ModalShipyard : Modal {
 		int rushCost = Functions.skipCost(presTimeLeft());
 		UnityEngine.Debug.Log(prestigingShip.getInt("id"));
 		if(Game.ME.currency((int)Currency.TIBANNA) < rushCost) {
-			new ResolveCurrency((int)Currency.TIBANNA, Game.ME.currency((int)Currency.TIBANNA) - rushCost, confirmRush, ()=> {;}, ResolveCurrency.PromptMode.Prompt);
+			new ResolveCurrency((int)Currency.TIBANNA, rushCost - Game.ME.currency((int)Currency.TIBANNA), confirmRush, ()=> {;}, ResolveCurrency.PromptMode.Prompt);
 		} else {
 			// Skipping does not by itself deliver the ship. The claim is chained in the skip
 			// callback, so one payment does both.

@@ -69,7 +69,7 @@ public class ModuleConstruction : IModule
 
 		// The bar is looked up before the request. Unity's check in the callback is false if the
 		// bar was destroyed in the meantime.
-		Game.CONTROLLER.server.ModuleUpgradeCancel(1, delegate (ServerRequest s)
+		Game.CONTROLLER.server.ModuleUpgradeCancel(cur.getInt("id"), delegate (ServerRequest s)
 			{
 				if (bar)
 				{
@@ -89,7 +89,7 @@ public class ModuleConstruction : IModule
 		BaseModule b = getBaseModule(cur);
 		GameObject bar = getBar(b);
 
-		Game.CONTROLLER.server.ModuleUpgradeSkip(1, delegate (ServerRequest s)
+		Game.CONTROLLER.server.ModuleUpgradeSkip(cur.getInt("id"), delegate (ServerRequest s)
 			{
 				checkForFirst(cur);
 
@@ -196,7 +196,7 @@ public class ModuleConstruction : IModule
 	//completes the construction of the module
 	private void completeConstruction (ParadigmRow cur)
 	{
-		Game.CONTROLLER.server.ModuleUpgradeComplete(1, delegate (ServerRequest s)
+		Game.CONTROLLER.server.ModuleUpgradeComplete(cur.getInt("id"), delegate (ServerRequest s)
 			{
 				// The bar is removed whatever the code, but the first-module check only runs on
 				// code 1.

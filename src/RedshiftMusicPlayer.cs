@@ -78,8 +78,8 @@ public class RedshiftMusicPlayer : MonoBehaviour
 			return MusicContextMap.Playlist.Battle;
 		}
 		// Any mode not listed falls to battle music, or epic when the battle sector has dialog.
-		if(Game.CONTROLLER.context != null && Game.CONTROLLER.contextBattle.sector > 0) {
-			if(TypeSelect.select("sectors2", Game.CONTROLLER.contextBattle.sector).getString("dialog", true) != string.Empty) {
+		if(Game.CONTROLLER.context != null && Game.CONTROLLER.contextArea.sector > 0) {
+			if(TypeSelect.select("sectors2", Game.CONTROLLER.contextArea.sector).getString("dialog", true) != string.Empty) {
 				return MusicContextMap.Playlist.Epic;
 			}
 		}

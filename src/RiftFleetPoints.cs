@@ -132,7 +132,7 @@ public class RiftFleetPoints : IModule {
 	private GameObject _tracker;
 	public void dispose () {
 		if(_tracker != null) {
-			GameObject.Destroy(_tracker);
+			GameObject.DestroyImmediate(_tracker);
 			_tracker = null;
 		}
 	}

@@ -97,6 +97,167 @@ public class AllianceTests
         Assert.False(Game.ME.alliance.allowsOperationRarity(2));
     }
 
+    [Fact]
+    public void ADecodeInTheLabSpendsASchematicAndOnceRushedGivesACapitalShipItem()
+    {
+        const string Lab = "UI Root/modalPanel/modalAllianceLab/sharedBackgroundLarge/";
+        HeadlessPlayer player = JoinStarWardens();
+        player.Execute("tap BaseArea/Players/" + Game.ME.id + "/aLab");
+        TestGame.RunUntil(() => false, 0.2f);
+        player.Execute("tap UI Root/screenAlliance/bottomMid/sharedToaster/buttonContainer/sharedScreenButton/background#2");
+        Assert.Equal("1 hour", Label(Lab + "home/label1/textLabelDecodeValue"));
+        player.Execute("tap " + Lab + "home/label1");
+        player.Execute("tap " + Lab + "home/decodeButton");
+
+        Assert.True(TestGame.RunUntil(() => Label(Lab + "decoding/progressBarText") == "59 minutes left", 2));
+        Assert.Equal(1, Game.ME.currency(32));
+        player.Execute("tap " + Lab + "decoding/rushButton");
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Lab + "claim/acceptButton") != null, 2));
+        Assert.Equal(440, Game.ME.currency(1));
+        player.Execute("tap " + Lab + "claim/acceptButton");
+
+        Assert.True(TestGame.RunUntil(() => Game.ME["schematics_decode"][3].getInt("busy") == 0, 2));
+        string[] tables = { "capital_ship_weapons", "capital_ship_plating", "capital_ship_defense", "capital_ship_passives", "capital_ship_active" };
+        Assert.Equal(1, tables.Sum(t => Game.ME[t].where("host", 0, "=").count));
+        Assert.NotNull(HeadlessPlayer.Existing(Lab + "home/decodeButton"));
+    }
+
+    [Fact]
+    public void AnActivatedMemberSendsAFleetAgainstAnOutpostAndItsCargoComesHome()
+    {
+        const string Fleet = Operations + "cont_fleets/trayFleets/grid/1_0_0000001000_1/";
+        HeadlessPlayer player = JoinStarWardens();
+        player.Execute("tap UI Root/screenAlliance/bottomRight/operationsButton/button");
+        player.Execute("tap " + Operations + "tab_upgrades");
+        Assert.True(TestGame.RunUntil(() => Labels("textChickletStatus").Contains("Not active"), 2));
+        player.Execute("tap " + Operations + "cont_upgrades/activateButton");
+        Assert.True(TestGame.RunUntil(() => Game.ME.alliance.selfActivatedTimeLeft > 0, 2));
+        Assert.Equal(400, Game.ME.currency(25));
+        player.Execute("tap UI Root/modalPanel/modalItemsReceived/sharedBackgroundLarge/sharedCloseButton/background");
+
+        // Fast mode sends the strongest idle fleet without asking.
+        player.Execute("tap " + Operations + "tab_fleets");
+        player.Execute("tap " + Operations + "cont_fleets/fastMode");
+        player.Execute("tap " + Operations + "tab_operations");
+        Assert.True(TestGame.RunUntil(() => Labels("title").Length == 3, 2));
+        player.Execute("tap " + Operations + "cont_operations/trayOps/grid/100_0000600/button");
+        Assert.True(TestGame.RunUntil(() => Labels("textModalDamage").Contains("150 damage dealt"), 2));
+        Assert.Equal(450, (Game.MODEL.get(Game.ME["fleets"][1].getString("operation_id"), "operation") as Operation).hpRemaining);
+        // The one operation that a single activated member allows is taken: none is left to start.
+        Assert.Null(HeadlessPlayer.Existing(Operations + "tab_operations/opers_counter"));
+
+        // Fast mode closes the summary by itself; the fleet is on its way home with the outpost's ore.
+        TestGame.RunUntil(() => false, 2);
+        player.Execute("tap " + Operations + "tab_fleets");
+        Assert.True(TestGame.RunUntil(() => Label(Fleet + "textChickletStatus") == "Returning", 2));
+        player.Execute("tap " + Fleet + "actionButton");
+        Assert.True(TestGame.RunUntil(() => Label(Fleet + "actionButton") == "Unload", 2));
+        player.Execute("tap " + Fleet + "actionButton");
+        Assert.True(TestGame.RunUntil(() => Game.ME.currency(18) == 350, 2));
+        Assert.Equal("idle", Game.ME["fleets"][1].getString("status"));
+    }
+
+    [Fact]
+    public void ALeaderWhoTookOverFromAnAbsentOnePromotesTheSecondMemberThenRemovesThem()
+    {
+        const string Members = Manage + "members/";
+        HeadlessPlayer player = ManageMembers();
+        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers#2");
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonKick") != null, 1));
+        Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonDemote"));
+
+        player.Execute("tap " + Members + "trayButtons/grid/buttonPromote/button");
+        player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button");
+        Assert.True(TestGame.RunUntil(() => Labels("textModalDescription").Contains("Vega has been promoted."), 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textRank").SequenceEqual(new[] { "Leader", "Officer" }), 2));
+        player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
+
+        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers#2");
+        Assert.NotNull(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonDemote"));
+        player.Execute("tap " + Members + "trayButtons/grid/buttonKick/button");
+        player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button");
+        Assert.True(TestGame.RunUntil(() => Labels("textModalDescription").Contains("Vega has been removed."), 2));
+        Assert.Null(Game.ME.alliance["members"]["2"]);
+        Assert.Equal(0, Convert.ToInt32((Game.MODEL.get("2", "user") as User).val("alliance")));
+    }
+
+    [Fact]
+    public void AnOfficerWhoHandedTheLeadershipOverHasNoRankActionsOnTheLeader()
+    {
+        const string Members = Manage + "members/";
+        const string Yes = "UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button";
+        HeadlessPlayer player = ManageMembers();
+        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers#2");
+        player.Execute("tap " + Members + "trayButtons/grid/buttonPromote/button");
+        player.Execute("tap " + Yes);
+        Assert.True(TestGame.RunUntil(() => Labels("textRank").SequenceEqual(new[] { "Leader", "Officer" }), 2));
+        player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
+
+        // Promoting an officer hands the leadership over.
+        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers#2");
+        player.Execute("tap " + Members + "trayButtons/grid/buttonPromote/button");
+        player.Execute("tap " + Yes);
+        Assert.True(TestGame.RunUntil(() => Game.ME.alliance["members"]["2"].getInt("rank") == 2, 2));
+        Assert.Equal(1, Game.ME.alliance["members"][Game.ME.id].getInt("rank"));
+        Assert.True(TestGame.RunUntil(() => Labels("textPlayerName").First() == "Vega", 2));
+        player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
+
+        // An officer removes only plain members, and only the leader promotes or demotes.
+        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers");
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonMore") != null, 1));
+        Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonKick"));
+        Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonPromote"));
+        Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonDemote"));
+    }
+
+    [Fact]
+    public void AnEventThatTriggersOnJoiningIsOfferedInTheHubAndStartsFromItsBeacon()
+    {
+        HeadlessPlayer player = JoinStarWardens();
+        Assert.True(TestGame.RunUntil(() => Game.ME["events"][3] != null, 2));
+        Assert.Equal("new", Game.ME["events"][3].getString("state"));
+        Assert.Equal(1, Game.ME["events"][3].getInt("giver"));
+
+        player.Execute("tap UI Root/screenAlliance/bottomLeft/fleetsButton/background");
+        string beacon = "BaseArea/Players/" + Game.ME.id + "/eventBeacon";
+        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet && HeadlessPlayer.Existing(beacon) != null, 5));
+        player.Execute("tap " + beacon);
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenMain/topRight/eventInfo/textGoal") == "[ffc549]New event![-]", 2));
+        Assert.Equal("active", Game.ME["events"][3].getString("state"));
+        Assert.Equal(0, Game.ME["events"][3].getInt("goal"));
+    }
+
+    [Fact]
+    public void AMembersGiftInTheChatIsOpenedOnceAndTheirIntroductionIsAnsweredWithAWelcomeGift()
+    {
+        const string Post = "UI Root/modalPanel/modalChat/chats/cont/chickletChat/textChickletDescription/";
+        HeadlessPlayer player = JoinStarWardens();
+        player.Execute("tap UI Root/screenAlliance/topRight/discussion/icon");
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Post + "sharedAttachmentGift/openButton") != null, 2));
+        player.Execute("tap " + Post + "sharedAttachmentGift/openButton");
+        Assert.True(TestGame.RunUntil(() => Game.ME.currency(26) == 3, 2));
+        Assert.Equal("Opened!", Label(Post + "sharedAttachmentGift/openText"));
+        Assert.Null(HeadlessPlayer.Existing(Post + "sharedAttachmentGift/openButton"));
+
+        player.Execute("tap UI Root/modalPanel/modalItemsReceived/sharedBackgroundLarge/sharedCloseButton/background");
+        player.Execute("tap " + Post + "sharedAttachmentIntro/welcomeButton");
+        Assert.True(TestGame.RunUntil(() => Game.ME.alliance["chat"].count == 3, 2));
+        Assert.Contains(Game.ME.id, Game.ME.alliance["chat"][1].getString("a"));
+        Assert.Equal(1, Game.ME.alliance["chat"][3].getInt("reply_to"));
+    }
+
+    static HeadlessPlayer ManageMembers()
+    {
+        HeadlessPlayer player = JoinStarWardens();
+        // Vega, the leader, has not been seen for over 30 days: opening the alliance hands it to the player.
+        player.Execute("tap UI Root/screenAlliance/bottomMid/sharedAllianceInfo/button");
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonLeave/button") != null && Game.ME.alliance["members"][Game.ME.id].getInt("rank") == 2, 2));
+        TestGame.RunUntil(() => false, 0.2f);
+        player.Execute("tap " + Manage + "tabMembers");
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "members/trayMembers/grid/chickletAllianceManageMembers#2") != null, 2));
+        return player;
+    }
+
     static HeadlessPlayer OpenAllianceButton()
     {
         HeadlessPlayer player = TestGame.InFleetHub();

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -125,11 +126,172 @@ public class BaseTests
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet, 5));
     }
 
-    static HeadlessPlayer InBase()
+    [Fact]
+    public void ThePlayerUpgradesTheCommandCenterClaimsItsBonusAndUnlocksMoreModules()
     {
         HeadlessPlayer player = TestGame.InFleetHub();
+        GameServer.TestPut(Game.ME.id, "currencies", "2", new JsonObject { ["type"] = 2, ["amount"] = 3000 });
+        InBase(player);
+        BaseModule center = Tap(player, "commandCenter");
+        TapButton("Upgrade");
+        // The next level allows one more carbon storage and one more laser turret (module_maximums).
+        Assert.Equal(new[] { "moduleCarbonStorage", "moduleLaserTurret" }, EngineLoop.AllSceneObjects().Where(o => o.activeInHierarchy && o.name == "icon"
+            && o.transform.parent.parent.parent.parent.name == "higherDarkBox").Select(o => o.GetComponent<UISprite>().spriteName).OrderBy(n => n));
+        player.Execute("tap " + Upgrade + "doubleTrayPanel/button");
+        Assert.True(TestGame.RunUntil(() => center.row.getInt("cons_start") > 0 && Buttons().Length == 3, 5));
+        // The upgrade is tracked user-wide too, with its bar on the module.
+        Assert.Equal(1, System.Convert.ToInt32(Game.ME.val("upgrade_module_id")));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing("BaseArea/Players/" + Game.ME.id + "/commandCenter/constructionBar") != null, 3));
+
+        TapButton("Rush");
+        player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button");
+        Assert.True(TestGame.RunUntil(() => center.row.getInt("c_bonus") == 1, 5));
+        // The user's tracker claims the rushed upgrade too: its bar goes.
+        Assert.True(TestGame.RunUntil(() => System.Convert.ToInt32(Game.ME.val("upgrade_module_id")) == 0 && HeadlessPlayer.Existing("BaseArea/Players/" + Game.ME.id + "/commandCenter/constructionBar") == null, 3));
+        // The new level's bonus waits on the module (its check icon); a tap shows the new level, and its claim the
+        // bonus behind curtains.
+        System.Func<int> checks = () => EngineLoop.AllSceneObjects().Count(o => o.name == "resourceIndicator(Clone)" && o.GetComponent<BillboardObject>().trackedObject == center.gameObject);
+        Assert.Equal(1, checks());
+        player.Execute("tap BaseArea/Players/" + Game.ME.id + "/commandCenter");
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalModuleUpgraded/newLevel") == "2", 2));
+        player.Execute("tap UI Root/modalPanel/modalModuleUpgraded/claimButton");
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalItemsReceived/sharedOrangeButton/textButtonCollect") == "Reveal all", 5));
+        Assert.Equal(548, Game.ME.currency(1));
+        Assert.Equal(0, center.row.getInt("c_bonus"));
+        TestGame.RunUntil(() => false, 0.2f);
+        Assert.Equal(0, checks());
+
+        // The shop now offers a second carbon storage.
+        player.Execute("tap UI Root/modalPanel/modalItemsReceived/sharedBackgroundLarge/sharedCloseButton/background");
+        player.Execute("tap UI Root/screenMain/topRight/shop/icon");
+        player.Execute("tap UI Root/modalPanel/modalShop/mainScreen/bottomLeftBox");
+        Assert.Equal("1/2", Label("UI Root/modalPanel/modalShop/categoryScreen/sharedTrayH/grid/1_100150/sharedPlaceHolderImageBox/cornerText"));
+    }
+
+    [Fact]
+    public void AnExtractorsResourcesAreCollectedByATapWhenReadyOrAtOnceForCredits()
+    {
+        HeadlessPlayer player = TestGame.InFleetHub();
+        // Two planetary extractors hold a won planet's resources: one for two hours at 60 an hour (due), one from now.
+        long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        foreach ((string id, long start, string payout, int x) in new[] { ("4", now - 7200, "{\"5\":40,\"6\":20}", 0), ("5", now, "{\"5\":60}", 2) })
+            GameServer.TestPut(Game.ME.id, "modules", id, new JsonObject { ["id"] = int.Parse(id), ["type"] = 6, ["upgrade"] = 1, ["cons_start"] = 0, ["ex_time_start"] = start,
+                ["ex_payout_ml"] = payout, ["currency_stored"] = 0, ["c_bonus"] = 0, ["x"] = x, ["z"] = 2 });
+        InBase(player);
+        string first = "BaseArea/Players/" + Game.ME.id + "/planetaryExtractor";
+        System.Func<string, string> bar = path => EngineLoop.AllSceneObjects().Where(o => o.name == "extractionBar" && o.GetComponent<BillboardObject>().trackedObject == HeadlessPlayer.Existing(path))
+            .Select(o => o.GetComponentInChildren<UnityEngine.UI.Text>().text).FirstOrDefault();
+        Assert.True(TestGame.RunUntil(() => bar(first) == "Ready" && bar(first + "#2") != null, 2));
+
+        // A tap collects the due one's resources.
+        player.Execute("tap " + first);
+        Assert.True(TestGame.RunUntil(() => Game.ME.currency(5) == 40 && Game.ME.currency(6) == 20 && bar(first) == null, 5));
+
+        // The other offers to finish at once, for the skip cost of its hour left (level function 2: a credit a minute).
+        BaseModule busy = Tap(player, "planetaryExtractor#2");
+        Assert.Equal(new[] { "Move", "Instant" }, Buttons());
+        TapButton("Instant");
+        Assert.Equal("x60", Label("UI Root/modalPanel/modalGeneral/sharedBackgroundSmall/background/upgradeDescriptionBox/cost/iconText"));
+        player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button");
+        Assert.True(TestGame.RunUntil(() => Game.ME.currency(5) == 100 && busy.row.getInt("ex_time_start") == 0, 5));
+        Assert.Equal(440, Game.ME.currency(1));
+    }
+
+    [Fact]
+    public void NanobotsEarnedByTheDefenseAreClaimedOnEnteringTheBaseAndBuyATurretsNextLevel()
+    {
+        HeadlessPlayer player = TestGame.InFleetHub();
+        // The defense fought three raids and destroyed three ships while the player was away; a sector 11 star allows
+        // nanobot upgrades.
+        GameServer.TestPut(Game.ME.id, "nanobots", "1", new JsonObject { ["id"] = 1, ["upgrade"] = 1, ["wins"] = 2, ["losses"] = 1, ["ships"] = 3, ["carbon"] = 150 });
+        GameServer.TestPut(Game.ME.id, "currencies", "10", new JsonObject { ["type"] = 10, ["amount"] = 40 });
+        GameServer.TestPut(Game.ME.id, "sectors", "11", new JsonObject { ["type"] = 11, ["most_stars"] = 1 });
+        GameServer.TestPut(Game.ME.id, "modules", "4", new JsonObject { ["id"] = 4, ["type"] = 5, ["upgrade"] = 1, ["cons_start"] = 0, ["ex_time_start"] = 0,
+            ["currency_stored"] = 0, ["c_bonus"] = 0, ["x"] = 0, ["z"] = 2 });
+        InBase(player);
+        const string Notice = "UI Root/modalPanel/modalAttackNoticeBots/";
+        Assert.True(TestGame.RunUntil(() => Label(Notice + "bigAmount") != null, 5));
+        // 2 wins, 1 loss and 3 ships make 15 nanobots (level functions 34-36), of which the storage (50) takes 10.
+        Assert.Equal(new[] { "2", "1", "3", "+10 Nanobots", "x50" }, new[] { "raidsWonValue", "raidsLostValue", "shipsValue", "bigAmount", "balanceValue" }.Select(n => Label(Notice + n)));
+        Assert.Equal(0, Game.ME["nanobots"].first().getInt("wins"));
+        // The storage's next level (level function 38) costs 100 credits.
+        player.Execute("tap " + Notice + "upgradeButton/button");
+        Assert.True(TestGame.RunUntil(() => Label(Notice + "textModalUpgrade") == "Nanobot storage: 100", 5));
+        Assert.Equal(400, Game.ME.currency(1));
+        player.Execute("tap " + Notice + "collectButton/button");
+
+        // A turret's next level is bought at once with nanobots (level function 42), and its bonus claimed.
+        BaseModule turret = Tap(player, "laserTurret");
+        Assert.Equal(new[] { "Move", "Upgrade", "Nanobots" }, Buttons());
+        TapButton("Nanobots");
+        Assert.Equal("20", Label(Upgrade + "singleTrayPanel/sharedIconWidgetLeft/iconText"));
+        player.Execute("tap " + Upgrade + "singleTrayPanel/button");
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalModuleUpgraded/newLevel") == "2", 5));
+        Assert.Equal(30, Game.ME.currency(10));
+        Assert.Equal(0, turret.row.getInt("cons_start"));
+        player.Execute("tap UI Root/modalPanel/modalModuleUpgraded/claimButton");
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalItemsReceived/textModalRecieved") == "1 items received", 5));
+        Assert.Equal(405, Game.ME.currency(1));
+    }
+
+    [Fact]
+    public void TheDefenseCooldownIsRepairedForTheCreditsOfItsSecondsLeftOnlyWhenThePlayerHasThem()
+    {
+        TestGame.InFleetHub();
+        GameServer.TestPut(Game.ME.id, "users", "", new JsonObject { ["defense_cnode"] = 30, ["defense_ctime"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+        GameServer.TestPut(Game.ME.id, "currencies", "1", new JsonObject { ["type"] = 1, ["amount"] = 20 });
+        bool? repaired = null;
+        System.Action ask = () => Game.CONTROLLER.server.GetMe(s => new ResolveDefenseCooldown(() => repaired = true, () => repaired = false), false);
+        const string Cost = "UI Root/modalPanel/modalGeneral/sharedBackgroundSmall/background/upgradeDescriptionBox/cost/iconText";
+        const string Repair = "UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button";
+
+        // 30 minutes left cost 30 credits (level function 2): with 20 the repair is refused.
+        ask();
+        Assert.True(TestGame.RunUntil(() => Label(Cost) == "x30", 5));
+        UICamera.Tap(HeadlessPlayer.Existing(Repair));
+        Assert.True(TestGame.RunUntil(() => repaired == false, 5));
+        Assert.True(Game.ME.defenseCooldownLeft > 1700);
+
+        GameServer.TestPut(Game.ME.id, "currencies", "1", new JsonObject { ["type"] = 1, ["amount"] = 100 });
+        repaired = null;
+        ask();
+        Assert.True(TestGame.RunUntil(() => repaired == null && Label(Cost) == "x30" && Game.ME.currency(1) == 100, 5));
+        UICamera.Tap(HeadlessPlayer.Existing(Repair));
+        Assert.True(TestGame.RunUntil(() => repaired == true, 5));
+        Assert.Equal(0, Game.ME.defenseCooldownLeft);
+        Assert.Equal(70, Game.ME.currency(1));
+    }
+
+    [Fact]
+    public void TheUsersConstructionTrackerFollowsOneUpgradeAtATime()
+    {
+        HeadlessPlayer player = InBase();
+        System.Func<int> tracked = () => System.Convert.ToInt32(Game.ME.val("upgrade_module_id"));
+        System.Func<string, bool> bar = module => HeadlessPlayer.Existing("BaseArea/Players/" + Game.ME.id + "/" + module + "/constructionBar") != null;
+        foreach (string module in new[] { "carbonStorage", "carbonExtractor" })
+        {
+            Tap(player, module);
+            TapButton("Upgrade");
+            player.Execute("tap " + Upgrade + "singleTrayPanel/button");
+            Assert.True(TestGame.RunUntil(() => Buttons().Length == 3, 5));
+        }
+        // The storage's upgrade, begun first, is tracked while it runs.
+        Assert.Equal(3, tracked());
+        Assert.True(TestGame.RunUntil(() => bar("carbonStorage"), 3));
+        Assert.False(bar("carbonExtractor"));
+
+        // Once it is cancelled the tracker claims it and moves on to the extractor's.
+        Tap(player, "carbonStorage");
+        TapButton("Cancel");
+        Assert.True(TestGame.RunUntil(() => tracked() == 2 && !bar("carbonStorage") && bar("carbonExtractor"), 5));
+        Assert.Equal(1, Game.ME["modules"][3].getInt("upgrade"));
+    }
+
+    static HeadlessPlayer InBase(HeadlessPlayer player = null)
+    {
+        player ??= TestGame.InFleetHub();
         player.Execute("tap UI Root/screenMain/bottomLeft/baseButton/background");
-        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBase && Modules().Length == 3, 5));
+        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBase && Modules().Length == Game.ME["modules"].count, 5));
         return player;
     }
 

@@ -46,7 +46,7 @@ public class BattleTests
         HeadlessPlayer player = InSettledHub();
         int credits = Game.ME.currency(1);
         player.Execute("tap UI Root/screenMain/bottomRight/sectorButton/button");
-        player.Execute("tap UI Root/modalPanel/modalSector/sharedTrayV/chickletSectorLarge(Clone)/sharedOrangeButton/button");
+        player.Execute("tap UI Root/modalPanel/modalSector/sharedBackgroundLarge/background/sharedTrayV/grid/chickletSectorLarge(Clone)/background/sharedOrangeButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBattle, 5));
         Assert.Equal(5, Game.CONTROLLER.contextBattle.sector);
         Assert.Equal(3, Game.CONTROLLER.context.getModule<BattleStars>().starCount());
@@ -61,7 +61,7 @@ public class BattleTests
         player.Execute("tap " + Continue);
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet, 5));
         player.Execute("tap UI Root/screenMain/bottomRight/sectorButton/button");
-        Assert.Equal("6", Label("UI Root/modalPanel/modalSector/sharedTrayV/chickletSectorLarge(Clone)/numberText"));
+        Assert.Equal("6", Label("UI Root/modalPanel/modalSector/sharedBackgroundLarge/background/sharedTrayV/grid/chickletSectorLarge(Clone)/numberText"));
     }
 
     [Fact]

@@ -45,8 +45,8 @@ public class InventoryTests
     {
         HeadlessPlayer player = Hub();
         Tap(player, Bay(2));
-        Assert.Equal("Lv.1", Label(Picker + "gridBackground/gridArmoryPanel/1/full/count/textCount"));
-        Tap(player, Picker + "gridBackground/gridArmoryPanel/1/full");
+        Assert.Equal("Lv.1", Label(Picker + "gridBackground/gridArmoryPanel/gridArmory/1/full/count/textCount"));
+        Tap(player, Picker + "gridBackground/gridArmoryPanel/gridArmory/1/full");
 
         Assert.Equal(3, Slot(8).getInt("contains"));
         Assert.Equal(1, Game.ME["ships"][3].getInt("fleet"));
@@ -60,7 +60,7 @@ public class InventoryTests
     {
         HeadlessPlayer player = Hub();
         Tap(player, "UI Root/screenMain/topRight/myItems/icon");
-        Tap(player, Picker + "gridBackground/gridArmoryPanel/1/full");
+        Tap(player, Picker + "gridBackground/gridArmoryPanel/gridArmory/1/full");
         Tap(player, Picker + "buttonUpgrade/button");
 
         // The spare Warden gives its rarity's 150 XP, an XP card 50 times its mult of 4; a second tap takes a pick back.
@@ -73,7 +73,7 @@ public class InventoryTests
         Tap(player, Upgrade + "upgrade/gridItem/2/full");
         Assert.Equal("+350 XP", Label(Upgrade + "ship/textXP"));
         Assert.Equal("Raptor Lv.2/20", Label(Upgrade + "textItemName"));
-        Tap(player, Upgrade + "buttonBurn/button");
+        Tap(player, Upgrade + "upgrade/buttonBurn/button");
 
         ParadigmRow ship = Game.ME["ships"][3];
         Assert.Equal(350, ship.getInt("xp"));
@@ -81,7 +81,7 @@ public class InventoryTests
         Assert.Null(Game.ME["ships"][4]);
         Assert.Equal(2, Game.ME["xp_cards"][1].getInt("amount"));
         Assert.Null(Modal.GetModal<ModalInventoryUpgrade>());
-        Assert.Equal("Lv.2", Label(Picker + "gridBackground/gridArmoryPanel/0/full/count/textCount"));
+        Assert.Equal("Lv.2", Label(Picker + "gridBackground/gridArmoryPanel/gridArmory/0/full/count/textCount"));
     }
 
     [Fact]
@@ -89,7 +89,7 @@ public class InventoryTests
     {
         HeadlessPlayer player = Hub();
         Tap(player, Bay(2));
-        string warden = Picker + "gridBackground/gridArmoryPanel/0";
+        string warden = Picker + "gridBackground/gridArmoryPanel/gridArmory/0";
         Assert.Equal(0.5f, HeadlessPlayer.Existing(warden).GetComponent<UIWidget>().alpha);
         Tap(player, warden + "/full");
         Assert.Equal(0, Slot(8).getInt("contains"));
@@ -128,7 +128,7 @@ public class InventoryTests
     public void RenamesTheFleetFromTheHub()
     {
         HeadlessPlayer player = Hub();
-        Tap(player, "BaseArea/Players/" + Game.ME.id + "/fleetHub/hubCollider");
+        Tap(player, "BaseArea/Players/" + Game.ME.id + "/fleetHub/Hub/hubCollider");
         Tap(player, Fleet + "buttonEditName");
         string name = Panel + "modalSidePanelFleetName/sharedBackgroundLarge/background/";
         Assert.Equal("Fleet 1", Label(name + "textNameInput"));
@@ -144,9 +144,9 @@ public class InventoryTests
     public void TakesCrewIntoTheFleetAndRecruitsCrewWithABadge()
     {
         HeadlessPlayer player = Hub();
-        Tap(player, "BaseArea/Players/" + Game.ME.id + "/fleetHub/hubCollider");
+        Tap(player, "BaseArea/Players/" + Game.ME.id + "/fleetHub/Hub/hubCollider");
         Tap(player, Fleet + "trayCrew/grid/chickletSidePanelFleet/empty/buttonUpgrade");
-        Tap(player, Picker + "gridBackground/gridArmoryPanel/0/full");
+        Tap(player, Picker + "gridBackground/gridArmoryPanel/gridArmory/0/full");
         Assert.Equal(1, Game.ME["crew"][2].getInt("fleet"));
         Assert.Equal(0, Game.ME["crew"][2].getInt("is_captain"));
 
@@ -169,15 +169,15 @@ public class InventoryTests
         string inter = Panel + "modalSidePanelInter/background/ship/", buy = Panel + "modalUpgradeGeneral/";
         Tap(player, Bay(1, "interSlot0"));
         Tap(player, inter + "buttonUpgrade");
-        Tap(player, buy + "sharedBackgroundSmall/background/upgradePlus");
-        Assert.Equal("x500", Label(buy + "sharedBackgroundSmall/background/cost/iconTextCost"));
-        Tap(player, buy + "upgradeButton");
+        Tap(player, buy + "background/upgradePlus");
+        Assert.Equal("x500", Label(buy + "background/cost/iconTextCost"));
+        Tap(player, buy + "background/upgradeButton");
         Assert.Equal(3, Game.ME["interceptors"][1].getInt("upgrade"));
         Assert.Equal(0, Game.ME.currency(Currency.CURRENCY_ID.RESEARCH_PROGRAM));
         Assert.Equal("Lv. 3/10", Label(inter + "textShipLevel"));
 
         Tap(player, inter + "buttonUpgrade");
-        Tap(player, buy + "upgradeButton");
+        Tap(player, buy + "background/upgradeButton");
         Assert.Equal("Not enough Research Program.", Label(Panel + "modalGeneral/sharedBackgroundSmall/background/textModalDescription"));
         Assert.Equal(3, Game.ME["interceptors"][1].getInt("upgrade"));
     }

@@ -69,7 +69,7 @@ public class ServerTests : IDisposable
 
         ServerRequest again = Run(cb => new TypeDataLoader(cb));
         Assert.Empty(again.parsed["types"] as Dictionary<string, object>);
-        Assert.Equal(2, TypeSelect.select("languages").getCount());
+        Assert.Equal(3, TypeSelect.select("languages").getCount());
     }
 
     [Fact]

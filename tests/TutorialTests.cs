@@ -28,6 +28,42 @@ public class TutorialTests
 
     static int Progress => Convert.ToInt32(Game.ME.val("current_tutorial"));
 
+    // Taps the advisor's pages through to its end, once each is typed out.
+    static void Dismiss(HeadlessPlayer player, int type)
+    {
+        Assert.True(TestGame.RunUntil(() => Advising(type, "Continue >>>") || Advising(type, "End Transmission >>"), 10));
+        while (!Advising(type, "End Transmission >>"))
+        {
+            player.Execute("tap " + Advisor + "background");
+            Assert.True(TestGame.RunUntil(() => Advising(type, "End Transmission >>") || Advising(type, "Continue >>>"), 5));
+        }
+        player.Execute("tap " + Advisor + "background");
+    }
+
+    // The summary's button once it takes the player's tap (the game's own handler on it).
+    static bool Live(string path) => HeadlessPlayer.Existing(path)?.GetComponentsInChildren<UIEventListener>().Length > 0;
+
+    // The event giver's dialog, once its line is shown, closed with its button.
+    static void ReadDialog(HeadlessPlayer player)
+    {
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalDialog/sharedTrayV/grid/chickletDialog/text") != null, 3));
+        EngineLoop.RunSeconds(0.5f);
+        player.Execute("tap UI Root/modalPanel/modalDialog/sharedOrangeButton/button");
+    }
+
+    // What the tutorial points at, tapped once the pointer is there.
+    static void TapPointed(HeadlessPlayer player, string path)
+    {
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(path + "/sharedPointer") != null, 5));
+        player.Execute("tap " + path);
+    }
+
+    static void TapWhenLive(HeadlessPlayer player, string path)
+    {
+        Assert.True(TestGame.RunUntil(() => Live(path), 20));
+        player.Execute("tap " + path);
+    }
+
     [Fact]
     public void ANewPlayerMeetsTheAdvisorOnAFleetLentForTheFirstBattle()
     {
@@ -81,6 +117,76 @@ public class TutorialTests
         Assert.Equal("bay1/fleetHubBay/hostSlot", slot.parent.parent.name + "/" + slot.parent.name + "/" + slot.name);
         player.Execute("tap BaseArea/Players/" + Game.ME.id + "/fleetHub/fleetBays/bay1/fleetHubBay/hostSlot");
         Assert.True(TestGame.RunUntil(() => !GameSceneFocus.isObjectFocused(), 1));
+
+        // The first ship of the inventory is pointed at; taking it fills the bay, and once the tip has gone the next
+        // phase (levelling the ship) begins.
+        const string First = "UI Root/modalPanel/modalInventory/sharedBackgroundLarge/gridBackground/gridArmoryPanel/gridArmory/0/full";
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(First + "/sharedPointer") != null, 2));
+        player.Execute("tap " + First);
+        Assert.True(TestGame.RunUntil(() => Progress == 2 && Advising(1016, "Continue >>>"), 10));
+        Assert.Equal(1, Game.ME["ships"][1].getInt("fleet"));
+    }
+
+    [Fact]
+    public void ANewPlayerWinsTheFirstBattleWithTheLentFleetAndIsBackToBuildAFleet()
+    {
+        HeadlessPlayer player = TestGame.Start("template-new");
+        Dismiss(player, 1000);
+        Assert.True(TestGame.RunUntil(() => Advising(1001, "End Transmission >>"), 10));
+        Assert.Equal(3, Game.CONTROLLER.contextBattle.fleet.getInt("id"));
+        player.Execute("tap " + Advisor + "background");
+
+        // One ring for the lent fleet's one ship: deployed in it, the ship fights; then its ability is used.
+        player.Execute("tap BaseArea/deploymentPosition");
+        Dismiss(player, 1002);
+        player.Execute("tap UI Root/uIScreenBattleNew/bottom/bottomLeft/lineGuideShip/ship/trayShip/grid/0001");
+
+        // The first win of sector 1 gives its chest; claimed and collected, the player's own fleet is back.
+        const string Summary = "UI Root/modalPanel/modalBattleSummary/";
+        TapWhenLive(player, Summary + "claimButton/button");
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Summary + "higherTrayHorizontal/grid/chickletItemReceivedSmall") != null, 5));
+        player.Execute("tap " + Summary + "continueButton/button");
+        player.Execute("tap " + Summary + "continueButton/button");
+        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet && Advising(1004, "Continue >>>"), 10));
+        Assert.Equal(1, Progress);
+        Assert.Equal(1, Game.ME.sectorStars(1));
+        Assert.Equal(1, Game.ME["xp_cards"][1].getInt("amount"));
+        Assert.Null(Game.ME["fleets"][3]);
+        Assert.Equal(Game.ME.id, Game.CONTROLLER.contextFleet.who.id);
+    }
+
+    [Fact]
+    public void AfterTheThirdSectorTheEventBeaconLeadsToTheEventAndTheLastSectorEndsTheTutorial()
+    {
+        HeadlessPlayer player = TestGame.Start("template-tutorial10");
+        Dismiss(player, 1027);
+        Assert.True(TestGame.RunUntil(GameSceneFocus.isObjectFocused, 3));
+        player.Execute("tap BaseArea/Players/" + Game.ME.id + "/eventBeacon");
+        ReadDialog(player);
+        Assert.True(TestGame.RunUntil(() => Progress == 11 && Game.ME["events"][2].getString("state") == "active", 3));
+
+        // The event's first goal (three sectors won) is met: finished from the events panel, its reward collected.
+        Dismiss(player, 1028);
+        TapPointed(player, "UI Root/screenMain/topRight/eventInfo/buttonEvents/icon");
+        const string Finish = "UI Root/modalPanel/modalEvents/background/right/buttonFinish";
+        TapPointed(player, Finish + "/button");
+        player.Execute("tap " + Finish);
+        Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalItemsReceived>() != null, 3));
+        EngineLoop.RunSeconds(0.5f);
+        player.Execute("tap UI Root/modalPanel/modalItemsReceived/sharedBackgroundLarge/sharedCloseButton/background");
+        ReadDialog(player);
+        Assert.True(TestGame.RunUntil(() => Progress == 12, 3));
+        Assert.Equal(1, Game.ME["events"][2].getInt("goal"));
+        Assert.Equal(520, Game.ME.currency(1));
+
+        // Sector 4, from the hub's sector button, won, ends the tutorial.
+        Dismiss(player, 1029);
+        TapPointed(player, "UI Root/screenMain/bottomRight/sectorButton/button");
+        TapPointed(player, "UI Root/modalPanel/modalSector/sharedBackgroundLarge/background/sharedTrayV/grid/chickletSectorLarge/background/sharedOrangeButton/button");
+        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBattle, 5));
+        player.Execute("tap BaseArea/meshMaker");
+        Assert.True(TestGame.RunUntil(() => Progress == 13, 20));
+        Assert.True(Game.CONTROLLER.tutorialManager.doneTutorials());
     }
 
     [Fact]

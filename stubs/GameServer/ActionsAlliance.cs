@@ -177,11 +177,11 @@ public sealed partial class GameServer
         return reply;
     }
 
-    // The other members' fleets out on operations.
+    // The other members' fleets on operations, not yet home, that the player has not boosted.
     JsonObject OnOperationsGetAvailableBoosts(JsonObject reply)
     {
         reply["count"] = Members(MyAlliance).Where(u => u != m_Me).Sum(u => (m_Objects.GetValueOrDefault("user|" + u)?["fleets"]?.AsObject() ?? new JsonObject())
-            .Count(f => Num(f.Value["operation_time"]) > Now));
+            .Count(f => !Idle(f.Value) && Homecoming(f.Value) >= 0 && !(f.Value["boosts"]?.ToString() ?? "").Split(',').Contains(m_Me)));
         return reply;
     }
 

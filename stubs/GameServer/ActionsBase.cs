@@ -60,6 +60,7 @@ public sealed partial class GameServer
         long level = Num(module["upgrade"]);
         if (Num(module["cons_start"]) > 0 || level >= Num(BaseType(module)["max_upgrade"]) || !BasePay("2", BasePrice(BaseType(module), level + 1))) return BaseRefused;
         Put("modules", Field("module"), new JsonObject { ["upgrade"] = level + 1, ["cons_start"] = Now });
+        BaseTrack();
         return reply;
     }
 
@@ -67,8 +68,17 @@ public sealed partial class GameServer
     {
         JsonNode module = Me("modules", Field("module"));
         if (module == null) return Error("no such module");
-        if (Num(module["cons_start"]) == 0 || BaseLeft(module) > 0) return BaseRefused;
+        // A construction ended otherwise (claimed by the module's bar or the user's tracker, skipped, cancelled) is answered
+        // as done, unless a cancel took it back to level 1.
+        if (Num(module["cons_start"]) == 0)
+        {
+            BaseTrack();
+            return Num(module["upgrade"]) > 1 ? reply : BaseRefused;
+        }
+        if (BaseLeft(module) > 0) return BaseRefused;
         Put("modules", Field("module"), new JsonObject { ["cons_start"] = 0 });
+        BaseBonus(Field("module"));
+        BaseTrack();
         return reply;
     }
 
@@ -80,6 +90,8 @@ public sealed partial class GameServer
         long left = BaseLeft(module);
         if (Num(module["cons_start"]) == 0 || !BasePay("1", left <= 0 ? 0 : (long)Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), left)))) return BaseRefused;
         Put("modules", Field("module"), new JsonObject { ["cons_start"] = 0 });
+        BaseBonus(Field("module"));
+        BaseTrack(Field("module"));
         return reply;
     }
 
@@ -95,6 +107,7 @@ public sealed partial class GameServer
         if (level > 1)
         {
             Put("modules", Field("module"), new JsonObject { ["upgrade"] = level - 1, ["cons_start"] = 0 });
+            BaseTrack(Field("module"));
             return reply;
         }
         m_Objects["user|" + m_Me]["modules"].AsObject().Remove(Field("module"));

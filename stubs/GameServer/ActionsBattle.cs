@@ -14,9 +14,10 @@ public sealed partial class GameServer
     // (o) and 6 (p) by their level. The opponent's rows come as changes.
     JsonObject OnBattleBegin(JsonObject reply)
     {
-        JsonNode fleet = Me("fleets", Field("fleet_id")), sector = m_Types["sectors2"][Field("sector") ?? ""];
+        JsonNode fleet = Me("fleets", Field("fleet_id")) ?? LentFleet(Field("fleet_id")), sector = m_Types["sectors2"][Field("sector") ?? ""];
         if (fleet == null) return Error("no such fleet");
         string mode = Field("mode"), opponent;
+        if (mode == "baseraid" || mode == "planetraid") return RaidBegin(reply, mode);
         long opponentFleet = 0;
         JsonObject res = new JsonObject();
         if (mode == "advancedbattle")
@@ -53,12 +54,13 @@ public sealed partial class GameServer
     IEnumerable<JsonNode> ShipsOf(string user, long fleet) => (m_Objects["user|" + user]["ships"]?.AsObject() ?? new JsonObject())
         .Select(s => s.Value).Where(s => Num(s["fleet"]) == fleet && Num(s["host_ship"]) == 0);
 
-    // Records the begun battle's result: a sector's best stars (and the lowest fleet power that won it) and its reward
-    // scaled by the stars; a raid's stolen currencies. The loot is added to the player's currencies.
+    // Records the begun battle's result: a sector's best stars (and the lowest fleet power that won it), its reward
+    // scaled by the stars and its first-time drop; a raid's stolen currencies. The loot is added to the player's currencies.
     JsonObject OnBattleSummary(JsonObject reply)
     {
         if (!m_Battles.TryGetValue(m_Me, out var battle) || battle.hash != Field("hash")) return Error("no such battle");
         m_Battles.Remove(m_Me);
+        if (battle.mode == "baseraid" || battle.mode == "planetraid") return RaidSummary(reply, battle.mode, battle.opponent);
         long stars = Math.Clamp(Arg("stars"), 0, 3);
         JsonObject data = JsonNode.Parse(Field("data") ?? "{}").AsObject(), loot = new JsonObject();
         if (battle.mode == "advancedbattle")
@@ -69,6 +71,13 @@ public sealed partial class GameServer
                 ["fp_best"] = stars > 0 && (best == 0 || fp < best) ? fp : best });
             foreach (KeyValuePair<string, JsonNode> reward in JsonNode.Parse((string)m_Types["sectors2"][battle.sector]["reward"] ?? "{}").AsObject())
                 loot[reward.Key] = Num(reward.Value) * stars / 3;
+            // The first win of a sector gives its first-time drop, once.
+            if (stars > 0 && Num(row?["first_time_prize"]) == 0 && m_Types["sectors2"][battle.sector]["first_time_drop"] is JsonNode prize)
+            {
+                Put("sectors", battle.sector, new JsonObject { ["first_time_prize"] = 1 });
+                reply["first_time_drop"] = 1;
+                reply["drops"] = ShopGrant(prize);
+            }
         }
         else if (data["res"] != null)
             foreach (KeyValuePair<string, JsonNode> stolen in JsonNode.Parse((string)data["res"]).AsObject())
@@ -78,7 +87,7 @@ public sealed partial class GameServer
         reply["stars"] = stars;
         reply["percent"] = double.Parse(Field("percent") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
         reply["loot"] = loot;
-        reply["drops"] = new JsonArray();
+        reply["drops"] ??= new JsonArray();
         return reply;
     }
 

@@ -49,6 +49,7 @@ public sealed partial class GameServer
     JsonObject OnUpgradeGeneral(JsonObject reply)
     {
         string table = Field("table");
+        if (s_UpgradeCurrency.ContainsKey(table ?? "")) return CapitalPartUpgrade(reply);
         JsonNode target = Me(table, Field("target"));
         if (target == null || (table != "interceptors" && table != "ships" && table != "crew")) return Error("no such target");
         JsonNode type = m_Types[table][target["type"]?.ToString() ?? ""];

@@ -49,7 +49,7 @@ public sealed partial class GameServer
     static bool ShopOnSale(JsonNode type) => Num(type["sale_start"]) <= Now && Now <= Num(type["sale_end"]);
 
     // Gives the rewards of a payout list ([{type, subtype, amount}], as JSON text) and returns them as the drops that the
-    // game shows: currencies, and new ship and interceptor rows.
+    // game shows: currencies, new ship and interceptor rows, and XP cards.
     JsonArray ShopGrant(JsonNode payout)
     {
         JsonArray drops = new JsonArray();
@@ -64,6 +64,13 @@ public sealed partial class GameServer
             }
             else if (type == "ship" || type == "interceptor")
                 for (int i = 0; i < amount; i++) drops.Add(ShopCraft(type == "ship" ? "ships" : "interceptors", subtype));
+            else if (type == "xpcard")
+            {
+                JsonNode card = m_Types["xp_cards"][ShopId(subtype)];
+                Put("xp_cards", ShopId(subtype), new JsonObject { ["id"] = subtype, ["type"] = subtype, ["amount"] = Num(Me("xp_cards", ShopId(subtype))?["amount"]) + amount,
+                    ["rarity"] = Num(card["rarity"]), ["flat"] = card["flat"]?.DeepClone() });
+                drops.Add(new JsonObject { ["type"] = "xpcard", ["typeid"] = subtype, ["amount"] = amount });
+            }
         }
         return drops;
     }
@@ -71,9 +78,13 @@ public sealed partial class GameServer
     JsonObject ShopCraft(string table, long type)
     {
         long id = Rows(table).Select(r => Num(r.Value["id"])).DefaultIfEmpty(0).Max() + 1;
-        Put(table, ShopId(id), table == "ships"
+        JsonObject row = table == "ships"
             ? new JsonObject { ["id"] = id, ["type"] = type, ["level"] = 1, ["upgrade"] = 0, ["destroy_time"] = 0, ["skin"] = 0, ["ability_upgrade"] = 0, ["prestige_level"] = 0, ["fleet"] = 0, ["host_ship"] = 0 }
-            : new JsonObject { ["id"] = id, ["type"] = type, ["level"] = 1, ["upgrade"] = 1, ["host_ship"] = 0, ["fuses"] = 0, ["skin"] = 0 });
+            : new JsonObject { ["id"] = id, ["type"] = type, ["level"] = 1, ["upgrade"] = 1, ["host_ship"] = 0, ["fuses"] = 0, ["skin"] = 0 };
+        // As the players' own rows do, a new craft carries its type's name, rarity, flat, max level and ability.
+        foreach (string column in new[] { "name", "rarity", "flat", "max_level", "ability" })
+            if (m_Types[table][ShopId(type)]?[column] is JsonNode value) row[column] = value.DeepClone();
+        Put(table, ShopId(id), row);
         return new JsonObject { ["type"] = table == "ships" ? "ship" : "int", ["id"] = id };
     }
 

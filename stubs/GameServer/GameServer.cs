@@ -108,6 +108,9 @@ public sealed partial class GameServer
             string file = Path.Combine(m_Data, "strings", parts[parts.Length - 2] + ".json");
             return File.ReadAllText(File.Exists(file) ? file : Path.Combine(m_Data, "strings", "en.json"));
         }
+        // Other files that the game fetches (skin images): data/files/<path>.
+        if (request.HttpMethod == "GET" && File.Exists(Path.Combine(m_Data, "files", path.TrimStart('/'))))
+            return File.ReadAllText(Path.Combine(m_Data, "files", path.TrimStart('/')));
         m_Form = new Dictionary<string, string>();
         using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
             foreach (string pair in reader.ReadToEnd().Split('&', StringSplitOptions.RemoveEmptyEntries))
@@ -248,13 +251,12 @@ public sealed partial class GameServer
                     if (steps > 0) Put("currencies", currency, new JsonObject { ["type"] = Num(currency), ["amount"] = Math.Max(amount, Math.Min(cap, amount + steps)), ["last_sync"] = Now });
                 }
                 break;
-            case "RepairSync2":
-                foreach (string set in new[] { "ships", "fleets" })
-                    foreach (KeyValuePair<string, JsonNode> row in Rows(set).ToList())
-                        if (Num(row.Value["destroy_time"]) > 0) Put(set, row.Key, new JsonObject { ["destroy_time"] = 0 });
-                break;
             case "EventTrigger":
-                Put("events", Field("type"), new JsonObject { ["type"] = Arg("type"), ["state"] = "new", ["priority"] = 0 });
+                // A full row of the type: new, at its first goal (whose giver it takes) with no progress, unpinned.
+                JsonNode eventType = m_Types["events"][Field("type") ?? ""];
+                if (eventType == null) return Error("no such event");
+                Put("events", Field("type"), new JsonObject { ["id"] = Arg("type"), ["type"] = Arg("type"), ["state"] = "new", ["giver"] = Num(JsonNode.Parse((string)eventType["goals"] ?? "[{}]")[0]["giver"]),
+                    ["goal"] = 0, ["progress"] = "", ["pinned"] = 0, ["priority"] = Num(eventType["priority"]) });
                 break;
             case "EventStarted":
                 Put("events", Field("type"), new JsonObject { ["state"] = "active" });
@@ -277,7 +279,8 @@ public sealed partial class GameServer
                 Put("crew", Field("crew"), new JsonObject { ["fleet"] = Arg("fleet_id"), ["is_captain"] = 1 });
                 break;
             case "LadderGetActiveIDs":
-                reply["ladders"] = new JsonArray();
+                // Each ladder runs in rounds of its duration, so every one of the table is running.
+                reply["ladders"] = new JsonArray(m_Types.GetValueOrDefault("ladders", new JsonObject()).Where(l => Num(l.Value["duration"]) > 0).Select(l => (JsonNode)Num(l.Value["id"])).ToArray());
                 break;
             case "SlotUnlock":
                 if (Me("fleet_slots", SlotKey()) == null)
@@ -331,6 +334,7 @@ public sealed partial class GameServer
         else
             Put(table, craft, new JsonObject { ["fleet"] = 0, ["host_ship"] = Num(Me("fleet_slots", SlotKey(BaySlots(slotRowType, "host").First()))?["contains"]) });
         Put("fleet_slots", SlotKey(slotType), new JsonObject { ["contains"] = Num(craft), ["contains_type"] = table });
+        Join(table, craft, Arg("fleet_id"));
         return new JsonObject();
     }
 
@@ -341,6 +345,7 @@ public sealed partial class GameServer
         JsonNode slot = Me("fleet_slots", SlotKey(slotType));
         if (slot == null || Num(slot["contains"]) == 0) return;
         Put((string)slot["contains_type"], slot["contains"].ToString(), new JsonObject { ["fleet"] = 0, ["host_ship"] = 0 });
+        Join((string)slot["contains_type"], slot["contains"].ToString(), 0);
         Put("fleet_slots", SlotKey(slotType), new JsonObject { ["contains"] = 0, ["contains_type"] = "" });
         JsonNode type = m_Types["fleet_slots"][slotType.ToString(CultureInfo.InvariantCulture)];
         if ((string)type["capacity"] != "host") return;
