@@ -73,7 +73,7 @@ public class SettingsTests
         player.Execute("tap UI Root/screenMain/bottomMid/sharedSelector/right");
         OpenSkinner(player);
         player.Execute("tap " + Skins + "1/full");
-        Assert.True(TestGame.RunUntil(() => Preview().sharedMaterial.mainTexture != null, 2));
+        Assert.True(TestGame.RunUntil(() => Preview()?.sharedMaterial?.mainTexture != null, 2));
         player.Execute("tap UI Root/uIScreenSkinner/homeButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet && Game.ME["ships"][5].getInt("skin") == 1, 5));
         Assert.Equal(0, Game.ME.skinsInInventory);
@@ -96,7 +96,7 @@ public class SettingsTests
     }
 
     // The ship turning in the skinner.
-    static MeshRenderer Preview() => EngineLoop.AllSceneObjects().SelectMany(o => o.m_Components.OfType<RotateObject>()).First().GetComponentInChildren<MeshRenderer>();
+    static MeshRenderer Preview() => EngineLoop.AllSceneObjects().SelectMany(o => o.m_Components.OfType<RotateObject>()).FirstOrDefault()?.GetComponentInChildren<MeshRenderer>();
 
     [Fact]
     public void SoundAndMusicTogglesAreKeptWithThePlayer()
