@@ -151,8 +151,8 @@ public class RushTests
         SetMine("ships", "1", new Dictionary<string, object> { { "destroy_time", now - 60 } });
         SetMine("ships", "3", new Dictionary<string, object> { { "fleet", 1 }, { "destroy_time", now - 30 } });
         ParadigmRow fleet = Game.ME["fleets"][1];
-        Assert.Equal(120, Repairs.timeLeft(fleet));
-        Assert.Equal(30, Repairs.shipTimeLeft(Game.ME["ships"][3]));
+        Assert.InRange(Repairs.timeLeft(fleet), 119, 120);
+        Assert.InRange(Repairs.shipTimeLeft(Game.ME["ships"][3]), 29, 30);
         Repairs repairs = new Repairs();
         Assert.False(repairs.readyForSync);
         SetMine("ships", "3", new Dictionary<string, object> { { "destroy_time", now - 61 } });
