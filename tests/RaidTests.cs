@@ -8,6 +8,8 @@ public class RaidTests
     const string Battle = "UI Root/modalPanel/modalBattle/sharedBackgroundLarge/";
     const string Continue = "UI Root/modalPanel/modalBattleSummary/continueButton/button";
     const string Extract = "UI Root/modalPanel/modalExtractResources";
+    // The battle screen's count of the loot left to take.
+    const string Loot = "UI Root/uIScreenBattleNew/topRight/trayTopRight/grid/chickletScreenBattleLoot/textChickletIconValue";
 
     // A base raid from the hub's battle button: the base nearest the player's is Orion's (user 3): a command center,
     // a carbon extractor holding 100 carbon, a storage holding 400 and a laser turret; a fifth of each store is exposed.
@@ -64,13 +66,12 @@ public class RaidTests
         Assert.True(TestGame.RunUntil(ContinueShown, 5));
     }
 
-    // The fleet deployed on the base destroys it; the summary shows the carbon stolen, which the player has, and
-    // Orion's stores have lost it.
+    // The fleet deployed on the base destroys it while the turret shoots back; the summary shows the carbon stolen,
+    // which the player has, and Orion's stores have lost it.
     [Fact]
     public void ABaseRaidIsFoughtFromTheHubToItsSummaryAndTheStolenCarbonReachesThePlayer()
     {
         HeadlessPlayer player = StartBaseRaid();
-        const string Loot = "UI Root/uIScreenBattleNew/topRight/trayTopRight/grid/chickletScreenBattleLoot/textChickletIconValue";
         Assert.Equal("Destroy Orion's base", Label("UI Root/uIScreenBattleNew/topLeft/trayBattleObjective/grid/chickletScreenBattleObjective/textBattleObjective"));
         Assert.Equal("100", Label(Loot));
 
@@ -79,6 +80,7 @@ public class RaidTests
         Assert.True(TestGame.RunUntil(ContinueShown, 90));
         Assert.Equal("Victory", Label("UI Root/modalPanel/modalBattleSummary/textModalTitle"));
         Assert.Equal("x100", Label("UI Root/modalPanel/modalBattleSummary/higherTrayHorizontal/grid/chickletItemReceivedSmall/textChickletCurrency"));
+        Assert.Contains(BaseItem.ALL.OfType<BaseCraft>(), c => c.friendly && c.vitals.platingRemaining < c.vitals.plating.value);
         Assert.Equal(2100, Game.ME.currency(2));
         Assert.Equal(80, Game.CONTROLLER.contextBattle.host["modules"][2].getInt("currency_stored"));
         Assert.Equal(320, Game.CONTROLLER.contextBattle.host["modules"][3].getInt("currency_stored"));
@@ -96,9 +98,9 @@ public class RaidTests
         HeadlessPlayer player = StartBaseRaid();
         BaseModule storage = Module("carbonStorage");
         Hit(storage, 180);
-        Assert.Equal("76", Label("UI Root/uIScreenBattleNew/topRight/trayTopRight/grid/chickletScreenBattleLoot/textChickletIconValue"));
+        Assert.Equal("76", Label(Loot));
         Hit(storage, 120);
-        Assert.Equal("60", Label("UI Root/uIScreenBattleNew/topRight/trayTopRight/grid/chickletScreenBattleLoot/textChickletIconValue"));
+        Assert.Equal("60", Label(Loot));
 
         LoseFleet(player, "BaseArea/Players/3/laserTurret");
         Assert.Equal(0, Stars);
@@ -132,13 +134,14 @@ public class RaidTests
     public void APlanetRaidIsWonAndItsResourcesAreExtractedAtTheBase()
     {
         HeadlessPlayer player = StartPlanetRaid();
-        Assert.Equal("60", Label("UI Root/uIScreenBattleNew/topRight/trayTopRight/grid/chickletScreenBattleLoot/textChickletIconValue"));
+        Assert.Equal("60", Label(Loot));
         player.Execute("tap BaseArea/Players/-92/Fleet_1/corsair");
         Assert.True(TestGame.RunUntil(ContinueShown, 60));
         Assert.Equal("Victory", Label("UI Root/modalPanel/modalBattleSummary/textModalTitle"));
         player.Execute("tap " + Continue);
 
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Extract) != null && Game.CONTROLLER.context is ContextBase, 5));
+        player.Execute("wait 0.5");
         Assert.Equal("60", Label(Extract + "/topLeftBox/sharedTrayV/grid/sharedIconWidget/textChickletValue"));
         const string Chicklet = Extract + "/extractorTrayVertical/container/table/extractorTrayV/grid/chickletExtractResources/";
         Assert.Equal("Level 1 Planetary Extractor", Label(Chicklet + "background/textChickletLevel"));
@@ -151,7 +154,6 @@ public class RaidTests
 
         player.Execute("tap UI Root/screenMain/bottomRight/battleButton/button");
         player.Execute("tap " + Battle + "label3/sharedOrangeButton/button");
-        if (HeadlessPlayer.Existing("UI Root/modalPanel/modalGeneral/sharedBackgroundSmall/background/upgradeDescriptionBox/cost/iconText") == null) { var w = new System.IO.StringWriter(); new HeadlessPlayer(w).Show(); System.Console.WriteLine("DIAG " + Game.CONTROLLER.context + w.ToString().Replace("\n", "\nDIAG ")); }
         Assert.Equal("x90", Label("UI Root/modalPanel/modalGeneral/sharedBackgroundSmall/background/upgradeDescriptionBox/cost/iconText"));
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBattle && BaseItem.ENEMY_SHIPS.Count == 3, 5));

@@ -21,6 +21,10 @@ public static class TestGame
         // The game's static state starts afresh, as in a new process.
         ContextLoader.ClearAllContextSwitches();
         TutorialManager.skipped = false;
+        // What the tutorial's phases switch while they run.
+        ModalBattleSummary.showReplayButton = true;
+        ModalUpgradeGeneral.levelLimit = 0;
+        DeploymentManagerSelection.canSelectShip = true;
         GameSceneFocus.getFocusList().Clear();
         Static(typeof(Tutorial), "tutorialNumber").SetValue(null, 0);
         Static(typeof(Modal), "_MODAL_COUNT").SetValue(null, 0);

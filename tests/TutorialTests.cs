@@ -40,9 +40,6 @@ public class TutorialTests
         player.Execute("tap " + Advisor + "background");
     }
 
-    // The summary's button once it takes the player's tap (the game's own handler on it).
-    static bool Live(string path) => HeadlessPlayer.Existing(path)?.GetComponentsInChildren<UIEventListener>().Length > 0;
-
     // The event giver's dialog, once its line is shown, closed with its button.
     static void ReadDialog(HeadlessPlayer player)
     {
@@ -58,9 +55,10 @@ public class TutorialTests
         player.Execute("tap " + path);
     }
 
+    // A button tapped once it takes the player's tap (the game's own handler is on it).
     static void TapWhenLive(HeadlessPlayer player, string path)
     {
-        Assert.True(TestGame.RunUntil(() => Live(path), 20));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(path)?.GetComponentsInChildren<UIEventListener>().Length > 0, 20));
         player.Execute("tap " + path);
     }
 
@@ -102,7 +100,7 @@ public class TutorialTests
     }
 
     [Fact]
-    public void APlayerBackFromTheFirstBattleIsLedToTheFirstBay()
+    public void APlayerBackFromTheFirstBattleIsLedToFillTheFirstBayAndLevelItsShip()
     {
         HeadlessPlayer player = TestGame.Start("template-tutorial1");
         Assert.True(TestGame.RunUntil(() => Advising(1004, "Continue >>>")));
@@ -125,6 +123,18 @@ public class TutorialTests
         player.Execute("tap " + First);
         Assert.True(TestGame.RunUntil(() => Progress == 2 && Advising(1016, "Continue >>>"), 10));
         Assert.Equal(1, Game.ME["ships"][1].getInt("fleet"));
+
+        // Levelling: from the ship's side panel to the upgrade, where the spare ship and the XP card of the first win
+        // are picked by Auto and burnt (250 XP: level 2).
+        Dismiss(player, 1016);
+        TapPointed(player, "UI Root/modalPanel/modalSidePanelShip/background/ship/buttonUpgrade");
+        const string Upgrade = "UI Root/modalPanel/modalInventoryUpgrade/sharedBackgroundLarge/";
+        TapPointed(player, Upgrade + "upgrade/buttonAuto/button");
+        Assert.Equal("+250 XP", Label(Upgrade + "ship/textXP"));
+        TapPointed(player, Upgrade + "upgrade/buttonBurn/button");
+        Assert.True(TestGame.RunUntil(() => Progress == 3, 3));
+        Assert.Equal(2, Game.ME["ships"][1].getInt("level"));
+        Assert.Null(Game.ME["ships"][2]);
     }
 
     [Fact]

@@ -8,7 +8,8 @@ using System.Text.Json.Nodes;
 
 public sealed partial class GameServer
 {
-    long LevelFunc(int id) => (long)BaseFormula.Value(m_Types["level_functions"][id.ToString()]["level_func"].ToString(), 0);
+    // A level function's value at x.
+    double LevelFunc(int id, double x = 0) => BaseFormula.Value(m_Types["level_functions"][id.ToString()]["level_func"].ToString(), x);
 
     // Seconds left of the user's build: level function 83 after its start, less level function 84 for each booster.
     long BuildLeft(string user)
@@ -16,7 +17,7 @@ public sealed partial class GameServer
         JsonNode row = m_Objects["user|" + user]["users"][""];
         string boosts = row["cs_boosts"]?.ToString() ?? "";
         long count = boosts == "" || boosts == "0" ? 0 : boosts.Split(',').Length;
-        return Math.Max(0, Num(row["cs_start"]) + LevelFunc(83) - LevelFunc(84) * count - Now);
+        return Math.Max(0, Num(row["cs_start"]) + (long)LevelFunc(83) - (long)LevelFunc(84) * count - Now);
     }
 
     long Building => Num(Me("users", "")["cs_start"]);
@@ -24,7 +25,7 @@ public sealed partial class GameServer
     // A member with no build running and the platinum of level function 82 begins one; code 0 otherwise.
     JsonObject OnCapitalShipBuildStart(JsonObject reply)
     {
-        if (MyAlliance == null || Building > 0 || !ShopSpend(49, LevelFunc(82))) return new JsonObject { ["code"] = 0 };
+        if (MyAlliance == null || Building > 0 || !ShopSpend(49, (long)LevelFunc(82))) return new JsonObject { ["code"] = 0 };
         Put("users", "", new JsonObject { ["cs_start"] = Now, ["cs_boosts"] = "" });
         return reply;
     }
@@ -33,7 +34,7 @@ public sealed partial class GameServer
     JsonObject OnCapitalShipBuildBoost(JsonObject reply)
     {
         string target = Field("target");
-        JsonNode row = target == m_Me || MyAlliance == null ? null : Ally(MyAlliance)["members"]?[target ?? ""] == null ? null : m_Objects["user|" + target]["users"][""];
+        JsonNode row = target != m_Me && Ally(MyAlliance)?["members"]?[target ?? ""] != null ? m_Objects["user|" + target]["users"][""] : null;
         string boosts = row?["cs_boosts"]?.ToString() ?? "";
         if (row == null || Num(row["cs_start"]) == 0 || BuildLeft(target) == 0 || boosts.Split(',').Contains(m_Me)) return new JsonObject { ["code"] = 0 };
         Put("users", "", new JsonObject { ["cs_boosts"] = boosts == "" || boosts == "0" ? m_Me : boosts + "," + m_Me }, target);
@@ -43,13 +44,8 @@ public sealed partial class GameServer
     // A build whose time has run out gives its capital ship.
     JsonObject OnCapitalShipBuildFinish(JsonObject reply) => Building == 0 || BuildLeft(m_Me) > 0 ? new JsonObject { ["code"] = 0 } : Deliver(reply);
 
-    // A running build finishes at once for the credits that skipping its time left costs (level function 2).
-    JsonObject OnCapitalShipBuildSkip(JsonObject reply)
-    {
-        long cost = (long)Math.Max(0, Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), BuildLeft(m_Me))));
-        if (Building == 0 || !ShopSpend(1, cost)) return new JsonObject { ["code"] = 0 };
-        return Deliver(reply);
-    }
+    // A running build finishes at once for the skip of its time left.
+    JsonObject OnCapitalShipBuildSkip(JsonObject reply) => Building == 0 || !ShopSpend(1, SkipCost(BuildLeft(m_Me))) ? new JsonObject { ["code"] = 0 } : Deliver(reply);
 
     // A new capital ship of the first rarity at level 1; the build is over.
     JsonObject Deliver(JsonObject reply)
@@ -112,7 +108,7 @@ public sealed partial class GameServer
         JsonNode item = Me(table, Field("target"));
         if (item == null) return Error("no such part");
         JsonNode type = m_Types[table][item["type"].ToString()];
-        long level = Num(item["upgrade"]), to = level + Arg("increments"), cost = 0, currency = LevelFunc(s_UpgradeCurrency[table]);
+        long level = Num(item["upgrade"]), to = level + Arg("increments"), cost = 0, currency = (long)LevelFunc(s_UpgradeCurrency[table]);
         for (long l = level + 1; l <= to; l++) cost += (long)Math.Floor(BaseFormula.Value(type["upgrade_cost_func"].ToString(), l));
         if (to <= level || to > Num(type["max_upgrade"]) || !ShopSpend(currency, cost)) return new JsonObject { ["code"] = 0 };
         Put(table, Field("target"), new JsonObject { ["upgrade"] = to });
@@ -145,17 +141,17 @@ public sealed partial class GameServer
             if (set == "xp_cards" || set == "currencies")
             {
                 JsonNode type = set == "xp_cards" ? m_Types["xp_cards"][row?["type"]?.ToString() ?? ""] : m_Types["schematics"].Select(t => t.Value).FirstOrDefault(t => Num(t["currency"]) == Num(key));
-                if (type == null || Num(row["amount"]) < 1) return Error("no such item to burn");
+                if (type == null || Num(row?["amount"]) < 1) return Error("no such item to burn");
                 Put(set, key, new JsonObject { ["amount"] = Num(row["amount"]) - 1 });
                 xp += (long)(Num(m_Types["rarities"][Num(type["rarity"]).ToString()]["xp_value"]) * (set == "xp_cards" ? (double)type["mult"] : 1));
                 continue;
             }
             if (row == null || !s_Slots.ContainsKey(set) || Num(row["host"]) != 0) return Error("no such item to burn");
-            xp += (long)(Num(m_Types["rarities"][Num(m_Types[set][row["type"].ToString()]["rarity"]).ToString()]["xp_value"]) * BaseFormula.Value(m_Types["level_functions"]["111"]["level_func"].ToString(), 0));
+            xp += (long)(Num(m_Types["rarities"][Num(m_Types[set][row["type"].ToString()]["rarity"]).ToString()]["xp_value"]) * LevelFunc(111));
             Remove(set, key);
         }
         long level = Math.Max(1, Num(ship["level"]));
-        while (level < LevelFunc(60) && BaseFormula.Value(m_Types["level_functions"]["56"]["level_func"].ToString(), level + 1) <= xp) level++;
+        while (level < LevelFunc(60) && LevelFunc(56, level + 1) <= xp) level++;
         Put("capital_ships", Field("item"), new JsonObject { ["xp"] = xp, ["level"] = level });
         return reply;
     }
@@ -169,17 +165,16 @@ public sealed partial class GameServer
             || new[] { "type", "level", "prestige_level", "fleet", "host_ship" }.Any(c => Num(ship[c]) != Num(other[c])) || Num(ship["fleet"]) + Num(ship["host_ship"]) != 0
             || !ShopSpend(44, 1)) return new JsonObject { ["code"] = 0 };
         Remove("ships", Field("sacrifice"));
-        Put("ships", Field("ship"), new JsonObject { ["prestige_time"] = Now + LevelFunc(85) });
+        Put("ships", Field("ship"), new JsonObject { ["prestige_time"] = Now + (long)LevelFunc(85) });
         reply["prestige_ship"] = Arg("ship");
         return reply;
     }
 
-    // A running prestige ends at once for the credits that skipping its time left costs (level function 2).
+    // A running prestige ends at once for the skip of its time left.
     JsonObject OnSkipPrestige(JsonObject reply)
     {
         long end = Num(Me("ships", Field("ship"))?["prestige_time"]);
-        if (end == 0 || !ShopSpend(1, (long)Math.Max(0, Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), end - Now)))))
-            return new JsonObject { ["code"] = 0 };
+        if (end == 0 || !ShopSpend(1, SkipCost(end - Now))) return new JsonObject { ["code"] = 0 };
         Put("ships", Field("ship"), new JsonObject { ["prestige_time"] = Now });
         return reply;
     }

@@ -90,7 +90,7 @@ public sealed partial class GameServer
         return reply;
     }
 
-    // The won resources at once, for the skip cost (in credits) of the fastest idle extractor's time.
+    // The won resources at once, for the skip cost (in credits) of their time at the fastest extractor.
     JsonObject OnExtractionInstant(JsonObject reply)
     {
         JsonNode won = Me("extractor", "1");

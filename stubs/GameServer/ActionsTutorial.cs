@@ -1,4 +1,5 @@
-// Stand-in for the game's server: the tutorial's actions (skipping it) and the names offered to a new player.
+// Stand-in for the game's server: the tutorial's actions (skipping it), the fleet it lends for its first battle and the names
+// offered to a new player.
 using System;
 using System.Text.Json.Nodes;
 
