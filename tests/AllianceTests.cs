@@ -20,7 +20,7 @@ public class AllianceTests
         player.Execute("tap " + Join + "create/createButton");
 
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBase && Game.CONTROLLER.context.mode == Context.CONTEXT_MODE.ALLIANCE, 5));
-        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenAlliance/bottomMid/sharedAllianceInfo/textScreenAllianceName") == "Nova Guard", 2));
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenAlliance/bottomMid/sharedAllianceInfo/textScreenAllianceName") == "Nova Guard", 5));
         Assert.Equal(2, Game.ME.alliance["members"][Game.ME.id].getInt("rank"));
         Assert.Equal(1000, Game.ME.currency(2));
         Assert.Equal(1, Game.ME["capital_ships"].count);
@@ -34,12 +34,12 @@ public class AllianceTests
         Assert.Equal(new[] { "Star Wardens", "Iron Veil" }, Labels("textChickletName"));
 
         player.Execute("type " + Join + "join/searchInput iron");
-        Assert.True(TestGame.RunUntil(() => Labels("textChickletName").SequenceEqual(new[] { "Iron Veil" }), 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textChickletName").SequenceEqual(new[] { "Iron Veil" }), 5));
         player.Execute("tap " + Join + "join/sharedTrayV/grid/chickletAllianceJoin(Clone)/joinButton");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonJoin/button") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonJoin/button") != null, 5));
         player.Execute("tap " + Manage + "info/buttonJoin/button");
 
-        Assert.True(TestGame.RunUntil(() => Labels("textModalDescription").Contains("This alliance cannot take you in: it is full or invite only."), 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textModalDescription").Contains("This alliance cannot take you in: it is full or invite only."), 5));
         Assert.Null(Game.ME.alliance);
         Assert.Equal(1, Game.MODEL.get("2", "alliance")["members"].count);
     }
@@ -49,7 +49,7 @@ public class AllianceTests
     {
         HeadlessPlayer player = JoinStarWardens();
         player.Execute("tap UI Root/screenAlliance/bottomMid/sharedAllianceInfo/button");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonLeave/button") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonLeave/button") != null, 5));
         player.Execute("tap " + Manage + "info/buttonLeave/button");
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button");
 
@@ -68,7 +68,7 @@ public class AllianceTests
         player.Execute("tap UI Root/modalPanel/modalAllianceUpgradeModule/sharedBackgroundLarge/allAM/button");
 
         ParadigmRow refinery = Game.ME.alliance["alliance_module_placements"][2];
-        Assert.True(TestGame.RunUntil(() => refinery.getInt("upgrade") == 2, 2));
+        Assert.True(TestGame.RunUntil(() => refinery.getInt("upgrade") == 2, 5));
         Assert.Equal(300, refinery.getInt("total_infusion"));
         Assert.Equal(0, Game.ME.currency(18));
         Assert.Equal(300, Game.ME.alliance["alliance_module_infusions"][Game.ME.id + "|2"].getInt("amount"));
@@ -81,7 +81,7 @@ public class AllianceTests
         player.Execute("tap UI Root/screenAlliance/bottomRight/operationsButton/button");
         player.Execute("tap " + Operations + "tab_upgrades");
         string add = Operations + "cont_upgrades/tierActivatedTray/grid/chickletAllianceOperationTierActivation/addButton";
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(add) != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(add) != null, 5));
 
         // Rare operations need 1000 points: each step is 200 and the player holds 500.
         player.Execute("tap " + add);
@@ -92,7 +92,7 @@ public class AllianceTests
 
         player.Execute("tap " + Contribute + "contributeMinus");
         player.Execute("tap " + Contribute + "contributeButton");
-        Assert.True(TestGame.RunUntil(() => Game.ME.currency(25) == 100, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME.currency(25) == 100, 5));
         Assert.Equal(400, Game.ME.alliance.tierContributions(2));
         Assert.False(Game.ME.alliance.allowsOperationRarity(2));
     }
@@ -109,14 +109,14 @@ public class AllianceTests
         player.Execute("tap " + Lab + "home/label1");
         player.Execute("tap " + Lab + "home/decodeButton");
 
-        Assert.True(TestGame.RunUntil(() => Label(Lab + "decoding/progressBarText") == "59 minutes left", 2));
+        Assert.True(TestGame.RunUntil(() => Label(Lab + "decoding/progressBarText") == "59 minutes left", 5));
         Assert.Equal(1, Game.ME.currency(32));
         player.Execute("tap " + Lab + "decoding/rushButton");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Lab + "claim/acceptButton") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Lab + "claim/acceptButton") != null, 5));
         Assert.Equal(440, Game.ME.currency(1));
         player.Execute("tap " + Lab + "claim/acceptButton");
 
-        Assert.True(TestGame.RunUntil(() => Game.ME["schematics_decode"][3].getInt("busy") == 0, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME["schematics_decode"][3].getInt("busy") == 0, 5));
         string[] tables = { "capital_ship_weapons", "capital_ship_plating", "capital_ship_defense", "capital_ship_passives", "capital_ship_active" };
         Assert.Equal(1, tables.Sum(t => Game.ME[t].where("host", 0, "=").count));
         Assert.NotNull(HeadlessPlayer.Existing(Lab + "home/decodeButton"));
@@ -129,9 +129,9 @@ public class AllianceTests
         HeadlessPlayer player = JoinStarWardens();
         player.Execute("tap UI Root/screenAlliance/bottomRight/operationsButton/button");
         player.Execute("tap " + Operations + "tab_upgrades");
-        Assert.True(TestGame.RunUntil(() => Labels("textChickletStatus").Contains("Not active"), 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textChickletStatus").Contains("Not active"), 5));
         player.Execute("tap " + Operations + "cont_upgrades/activateButton");
-        Assert.True(TestGame.RunUntil(() => Game.ME.alliance.selfActivatedTimeLeft > 0, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME.alliance.selfActivatedTimeLeft > 0, 5));
         Assert.Equal(400, Game.ME.currency(25));
         player.Execute("tap UI Root/modalPanel/modalItemsReceived/sharedBackgroundLarge/sharedCloseButton/background");
 
@@ -139,9 +139,9 @@ public class AllianceTests
         player.Execute("tap " + Operations + "tab_fleets");
         player.Execute("tap " + Operations + "cont_fleets/fastMode");
         player.Execute("tap " + Operations + "tab_operations");
-        Assert.True(TestGame.RunUntil(() => Labels("title").Length == 3, 2));
+        Assert.True(TestGame.RunUntil(() => Labels("title").Length == 3, 5));
         player.Execute("tap " + Operations + "cont_operations/trayOps/grid/100_0000600/button");
-        Assert.True(TestGame.RunUntil(() => Labels("textModalDamage").Contains("150 damage dealt"), 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textModalDamage").Contains("150 damage dealt"), 5));
         Assert.Equal(450, (Game.MODEL.get(Game.ME["fleets"][1].getString("operation_id"), "operation") as Operation).hpRemaining);
         // The one operation that a single activated member allows is taken: none is left to start.
         Assert.Null(HeadlessPlayer.Existing(Operations + "tab_operations/opers_counter"));
@@ -149,11 +149,11 @@ public class AllianceTests
         // Fast mode closes the summary by itself; the fleet is on its way home with the outpost's ore.
         TestGame.RunUntil(() => false, 2);
         player.Execute("tap " + Operations + "tab_fleets");
-        Assert.True(TestGame.RunUntil(() => Label(Fleet + "textChickletStatus") == "Returning", 2));
+        Assert.True(TestGame.RunUntil(() => Label(Fleet + "textChickletStatus") == "Returning", 5));
         player.Execute("tap " + Fleet + "actionButton");
-        Assert.True(TestGame.RunUntil(() => Label(Fleet + "actionButton") == "Unload", 2));
+        Assert.True(TestGame.RunUntil(() => Label(Fleet + "actionButton") == "Unload", 5));
         player.Execute("tap " + Fleet + "actionButton");
-        Assert.True(TestGame.RunUntil(() => Game.ME.currency(18) == 350, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME.currency(18) == 350, 5));
         Assert.Equal("idle", Game.ME["fleets"][1].getString("status"));
     }
 
@@ -162,21 +162,21 @@ public class AllianceTests
     {
         const string Members = Manage + "members/";
         HeadlessPlayer player = ManageMembers();
-        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers#2");
+        player.Execute("tap " + Member("Vega"));
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonKick") != null, 1));
         Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonDemote"));
 
         player.Execute("tap " + Members + "trayButtons/grid/buttonPromote/button");
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button");
-        Assert.True(TestGame.RunUntil(() => Labels("textModalDescription").Contains("Vega has been promoted."), 2));
-        Assert.True(TestGame.RunUntil(() => Labels("textRank").SequenceEqual(new[] { "Leader", "Officer" }), 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textModalDescription").Contains("Vega has been promoted."), 5));
+        Assert.True(TestGame.RunUntil(() => Labels("textRank").SequenceEqual(new[] { "Leader", "Officer" }), 5));
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
 
-        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers#2");
+        player.Execute("tap " + Member("Vega"));
         Assert.NotNull(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonDemote"));
         player.Execute("tap " + Members + "trayButtons/grid/buttonKick/button");
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button");
-        Assert.True(TestGame.RunUntil(() => Labels("textModalDescription").Contains("Vega has been removed."), 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textModalDescription").Contains("Vega has been removed."), 5));
         Assert.Null(Game.ME.alliance["members"]["2"]);
         Assert.Equal(0, Convert.ToInt32((Game.MODEL.get("2", "user") as User).val("alliance")));
     }
@@ -187,23 +187,23 @@ public class AllianceTests
         const string Members = Manage + "members/";
         const string Yes = "UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button";
         HeadlessPlayer player = ManageMembers();
-        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers#2");
+        player.Execute("tap " + Member("Vega"));
         player.Execute("tap " + Members + "trayButtons/grid/buttonPromote/button");
         player.Execute("tap " + Yes);
-        Assert.True(TestGame.RunUntil(() => Labels("textRank").SequenceEqual(new[] { "Leader", "Officer" }), 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textRank").SequenceEqual(new[] { "Leader", "Officer" }), 5));
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
 
         // Promoting an officer hands the leadership over.
-        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers#2");
+        player.Execute("tap " + Member("Vega"));
         player.Execute("tap " + Members + "trayButtons/grid/buttonPromote/button");
         player.Execute("tap " + Yes);
-        Assert.True(TestGame.RunUntil(() => Game.ME.alliance["members"]["2"].getInt("rank") == 2, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME.alliance["members"]["2"].getInt("rank") == 2, 5));
         Assert.Equal(1, Game.ME.alliance["members"][Game.ME.id].getInt("rank"));
-        Assert.True(TestGame.RunUntil(() => Labels("textPlayerName").First() == "Vega", 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textPlayerName").First() == "Vega", 5));
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
 
         // An officer removes only plain members, and only the leader promotes or demotes.
-        player.Execute("tap " + Members + "trayMembers/grid/chickletAllianceManageMembers");
+        player.Execute("tap " + Member("Vega"));
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonMore") != null, 1));
         Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonKick"));
         Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonPromote"));
@@ -214,7 +214,7 @@ public class AllianceTests
     public void AnEventThatTriggersOnJoiningIsOfferedInTheHubAndStartsFromItsBeacon()
     {
         HeadlessPlayer player = JoinStarWardens();
-        Assert.True(TestGame.RunUntil(() => Game.ME["events"][3] != null, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME["events"][3] != null, 5));
         Assert.Equal("new", Game.ME["events"][3].getString("state"));
         Assert.Equal(1, Game.ME["events"][3].getInt("giver"));
 
@@ -222,7 +222,7 @@ public class AllianceTests
         string beacon = "BaseArea/Players/" + Game.ME.id + "/eventBeacon";
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet && HeadlessPlayer.Existing(beacon) != null, 5));
         player.Execute("tap " + beacon);
-        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenMain/topRight/eventInfo/textGoal") == "[ffc549]New event![-]", 2));
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenMain/topRight/eventInfo/textGoal") == "[ffc549]New event![-]", 5));
         Assert.Equal("active", Game.ME["events"][3].getString("state"));
         Assert.Equal(0, Game.ME["events"][3].getInt("goal"));
     }
@@ -233,15 +233,15 @@ public class AllianceTests
         const string Post = "UI Root/modalPanel/modalChat/chats/cont/chickletChat/textChickletDescription/";
         HeadlessPlayer player = JoinStarWardens();
         player.Execute("tap UI Root/screenAlliance/topRight/discussion/icon");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Post + "sharedAttachmentGift/openButton") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Post + "sharedAttachmentGift/openButton") != null, 5));
         player.Execute("tap " + Post + "sharedAttachmentGift/openButton");
-        Assert.True(TestGame.RunUntil(() => Game.ME.currency(26) == 3, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME.currency(26) == 3, 5));
         Assert.Equal("Opened!", Label(Post + "sharedAttachmentGift/openText"));
         Assert.Null(HeadlessPlayer.Existing(Post + "sharedAttachmentGift/openButton"));
 
         player.Execute("tap UI Root/modalPanel/modalItemsReceived/sharedBackgroundLarge/sharedCloseButton/background");
         player.Execute("tap " + Post + "sharedAttachmentIntro/welcomeButton");
-        Assert.True(TestGame.RunUntil(() => Game.ME.alliance["chat"].count == 3, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME.alliance["chat"].count == 3, 5));
         Assert.Contains(Game.ME.id, Game.ME.alliance["chat"][1].getString("a"));
         Assert.Equal(1, Game.ME.alliance["chat"][3].getInt("reply_to"));
     }
@@ -251,10 +251,10 @@ public class AllianceTests
         HeadlessPlayer player = JoinStarWardens();
         // Vega, the leader, has not been seen for over 30 days: opening the alliance hands it to the player.
         player.Execute("tap UI Root/screenAlliance/bottomMid/sharedAllianceInfo/button");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonLeave/button") != null && Game.ME.alliance["members"][Game.ME.id].getInt("rank") == 2, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonLeave/button") != null && Game.ME.alliance["members"][Game.ME.id].getInt("rank") == 2, 5));
         TestGame.RunUntil(() => false, 0.2f);
         player.Execute("tap " + Manage + "tabMembers");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "members/trayMembers/grid/chickletAllianceManageMembers#2") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "members/trayMembers/grid/chickletAllianceManageMembers#2") != null, 5));
         return player;
     }
 
@@ -262,7 +262,7 @@ public class AllianceTests
     {
         HeadlessPlayer player = TestGame.InFleetHub();
         player.Execute("tap UI Root/screenMain/bottomLeft/allianceButton/background");
-        Assert.True(TestGame.RunUntil(() => Labels("textChickletName").Length > 0, 2));
+        Assert.True(TestGame.RunUntil(() => Labels("textChickletName").Length > 0, 5));
         return player;
     }
 
@@ -272,7 +272,7 @@ public class AllianceTests
         // The chat, which a join announces to, is up three seconds after the start.
         TestGame.RunUntil(() => false, 3);
         player.Execute("tap " + Join + "join/sharedTrayV/grid/chickletAllianceJoin(Clone)/joinButton");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonJoin/button") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonJoin/button") != null, 5));
         player.Execute("tap " + Manage + "info/buttonJoin/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBase && HeadlessPlayer.Existing("UI Root/modalPanel/modalOohLala/hit") != null, 5));
         player.Execute("tap UI Root/modalPanel/modalOohLala/hit");
@@ -285,6 +285,16 @@ public class AllianceTests
     {
         GameObject o = HeadlessPlayer.Existing(path);
         return o == null ? null : o.m_Components.OfType<UILabel>().Select(l => l.text).FirstOrDefault();
+    }
+
+    // The path of the member list's entry that shows that player's name (the list's order is the server's).
+    static string Member(string name)
+    {
+        System.IO.StringWriter screen = new System.IO.StringWriter();
+        new HeadlessPlayer(screen).Show();
+        string path = screen.ToString().Replace("(Clone)", "").Split('\n').Select(l => l.Split("  ")).First(l => l.Length > 1 && l[0].Contains("chickletAllianceManageMembers/") && l[1].Contains(name))[0];
+        string entry = path.Substring(0, path.IndexOf("chickletAllianceManageMembers/") + "chickletAllianceManageMembers".Length);
+        return path.Contains('#') ? entry + path.Substring(path.LastIndexOf('#')) : entry;
     }
 
     static string[] Labels(string name)

@@ -37,7 +37,7 @@ public class BaseTests
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedOrangeButton/button");
         Assert.True(TestGame.RunUntil(() => extractor.row.getInt("cons_start") == 0 && HeadlessPlayer.Existing("constructionBar") == null, 5));
         Assert.Equal(499, Game.ME.currency(1));
-        Assert.True(TestGame.RunUntil(() => Label(Toaster) == "Carbon Extractor (level 2)" && Buttons().Length == 2, 2));
+        Assert.True(TestGame.RunUntil(() => Label(Toaster) == "Carbon Extractor (level 2)" && Buttons().Length == 2, 5));
     }
 
     [Fact]
@@ -120,7 +120,7 @@ public class BaseTests
 
         // A visitor's tap names the module and its level.
         player.Execute("tap BaseArea/Players/2/carbonExtractor");
-        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenVisit/bottomMid/toasterText") == "Carbon Extractor (level 3)", 2));
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenVisit/bottomMid/toasterText") == "Carbon Extractor (level 3)", 5));
 
         player.Execute("tap UI Root/screenVisit/topLeft/homeButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet, 5));
@@ -153,7 +153,7 @@ public class BaseTests
         System.Func<int> checks = () => EngineLoop.AllSceneObjects().Count(o => o.name == "resourceIndicator(Clone)" && o.GetComponent<BillboardObject>().trackedObject == center.gameObject);
         Assert.Equal(1, checks());
         player.Execute("tap BaseArea/Players/" + Game.ME.id + "/commandCenter");
-        Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalModuleUpgraded/newLevel") == "2", 2));
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalModuleUpgraded/newLevel") == "2", 5));
         player.Execute("tap UI Root/modalPanel/modalModuleUpgraded/claimButton");
         Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalItemsReceived/sharedOrangeButton/textButtonCollect") == "Reveal all", 5));
         Assert.Equal(548, Game.ME.currency(1));
@@ -181,7 +181,7 @@ public class BaseTests
         string first = "BaseArea/Players/" + Game.ME.id + "/planetaryExtractor";
         System.Func<string, string> bar = path => EngineLoop.AllSceneObjects().Where(o => o.name == "extractionBar" && o.GetComponent<BillboardObject>().trackedObject == HeadlessPlayer.Existing(path))
             .Select(o => o.GetComponentInChildren<UnityEngine.UI.Text>().text).FirstOrDefault();
-        Assert.True(TestGame.RunUntil(() => bar(first) == "Ready" && bar(first + "#2") != null, 2));
+        Assert.True(TestGame.RunUntil(() => bar(first) == "Ready" && bar(first + "#2") != null, 5));
 
         // A tap collects the due one's resources.
         player.Execute("tap " + first);

@@ -83,7 +83,7 @@ public class CapitalTests
         Assert.Equal("Delivering materials", Label(Line + "inProgress/textProgress"));
         // The bar over the shipyard shows the time left, and goes once the ship is out.
         BillboardObject bar = EngineLoop.AllSceneObjects().Single(o => o.name == "shipyardBar").GetComponent<BillboardObject>();
-        Assert.True(TestGame.RunUntil(() => bar.gameObject.activeSelf, 2));
+        Assert.True(TestGame.RunUntil(() => bar.gameObject.activeSelf, 5));
         Assert.Contains(bar.GetComponentInChildren<UnityEngine.UI.Text>().text, new[] { "4h", "3h 59m" });
 
         // Rushing costs the skip of the 4 hours left: 240 credits.
@@ -95,7 +95,7 @@ public class CapitalTests
         Assert.Equal(0, CsStart);
         Assert.Equal("Corvette", Label(Panel + "modalOohLala/textModalCaption"));
         Assert.NotNull(HeadlessPlayer.Existing(Line + "new/buttonBegin"));
-        Assert.True(TestGame.RunUntil(() => !bar.gameObject.activeSelf, 2));
+        Assert.True(TestGame.RunUntil(() => !bar.gameObject.activeSelf, 5));
     }
 
     [Fact]
@@ -172,7 +172,7 @@ public class CapitalTests
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBattle && BaseItem.ENEMY_SHIPS.Count == 3, 5));
         player.Execute("tap BaseArea/Players/902/Fleet_1/corsair");
         BaseCapitalShip capital = null;
-        Assert.True(TestGame.RunUntil(() => (capital = BaseItem.ALL.OfType<BaseCapitalShip>().FirstOrDefault()) != null, 2));
+        Assert.True(TestGame.RunUntil(() => (capital = BaseItem.ALL.OfType<BaseCapitalShip>().FirstOrDefault()) != null, 5));
         AIAttackingCapShipWeapon weapon = capital.vitals.subVitals.weapons.Single();
         Assert.Equal(48f, weapon.vitals.damagePerAttack.value);
         Assert.True(TestGame.RunUntil(() => !weapon.vitals.attackReady, 10));

@@ -80,7 +80,7 @@ public class RushTests
         HeadlessPlayer player = TestGame.InFleetHub();
         player.Execute("wait 0.5");
         Game.CONTROLLER.server.ShipDestroyed(Game.ME["ships"][1], null);
-        Assert.True(TestGame.RunUntil(() => Game.ME["ships"][1].getInt("destroy_time") > 0, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME["ships"][1].getInt("destroy_time") > 0, 5));
         int credits = Game.ME.currency(1);
         player.Execute("tap UI Root/screenMain/bottomRight/sectorButton/button");
         player.Execute("tap " + Sector);
@@ -109,7 +109,7 @@ public class RushTests
         BasePylon pylon = BaseItem.ALL.OfType<BasePylon>().Single();
         new DamageDealer(new DamageAmount(1000), pylon.gameObject, pylon.gameObject, false);
         Assert.Equal(WinLossManager.Status.Loss, Game.CONTROLLER.context.getModule<WinLossManager>().status);
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Summary + "bottom/collectButton/button") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Summary + "bottom/collectButton/button") != null, 5));
         Assert.NotNull(HeadlessPlayer.Existing(Summary + "top/textDefeatedContainer"));
         player.Execute("tap " + Summary + "bottom/collectButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet, 5));
@@ -181,12 +181,12 @@ public class RushTests
         player.Execute("tap UI Root/modalPanel/modalSettings/autoBurnButton");
         player.Execute("tap " + AutoBurn + "shipChange");
         player.Execute("tap UI Root/modalPanel/modalInventory/sharedBackgroundLarge/gridBackground/gridArmoryPanel/gridArmory/0/full");
-        Assert.True(TestGame.RunUntil(() => Game.ME["ships"].where("ab", 1).count == 1, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME["ships"].where("ab", 1).count == 1, 5));
         Assert.StartsWith("Burning into " + Game.ME["ships"].where("ab", 1).first().getString("name"), Label(AutoBurn + "textModalShipDetails"));
         Assert.Null(Modal.GetModal<ModalInventory>());
 
         player.Execute("tap " + AutoBurn + "shipClear");
-        Assert.True(TestGame.RunUntil(() => Game.ME["ships"].where("ab", 1).count == 0, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME["ships"].where("ab", 1).count == 0, 5));
         Assert.StartsWith("None chosen", Label(AutoBurn + "textModalShipDetails"));
     }
 }

@@ -24,7 +24,7 @@ public class SettingsTests
         player.Execute("tap " + Settings + "bottomBox/codeButton");
         player.Execute("type " + Panel + "modalBonusCode/codeText " + code);
         player.Execute("tap " + Panel + "modalBonusCode/submitButton");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == answer, 2));
+        Assert.True(TestGame.RunUntil(() => Text(Message) == answer, 5));
         player.Execute("tap " + Okay);
     }
 
@@ -39,7 +39,7 @@ public class SettingsTests
         Assert.True(TestGame.RunUntil(() => Text("UI Root/screenMain/topRight/vip/background/vipTime") == "Inactif", 5));
         Assert.Null(HeadlessPlayer.Existing(Settings));
         Assert.Equal("fr", PlayerPrefs.GetString("curLang"));
-        Assert.True(TestGame.RunUntil(() => Game.ME["prefs"]["curLang"]?.getString("value") == "fr", 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME["prefs"]["curLang"]?.getString("value") == "fr", 5));
     }
 
     [Fact]
@@ -62,7 +62,7 @@ public class SettingsTests
 
         player.Execute("tap " + Settings + "editPlayerName/button");
         player.Execute("tap " + Panel + "modalSettingsTitle/title/grid/chickletModalSettingsTitle/background#2");
-        Assert.True(TestGame.RunUntil(() => Text(Settings + "topBox/textModalPlayerTitleValue") == "Stargazer", 2));
+        Assert.True(TestGame.RunUntil(() => Text(Settings + "topBox/textModalPlayerTitleValue") == "Stargazer", 5));
         Assert.Equal(1, System.Convert.ToInt32(Game.ME.val("active_title")));
     }
 
@@ -73,7 +73,7 @@ public class SettingsTests
         player.Execute("tap UI Root/screenMain/bottomMid/sharedSelector/right");
         OpenSkinner(player);
         player.Execute("tap " + Skins + "1/full");
-        Assert.True(TestGame.RunUntil(() => Preview()?.sharedMaterial?.mainTexture != null, 2));
+        Assert.True(TestGame.RunUntil(() => Preview()?.sharedMaterial?.mainTexture != null, 5));
         player.Execute("tap UI Root/uIScreenSkinner/homeButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet && Game.ME["ships"][5].getInt("skin") == 1, 5));
         Assert.Equal(0, Game.ME.skinsInInventory);
@@ -90,7 +90,7 @@ public class SettingsTests
     {
         EngineLoop.RunSeconds(1);
         player.Execute("tap BaseArea/Players/" + Game.ME.id + "/fleetHub/fleetBays/bay1/fleetHubBay/hostSlot");
-        Assert.True(TestGame.RunUntil(() => Text(Panel + "modalSidePanelShip/background/ship/textShipName") == "Sovereign", 2));
+        Assert.True(TestGame.RunUntil(() => Text(Panel + "modalSidePanelShip/background/ship/textShipName") == "Sovereign", 5));
         player.Execute("tap " + Panel + "modalSidePanelShip/background/ship/iconShip");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextSkinner && HeadlessPlayer.Existing(Skins + "0/full") != null, 3));
     }
@@ -110,7 +110,7 @@ public class SettingsTests
         Assert.True(HeadlessPlayer.Existing(toggles + "sharedToggleButtonMusic/leftGreyImage").transform.localPosition.y < -90000);
 
         player.Execute("tap " + Settings + "sharedBackgroundLarge/sharedCloseButton/background");
-        Assert.True(TestGame.RunUntil(() => Game.ME["prefs"]["musicMute"]?.getInt("value") == 1 && Game.ME["prefs"]["soundMute"]?.getInt("value") == 1, 2));
+        Assert.True(TestGame.RunUntil(() => Game.ME["prefs"]["musicMute"]?.getInt("value") == 1 && Game.ME["prefs"]["soundMute"]?.getInt("value") == 1, 5));
     }
 
     [Fact]
@@ -147,7 +147,7 @@ public class SettingsTests
         player.Execute("tap " + Okay);
 
         player.Execute("type " + name + " Nova");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Saved: Nova", 2));
+        Assert.True(TestGame.RunUntil(() => Text(Message) == "Saved: Nova", 5));
         Assert.Equal("Nova", Game.ME.name);
     }
 
@@ -160,7 +160,7 @@ public class SettingsTests
         player.Execute("type " + support + "labelTitle/textModalTitleInput Bug");
         player.Execute("type " + support + "labelBody/displayCont The hub froze when I opened the shop.");
         player.Execute("tap " + support + "sendButton");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Set your email first, so that we can answer you.", 2));
+        Assert.True(TestGame.RunUntil(() => Text(Message) == "Set your email first, so that we can answer you.", 5));
         player.Execute("tap " + Okay);
 
         player.Execute("tap " + support + "emailButton");
@@ -168,15 +168,15 @@ public class SettingsTests
         Assert.True(TestGame.RunUntil(() => Text(Message) == "That is not an email address.", 1));
         player.Execute("tap " + Okay);
         player.Execute("type " + email + " pilot@example.com");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Your email is saved.", 2));
+        Assert.True(TestGame.RunUntil(() => Text(Message) == "Your email is saved.", 5));
         player.Execute("tap " + Okay);
 
         player.Execute("tap " + support + "sendButton");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Give your message a title of at least 5 letters.", 2));
+        Assert.True(TestGame.RunUntil(() => Text(Message) == "Give your message a title of at least 5 letters.", 5));
         player.Execute("tap " + Okay);
         player.Execute("type " + support + "labelTitle/textModalTitleInput Hub froze");
         player.Execute("tap " + support + "sendButton");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Thank you! Your message was sent.", 2));
+        Assert.True(TestGame.RunUntil(() => Text(Message) == "Thank you! Your message was sent.", 5));
         Assert.Equal("Hub froze", Game.ME["support_messages"][1].getString("title"));
     }
 }

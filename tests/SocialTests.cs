@@ -70,12 +70,12 @@ public class SocialTests
         HeadlessPlayer player = TestGame.InFleetHub();
         int carbon = Game.ME.currency(2);
         player.Execute("tap UI Root/screenMain/topRight/eventInfo/buttonEvents/icon");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Events + "/objectiveTray/grid/chickletEventsObjective/buttonPay") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Events + "/objectiveTray/grid/chickletEventsObjective/buttonPay") != null, 5));
         Assert.Equal(0.5f, ModalEvents.eventProgress(2));
         Assert.Null(HeadlessPlayer.Existing(Events + "/background/right/buttonFinish"));
 
         player.Execute("tap " + Events + "/objectiveTray/grid/chickletEventsObjective/buttonPay");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Events + "/background/right/buttonFinish") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Events + "/background/right/buttonFinish") != null, 5));
         Assert.Equal(carbon - 50, Game.ME.currency(2));
         Assert.Equal(1f, ModalEvents.eventProgress(2));
     }

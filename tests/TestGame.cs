@@ -21,6 +21,9 @@ public static class TestGame
         // The game's static state starts afresh, as in a new process.
         ContextLoader.ClearAllContextSwitches();
         TutorialManager.skipped = false;
+        ContextLoader.ALLIANCE_FIRST = true;
+        // As if a sale had just been prompted: no sale pops up over the screens that a test drives.
+        SalePrompter.LAST = ServerTime.get();
         // What the tutorial's phases switch while they run.
         ModalBattleSummary.showReplayButton = true;
         ModalUpgradeGeneral.levelLimit = 0;

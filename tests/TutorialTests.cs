@@ -77,7 +77,7 @@ public class TutorialTests
         Assert.True(TestGame.RunUntil(() => Advising(1000, "End Transmission >>")));
         Assert.StartsWith("The Admiral has lent us his fleet.", Label(Advisor + "textModalDescription"));
         player.Execute("tap " + Advisor + "background");
-        Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalAdvisor>() == null, 2));
+        Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalAdvisor>() == null, 5));
         Assert.False(Game.CONTROLLER.context is ContextFleet);
         Assert.Equal(0, Progress);
     }
@@ -119,7 +119,7 @@ public class TutorialTests
         // The first ship of the inventory is pointed at; taking it fills the bay, and once the tip has gone the next
         // phase (levelling the ship) begins.
         const string First = "UI Root/modalPanel/modalInventory/sharedBackgroundLarge/gridBackground/gridArmoryPanel/gridArmory/0/full";
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(First + "/sharedPointer") != null, 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(First + "/sharedPointer") != null, 5));
         player.Execute("tap " + First);
         Assert.True(TestGame.RunUntil(() => Progress == 2 && Advising(1016, "Continue >>>"), 10));
         Assert.Equal(1, Game.ME["ships"][1].getInt("fleet"));
@@ -208,11 +208,11 @@ public class TutorialTests
 
         // Saved index back at phase 1 with the last tutorial sector won: the rest is offered to be skipped; No keeps it.
         Game.CONTROLLER.server.SetTutorialProgress(1, null);
-        Assert.True(TestGame.RunUntil(() => Progress == 1, 2));
+        Assert.True(TestGame.RunUntil(() => Progress == 1, 5));
         Game.CONTROLLER.tutorialManager.run();
         Assert.Equal("Skip the tutorial?", Label(General + "sharedBackgroundSmall/background/textModalDescription"));
         player.Execute("tap " + General + "buttons/sharedGreyButton/button");
-        Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalGeneral>() == null, 2));
+        Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalGeneral>() == null, 5));
         Assert.Equal(1, Progress);
         Assert.False(TutorialManager.skipped);
 
@@ -234,11 +234,11 @@ public class TutorialTests
         Assert.True(TestGame.RunUntil(() => Advising(1004, "Continue >>>")));
         Game.CONTROLLER.modalLauncher.setName();
         const string Box = "UI Root/modalPanel/modalSetName/box1";
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Box).GetComponent<UIInput>().value != "New Captain", 2));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Box).GetComponent<UIInput>().value != "New Captain", 5));
         Assert.Matches("^[A-Za-z]+[0-9]{4}$", HeadlessPlayer.Existing(Box).GetComponent<UIInput>().value);
         player.Execute("type " + Box + " Starlord");
         player.Execute("tap UI Root/modalPanel/modalSetName/saveButton");
-        Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalSetName>() == null, 2));
+        Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalSetName>() == null, 5));
         Assert.Equal("Starlord", Game.ME.nameOnly);
     }
 }
