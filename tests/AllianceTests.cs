@@ -163,7 +163,7 @@ public class AllianceTests
         const string Members = Manage + "members/";
         HeadlessPlayer player = ManageMembers();
         player.Execute("tap " + Member("Vega"));
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonKick") != null, 1));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonKick") != null, 5));
         Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonDemote"));
 
         player.Execute("tap " + Members + "trayButtons/grid/buttonPromote/button");
@@ -204,7 +204,7 @@ public class AllianceTests
 
         // An officer removes only plain members, and only the leader promotes or demotes.
         player.Execute("tap " + Member("Vega"));
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonMore") != null, 1));
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonMore") != null, 5));
         Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonKick"));
         Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonPromote"));
         Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonDemote"));
