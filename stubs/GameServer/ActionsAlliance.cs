@@ -119,7 +119,6 @@ public sealed partial class GameServer
     }
 
     // A level function of the type tables' plain form: sums of products of numbers and x.
-    static double Eval(string f, double x) => f.Split('+').Sum(t => t.Split('*').Aggregate(1.0, (p, v) => p * (v.Trim() == "x" ? x : double.Parse(v, CultureInfo.InvariantCulture))));
 
     JsonNode ModuleType(JsonNode placement) => m_Types["alliance_modules"][placement["type_id"].ToString()];
 
@@ -144,7 +143,7 @@ public sealed partial class GameServer
         string currency = type["infuse"].ToString();
         long amount = Arg("amount"), have = Num(Me("currencies", currency)?["amount"]), total = Num(placement["total_infusion"]) + amount, level = Num(placement["upgrade"]);
         if (amount <= 0 || amount > have) return new JsonObject { ["code"] = 0 };
-        while (level < Num(type["max_upgrade"]) && total >= Eval(type["upgrade_cost_func"].ToString(), level + 1)) level++;
+        while (level < Num(type["max_upgrade"]) && total >= BaseFormula.Value(type["upgrade_cost_func"].ToString(), level + 1)) level++;
         Put("currencies", currency, new JsonObject { ["type"] = Num(currency), ["amount"] = have - amount });
         AllyPut(id, "alliance_module_placements", key, new JsonObject { ["total_infusion"] = total, ["upgrade"] = level });
         if (key == "1") AllyPut(id, "alliances", "", new JsonObject { ["hq_level"] = level });
@@ -168,9 +167,9 @@ public sealed partial class GameServer
         JsonNode placement = Ally(MyAlliance)?["alliance_module_placements"]?[Field("type") ?? ""], production = Me("alliance_production", Field("type"));
         if (placement == null || production == null) return Error("no such production");
         JsonNode type = ModuleType(placement);
-        double bonus = Eval(m_Types["alliance_modules"]["1"]["impact1_func"].ToString(), Num(Info(MyAlliance)["hq_level"])) / 100 + 1;
-        long level = Num(placement["upgrade"]), made = (long)Math.Floor(Eval(type["impact1_func"].ToString(), level) / 3600 * (Now - Num(production["last_extract"])));
-        long amount = (long)Math.Floor(Math.Min(made, (long)(Math.Floor(Eval(type["impact2_func"].ToString(), level)) * bonus)) * bonus);
+        double bonus = BaseFormula.Value(m_Types["alliance_modules"]["1"]["impact1_func"].ToString(), Num(Info(MyAlliance)["hq_level"])) / 100 + 1;
+        long level = Num(placement["upgrade"]), made = (long)Math.Floor(BaseFormula.Value(type["impact1_func"].ToString(), level) / 3600 * (Now - Num(production["last_extract"])));
+        long amount = (long)Math.Floor(Math.Min(made, (long)(Math.Floor(BaseFormula.Value(type["impact2_func"].ToString(), level)) * bonus)) * bonus);
         string currency = type["extracts"].ToString();
         Put("currencies", currency, new JsonObject { ["type"] = Num(currency), ["amount"] = Num(Me("currencies", currency)?["amount"]) + amount });
         Put("alliance_production", Field("type"), new JsonObject { ["last_extract"] = Now });
