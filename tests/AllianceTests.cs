@@ -250,6 +250,7 @@ public class AllianceTests
     {
         HeadlessPlayer player = JoinStarWardens();
         // Vega, the leader, has not been seen for over 30 days: opening the alliance hands it to the player.
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing("UI Root/screenAlliance/bottomMid/sharedAllianceInfo/button") != null, 5));
         player.Execute("tap UI Root/screenAlliance/bottomMid/sharedAllianceInfo/button");
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonLeave/button") != null && Game.ME.alliance["members"][Game.ME.id].getInt("rank") == 2, 5));
         TestGame.RunUntil(() => false, 0.2f);
