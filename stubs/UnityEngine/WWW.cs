@@ -13,7 +13,8 @@ namespace UnityEngine
 {
     public class WWW
     {
-        static readonly HttpClient s_Client = new HttpClient();
+        // One connection to each server: it takes the requests, and they come back, in the order that they were made.
+        static readonly HttpClient s_Client = new HttpClient(new SocketsHttpHandler { MaxConnectionsPerServer = 1 });
         static readonly SemaphoreSlim s_Finished = new SemaphoreSlim(0);
         static int s_Pending;
         volatile bool m_Done;
