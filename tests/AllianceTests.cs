@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class AllianceTests
 {
@@ -280,12 +281,6 @@ public class AllianceTests
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
         Assert.Equal("Star Wardens", Game.ME.alliance.val("name"));
         return player;
-    }
-
-    static string Label(string path)
-    {
-        GameObject o = HeadlessPlayer.Existing(path);
-        return o == null ? null : o.m_Components.OfType<UILabel>().Select(l => l.text).FirstOrDefault();
     }
 
     // The path of the member list's entry that shows that player's name (the list's order is the server's).

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class BaseTests
 {
@@ -323,5 +324,5 @@ public class BaseTests
 
     static string Label(GameObject o) => o?.m_Components.OfType<UILabel>().FirstOrDefault()?.text;
 
-    static string Label(string path) => Label(HeadlessPlayer.Existing(path));
+    static string Label(string path) => TestGame.Label(path);
 }

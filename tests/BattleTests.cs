@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class BattleTests
 {
@@ -34,8 +35,6 @@ public class BattleTests
 
     // The summary's continue button once it takes taps (after the stars have shown).
     static bool ContinueShown() => HeadlessPlayer.Existing(Continue)?.GetComponentsInChildren<UIEventListener>().Length > 0;
-
-    static string Label(string path) => HeadlessPlayer.Existing(path).GetComponent<UILabel>().text;
 
     // Sector 5 (the first without stars) from the hub's sector button: two short waves of corsairs against three
     // pylons; a tap on the battle area's ground deploys the fleet. All pylons standing give 3 stars and the sector's

@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class CapitalTests
 {
@@ -11,18 +12,6 @@ public class CapitalTests
     private const string Picker = Panel + "modalInventory/sharedBackgroundLarge/gridBackground/gridArmoryPanel/gridArmory/";
     private const string Side = Panel + "modalSidePanelCs/background/trayMaster/container/";
     private const string Part = Side + "page2/tray/grid/chickletSidePanelCsItem/";
-
-    private static void Tap(HeadlessPlayer player, string path, float seconds = 0.5f)
-    {
-        Assert.NotNull(HeadlessPlayer.Existing(path));
-        player.Execute("tap " + path);
-        EngineLoop.RunSeconds(seconds);
-    }
-
-    private static string Label(string path)
-    {
-        return HeadlessPlayer.Existing(path).GetComponent<UILabel>().text;
-    }
 
     private static int CsStart => System.Convert.ToInt32(Game.ME.val("cs_start"));
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class InventoryTests
 {
@@ -18,21 +19,9 @@ public class InventoryTests
         return player;
     }
 
-    private static void Tap(HeadlessPlayer player, string path, float seconds = 0.5f)
-    {
-        Assert.NotNull(HeadlessPlayer.Existing(path));
-        player.Execute("tap " + path);
-        EngineLoop.RunSeconds(seconds);
-    }
-
     private static string Bay(int bay, string slot = "hostSlot")
     {
         return "BaseArea/Players/" + Game.ME.id + "/fleetHub/fleetBays/bay" + bay + "/fleetHubBay/" + slot;
-    }
-
-    private static string Label(string path)
-    {
-        return HeadlessPlayer.Existing(path).GetComponent<UILabel>().text;
     }
 
     private static ParadigmRow Slot(int type)

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class RaidTests
 {
@@ -51,8 +52,6 @@ public class RaidTests
     static int Stars => Game.CONTROLLER.context.getModule<BattleStars>().starCount();
 
     static bool ContinueShown() => HeadlessPlayer.Existing(Continue)?.GetComponentsInChildren<UIEventListener>().Length > 0;
-
-    static string Label(string path) => HeadlessPlayer.Existing(path).GetComponent<UILabel>().text;
 
     // Deploys the fleet where the tap lands and loses it at once.
     static void LoseFleet(HeadlessPlayer player, string tap)

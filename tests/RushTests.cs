@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using static TestGame;
 
 public class RushTests
 {
@@ -8,8 +9,6 @@ public class RushTests
     const string Summary = "UI Root/modalPanel/modalBattleSummaryNew/";
     const string Sector = "UI Root/modalPanel/modalSector/sharedBackgroundLarge/background/sharedTrayV/grid/chickletSectorLarge/background/sharedOrangeButton/button";
     const string Repair = "UI Root/modalPanel/modalRepairFleet/";
-
-    static string Label(string path) => HeadlessPlayer.Existing(path).GetComponent<UILabel>().text;
 
     static void SetMine(string set, string key, Dictionary<string, object> data)
     {

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class SalvageTests
 {
@@ -9,12 +10,7 @@ public class SalvageTests
     const string Received = Panel + "modalItemsReceived/";
     const string General = Panel + "modalGeneral/";
 
-    static void Tap(HeadlessPlayer player, string path, float seconds = 0.5f)
-    {
-        Assert.NotNull(HeadlessPlayer.Existing(path));
-        player.Execute("tap " + path);
-        EngineLoop.RunSeconds(seconds);
-    }
+    static void Tap(HeadlessPlayer player, string path, float seconds = 0.5f) => TestGame.Tap(player, path, seconds);
 
     static void Tap(GameObject o)
     {
@@ -22,7 +18,7 @@ public class SalvageTests
         EngineLoop.RunSeconds(0.5f);
     }
 
-    static string Label(string path) => HeadlessPlayer.Existing(path)?.GetComponent<UILabel>().text;
+    static string Label(string path) => TestGame.Label(path);
 
     static string Label(GameObject o, string path) => o.transform.Find(path).GetComponent<UILabel>().text;
 

@@ -2,6 +2,7 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
+using static TestGame;
 
 public class ShopTests
 {
@@ -14,11 +15,6 @@ public class ShopTests
         Assert.NotNull(HeadlessPlayer.Existing(path));
         player.Execute("tap " + path);
         EngineLoop.RunSeconds(seconds);
-    }
-
-    private static string Label(string path)
-    {
-        return HeadlessPlayer.Existing(path).GetComponent<UILabel>().text;
     }
 
     // The player's data changed on the server (as by another device or a day gone by): the game loads it again.

@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// Starts the game as the start does: the game-server stand-in, a fresh engine and PlayerPrefs, then the first scene
@@ -22,6 +24,9 @@ public static class TestGame
         ContextLoader.ClearAllContextSwitches();
         TutorialManager.skipped = false;
         ContextLoader.ALLIANCE_FIRST = true;
+        ContextLoader.PLANETARY_INDEX = 3;
+        // The requests of the game before this one were dropped with its frames.
+        Static(typeof(ServerRequest), "_IN_FLIGHT").SetValue(null, 0);
         // As if a sale had just been prompted: no sale pops up over the screens that a test drives.
         SalePrompter.LAST = ServerTime.get();
         // What the tutorial's phases switch while they run.
@@ -61,5 +66,23 @@ public static class TestGame
             throw new InvalidOperationException("the game did not reach the fleet hub");
         }
         return player;
+    }
+
+    /// <summary>
+    /// Taps the object at the path, which must be there, then runs the given seconds of frames.
+    /// </summary>
+    public static void Tap(HeadlessPlayer player, string path, float seconds = 0.5f)
+    {
+        Assert.NotNull(HeadlessPlayer.Existing(path));
+        player.Execute("tap " + path);
+        EngineLoop.RunSeconds(seconds);
+    }
+
+    /// <summary>
+    /// The text of the first label of the object at the path; null when there is no such object or label.
+    /// </summary>
+    public static string Label(string path)
+    {
+        return HeadlessPlayer.Existing(path)?.m_Components.OfType<UILabel>().FirstOrDefault()?.text;
     }
 }

@@ -2,18 +2,13 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class TutorialTests
 {
     const string Advisor = "UI Root/modalPanel/modalAdvisor/";
     const string Skip = "UI Root/buttonSkipTutorialPanel/buttonSkipTutorial";
     const string General = "UI Root/modalPanel/modalGeneral/";
-
-    static string Label(string path)
-    {
-        GameObject o = HeadlessPlayer.Existing(path);
-        return o == null ? null : o.GetComponent<UILabel>().text;
-    }
 
     static bool Advising(int type, string continueText)
     {
