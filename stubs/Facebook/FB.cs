@@ -6,14 +6,13 @@ namespace Facebook.Unity
 {
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public interface IResult { string Error { get; } bool Cancelled { get; } string RawResult { get; } }
+    public interface IResult { string Error { get; } string RawResult { get; } }
     public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
     public interface IPayResult : IResult { }
 
     class NotSignedInResult : ILoginResult, IPayResult
     {
         public string Error => "not signed in";
-        public bool Cancelled => true;
         public string RawResult => "{\"error_code\":1,\"error_message\":\"not signed in\"}";
         public AccessToken AccessToken => null;
     }

@@ -14,7 +14,6 @@ namespace UnityEngine
         public void StartPlayback() => isInPlayback = true;
 
         public void SetBool(string name, bool value) => m_Params[name] = value;
-        public bool GetBool(string name) => m_Params.TryGetValue(name, out object v) && v is bool b && b;
         public void SetTrigger(string name) => m_Params[name] = true;
     }
 }

@@ -40,7 +40,5 @@ namespace UnityEngine
                 if (value) EngineLoop.Enable(this); else EngineLoop.Disable(this);
             }
         }
-
-        public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
     }
 }

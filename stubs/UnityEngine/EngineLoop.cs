@@ -42,7 +42,6 @@ namespace UnityEngine
             s_Coroutines.RemoveAll(c => c.m_Done);
         }
 
-        public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
         public static void RunSeconds(float seconds) { float end = Time.unscaledTime + seconds - Step / 2; while (Time.unscaledTime < end) Frame(); }
         public static bool RunUntil(Func<bool> done, float maxSeconds)
         {

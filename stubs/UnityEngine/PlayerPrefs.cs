@@ -33,7 +33,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) { DeleteKey(key); Data.strings[key] = value; Save(); }
 
         public static void DeleteKey(string key) { Data.ints.Remove(key); Data.floats.Remove(key); Data.strings.Remove(key); }
-        public static void DeleteAll() { s_Store = new Store(); Save(); }
         public static void Save() => File.WriteAllText(s_Path, JsonSerializer.Serialize(Data));
     }
 }

@@ -82,7 +82,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] m_Positions = new Vector3[2];
-        public int positionCount { get => m_Positions.Length; set => System.Array.Resize(ref m_Positions, value); }
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
         public Vector3 GetPosition(int index) => m_Positions[index];
     }

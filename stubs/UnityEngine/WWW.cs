@@ -36,7 +36,6 @@ namespace UnityEngine
         // The downloaded image; nothing draws, so it is a blank texture.
         public Texture2D texture => new Texture2D(0, 0);
         public string error { get; private set; }
-        public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
 
         async Task Send(byte[] postData, Dictionary<string, string> headers)
         {
@@ -53,9 +52,6 @@ namespace UnityEngine
                     else request.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 using HttpResponseMessage response = await s_Client.SendAsync(request).ConfigureAwait(false);
                 bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                var received = new Dictionary<string, string> { ["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase };
-                foreach (var h in response.Headers.Concat(response.Content.Headers)) received[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                responseHeaders = received;
                 if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
             }
             catch (Exception e) { error = e.Message; }
