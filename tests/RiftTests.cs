@@ -21,7 +21,7 @@ public class RiftTests
     static string Label(string end)
     {
         string path = Shown(end);
-        return path == null ? null : HeadlessPlayer.Existing(path).GetComponent<UILabel>().text;
+        return path == null ? null : TestGame.Label(path);
     }
 
     static void Tap(HeadlessPlayer player, string end)

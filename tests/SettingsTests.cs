@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class SettingsTests
 {
@@ -9,8 +10,6 @@ public class SettingsTests
     const string Message = Panel + "modalGeneral/sharedBackgroundSmall/background/textModalDescription";
     const string Okay = Panel + "modalGeneral/buttons/sharedGreyButton/button";
     const string Skins = Panel + "modalInventory/sharedBackgroundLarge/gridBackground/gridArmoryPanel/gridArmory/";
-
-    static string Text(string path) => HeadlessPlayer.Existing(path)?.GetComponent<UILabel>().text;
 
     static HeadlessPlayer InSettings()
     {
@@ -24,7 +23,7 @@ public class SettingsTests
         player.Execute("tap " + Settings + "bottomBox/codeButton");
         player.Execute("type " + Panel + "modalBonusCode/codeText " + code);
         player.Execute("tap " + Panel + "modalBonusCode/submitButton");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == answer, 5));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == answer, 5));
         player.Execute("tap " + Okay);
     }
 
@@ -32,11 +31,11 @@ public class SettingsTests
     public void SwitchingTheLanguageFromTheSettingsShowsTheHubInThatLanguage()
     {
         HeadlessPlayer player = InSettings();
-        Assert.Equal("English", Text(Settings + "language/textLanguageValue"));
+        Assert.Equal("English", Label(Settings + "language/textLanguageValue"));
         player.Execute("tap " + Settings + "language/buttonChange/supportButton");
         player.Execute("tap " + Panel + "modalSettingsLanguage/language/grid/chickletModalSettingsLanguage/background#3");
 
-        Assert.True(TestGame.RunUntil(() => Text("UI Root/screenMain/topRight/vip/background/vipTime") == "Inactif", 5));
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenMain/topRight/vip/background/vipTime") == "Inactif", 5));
         Assert.Null(HeadlessPlayer.Existing(Settings));
         Assert.Equal("fr", PlayerPrefs.GetString("curLang"));
         Assert.True(TestGame.RunUntil(() => Game.ME["prefs"]["curLang"]?.getString("value") == "fr", 5));
@@ -62,7 +61,7 @@ public class SettingsTests
 
         player.Execute("tap " + Settings + "editPlayerName/button");
         player.Execute("tap " + Panel + "modalSettingsTitle/title/grid/chickletModalSettingsTitle/background#2");
-        Assert.True(TestGame.RunUntil(() => Text(Settings + "topBox/textModalPlayerTitleValue") == "Stargazer", 5));
+        Assert.True(TestGame.RunUntil(() => Label(Settings + "topBox/textModalPlayerTitleValue") == "Stargazer", 5));
         Assert.Equal(1, System.Convert.ToInt32(Game.ME.val("active_title")));
     }
 
@@ -90,7 +89,7 @@ public class SettingsTests
     {
         EngineLoop.RunSeconds(1);
         player.Execute("tap BaseArea/Players/" + Game.ME.id + "/fleetHub/fleetBays/bay1/fleetHubBay/hostSlot");
-        Assert.True(TestGame.RunUntil(() => Text(Panel + "modalSidePanelShip/background/ship/textShipName") == "Sovereign", 5));
+        Assert.True(TestGame.RunUntil(() => Label(Panel + "modalSidePanelShip/background/ship/textShipName") == "Sovereign", 5));
         player.Execute("tap " + Panel + "modalSidePanelShip/background/ship/iconShip");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextSkinner && HeadlessPlayer.Existing(Skins + "0/full") != null, 3));
     }
@@ -122,7 +121,7 @@ public class SettingsTests
         Assert.Equal(TypeSelect.select("ships").getCount(), Listed(encyclopedia).Length);
         player.Execute("tap " + encyclopedia + "buttons/buttonImmortal");
         Assert.Equal(TypeSelect.select("ships").where("rarity", "5", "=").Select(r => r.getString("name")).OrderBy(n => n), Listed(encyclopedia).OrderBy(n => n));
-        Assert.Contains("worthy of the finest skins", Text(encyclopedia + "trayRight/sharedTrayV/grid/chickletEncyclopediaShip/textChickletDescription"));
+        Assert.Contains("worthy of the finest skins", Label(encyclopedia + "trayRight/sharedTrayV/grid/chickletEncyclopediaShip/textChickletDescription"));
 
         // The same rarity again lifts the filter.
         player.Execute("tap " + encyclopedia + "buttons/buttonImmortal");
@@ -139,15 +138,15 @@ public class SettingsTests
         HeadlessPlayer player = InSettings();
         string name = Settings + "topBox/textModalPlayerValue";
         player.Execute("type " + name + " Abc");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Names need at least four characters.", 1));
-        Assert.Equal("Captain " + Game.ME.id, Text(name));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "Names need at least four characters.", 1));
+        Assert.Equal("Captain " + Game.ME.id, Label(name));
         player.Execute("tap " + Okay);
         player.Execute("type " + name + " " + new string('x', 21));
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Names need at least four characters.", 1));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "Names need at least four characters.", 1));
         player.Execute("tap " + Okay);
 
         player.Execute("type " + name + " Nova");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Saved: Nova", 5));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "Saved: Nova", 5));
         Assert.Equal("Nova", Game.ME.name);
     }
 
@@ -160,23 +159,23 @@ public class SettingsTests
         player.Execute("type " + support + "labelTitle/textModalTitleInput Bug");
         player.Execute("type " + support + "labelBody/displayCont The hub froze when I opened the shop.");
         player.Execute("tap " + support + "sendButton");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Set your email first, so that we can answer you.", 5));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "Set your email first, so that we can answer you.", 5));
         player.Execute("tap " + Okay);
 
         player.Execute("tap " + support + "emailButton");
         player.Execute("type " + email + " pilot.example.com");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "That is not an email address.", 1));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "That is not an email address.", 1));
         player.Execute("tap " + Okay);
         player.Execute("type " + email + " pilot@example.com");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Your email is saved.", 5));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "Your email is saved.", 5));
         player.Execute("tap " + Okay);
 
         player.Execute("tap " + support + "sendButton");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Give your message a title of at least 5 letters.", 5));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "Give your message a title of at least 5 letters.", 5));
         player.Execute("tap " + Okay);
         player.Execute("type " + support + "labelTitle/textModalTitleInput Hub froze");
         player.Execute("tap " + support + "sendButton");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "Thank you! Your message was sent.", 5));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "Thank you! Your message was sent.", 5));
         Assert.Equal("Hub froze", Game.ME["support_messages"][1].getString("title"));
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Xunit;
+using static TestGame;
 
 public class SocialTests
 {
@@ -8,11 +9,6 @@ public class SocialTests
     const string Message = "UI Root/modalPanel/modalGeneral/sharedBackgroundSmall/background/textModalDescription";
     const string Chat = "sharedChatWidget(Clone)/sharedBackgroundLarge";
     const string Events = "UI Root/modalPanel/modalEvents";
-
-    static string Text(string path)
-    {
-        return HeadlessPlayer.Existing(path)?.GetComponent<UILabel>().text;
-    }
 
     [Fact]
     public void AFinishedMissionIsClaimedFromTheHubForItsReward()
@@ -33,7 +29,7 @@ public class SocialTests
     {
         HeadlessPlayer player = TestGame.InFleetHub();
         player.Execute("tap UI Root/screenMain/topRight/missionsButton/icon");
-        Assert.Equal("0/1", Text(Missions + "/2_0_1002/sharedProgressBar/textBarProgress"));
+        Assert.Equal("0/1", Label(Missions + "/2_0_1002/sharedProgressBar/textBarProgress"));
         Assert.Null(HeadlessPlayer.Existing(Missions + "/2_0_1002/background/sharedGreyButton"));
 
         ParadigmRow line = Game.ME["mission2_lines"][2];
@@ -55,11 +51,11 @@ public class SocialTests
         player.Execute("tap " + Social + "/tab_friends");
         player.Execute("tap " + Social + "/cont_friends/addFriendButton");
         player.Execute("type UI Root/modalPanel/modalFriendAdd/uidInput 999");
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "No player has that id or code."));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "No player has that id or code."));
 
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
         player.Execute("type UI Root/modalPanel/modalFriendAdd/uidInput " + Game.ME.id);
-        Assert.True(TestGame.RunUntil(() => Text(Message) == "You cannot add yourself."));
+        Assert.True(TestGame.RunUntil(() => Label(Message) == "You cannot add yourself."));
         Assert.Equal(1, Game.ME["friends"].count);
         Assert.Equal(0, Game.ME["missions"]["2"].getInt("counter"));
     }
@@ -89,7 +85,7 @@ public class SocialTests
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.worldChatDisplay.data != null && Game.CONTROLLER.worldChatDisplay.data.isConnected));
 
         player.Execute("type sharedChatWidget(Clone) Hello, galaxy!");
-        Assert.True(TestGame.RunUntil(() => (Text(Chat + "/background/global/displayCont") ?? "").Contains("Hello, galaxy!"), 3));
-        Assert.Contains(Game.ME.name + "[-][/b]", Text(Chat + "/background/global/displayCont"));
+        Assert.True(TestGame.RunUntil(() => (Label(Chat + "/background/global/displayCont") ?? "").Contains("Hello, galaxy!"), 3));
+        Assert.Contains(Game.ME.name + "[-][/b]", Label(Chat + "/background/global/displayCont"));
     }
 }
