@@ -14,6 +14,8 @@ public class UIBottomRightButtons
 
     private GameObject _visual;
     private UIOperationsIndicator _operationsIndicator;
+    private UIBattleButton _battleButton;
+    private UIRiftButton _riftButton;
     private bool _visible = true;
 
     public UIBottomRightButtons(GameObject visual)
@@ -36,10 +38,8 @@ public class UIBottomRightButtons
             _operationsIndicator = new UIOperationsIndicator(_visual.transform.Find("operationsButton").gameObject);
         }
 
-        updateBattleCounter();
-        updateRiftLock();
-        Game.ME["modules"].UPDATE += updateBattleCounter;
-        Game.ME["fleets"].UPDATE += updateRiftLock;
+        _battleButton = new UIBattleButton(_visual.transform.Find("battleButton").gameObject);
+        _riftButton = new UIRiftButton(_visual.transform.Find("riftButton").gameObject);
         WorldChatDisplay.DISPLAY_CHANGE += chatChanged;
     }
 
@@ -99,26 +99,10 @@ public class UIBottomRightButtons
         Game.CONTROLLER.modalLauncher.rift();
     }
 
-    private void updateBattleCounter(object sender = null, ParadigmEventArgs e = null)
-    {
-        int idle = Game.ME.idlePlanetaryExtractors;
-        Transform counter = _visual.transform.Find("battleButton").Find("counter");
-        counter.GetComponent<UISprite>().alpha = idle == 0 ? 0 : 1;
-        counter.Find("number").GetComponent<UILabel>().text = idle.ToString();
-    }
-
-    private void updateRiftLock(object sender = null, ParadigmEventArgs e = null)
-    {
-        bool locked = Game.ME["fleets"].max("power") < riftPower;
-        Transform rift = button("riftButton").transform;
-        rift.Find("lockIcon").GetComponent<UISprite>().alpha = locked ? 1 : 0;
-        rift.Find("battleIcon").GetComponent<UISprite>().alpha = locked ? 0.4f : 1;
-    }
-
     public void dispose()
     {
-        Game.ME["modules"].UPDATE -= updateBattleCounter;
-        Game.ME["fleets"].UPDATE -= updateRiftLock;
+        _battleButton.dispose();
+        _riftButton.dispose();
         WorldChatDisplay.DISPLAY_CHANGE -= chatChanged;
         if (_operationsIndicator != null)
         {
