@@ -47,7 +47,6 @@ public class VideoAds {
         }
 
         public override void videoPlay(System.Action onComplete) {
-            _playing = true;
             _onComplete = onComplete;
             Advertisement.Show("rewardedVideo", new ShowOptions { resultCallback = (ShowResult r) => {
                 _wait = Game.CONTROLLER.modalLauncher.general(Stringuistics.get("IAP", "please_wait"));

@@ -6,15 +6,13 @@ namespace Facebook.Unity
 {
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public interface IResult { string Error { get; } string RawResult { get; } }
-    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+    public interface IResult { string RawResult { get; } }
+    public interface ILoginResult : IResult { }
     public interface IPayResult : IResult { }
 
     class NotSignedInResult : ILoginResult, IPayResult
     {
-        public string Error => "not signed in";
         public string RawResult => "{\"error_code\":1,\"error_message\":\"not signed in\"}";
-        public AccessToken AccessToken => null;
     }
 
     public class AccessToken
@@ -28,10 +26,9 @@ namespace Facebook.Unity
     public static class FB
     {
         public static readonly List<(string name, float? value, Dictionary<string, object> parameters)> LoggedEvents = new();
-        public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
 
-        public static void Init(Action onInitComplete) { IsInitialized = true; onInitComplete?.Invoke(); }
+        public static void Init(Action onInitComplete) => onInitComplete?.Invoke();
         public static void ActivateApp() { }
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null) => LoggedEvents.Add((logEvent, valueToSum, parameters));
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) => callback?.Invoke(new NotSignedInResult());
