@@ -27,7 +27,6 @@ namespace UnityEngine.Audio
         }
 
         public bool SetFloat(string name, float value) { m_Values[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => m_Values.TryGetValue(name, out value);
     }
 
     public class AudioMixerGroup : Object

@@ -13,7 +13,6 @@ namespace UnityEngine
             get
             {
                 GameObject go = GameObject.FindGameObjectWithTag("MainCamera");
-                if (go == null) { go = new GameObject("Main Camera"); go.tag = "MainCamera"; }
                 Camera c = go.GetComponent<Camera>();
                 return c != null ? c : go.AddComponent<Camera>();
             }

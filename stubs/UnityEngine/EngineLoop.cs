@@ -13,11 +13,11 @@ namespace UnityEngine
         internal static readonly List<GameObject> s_Roots = new List<GameObject>();
         internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<Component> s_Live = new List<Component>();
-        static readonly List<(Object obj, float time)> s_Destroys = new List<(Object, float)>();
+        static readonly List<Object> s_Destroys = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> s_Magic = new Dictionary<(Type, string), MethodInfo>();
         static readonly Dictionary<(Type, string), MethodInfo[]> s_Messages = new Dictionary<(Type, string), MethodInfo[]>();
 
-        // One frame: Start of new behaviours, Update, due coroutines, LateUpdate, then the destroys that are due.
+        // One frame: Start of new behaviours, Update, due coroutines, LateUpdate, then the pending destroys.
         public static void Frame()
         {
             WWW.Pace();
@@ -33,10 +33,10 @@ namespace UnityEngine
             Pass("LateUpdate");
             for (int round = 0; round < 8; round++)
             {
-                var due = s_Destroys.Where(d => d.time <= Time.time).ToList();
-                if (due.Count == 0) break;
-                s_Destroys.RemoveAll(d => d.time <= Time.time);
-                foreach (var d in due) DestroyNow(d.obj);
+                if (s_Destroys.Count == 0) break;
+                var due = s_Destroys.ToList();
+                s_Destroys.Clear();
+                foreach (Object obj in due) DestroyNow(obj);
             }
             s_Live.RemoveAll(c => c.m_Destroyed);
             s_Coroutines.RemoveAll(c => c.m_Done);
@@ -155,7 +155,7 @@ namespace UnityEngine
                 if (child.gameObject.m_ActiveSelf && go.activeInHierarchy == on) Activate(child.gameObject, on);
         }
 
-        internal static void ScheduleDestroy(Object obj, float t) => s_Destroys.Add((obj, Time.time + t));
+        internal static void ScheduleDestroy(Object obj) => s_Destroys.Add(obj);
 
         internal static void DestroyNow(Object obj)
         {

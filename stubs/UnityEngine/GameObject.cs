@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object", true) { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true) { foreach (Type t in components) AddComponent(t); }
         internal GameObject(string name, bool inScene)
         {
             m_Name = name;
@@ -159,18 +158,20 @@ namespace UnityEngine
             GameObject go = EngineLoop.s_Roots.FirstOrDefault(r => r.m_Name == parts[0] && r.activeInHierarchy);
             if (parts.Length == 1) return go ?? EngineLoop.AllSceneObjects().FirstOrDefault(o => o.m_Name == name && o.activeInHierarchy) ?? MakeBlank(name, null);
             if (go == null && name[0] != '/')
-                go = EngineLoop.AllSceneObjects().FirstOrDefault(o => o.m_Name == parts[0] && o.activeInHierarchy && parts.Skip(1).Aggregate(o, (g, p) => g?.m_Transform.m_Children.FirstOrDefault(c => c.gameObject.m_Name == p && c.gameObject.m_ActiveSelf)?.gameObject) != null);
+                go = EngineLoop.AllSceneObjects().FirstOrDefault(o => o.m_Name == parts[0] && o.activeInHierarchy && parts.Skip(1).Aggregate(o, ActiveChild) != null);
             go ??= MakeBlank(parts[0], null);
             for (int i = 1; i < parts.Length; i++)
-                go = go.m_Transform.m_Children.FirstOrDefault(c => c.gameObject.m_Name == parts[i] && c.gameObject.m_ActiveSelf)?.gameObject ?? MakeBlank(parts[i], go.m_Transform);
+                go = ActiveChild(go, parts[i]) ?? MakeBlank(parts[i], go.m_Transform);
             return go;
         }
+
+        // The active child of go with that name (none when go is null).
+        static GameObject ActiveChild(GameObject go, string name) => go?.m_Transform.m_Children.FirstOrDefault(c => c.gameObject.m_Name == name && c.gameObject.m_ActiveSelf)?.gameObject;
 
         // The active object with that tag, else a blank root object named after the tag that carries it.
         public static GameObject FindGameObjectWithTag(string tag)
             => EngineLoop.AllSceneObjects().FirstOrDefault(o => o.m_Tag == tag && o.activeInHierarchy) ?? new GameObject(tag, true) { m_Blank = true, m_Tag = tag };
 
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;

@@ -31,8 +31,7 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Object u ? this == u : o == null && Dead(this);
         public override int GetHashCode() => m_Id;
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) { if (!Dead(obj)) EngineLoop.ScheduleDestroy(obj, t); }
+        public static void Destroy(Object obj) { if (!Dead(obj)) EngineLoop.ScheduleDestroy(obj); }
         public static void DestroyImmediate(Object obj) { if (!Dead(obj)) EngineLoop.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
@@ -41,7 +40,6 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.m_DontDestroy = true;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type)
         {
@@ -65,13 +63,9 @@ namespace UnityEngine
             return o;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, false, default, default, false);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-            => Clone(original, null, false, position, rotation, true);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace = false) where T : Object
-            => Clone(original, parent, instantiateInWorldSpace, default, default, false);
+        public static T Instantiate<T>(T original) where T : Object => Clone(original);
 
-        static T Clone<T>(T original, Transform parent, bool worldSpace, Vector3 position, Quaternion rotation, bool place) where T : Object
+        static T Clone<T>(T original) where T : Object
         {
             if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -87,14 +81,7 @@ namespace UnityEngine
                 if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map);
             copy.m_Name = srcGo.m_Name + "(Clone)";
             copy.m_SceneRoot = true;
-            Transform t = copy.transform;
-            if (parent != null)
-            {
-                t.m_Parent = parent; parent.m_Children.Add(t);
-                if (worldSpace) { t.position = srcGo.transform.position; t.rotation = srcGo.transform.rotation; }
-            }
-            else EngineLoop.s_Roots.Add(copy);
-            if (place) { t.position = position; t.rotation = rotation; }
+            EngineLoop.s_Roots.Add(copy);
             if (copy.activeInHierarchy) EngineLoop.Activate(copy, true);
             return (T)map[original];
         }

@@ -83,7 +83,6 @@ namespace UnityEngine
     {
         Vector3[] m_Positions = new Vector3[2];
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-        public Vector3 GetPosition(int index) => m_Positions[index];
     }
 
     public class TrailRenderer : Renderer { }
