@@ -26,11 +26,7 @@ public sealed partial class GameServer
     {
         JsonObject rows = (Ally(id)[set] ??= new JsonObject()).AsObject();
         if (columns == null) rows.Remove(key);
-        else
-        {
-            JsonObject row = (rows[key] ??= new JsonObject()).AsObject();
-            foreach (KeyValuePair<string, JsonNode> column in columns.ToList()) row[column.Key] = column.Value?.DeepClone();
-        }
+        else Merge(rows, key, columns);
         m_Changes.Add(Change("alliance", id, set, key, columns == null ? null : rows[key]));
     }
 
@@ -43,12 +39,14 @@ public sealed partial class GameServer
         SendAll("alliance", id);
     }
 
+    // The ids of the alliances whose name holds the text (any case).
+    IEnumerable<string> AlliancesNamed(string text) => m_Objects.Keys.Where(k => k.StartsWith("alliance|")).Select(k => k.Substring(9))
+        .Where(id => Info(id)["name"].ToString().Contains(text, StringComparison.OrdinalIgnoreCase));
+
     // Alliances whose name holds the text (any case), all for an empty one.
     JsonObject OnAllianceSearch(JsonObject reply)
     {
-        string text = Field("name") ?? "";
-        reply["results"] = new JsonArray(m_Objects.Keys.Where(k => k.StartsWith("alliance|")).Select(k => k.Substring(9))
-            .Where(id => Info(id)["name"].ToString().Contains(text, StringComparison.OrdinalIgnoreCase))
+        reply["results"] = new JsonArray(AlliancesNamed(Field("name") ?? "")
             .Select(id => (JsonNode)new JsonObject { ["id"] = Num(id), ["name"] = Info(id)["name"].DeepClone(), ["members"] = Members(id).Count(),
                 ["sum_fp"] = Info(id)["sum_fp"].DeepClone(), ["openness"] = Info(id)["openness"].DeepClone(), ["min_fp"] = Info(id)["min_fp"].DeepClone() }).ToArray());
         return reply;
@@ -68,7 +66,7 @@ public sealed partial class GameServer
         string id = Field("alliance_id");
         JsonNode info = Info(id);
         if (info == null) return Error("no such alliance");
-        if (MyAlliance != null || Num(info["openness"]) == 2) return new JsonObject { ["code"] = 0 };
+        if (MyAlliance != null || Num(info["openness"]) == 2) return BaseRefused;
         if (Members(id).Count() >= Num(m_Types["level_functions"]["47"]["level_func"])) return new JsonObject { ["code"] = -2 };
         if (Power(m_Me) < Num(info["min_fp"])) return new JsonObject { ["code"] = -6 };
         Enter(id, 0);
@@ -82,7 +80,7 @@ public sealed partial class GameServer
         long cost = Num(m_Types["level_functions"]["49"]["level_func"]), carbon = Num(Me("currencies", "2")?["amount"]);
         if (MyAlliance != null || name.Length < 4 || name.Length > 20 || carbon < cost
             || m_Objects.Keys.Any(k => k.StartsWith("alliance|") && string.Equals(Info(k.Substring(9))["name"].ToString(), name, StringComparison.OrdinalIgnoreCase)))
-            return new JsonObject { ["code"] = 0 };
+            return BaseRefused;
         string id = (m_NextAlliance++).ToString(CultureInfo.InvariantCulture);
         m_Objects["alliance|" + id] = new JsonObject();
         Put("currencies", "2", new JsonObject { ["type"] = 2, ["amount"] = carbon - cost });
@@ -97,7 +95,7 @@ public sealed partial class GameServer
     JsonObject OnAllianceLeave(JsonObject reply)
     {
         string id = MyAlliance;
-        if (id == null) return new JsonObject { ["code"] = 0 };
+        if (id == null) return BaseRefused;
         bool leader = Num(Ally(id)["members"][m_Me]["rank"]) == 2;
         AllyPut(id, "members", m_Me, null);
         Put("users", "", new JsonObject { ["alliance"] = 0 });
@@ -113,12 +111,10 @@ public sealed partial class GameServer
     // A member's first capital ship, of the first rarity.
     JsonObject OnCapitalShipClaim(JsonObject reply)
     {
-        if (MyAlliance == null || Rows("capital_ships").Any()) return new JsonObject { ["code"] = 0 };
+        if (MyAlliance == null || Rows("capital_ships").Any()) return BaseRefused;
         Put("capital_ships", "1", new JsonObject { ["id"] = 1, ["rarity"] = 1, ["level"] = 1, ["destroy_time"] = 0 });
         return reply;
     }
-
-    // A level function of the type tables' plain form: sums of products of numbers and x.
 
     JsonNode ModuleType(JsonNode placement) => m_Types["alliance_modules"][placement["type_id"].ToString()];
 
@@ -128,7 +124,7 @@ public sealed partial class GameServer
         string id = MyAlliance, key = Field("placement_type");
         JsonNode type = m_Types["alliance_module_placements"][key ?? ""];
         if (id == null || type == null || Ally(id)["alliance_module_placements"]?[key] != null
-            || Num(type["hq_req"]) > Num(Ally(id)["alliance_module_placements"]["1"]["upgrade"])) return new JsonObject { ["code"] = 0 };
+            || Num(type["hq_req"]) > Num(Ally(id)["alliance_module_placements"]["1"]["upgrade"])) return BaseRefused;
         AllyPut(id, "alliance_module_placements", key, new JsonObject { ["id"] = Num(key), ["type"] = Num(key), ["type_id"] = Num(type["type_id"]), ["upgrade"] = 1, ["total_infusion"] = 0 });
         return reply;
     }
@@ -141,10 +137,9 @@ public sealed partial class GameServer
         if (placement == null) return Error("no such module");
         JsonNode type = ModuleType(placement);
         string currency = type["infuse"].ToString();
-        long amount = Arg("amount"), have = Num(Me("currencies", currency)?["amount"]), total = Num(placement["total_infusion"]) + amount, level = Num(placement["upgrade"]);
-        if (amount <= 0 || amount > have) return new JsonObject { ["code"] = 0 };
+        long amount = Arg("amount"), total = Num(placement["total_infusion"]) + amount, level = Num(placement["upgrade"]);
+        if (amount <= 0 || !ShopSpend(Num(currency), amount)) return BaseRefused;
         while (level < Num(type["max_upgrade"]) && total >= BaseFormula.Value(type["upgrade_cost_func"].ToString(), level + 1)) level++;
-        Put("currencies", currency, new JsonObject { ["type"] = Num(currency), ["amount"] = have - amount });
         AllyPut(id, "alliance_module_placements", key, new JsonObject { ["total_infusion"] = total, ["upgrade"] = level });
         if (key == "1") AllyPut(id, "alliances", "", new JsonObject { ["hq_level"] = level });
         string infusion = m_Me + "|" + key;
@@ -208,12 +203,11 @@ public sealed partial class GameServer
     {
         string id = MyAlliance, tier = Field("index");
         JsonNode type = m_Types["operations"][tier ?? ""];
-        long amount = Arg("amount"), have = Num(Me("currencies", "25")?["amount"]);
+        long amount = Arg("amount");
         if (id == null || type == null) return Error("no such tier");
-        if (amount <= 0 || amount > have) return new JsonObject { ["code"] = 0 };
+        if (amount <= 0 || !ShopSpend(25, amount)) return BaseRefused;
         long total = Num(Ally(id)["operations"]?[tier]?["amount"]) + amount;
         bool active = total >= Num(type["activation_req"]);
-        Put("currencies", "25", new JsonObject { ["type"] = 25, ["amount"] = have - amount });
         AllyPut(id, "operations", tier, active ? new JsonObject { ["id"] = Num(tier), ["amount"] = 0, ["active_until"] = Now + Num(type["duration"]) }
             : new JsonObject { ["id"] = Num(tier), ["amount"] = total });
         return reply;
@@ -225,12 +219,12 @@ public sealed partial class GameServer
     JsonObject Manage(string column, JsonNode value)
     {
         string id = MyAlliance;
-        if (id == null || Num(Ally(id)["members"][m_Me]["rank"]) != 2) return new JsonObject { ["code"] = 0 };
+        if (id == null || Num(Ally(id)["members"][m_Me]["rank"]) != 2) return BaseRefused;
         AllyPut(id, "alliances", "", new JsonObject { [column] = value });
         return new JsonObject();
     }
 
-    JsonObject OnAllianceManageChangeName(JsonObject reply) => (Field("name") ?? "").Trim().Length is < 4 or > 20 ? new JsonObject { ["code"] = 0 } : Manage("name", Field("name").Trim());
+    JsonObject OnAllianceManageChangeName(JsonObject reply) => (Field("name") ?? "").Trim().Length is < 4 or > 20 ? BaseRefused : Manage("name", Field("name").Trim());
     JsonObject OnAllianceManageChangeDescription(JsonObject reply) => Manage("description", Field("description"));
     JsonObject OnAllianceManageChangeOpenness(JsonObject reply) => Manage("openness", Arg("type") == 2 ? 2 : 1);
     JsonObject OnAllianceManageChangeMinFP(JsonObject reply) => Manage("min_fp", Math.Max(0, Arg("min_fp")));

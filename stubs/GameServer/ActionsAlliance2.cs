@@ -10,15 +10,13 @@ public sealed partial class GameServer
 {
     static readonly Random s_LabRandom = new Random();
 
-    static readonly string[] s_CapitalItems = { "capital_ship_weapons", "capital_ship_plating", "capital_ship_defense", "capital_ship_passives", "capital_ship_active" };
-
     // The player's alliance's lab (a placement of module 4) that the request names.
     JsonNode LabPlacement() => Ally(MyAlliance)?["alliance_module_placements"]?[Field("placement") ?? ""] is JsonNode p && Num(p["type_id"]) == 4 ? p : null;
 
     // A capital ship item of that rarity, drawn from the item tables, as the decode holds it.
     JsonObject LabRoll(long rarity)
     {
-        var items = s_CapitalItems.Where(m_Types.ContainsKey).SelectMany(t => m_Types[t].Where(r => Num(r.Value["rarity"]) == rarity).Select(r => (table: t, row: r.Value))).ToList();
+        var items = s_Slots.Keys.Where(m_Types.ContainsKey).SelectMany(t => m_Types[t].Where(r => Num(r.Value["rarity"]) == rarity).Select(r => (table: t, row: r.Value))).ToList();
         if (items.Count == 0) return null;
         var (table, row) = items[s_LabRandom.Next(items.Count)];
         return new JsonObject { ["table"] = table, ["typeId"] = Num(row["id"]), ["damage"] = row["damage"]?.DeepClone() ?? 0, ["ability"] = Num(row["ability"]), ["plating"] = row["plating"]?.DeepClone() ?? 0 };
@@ -26,7 +24,7 @@ public sealed partial class GameServer
 
     // Seconds a decode runs: the lab's impact1_func at its level times impact2_func at the rarity; level function 64 for
     // rarity 1.
-    long LabTime(JsonNode placement, long rarity) => rarity == 1 ? (long)BaseFormula.Value(m_Types["level_functions"]["64"]["level_func"].ToString(), 0)
+    long LabTime(JsonNode placement, long rarity) => rarity == 1 ? (long)LevelFunc(64)
         : (long)Math.Floor(BaseFormula.Value(ModuleType(placement)["impact1_func"].ToString(), Num(placement["upgrade"])) * BaseFormula.Value(ModuleType(placement)["impact2_func"].ToString(), rarity));
 
     // The lab's running decode with its seconds left (0 once done or skipped); no decode when idle.
@@ -60,7 +58,7 @@ public sealed partial class GameServer
         var (_, key, decode, left) = LabDecode();
         if (decode == null || left == 0) return BaseRefused;
         string currency = Schematic(Num(decode["rarity"]))["currency"].ToString();
-        Put("currencies", currency, new JsonObject { ["type"] = Num(currency), ["amount"] = Num(Me("currencies", currency)?["amount"]) + 1 });
+        ShopAdd(Num(currency), 1);
         Put("schematics_decode", key, new JsonObject { ["busy"] = 0 });
         return reply;
     }
@@ -69,7 +67,7 @@ public sealed partial class GameServer
     JsonObject OnSchematicsSkip(JsonObject reply)
     {
         var (_, key, decode, left) = LabDecode();
-        if (decode == null || left == 0 || !BasePay("1", (long)Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), left)))) return BaseRefused;
+        if (decode == null || left == 0 || !BasePay("1", SkipCost(left))) return BaseRefused;
         Put("schematics_decode", key, new JsonObject { ["skipped"] = 1 });
         return reply;
     }
@@ -81,7 +79,7 @@ public sealed partial class GameServer
         var (_, key, decode, left) = LabDecode();
         JsonNode benefit = m_Types["vip_benefits"]["16"];
         long vip = Num(Me("users", "")["vip"]), free = benefit == null || Num(benefit["vip_level"]) > vip ? 0 : (long)Math.Floor(BaseFormula.Value(benefit["impact_func1"].ToString(), vip));
-        long rerolls = Num(decode?["rerolls"]), price = rerolls < free ? 0 : (long)Math.Floor(BaseFormula.Value(m_Types["level_functions"]["55"]["level_func"].ToString(), rerolls - free));
+        long rerolls = Num(decode?["rerolls"]), price = rerolls < free ? 0 : (long)Math.Floor(LevelFunc(55, rerolls - free));
         if (decode == null || left > 0 || !BasePay("1", price)) return BaseRefused;
         Put("schematics_decode", key, new JsonObject { ["rerolls"] = Num(decode["rerolls"]) + 1, ["item"] = LabRoll(Num(decode["rarity"])) });
         return reply;

@@ -88,7 +88,7 @@ public sealed partial class GameServer
         JsonNode module = Me("modules", Field("module"));
         if (module == null) return Error("no such module");
         long left = BaseLeft(module);
-        if (Num(module["cons_start"]) == 0 || !BasePay("1", left <= 0 ? 0 : (long)Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), left)))) return BaseRefused;
+        if (Num(module["cons_start"]) == 0 || !BasePay("1", SkipCost(left))) return BaseRefused;
         Put("modules", Field("module"), new JsonObject { ["cons_start"] = 0 });
         BaseBonus(Field("module"));
         BaseTrack(Field("module"));
@@ -110,8 +110,7 @@ public sealed partial class GameServer
             BaseTrack(Field("module"));
             return reply;
         }
-        m_Objects["user|" + m_Me]["modules"].AsObject().Remove(Field("module"));
-        m_Changes.Add(Change("user", m_Me, "modules", Field("module"), null));
+        Remove("modules", Field("module"));
         return reply;
     }
 

@@ -49,7 +49,7 @@ public sealed partial class GameServer
         if (module == null) return Error("no such module");
         long level = Num(module["upgrade"]) + 1;
         if (Num(BaseType(module)["defense"]) != 1 || Num(module["cons_start"]) > 0 || level > Num(BaseType(module)["max_upgrade"])
-            || !BasePay("10", (long)Math.Floor(BaseFormula.Value(m_Types["level_functions"]["42"]["level_func"].ToString(), level)))) return BaseRefused;
+            || !BasePay("10", (long)Math.Floor(LevelFunc(42, level)))) return BaseRefused;
         Put("modules", Field("module"), new JsonObject { ["upgrade"] = level });
         BaseBonus(Field("module"));
         return reply;
@@ -62,7 +62,7 @@ public sealed partial class GameServer
         JsonNode bots = Me("nanobots", "1");
         long level = Num(bots?["upgrade"]) + 1;
         if (bots == null || level > Num(m_Types["level_functions"]["41"]["level_func"])
-            || !BasePay("1", (long)BaseFormula.Value(m_Types["level_functions"]["38"]["level_func"].ToString(), level))) return BaseRefused;
+            || !BasePay("1", (long)LevelFunc(38, level))) return BaseRefused;
         Put("nanobots", "1", new JsonObject { ["upgrade"] = level });
         return reply;
     }
@@ -72,7 +72,7 @@ public sealed partial class GameServer
     {
         JsonNode me = Me("users", "");
         long left = Num(me["defense_ctime"]) + Num(me["defense_cnode"]) * 60 - Now;
-        if (left <= 0 || !BasePay("1", (long)Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), left)))) return BaseRefused;
+        if (left <= 0 || !BasePay("1", SkipCost(left))) return BaseRefused;
         Put("users", "", new JsonObject { ["defense_ctime"] = 0 });
         return reply;
     }

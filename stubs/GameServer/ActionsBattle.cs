@@ -60,10 +60,10 @@ public sealed partial class GameServer
     {
         if (!m_Battles.TryGetValue(m_Me, out var battle) || battle.hash != Field("hash")) return Error("no such battle");
         m_Battles.Remove(m_Me);
-        if (battle.mode == "baseraid" || battle.mode == "planetraid") return RaidSummary(reply, battle.mode, battle.opponent);
         long stars = Math.Clamp(Arg("stars"), 0, 3);
         JsonObject data = JsonNode.Parse(Field("data") ?? "{}").AsObject(), loot = new JsonObject();
-        if (battle.mode == "advancedbattle")
+        if (battle.mode == "baseraid" || battle.mode == "planetraid") RaidSummary(battle.mode, battle.opponent, stars, data, loot);
+        else if (battle.mode == "advancedbattle")
         {
             JsonNode row = Me("sectors", battle.sector);
             long fp = Num(data["fp"]), best = Num(row?["fp_best"]);
@@ -82,8 +82,7 @@ public sealed partial class GameServer
         else if (data["res"] != null)
             foreach (KeyValuePair<string, JsonNode> stolen in JsonNode.Parse((string)data["res"]).AsObject())
                 loot[stolen.Key] = Num(stolen.Value);
-        foreach (KeyValuePair<string, JsonNode> currency in loot.Where(c => Num(c.Value) > 0))
-            Put("currencies", currency.Key, new JsonObject { ["type"] = Num(currency.Key), ["amount"] = Num(Me("currencies", currency.Key)?["amount"]) + Num(currency.Value) });
+        foreach (KeyValuePair<string, JsonNode> currency in loot.Where(c => Num(c.Value) > 0)) ShopAdd(Num(currency.Key), Num(currency.Value));
         reply["stars"] = stars;
         reply["percent"] = double.Parse(Field("percent") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
         reply["loot"] = loot;
@@ -120,9 +119,7 @@ public sealed partial class GameServer
     // A raid spends one of the day's chances (currency 8).
     JsonObject OnUseFleetRaidChance(JsonObject reply)
     {
-        long chances = Num(Me("currencies", "8")?["amount"]);
-        if (chances <= 0) return new JsonObject { ["code"] = 0 };
-        Put("currencies", "8", new JsonObject { ["type"] = 8, ["amount"] = chances - 1 });
+        if (!ShopSpend(8, 1)) return BaseRefused;
         return reply;
     }
 }

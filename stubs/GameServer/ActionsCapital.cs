@@ -25,7 +25,7 @@ public sealed partial class GameServer
     // A member with no build running and the platinum of level function 82 begins one; code 0 otherwise.
     JsonObject OnCapitalShipBuildStart(JsonObject reply)
     {
-        if (MyAlliance == null || Building > 0 || !ShopSpend(49, (long)LevelFunc(82))) return new JsonObject { ["code"] = 0 };
+        if (MyAlliance == null || Building > 0 || !ShopSpend(49, (long)LevelFunc(82))) return BaseRefused;
         Put("users", "", new JsonObject { ["cs_start"] = Now, ["cs_boosts"] = "" });
         return reply;
     }
@@ -36,16 +36,16 @@ public sealed partial class GameServer
         string target = Field("target");
         JsonNode row = target != m_Me && Ally(MyAlliance)?["members"]?[target ?? ""] != null ? m_Objects["user|" + target]["users"][""] : null;
         string boosts = row?["cs_boosts"]?.ToString() ?? "";
-        if (row == null || Num(row["cs_start"]) == 0 || BuildLeft(target) == 0 || boosts.Split(',').Contains(m_Me)) return new JsonObject { ["code"] = 0 };
+        if (row == null || Num(row["cs_start"]) == 0 || BuildLeft(target) == 0 || boosts.Split(',').Contains(m_Me)) return BaseRefused;
         Put("users", "", new JsonObject { ["cs_boosts"] = boosts == "" || boosts == "0" ? m_Me : boosts + "," + m_Me }, target);
         return reply;
     }
 
     // A build whose time has run out gives its capital ship.
-    JsonObject OnCapitalShipBuildFinish(JsonObject reply) => Building == 0 || BuildLeft(m_Me) > 0 ? new JsonObject { ["code"] = 0 } : Deliver(reply);
+    JsonObject OnCapitalShipBuildFinish(JsonObject reply) => Building == 0 || BuildLeft(m_Me) > 0 ? BaseRefused : Deliver(reply);
 
     // A running build finishes at once for the skip of its time left.
-    JsonObject OnCapitalShipBuildSkip(JsonObject reply) => Building == 0 || !ShopSpend(1, SkipCost(BuildLeft(m_Me))) ? new JsonObject { ["code"] = 0 } : Deliver(reply);
+    JsonObject OnCapitalShipBuildSkip(JsonObject reply) => Building == 0 || !ShopSpend(1, SkipCost(BuildLeft(m_Me))) ? BaseRefused : Deliver(reply);
 
     // A new capital ship of the first rarity at level 1; the build is over.
     JsonObject Deliver(JsonObject reply)
@@ -82,7 +82,7 @@ public sealed partial class GameServer
         JsonNode item = s_Slots.ContainsKey(table ?? "") ? Me(table, Field("item")) : null, row = Me("capital_ships", ship);
         if (item == null || row == null) return Error("no such part or ship");
         long slots = Num(m_Types["capital_ship_rarities"][Num(row["rarity"]).ToString()][s_Slots[table]]);
-        if (Num(item["host"]) != 0 || Rows(table).Count(r => Num(r.Value["host"]) == Num(ship)) >= slots) return new JsonObject { ["code"] = 0 };
+        if (Num(item["host"]) != 0 || Rows(table).Count(r => Num(r.Value["host"]) == Num(ship)) >= slots) return BaseRefused;
         Put(table, Field("item"), new JsonObject { ["host"] = Num(ship) });
         return reply;
     }
@@ -110,7 +110,7 @@ public sealed partial class GameServer
         JsonNode type = m_Types[table][item["type"].ToString()];
         long level = Num(item["upgrade"]), to = level + Arg("increments"), cost = 0, currency = (long)LevelFunc(s_UpgradeCurrency[table]);
         for (long l = level + 1; l <= to; l++) cost += (long)Math.Floor(BaseFormula.Value(type["upgrade_cost_func"].ToString(), l));
-        if (to <= level || to > Num(type["max_upgrade"]) || !ShopSpend(currency, cost)) return new JsonObject { ["code"] = 0 };
+        if (to <= level || to > Num(type["max_upgrade"]) || !ShopSpend(currency, cost)) return BaseRefused;
         Put(table, Field("target"), new JsonObject { ["upgrade"] = to });
         return reply;
     }
@@ -119,7 +119,7 @@ public sealed partial class GameServer
     JsonObject OnCapitalShipRarityFuse(JsonObject reply)
     {
         JsonNode ship = Me("capital_ships", Field("capital_ship")), next = ship == null ? null : m_Types["capital_ship_rarities"][(Num(ship["rarity"]) + 1).ToString()];
-        if (next == null || !ShopSpend(Num(next["fuse_currency"]), Num(next["fuse_cost"]))) return new JsonObject { ["code"] = 0 };
+        if (next == null || !ShopSpend(Num(next["fuse_currency"]), Num(next["fuse_cost"]))) return BaseRefused;
         long fuses = Num(ship["fuses"]) + 1;
         reply["upgraded"] = fuses >= 6 ? 1 : 0;
         Put("capital_ships", Field("capital_ship"), fuses >= 6 ? new JsonObject { ["rarity"] = Num(next["rarity"]), ["fuses"] = 0 } : new JsonObject { ["fuses"] = fuses });
@@ -143,7 +143,7 @@ public sealed partial class GameServer
                 JsonNode type = set == "xp_cards" ? m_Types["xp_cards"][row?["type"]?.ToString() ?? ""] : m_Types["schematics"].Select(t => t.Value).FirstOrDefault(t => Num(t["currency"]) == Num(key));
                 if (type == null || Num(row?["amount"]) < 1) return Error("no such item to burn");
                 Put(set, key, new JsonObject { ["amount"] = Num(row["amount"]) - 1 });
-                xp += (long)(Num(m_Types["rarities"][Num(type["rarity"]).ToString()]["xp_value"]) * (set == "xp_cards" ? (double)type["mult"] : 1));
+                xp += BurnXp(set, type);
                 continue;
             }
             if (row == null || !s_Slots.ContainsKey(set) || Num(row["host"]) != 0) return Error("no such item to burn");
@@ -151,7 +151,7 @@ public sealed partial class GameServer
             Remove(set, key);
         }
         long level = Math.Max(1, Num(ship["level"]));
-        while (level < LevelFunc(60) && LevelFunc(56, level + 1) <= xp) level++;
+        level = LevelUp(56, level, LevelFunc(60), xp);
         Put("capital_ships", Field("item"), new JsonObject { ["xp"] = xp, ["level"] = level });
         return reply;
     }
@@ -163,7 +163,7 @@ public sealed partial class GameServer
         JsonNode ship = Me("ships", Field("ship")), other = Me("ships", Field("sacrifice"));
         if (ship == null || other == null || ship == other || Rows("ships").Any(s => Num(s.Value["prestige_time"]) > 0)
             || new[] { "type", "level", "prestige_level", "fleet", "host_ship" }.Any(c => Num(ship[c]) != Num(other[c])) || Num(ship["fleet"]) + Num(ship["host_ship"]) != 0
-            || !ShopSpend(44, 1)) return new JsonObject { ["code"] = 0 };
+            || !ShopSpend(44, 1)) return BaseRefused;
         Remove("ships", Field("sacrifice"));
         Put("ships", Field("ship"), new JsonObject { ["prestige_time"] = Now + (long)LevelFunc(85) });
         reply["prestige_ship"] = Arg("ship");
@@ -174,7 +174,7 @@ public sealed partial class GameServer
     JsonObject OnSkipPrestige(JsonObject reply)
     {
         long end = Num(Me("ships", Field("ship"))?["prestige_time"]);
-        if (end == 0 || !ShopSpend(1, SkipCost(end - Now))) return new JsonObject { ["code"] = 0 };
+        if (end == 0 || !ShopSpend(1, SkipCost(end - Now))) return BaseRefused;
         Put("ships", Field("ship"), new JsonObject { ["prestige_time"] = Now });
         return reply;
     }
@@ -184,7 +184,7 @@ public sealed partial class GameServer
     {
         JsonNode ship = Me("ships", Field("ship"));
         long end = Num(ship?["prestige_time"]);
-        if (end == 0 || end > Now) return new JsonObject { ["code"] = 0 };
+        if (end == 0 || end > Now) return BaseRefused;
         Put("ships", Field("ship"), new JsonObject { ["prestige_time"] = 0, ["prestige_level"] = Num(ship["prestige_level"]) + 1 });
         return reply;
     }

@@ -26,23 +26,32 @@ public sealed partial class GameServer
                 var stack = Rows(set).FirstOrDefault(r => Num(r.Value["type"]) == Num(key) && Num(r.Value["amount"]) > 0);
                 if (stack.Value == null) return Error("no such item to burn");
                 Put(set, stack.Key, new JsonObject { ["amount"] = Num(stack.Value["amount"]) - 1 });
-                xp += (long)(Num(m_Types["rarities"][Num(type["rarity"]).ToString()]["xp_value"]) * (set == "xp_cards" ? (double)type["mult"] : 1));
+                xp += BurnXp(set, type);
                 continue;
             }
             JsonNode row = Me(set, key);
             if (row == null || (set == table && key == Field("item")) || Num(row["fleet"]) != 0 || Num(row["host_ship"]) != 0) return Error("no such item to burn");
             type = m_Types.GetValueOrDefault(set)?[row["type"]?.ToString() ?? ""];
             xp += Num(m_Types["rarities"][Num(set == "crew" ? row["rarity"] : type["rarity"]).ToString()]["xp_value"]) + (set == "interceptors" ? 0 : Num(row["xp"]));
-            m_Objects["user|" + m_Me][set].AsObject().Remove(key);
-            m_Changes.Add(Change("user", m_Me, set, key, null));
+            Remove(set, key);
         }
         long max = table == "ships" ? Num(item["max_level"]) : Num(m_Types["captain_badges"][Num(item["rarity"]).ToString()]["max_level"]);
-        string levels = m_Types["level_functions"][table == "ships" ? "1" : "3"]["level_func"].ToString();
-        long level = Math.Max(1, Num(item["level"]));
-        while (level < max && BaseFormula.Value(levels, level + 1) <= xp) level++;
+        long level = LevelUp(table == "ships" ? 1 : 3, Math.Max(1, Num(item["level"])), max, xp);
         Put(table, Field("item"), new JsonObject { ["xp"] = xp, ["level"] = level });
         return reply;
     }
+
+    // The XP that burning one of a stack (an XP card, badge or schematic of that type) gives: its rarity's xp_value, times
+    // an XP card's mult.
+    long BurnXp(string set, JsonNode type) => (long)(Num(m_Types["rarities"][Num(type["rarity"]).ToString()]["xp_value"]) * (set == "xp_cards" ? (double)type["mult"] : 1));
+
+    // The level raised while the xp reaches the level function at the next level, up to max.
+    long LevelUp(int levelFunc, long level, double max, long xp)
+    {
+        while (level < max && LevelFunc(levelFunc, level + 1) <= xp) level++;
+        return level;
+    }
+
     // Buys increments levels of the target: an interceptor's upgrade (its type's cost_func), a ship's ability_upgrade or
     // a crew member's active_ability_upgrade (the ability's upgrade_cost_func), each level's cost floored, paid in the
     // currency that level function 91, 92 or 94 names. Past the max or short of the currency it is refused (code 0).
@@ -59,7 +68,7 @@ public sealed partial class GameServer
         long level = Num(target[column]), to = level + Arg("increments"), cost = 0;
         for (long l = level + 1; l <= to; l++) cost += (long)Math.Floor(BaseFormula.Value(costs[table == "interceptors" ? "cost_func" : "upgrade_cost_func"].ToString(), l));
         long has = Num(Me("currencies", currency)?["amount"]);
-        if (to <= level || to > Num(costs["max_upgrade"]) || cost > has) return new JsonObject { ["code"] = 0 };
+        if (to <= level || to > Num(costs["max_upgrade"]) || cost > has) return BaseRefused;
         Put("currencies", currency, new JsonObject { ["type"] = Num(currency), ["amount"] = has - cost });
         Put(table, Field("target"), new JsonObject { [column] = to });
         return reply;
@@ -70,7 +79,7 @@ public sealed partial class GameServer
     {
         JsonNode type = m_Types["captain_badges"][Field("badge") ?? ""];
         var stack = Rows("captain_badges").FirstOrDefault(r => Num(r.Value["type"]) == Arg("badge") && Num(r.Value["amount"]) > 0);
-        if (type == null || stack.Value == null) return new JsonObject { ["code"] = 0 };
+        if (type == null || stack.Value == null) return BaseRefused;
         Put("captain_badges", stack.Key, new JsonObject { ["amount"] = Num(stack.Value["amount"]) - 1 });
         long id = Rows("crew").Select(r => Num(r.Key)).DefaultIfEmpty().Max() + 1;
         JsonNode face = m_Types["captain_images"].ElementAt((int)(id % m_Types["captain_images"].Count)).Value;

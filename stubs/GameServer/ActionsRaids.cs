@@ -38,10 +38,9 @@ public sealed partial class GameServer
     // A base raid's loot is what was stolen from each module (data.res, {module: {currency: amount}}), taken from the
     // defender's stores; the defender's nanobots row counts the raid as lost (any star) or won, the raider's ships
     // destroyed and the carbon lost. A planet raid of 3 stars leaves that planet's resources (data.which) to extract.
-    JsonObject RaidSummary(JsonObject reply, string mode, string opponent)
+    // OnBattleSummary adds the loot and answers.
+    void RaidSummary(string mode, string opponent, long stars, JsonObject data, JsonObject loot)
     {
-        long stars = Math.Clamp(Arg("stars"), 0, 3);
-        JsonObject data = JsonNode.Parse(Field("data") ?? "{}").AsObject(), loot = new JsonObject();
         if (mode == "baseraid")
         {
             JsonObject defender = m_Objects["user|" + opponent];
@@ -60,13 +59,6 @@ public sealed partial class GameServer
         }
         else if (stars >= 3)
             Put("extractor", "1", new JsonObject { ["id"] = 1, ["payout_ml"] = Me("planetary", data["which"]?.ToString())?["res"]?.DeepClone() });
-        foreach (KeyValuePair<string, JsonNode> currency in loot.Where(c => Num(c.Value) > 0))
-            Put("currencies", currency.Key, new JsonObject { ["type"] = Num(currency.Key), ["amount"] = Num(Me("currencies", currency.Key)?["amount"]) + Num(currency.Value) });
-        reply["stars"] = stars;
-        reply["percent"] = double.Parse(Field("percent") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
-        reply["loot"] = loot;
-        reply["drops"] = new JsonArray();
-        return reply;
     }
 
     // The planets in reach (data/planets.json: each one's fleet and resources), rows 1.. of the player's planetary set.
@@ -86,7 +78,7 @@ public sealed partial class GameServer
         if (module == null || Num(module["type"]) != 6) return Error("no such extractor");
         if (won == null || Num(module["ex_time_start"]) > 0 || Num(module["cons_start"]) > 0) return BaseRefused;
         Put("modules", Field("module"), new JsonObject { ["ex_time_start"] = Now, ["ex_payout_ml"] = won["payout_ml"]?.DeepClone() });
-        SocialDelete("extractor", "1");
+        Remove("extractor", "1");
         return reply;
     }
 
@@ -99,7 +91,7 @@ public sealed partial class GameServer
         double rate = Rows("modules").Where(m => Num(m.Value["type"]) == 6).Select(m => Rate(m.Value)).DefaultIfEmpty(0).Max();
         if (rate <= 0 || !BasePay("1", SkipCost((long)(total * 3600 / rate)))) return BaseRefused;
         Grant(won["payout_ml"]);
-        SocialDelete("extractor", "1");
+        Remove("extractor", "1");
         return reply;
     }
 
@@ -148,7 +140,7 @@ public sealed partial class GameServer
     {
         JsonNode bots = Me("nanobots", "1");
         if (bots == null) return BaseRefused;
-        Func<int, double> lf = id => BaseFormula.Value(m_Types["level_functions"][id.ToString()]["level_func"].ToString(), Num(bots["upgrade"]));
+        Func<int, double> lf = id => LevelFunc(id, Num(bots["upgrade"]));
         long has = Num(Me("currencies", "10")?["amount"]);
         long earned = Math.Max(0, Math.Min((long)(Num(bots["wins"]) * lf(34) + Num(bots["losses"]) * lf(35) + Num(bots["ships"]) * lf(36)), (long)lf(37) - has));
         foreach (string count in new[] { "ships", "wins", "losses", "carbon" }) reply[count] = Num(bots[count]);

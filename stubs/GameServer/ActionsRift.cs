@@ -1,7 +1,6 @@
 // Stand-in for the game's server: the rift actions, the online friends to invite, the wave opponents (the NPC users of
 // data/rift/<id>.json, sent as changes and kept out of the stored players) and each cleared wave's results.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -17,12 +16,7 @@ public sealed partial class GameServer
         JsonNode tier = RiftTier(Field("tier"));
         if (tier == null) return Error("no such tier");
         foreach (string npc in JsonNode.Parse((string)tier["wave_data"]).AsArray().SelectMany(w => w.AsArray()).Select(s => s[0].ToString()).Distinct())
-        {
-            JsonObject sets = Fill(Path.Combine(m_Data, "rift", npc + ".json"), npc);
-            foreach (KeyValuePair<string, JsonNode> set in sets)
-                foreach (KeyValuePair<string, JsonNode> row in set.Value.AsObject())
-                    m_Changes.Add(Change("user", npc, set.Key, row.Key, row.Value));
-        }
+            SendRows("user", npc, Fill(Path.Combine(m_Data, "rift", npc + ".json"), npc));
         return reply;
     }
 

@@ -55,7 +55,7 @@ public sealed partial class GameServer
             if (amount <= 0) continue;
             if (set == "currency")
             {
-                Put("currencies", type, new JsonObject { ["type"] = Num(type), ["amount"] = Num(Me("currencies", type)?["amount"]) + amount });
+                ShopAdd(Num(type), amount);
                 continue;
             }
             var stack = Rows(set).FirstOrDefault(r => r.Value["type"].ToString() == type);
@@ -64,13 +64,11 @@ public sealed partial class GameServer
             if (stack.Key == null) foreach (string column in new[] { "rarity", "flat" }) row[column] = m_Types[set][type][column]?.DeepClone();
             Put(set, key, row);
         }
-        string levels = m_Types["level_functions"]["1"]["level_func"].ToString();
         foreach (JsonNode earned in JsonNode.Parse((string)data["xp"] ?? "[]").AsArray().Where(e => (string)e["rowSet"] == "ships"))
         {
             JsonNode ship = Me("ships", earned["rowId"].ToString());
             if (ship == null) continue;
-            long xp = Num(ship["xp"]) + Num(earned["xp"]), level = Math.Max(1, Num(ship["level"]));
-            while (level < Num(ship["max_level"]) && BaseFormula.Value(levels, level + 1) <= xp) level++;
+            long xp = Num(ship["xp"]) + Num(earned["xp"]), level = LevelUp(1, Math.Max(1, Num(ship["level"])), Num(ship["max_level"]), xp);
             Put("ships", earned["rowId"].ToString(), new JsonObject { ["xp"] = xp, ["level"] = level });
         }
         long kills = JsonNode.Parse((string)data["kills"] ?? "{}").AsObject().SelectMany(s => s.Value.AsObject()).Sum(k => Num(k.Value));
@@ -81,7 +79,7 @@ public sealed partial class GameServer
 
     // The seconds left of a lost ship's repair: level function 4 of its level from its destroy time.
     long RepairLeft(JsonNode ship) => Num(ship["destroy_time"]) == 0 ? 0
-        : (long)BaseFormula.Value(m_Types["level_functions"]["4"]["level_func"].ToString(), Num(ship["level"])) - (Now - Num(ship["destroy_time"]));
+        : (long)LevelFunc(4, Num(ship["level"])) - (Now - Num(ship["destroy_time"]));
 
     // Ships whose repair time has passed are repaired, and fleets none of whose ships still waits.
     JsonObject OnRepairSync2(JsonObject reply)
@@ -104,7 +102,7 @@ public sealed partial class GameServer
         long free = Num(Me("users", "")["vip_until"]) > Now ? (long)BaseFormula.Value(m_Types["vip_benefits"]["1"]["impact_func1"].ToString(), vip) : 0;
         long cost = left <= free ? 0 : (long)Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), left));
         long credits = Num(Me("currencies", "1")?["amount"]);
-        if (credits < cost) return new JsonObject { ["code"] = 0 };
+        if (credits < cost) return BaseRefused;
         if (cost > 0) Put("currencies", "1", new JsonObject { ["type"] = 1, ["amount"] = credits - cost });
         foreach (KeyValuePair<string, JsonNode> ship in ships) Put("ships", ship.Key, new JsonObject { ["destroy_time"] = 0 });
         Put("fleets", Field("fleet_id"), new JsonObject { ["destroy_time"] = 0 });

@@ -15,7 +15,7 @@ public sealed partial class GameServer
         JsonNode type = ShopType("transmutes", Field("type"));
         if (type == null) return Error("no such transmute");
         JsonArray cost = JsonNode.Parse((string)type["in"]).AsArray();
-        if (cost.Any(c => ShopAmount(Num(c["subtype"])) < Num(c["amount"]))) return new JsonObject { ["code"] = 0 };
+        if (cost.Any(c => ShopAmount(Num(c["subtype"])) < Num(c["amount"]))) return BaseRefused;
         foreach (JsonNode c in cost) ShopSpend(Num(c["subtype"]), Num(c["amount"]));
         reply["drops"] = ShopGrant(type["out"]);
         return reply;
@@ -28,7 +28,7 @@ public sealed partial class GameServer
     // One held chest starts its timer (its duration); one opening already, or none held, is refused (code 0).
     JsonObject OnChestOpenBegin(JsonObject reply)
     {
-        if (Chest() == null || ChestStart() > 0 || !ShopSpend(Arg("type"), 1)) return new JsonObject { ["code"] = 0 };
+        if (Chest() == null || ChestStart() > 0 || !ShopSpend(Arg("type"), 1)) return BaseRefused;
         Put("chests", Field("type"), new JsonObject { ["type"] = Arg("type"), ["start"] = Now });
         return reply;
     }
@@ -37,7 +37,7 @@ public sealed partial class GameServer
     JsonObject OnChestOpenCollect(JsonObject reply)
     {
         JsonNode chest = Chest();
-        if (chest == null || ChestStart() == 0 || Now - ChestStart() < Num(chest["duration"])) return new JsonObject { ["code"] = 0 };
+        if (chest == null || ChestStart() == 0 || Now - ChestStart() < Num(chest["duration"])) return BaseRefused;
         return ChestOpen(reply, chest, 0);
     }
 
@@ -46,7 +46,7 @@ public sealed partial class GameServer
     {
         JsonNode chest = Chest();
         long left = chest == null || ChestStart() == 0 ? 0 : Num(chest["duration"]) - (Now - ChestStart());
-        if (left <= 0) return new JsonObject { ["code"] = 0 };
+        if (left <= 0) return BaseRefused;
         return ChestOpen(reply, chest, (long)Math.Ceiling(Num(chest["keys"]) * (double)left / Num(chest["duration"])));
     }
 
@@ -54,7 +54,7 @@ public sealed partial class GameServer
     JsonObject OnChestOpenInstant(JsonObject reply)
     {
         JsonNode chest = Chest();
-        if (chest == null || ChestStart() > 0 || ShopAmount(Arg("type")) < 1) return new JsonObject { ["code"] = 0 };
+        if (chest == null || ChestStart() > 0 || ShopAmount(Arg("type")) < 1) return BaseRefused;
         reply = ChestOpen(reply, chest, Num(chest["keys"]));
         if (reply.ContainsKey("drops")) ShopSpend(Arg("type"), 1);
         return reply;
@@ -65,8 +65,8 @@ public sealed partial class GameServer
     JsonObject OnItemSlotAdd(JsonObject reply)
     {
         long extra = Num(Me("users", "")["extra_slots"]), cost = 0;
-        for (long i = 0; i < Arg("count"); i++) cost += (long)BaseFormula.Value(m_Types["level_functions"]["7"]["level_func"].ToString(), extra + i);
-        if (Arg("count") <= 0 || !ShopSpend(1, cost)) return new JsonObject { ["code"] = 0 };
+        for (long i = 0; i < Arg("count"); i++) cost += (long)LevelFunc(7, extra + i);
+        if (Arg("count") <= 0 || !ShopSpend(1, cost)) return BaseRefused;
         Put("users", "", new JsonObject { ["extra_slots"] = extra + Arg("count") });
         return reply;
     }
@@ -74,7 +74,7 @@ public sealed partial class GameServer
     // Pays the keys (refused, code 0, when short) and gives the chest's drops; the chest is no longer opening.
     JsonObject ChestOpen(JsonObject reply, JsonNode chest, long keys)
     {
-        if (!ShopSpend(Keys, keys)) return new JsonObject { ["code"] = 0 };
+        if (!ShopSpend(Keys, keys)) return BaseRefused;
         if (ChestStart() > 0) Put("chests", Field("type"), new JsonObject { ["start"] = 0 });
         reply["drops"] = ShopGrant(chest["drops"]);
         return reply;

@@ -11,7 +11,7 @@ public sealed partial class GameServer
     JsonObject OnBonusCode(JsonObject reply)
     {
         JsonNode code = JsonNode.Parse(File.ReadAllText(Path.Combine(m_Data, "bonus_codes.json")))[(Field("code") ?? "").Trim().ToUpperInvariant()];
-        if (code == null) return new JsonObject { ["code"] = 0 };
+        if (code == null) return BaseRefused;
         string group = code["group"].ToString();
         if (Me("bonus_codes", group) != null) return new JsonObject { ["code"] = -4 };
         if (Num(code["expires"]) > 0 && Num(code["expires"]) < Now) return new JsonObject { ["code"] = -5 };
@@ -31,7 +31,7 @@ public sealed partial class GameServer
 
     JsonObject OnsetActiveTitle(JsonObject reply)
     {
-        if (Me("titles", Field("title")) == null) return new JsonObject { ["code"] = 0 };
+        if (Me("titles", Field("title")) == null) return BaseRefused;
         Put("users", "", new JsonObject { ["active_title"] = Arg("title") });
         return reply;
     }
@@ -60,7 +60,7 @@ public sealed partial class GameServer
     // A message to support is kept with the player's email; without an email it is refused.
     JsonObject OnEmailSend(JsonObject reply)
     {
-        if (string.IsNullOrEmpty((string)Me("users", "")["email"])) return new JsonObject { ["code"] = 0 };
+        if (string.IsNullOrEmpty((string)Me("users", "")["email"])) return BaseRefused;
         string id = (Rows("support_messages").Count() + 1).ToString();
         Put("support_messages", id, new JsonObject { ["title"] = Field("title"), ["message"] = Field("message"), ["reason"] = Field("reason"), ["email"] = Me("users", "")["email"]?.DeepClone(), ["time"] = Now });
         return reply;
@@ -70,7 +70,7 @@ public sealed partial class GameServer
     JsonObject OnReferralCode(JsonObject reply)
     {
         string target = Field("target");
-        if (target == m_Me || !m_Objects.ContainsKey("user|" + target) || Num(Me("users", "")["referred_by"]) != 0) return new JsonObject { ["code"] = 0 };
+        if (target == m_Me || !m_Objects.ContainsKey("user|" + target) || Num(Me("users", "")["referred_by"]) != 0) return BaseRefused;
         Put("users", "", new JsonObject { ["referred_by"] = Num(target) });
         Put("friends", target, new JsonObject { ["id"] = target });
         Put("friends", m_Me, new JsonObject { ["id"] = m_Me, ["referred"] = 1 }, target);

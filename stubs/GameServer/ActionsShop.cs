@@ -22,8 +22,7 @@ public sealed partial class GameServer
         lock (s_Running)
         {
             JsonObject rows = (s_Running.m_Objects["user|" + user][set] ??= new JsonObject()).AsObject();
-            JsonObject row = (rows[key] ??= new JsonObject()).AsObject();
-            foreach (KeyValuePair<string, JsonNode> column in columns.ToList()) row[column.Key] = column.Value?.DeepClone();
+            Merge(rows, key, columns);
         }
     }
 
@@ -109,7 +108,7 @@ public sealed partial class GameServer
     {
         JsonNode type = ShopType("currencies", Field("currency"));
         double rate = type == null || Arg("currency") == 1 ? 0 : double.Parse(type["top_up"].ToString(), CultureInfo.InvariantCulture);
-        if (rate <= 0 || Arg("amount") <= 0 || !ShopSpend(1, (long)Math.Ceiling(rate * Arg("amount")))) return new JsonObject { ["code"] = 0 };
+        if (rate <= 0 || Arg("amount") <= 0 || !ShopSpend(1, (long)Math.Ceiling(rate * Arg("amount")))) return BaseRefused;
         ShopAdd(Arg("currency"), Arg("amount"));
         return reply;
     }
@@ -120,7 +119,7 @@ public sealed partial class GameServer
     {
         JsonNode pack = ShopType("packs", Field("type"));
         if (pack == null) return Error("no such pack");
-        if (!ShopSpend(Num(pack["currency"]), Num(pack[ShopOnSale(pack) ? "sale_cost" : "cost"]))) return new JsonObject { ["code"] = 0 };
+        if (!ShopSpend(Num(pack["currency"]), Num(pack[ShopOnSale(pack) ? "sale_cost" : "cost"]))) return BaseRefused;
         if (pack["payout"] != null) reply["drops"] = ShopGrant(pack["payout"]);
         else ShopAdd(Num(pack["pack"]), 1 + Num(pack["packs_free"]));
         return reply;
@@ -130,7 +129,7 @@ public sealed partial class GameServer
     JsonObject OnPackOpen(JsonObject reply)
     {
         JsonNode pack = m_Types["packs"].Select(p => p.Value).FirstOrDefault(p => Num(p["pack"]) == Arg("pack") && p["contents"] != null);
-        if (pack == null || !ShopSpend(Arg("pack"), 1)) return new JsonObject { ["code"] = 0 };
+        if (pack == null || !ShopSpend(Arg("pack"), 1)) return BaseRefused;
         reply["drops"] = ShopGrant(pack["contents"]);
         return reply;
     }
@@ -168,7 +167,7 @@ public sealed partial class GameServer
         if (wheel == null || Num(wheel["active"]) != 1) return Error("no such wheel");
         long currency = Arg("currency");
         long cost = currency == Num(wheel["spin_currency"]) ? Num(wheel["spin_cost"]) : currency == 1 ? Num(wheel["credit_cost"]) : -1;
-        if (!ShopSpend(currency, cost)) return new JsonObject { ["code"] = 0 };
+        if (!ShopSpend(currency, cost)) return BaseRefused;
         List<JsonNode> drops = m_Types["wheel_drops"].Select(d => d.Value).Where(d => Num(d["wheel"]) == Num(wheel["id"])).ToList();
         long draw = m_ShopRandom.NextInt64(drops.Sum(d => Num(d["weight"])));
         JsonNode prize = drops.First(d => (draw -= Num(d["weight"])) < 0);
@@ -188,7 +187,7 @@ public sealed partial class GameServer
     JsonObject OnSaleAssigned(JsonObject reply)
     {
         JsonNode type = ShopType("sales_assigned", Field("sale"));
-        if (type == null || Num(type["iap"]) != 0 || ShopAmount(1) < Num(type["cost"]) || !ShopOffer(Field("sale"))) return new JsonObject { ["code"] = 0 };
+        if (type == null || Num(type["iap"]) != 0 || ShopAmount(1) < Num(type["cost"]) || !ShopOffer(Field("sale"))) return BaseRefused;
         ShopSpend(1, Num(type["cost"]));
         reply["drops"] = ShopGrant(type["payout_ml"]);
         return reply;
@@ -208,7 +207,7 @@ public sealed partial class GameServer
     // Free VIP points (currency 57) become counted points (58); the VIP level is the highest whose points are reached.
     JsonObject OnVipAddPoints(JsonObject reply)
     {
-        if (Arg("amount") <= 0 || !ShopSpend(57, Arg("amount"))) return new JsonObject { ["code"] = 0 };
+        if (Arg("amount") <= 0 || !ShopSpend(57, Arg("amount"))) return BaseRefused;
         ShopAdd(58, Arg("amount"));
         long points = ShopAmount(58);
         Put("users", "", new JsonObject { ["vip"] = m_Types["vips"].Select(v => v.Value).Where(v => Num(v["points"]) <= points).Select(v => Num(v["id"])).DefaultIfEmpty(1).Max() });
@@ -220,7 +219,7 @@ public sealed partial class GameServer
     {
         JsonNode vip = ShopType("vips", Field("vip")), user = Me("users", "");
         if (vip == null || Arg("vip") > Num(user["vip"]) || Num(user["vip_until"]) <= Now || Num(Me("vips", Field("vip"))?["last_claim"]) / 86400 >= Now / 86400)
-            return new JsonObject { ["code"] = 0 };
+            return BaseRefused;
         Put("vips", Field("vip"), new JsonObject { ["id"] = Arg("vip"), ["last_claim"] = Now });
         reply["drops"] = ShopGrant(vip["daily_reward"]);
         return reply;
@@ -230,7 +229,7 @@ public sealed partial class GameServer
     JsonObject OnVipExtend(JsonObject reply)
     {
         JsonNode extend = m_Types["vip_extends"].Select(e => e.Value).FirstOrDefault(e => Num(e["currency"]) == Arg("currency"));
-        if (extend == null || Arg("amount") <= 0 || !ShopSpend(Arg("currency"), Arg("amount"))) return new JsonObject { ["code"] = 0 };
+        if (extend == null || Arg("amount") <= 0 || !ShopSpend(Arg("currency"), Arg("amount"))) return BaseRefused;
         Put("users", "", new JsonObject { ["vip_until"] = Math.Max(Now, Num(Me("users", "")["vip_until"])) + Num(extend["duration"]) * Arg("amount") });
         return reply;
     }
@@ -241,7 +240,7 @@ public sealed partial class GameServer
     {
         JsonNode user = Me("users", "");
         long last = Num(user["daily_last"]), today = Now / 86400;
-        if (last >= today) return new JsonObject { ["code"] = 0 };
+        if (last >= today) return BaseRefused;
         long streak = last == today - 1 ? Num(user["daily_streak"]) + 1 : 1;
         Put("users", "", new JsonObject { ["daily_last"] = today, ["daily_streak"] = streak });
         reply["drops"] = ShopGrant(ShopType("daily_point_payout", ShopId(Math.Min(streak, m_Types["daily_point_payout"].Count)))["payout"]);
@@ -252,7 +251,7 @@ public sealed partial class GameServer
     JsonObject OnDailyRewardSpend(JsonObject reply)
     {
         JsonNode prize = ShopType("daily_prize", Field("reward"));
-        if (prize == null || !ShopSpend(48, Num(prize["cost"]))) return new JsonObject { ["code"] = 0 };
+        if (prize == null || !ShopSpend(48, Num(prize["cost"]))) return BaseRefused;
         reply["drops"] = ShopGrant(prize["reward"]);
         return reply;
     }

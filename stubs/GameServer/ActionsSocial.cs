@@ -15,7 +15,7 @@ public sealed partial class GameServer
         JsonNode row = Me("missions", Field("type")), type = m_Types["missions"][Field("type") ?? ""];
         if (row == null || type == null) return Error("no such mission");
         long done = (string)type["target_value"] == "globalCrewCount" ? Rows("crew").Count() : Num(row["counter"]);
-        if (Num(row["triggered"]) != 1 || Num(row["collected"]) == 1 || done < Num(type["target_threshold"])) return new JsonObject { ["code"] = 0 };
+        if (Num(row["triggered"]) != 1 || Num(row["collected"]) == 1 || done < Num(type["target_threshold"])) return BaseRefused;
         Put("missions", Field("type"), new JsonObject { ["collected"] = 1 });
         reply["drops"] = SocialGrant((string)type["reward"]);
         return reply;
@@ -28,7 +28,7 @@ public sealed partial class GameServer
         JsonNode line = Me("mission2_lines", Field("type")), type = m_Types["mission2_lines"][Field("type") ?? ""];
         if (line == null || type == null) return Error("no such mission line");
         long current = Num(line["current"]);
-        if (current > Num(line["last"]) || SocialEval((string)type["eval"]) < current) return new JsonObject { ["code"] = 0 };
+        if (current > Num(line["last"]) || SocialEval((string)type["eval"]) < current) return BaseRefused;
         Put("mission2_lines", Field("type"), new JsonObject { ["current"] = current + Math.Max(1, Num(line["increment"])) });
         reply["drops"] = SocialGrant((string)type["reward"]);
         return reply;
@@ -93,7 +93,7 @@ public sealed partial class GameServer
     JsonObject OnFriendRemove(JsonObject reply)
     {
         if (Me("friends", Field("target")) == null) return Error("no such friend");
-        SocialDelete("friends", Field("target"));
+        Remove("friends", Field("target"));
         return reply;
     }
 
@@ -123,9 +123,7 @@ public sealed partial class GameServer
     JsonObject OnDirectGift(JsonObject reply)
     {
         JsonObject target = SocialUser(Field("target"));
-        long have = Num(Me("currencies", Field("prize"))?["amount"]);
-        if (target == null || have < 1) return Error("no such friend or gift");
-        Put("currencies", Field("prize"), new JsonObject { ["amount"] = have - 1 });
+        if (target == null || !ShopSpend(Arg("prize"), 1)) return Error("no such friend or gift");
         JsonObject gifts = (target["gifts"] ??= new JsonObject()).AsObject();
         long id = gifts.Select(g => Num(JsonValue.Create(g.Key))).DefaultIfEmpty().Max() + 1;
         gifts[id.ToString(CultureInfo.InvariantCulture)] = new JsonObject
@@ -144,10 +142,10 @@ public sealed partial class GameServer
         if (gift == null) return Error("no such gift");
         bool expired = Num(gift["expires"]) > 0 && Num(gift["time"]) + Num(gift["expires"]) < Now;
         long price = Num(JsonValue.Create((string)m_Types["level_functions"]["90"]["level_func"]));
-        if (!Flag("clear") && expired && (!Flag("revive") || Num(Me("currencies", "1")?["amount"]) < price)) return new JsonObject { ["code"] = 0 };
+        if (!Flag("clear") && expired && (!Flag("revive") || Num(Me("currencies", "1")?["amount"]) < price)) return BaseRefused;
         if (!Flag("clear") && expired) Put("currencies", "1", new JsonObject { ["amount"] = Num(Me("currencies", "1")["amount"]) - price });
         if (!Flag("clear")) reply["drops"] = SocialGrant(SocialDrop(gift["d_type"], gift["d_subtype"], Num(gift["d_amount"])));
-        SocialDelete("gifts", Field("gift"));
+        Remove("gifts", Field("gift"));
         return reply;
     }
 
@@ -184,7 +182,7 @@ public sealed partial class GameServer
         JsonNode prize = Me("referral_prizes", Field("prize"));
         if (prize == null) return Error("no such prize");
         reply["drops"] = SocialGrant(SocialDrop("currency", prize["currency"], Num(prize["amount"]) == -1 ? Num(prize["subtype"]) : Num(prize["amount"])));
-        SocialDelete("referral_prizes", Field("prize"));
+        Remove("referral_prizes", Field("prize"));
         return reply;
     }
 
@@ -192,7 +190,7 @@ public sealed partial class GameServer
     JsonObject OnReferralFreePrize(JsonObject reply)
     {
         long wait = Num(JsonValue.Create((string)m_Types["level_functions"]["61"]["level_func"]));
-        if (Num(Me("users", "")["last_ref_prize"]) + wait > Now) return new JsonObject { ["code"] = 0 };
+        if (Num(Me("users", "")["last_ref_prize"]) + wait > Now) return BaseRefused;
         Put("users", "", new JsonObject { ["last_ref_prize"] = Now });
         reply["drops"] = SocialGrant(new JsonArray(m_Types["referral_free_prizes"].Select(p => (JsonNode)new JsonObject
             { ["type"] = "currency", ["subtype"] = p.Value["currency"].DeepClone(), ["amount"] = p.Value["amount"].DeepClone() }).ToArray()).ToJsonString());
@@ -214,12 +212,6 @@ public sealed partial class GameServer
         Put("messages", Field("message"), new JsonObject { ["claimed"] = 1 });
         if (!string.IsNullOrEmpty((string)message["att"])) reply["drops"] = SocialGrant((string)message["att"]);
         return reply;
-    }
-
-    void SocialDelete(string set, string key)
-    {
-        m_Objects["user|" + m_Me][set].AsObject().Remove(key);
-        m_Changes.Add(Change("user", m_Me, set, key, null));
     }
 
     // The stored players ranked by a board's score: 1 strongest fleet, 2 sum of module upgrades, 3 furthest sector,
@@ -244,8 +236,7 @@ public sealed partial class GameServer
     // rank and row when in one.
     JsonObject OnAllianceLeaderboardFP(JsonObject reply)
     {
-        List<JsonNode> ranked = m_Objects.Keys.Where(k => k.StartsWith("alliance|")).Select(k => k.Substring(9))
-            .Where(id => Info(id)["name"].ToString().Contains(Field("search") ?? "", StringComparison.OrdinalIgnoreCase))
+        List<JsonNode> ranked = AlliancesNamed(Field("search") ?? "")
             .Select(id => (JsonNode)new JsonObject { ["id"] = Num(JsonValue.Create(id)), ["name"] = Info(id)["name"].DeepClone(), ["members"] = Members(id).Count(),
                 ["sum_fp"] = Members(id).Sum(Power) }).OrderByDescending(a => Num(a["sum_fp"])).ToList();
         int mine = ranked.FindIndex(a => a["id"].ToString() == MyAlliance);
@@ -277,9 +268,7 @@ public sealed partial class GameServer
         if (attachment != "")
         {
             JsonNode gift = JsonNode.Parse(attachment)[0];
-            long have = Num(Me("currencies", gift["subtype"].ToString())?["amount"]);
-            if (have < 1) return Error("no such gift");
-            Put("currencies", gift["subtype"].ToString(), new JsonObject { ["amount"] = have - 1 });
+            if (!ShopSpend(Num(gift["subtype"]), 1)) return Error("no such gift");
             gift["accepted"] = 0;
             attachment = new JsonArray(gift.DeepClone()).ToJsonString();
         }
@@ -322,7 +311,7 @@ public sealed partial class GameServer
         if (objective == null || (string)objective["event"] != "pay" || Arg("amount") != Num(objective["amount"])) return Error("no such objective");
         string currency = objective["params"].AsArray().First(p => (string)p["param"] == "currency")["value"].ToString();
         long have = Num(Me("currencies", currency)?["amount"]);
-        if (have < Arg("amount")) return new JsonObject { ["code"] = 0 };
+        if (have < Arg("amount")) return BaseRefused;
         Put("currencies", currency, new JsonObject { ["amount"] = have - Arg("amount") });
         while (progress.Count <= Arg("objective")) progress.Add(0);
         progress[(int)Arg("objective")] = Arg("amount");
@@ -347,7 +336,7 @@ public sealed partial class GameServer
         JsonArray objectives = goal["objectives"].AsArray();
         for (int i = 0; i < objectives.Count; i++)
             if (((string)objectives[i]["type"] == "Object_Value" ? SocialEval((string)objectives[i]["eval"]) : i < progress.Count ? Num(progress[i]) : 0) < Num(objectives[i]["amount"]))
-                return new JsonObject { ["code"] = 0 };
+                return BaseRefused;
         reply["drops"] = SocialGrant(goal["reward"].ToJsonString());
         long next = Num(row["goal"]) + 1;
         Put("events", Field("type"), next < goals.Count ? new JsonObject { ["goal"] = next, ["progress"] = "" } : new JsonObject { ["state"] = "complete" });

@@ -58,8 +58,9 @@ public sealed partial class GameServer
         foreach (string file in Directory.GetFiles(Path.Combine(data, "types"), "*.json"))
         {
             string name = Path.GetFileNameWithoutExtension(file);
-            m_Types[name] = JsonNode.Parse(File.ReadAllText(file)).AsObject();
-            m_Hashes[name] = Convert.ToHexString(MD5.HashData(File.ReadAllBytes(file))).ToLowerInvariant();
+            byte[] bytes = File.ReadAllBytes(file);
+            m_Types[name] = JsonNode.Parse(bytes).AsObject();
+            m_Hashes[name] = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant();
         }
         foreach (string type in new[] { "user", "alliance" })
             foreach (string file in Directory.Exists(Path.Combine(data, type)) ? Directory.GetFiles(Path.Combine(data, type), "*.json") : new string[0])
@@ -228,8 +229,7 @@ public sealed partial class GameServer
                 break;
             case "ItemDestroy":
                 if (Me(Field("table"), Field("item")) == null) return Error("no such item");
-                m_Objects["user|" + m_Me][Field("table")].AsObject().Remove(Field("item"));
-                m_Changes.Add(Change("user", m_Me, Field("table"), Field("item"), null));
+                Remove(Field("table"), Field("item"));
                 break;
             case "PEAchievementClaim":
                 Put("achievements", Field("achType"), new JsonObject { ["type"] = Arg("achType"), ["claimed"] = 1 });
@@ -303,7 +303,7 @@ public sealed partial class GameServer
             case "SlotUpgradeSkip":
             case "SlotUpgradeComplete":
                 // Only a slot under construction gets its next upgrade.
-                if (Num(Me("fleet_slots", SlotKey())?["cons_start"]) == 0) return new JsonObject { ["code"] = 0 };
+                if (Num(Me("fleet_slots", SlotKey())?["cons_start"]) == 0) return BaseRefused;
                 Put("fleet_slots", SlotKey(), new JsonObject { ["cons_start"] = 0, ["upgrade"] = Num(Me("fleet_slots", SlotKey())["upgrade"]) + 1 });
                 break;
             default:
@@ -327,7 +327,7 @@ public sealed partial class GameServer
         JsonNode craftRow = Me(table, craft), slot = Me("fleet_slots", SlotKey(slotType));
         if (craftRow == null || slot == null) return Error("no such craft or slot");
         JsonNode type = m_Types.GetValueOrDefault(table)?[craftRow["type"]?.ToString() ?? ""];
-        if (Flag("rarity") && Num(craftRow["rarity"] ?? type?["rarity"]) > Num(slot["upgrade"])) return new JsonObject { ["code"] = 0 };
+        if (Flag("rarity") && Num(craftRow["rarity"] ?? type?["rarity"]) > Num(slot["upgrade"])) return BaseRefused;
         JsonNode slotRowType = m_Types["fleet_slots"][slotType.ToString(CultureInfo.InvariantCulture)];
         if ((string)slotRowType["capacity"] == "host")
             Put(table, craft, new JsonObject { ["fleet"] = Arg("fleet_id"), ["host_ship"] = 0 });
@@ -367,9 +367,16 @@ public sealed partial class GameServer
         user ??= m_Me;
         JsonObject sets = m_Objects["user|" + user];
         JsonObject rows = (sets[set] ??= new JsonObject()).AsObject();
+        JsonObject row = Merge(rows, key, columns);
+        m_Changes.Add(Change("user", user, set, key, row));
+    }
+
+    // Merges the columns into the row of that key (made when missing) and returns the row.
+    static JsonObject Merge(JsonObject rows, string key, JsonObject columns)
+    {
         JsonObject row = (rows[key] ??= new JsonObject()).AsObject();
         foreach (KeyValuePair<string, JsonNode> column in columns.ToList()) row[column.Key] = column.Value?.DeepClone();
-        m_Changes.Add(Change("user", user, set, key, row));
+        return row;
     }
 
     static JsonObject Change(string type, string id, string set, string key, JsonNode row) =>
@@ -379,9 +386,15 @@ public sealed partial class GameServer
     bool SendAll(string type, string id)
     {
         if (id == null || !m_Objects.TryGetValue(type + "|" + id, out JsonObject sets)) return false;
+        SendRows(type, id, sets);
+        return true;
+    }
+
+    // Sends every row of those row sets as changes of the object.
+    void SendRows(string type, string id, JsonObject sets)
+    {
         foreach (KeyValuePair<string, JsonNode> set in sets)
             foreach (KeyValuePair<string, JsonNode> row in set.Value.AsObject())
                 m_Changes.Add(Change(type, id, set.Key, row.Key, row.Value));
-        return true;
     }
 }
