@@ -248,7 +248,7 @@ public sealed partial class GameServer
     {
         JsonNode fleet = Me("fleets", Field("fleet_id"));
         if (fleet == null || Idle(fleet) || Homecoming(fleet) < 0
-            || !BasePay("1", (long)Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), Homecoming(fleet))))) return BaseRefused;
+            || !BasePay("1", (long)Math.Ceiling(LevelFunc(2, Homecoming(fleet))))) return BaseRefused;
         Put("fleets", Field("fleet_id"), new JsonObject { ["operation_r_time"] = Now - 1 - Num(fleet["operation_time"]) });
         return reply;
     }

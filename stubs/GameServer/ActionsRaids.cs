@@ -123,7 +123,7 @@ public sealed partial class GameServer
 
     double Rate(JsonNode module) => BaseFormula.Value(m_Types["modules"]["6"]["impact1_func"].ToString(), Num(module["upgrade"]));
 
-    long SkipCost(long seconds) => seconds <= 0 ? 0 : (long)Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), seconds));
+    long SkipCost(long seconds) => seconds <= 0 ? 0 : (long)Math.Ceiling(LevelFunc(2, seconds));
 
     static JsonObject Payout(JsonNode ml) => string.IsNullOrEmpty((string)ml) ? new JsonObject() : JsonNode.Parse((string)ml).AsObject();
 

@@ -100,7 +100,7 @@ public sealed partial class GameServer
         var ships = Rows("ships").Where(s => Num(s.Value["fleet"]) == Arg("fleet_id") && Num(s.Value["destroy_time"]) > 0).ToList();
         long left = ships.Select(s => RepairLeft(s.Value)).DefaultIfEmpty().Max(), vip = Math.Max(1, Num(Me("users", "")["vip"]));
         long free = Num(Me("users", "")["vip_until"]) > Now ? (long)BaseFormula.Value(m_Types["vip_benefits"]["1"]["impact_func1"].ToString(), vip) : 0;
-        long cost = left <= free ? 0 : (long)Math.Ceiling(BaseFormula.Value(m_Types["level_functions"]["2"]["level_func"].ToString(), left));
+        long cost = left <= free ? 0 : (long)Math.Ceiling(LevelFunc(2, left));
         long credits = Num(Me("currencies", "1")?["amount"]);
         if (credits < cost) return BaseRefused;
         if (cost > 0) Put("currencies", "1", new JsonObject { ["type"] = 1, ["amount"] = credits - cost });
