@@ -43,13 +43,8 @@ public class GameController
     public void viewFleet(string userid, Action loaded = null, Action failed = null)
     {
         server.GetViewFleet(userid, delegate(ServerRequest s) {
-            if (s.error != null)
-            {
-                if (failed != null) failed();
-                return;
-            }
             if (loaded != null) loaded();
             toContext(Context.CONTEXT_MODE.FLEET_VISIT, null, 0, userid);
-        });
+        }, failed);
     }
 }

@@ -8,7 +8,8 @@ using Callback = System.Action<ServerRequest>;
 /// <summary>
 /// Game.CONTROLLER.server: one method per server action, sending its arguments as fields named after them (rows go
 /// as their id, users as their id, bools as 1/0, lists and dictionaries as JSON). A fail action, where given, runs
-/// instead of the callback when the call errs or its reply's code is not 1; confirm asks the player first.
+/// instead of the callback when the call errs or its reply's code is not 1; without one, an erring call shows its
+/// error to the player instead of the callback. confirm asks the player first.
 /// </summary>
 public class Server
 {
@@ -32,6 +33,10 @@ public class Server
             if (fail != null && code != 1)
             {
                 fail(code);
+            }
+            else if (s.error != null)
+            {
+                Game.CONTROLLER.modalLauncher.basicMessage(s.error);
             }
             else if (callback != null)
             {
@@ -106,7 +111,7 @@ public class Server
         send("GetMe", callback);
     }
 
-    public void GetViewFleet(string userId, Callback callback) { send("GetViewFleet", callback, "target", userId); }
+    public void GetViewFleet(string userId, Callback callback, Action fail = null) { attempt("GetViewFleet", callback, any(fail), "target", userId); }
     public void GetVisit(string userId, Callback callback) { send("GetVisit", callback, "target", userId); }
     public void GetAlliance(Callback callback) { send("GetAlliance", callback); }
     public void GetAllianceContributionNames(string users, Callback callback) { send("GetAllianceContributionNames", callback, "users", users); }

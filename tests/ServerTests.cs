@@ -85,13 +85,4 @@ public class ServerTests : IDisposable
         Assert.Same(ship, deleted);
         Assert.Null(me["ships"]["3"]);
     }
-
-    [Fact]
-    public void ServerErrorReachesTheCallback()
-    {
-        LogIn();
-        ServerRequest reply = Run(cb => Game.CONTROLLER.server.GetViewFleet("999999", cb));
-        Assert.Equal("no such player", reply.error);
-        Assert.Equal("no such player", reply.parsed["error"]);
-    }
 }

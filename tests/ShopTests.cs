@@ -48,7 +48,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void BuyingFromTheShopWithCurrencyAndAPackRefusedWhenShort()
+    public void BuyingFromTheShopWithCurrencyAShipAndAPackRefusedWhenShort()
     {
         HeadlessPlayer player = TestGame.InFleetHub();
         string tray = Panel + "modalShop/categoryScreen/sharedTrayH/grid/";
@@ -61,6 +61,16 @@ public class ShopTests
         Assert.Equal(1500, Game.ME.currency(Currency.CARBON));
         Assert.Equal(ships + 1, Game.ME["ships"].count);
         Tap(player, Panel + "modalOohLala/hit");
+
+        // Short of carbon, the server refuses the ship and the player is told so.
+        Reload("currencies", "2", new JsonObject { ["amount"] = 100 });
+        Tap(player, Top + "shop/icon");
+        Tap(player, Panel + "modalShop/mainScreen/bottomRightBox");
+        Tap(player, tray + "chickletModalShopShip(Clone)/sharedOrangeButton/button");
+        Assert.Equal("not enough currency", Message());
+        Assert.Equal(ships + 1, Game.ME["ships"].count);
+        Tap(player, Panel + "modalGeneral/buttons/sharedGreyButton/button");
+        Tap(player, Panel + "modalShop/sharedBackgroundLarge/sharedCloseButton/background");
 
         // The elite pack costs 2000 Immortalis, which the player lacks: nothing is bought, no pack to open.
         Tap(player, Top + "shop/icon");
