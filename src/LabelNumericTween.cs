@@ -1,9 +1,10 @@
+using System;
 using System.Collections.Generic;
 using Holoville.HOTween;
 
 /// <summary>
-/// Counts the number shown on a label from one value to another over a second; a newer count on the same label
-/// replaces a running one.
+/// Counts the number shown on a label from one value to another over a second, as format writes it (plain digits
+/// without one); a newer count on the same label replaces a running one.
 /// </summary>
 public class LabelNumericTween
 {
@@ -11,11 +12,13 @@ public class LabelNumericTween
     private static readonly Dictionary<UILabel, Tweener> RUNNING = new Dictionary<UILabel, Tweener>();
 
     private UILabel _label;
+    private Func<int, string> _format;
     public int value;
 
-    public LabelNumericTween(UILabel label, int from, int to)
+    public LabelNumericTween(UILabel label, int from, int to, Func<int, string> format = null)
     {
         _label = label;
+        _format = format;
         value = from;
         show();
         Tweener running;
@@ -30,7 +33,7 @@ public class LabelNumericTween
     {
         if (_label != null)
         {
-            _label.text = value.ToString();
+            _label.text = _format == null ? value.ToString() : _format(value);
         }
     }
 

@@ -226,7 +226,7 @@ public class ModalVip : Modal
 		// The timer and claim buttons refresh only when the end time moved forward, for example
 		// when a first activation enables claims.
 		if (afterEnd > beforeEnd) {
-			new LabelNumericTween (_vipTimer, 0, Game.ME.vipTimeLeft);
+			new LabelNumericTween (_vipTimer, 0, Game.ME.vipTimeLeft, s => Helpers.TimeToHuman (s));
 
 			_countExtend.GetComponent <UIWidget> ().alpha = UIVipDisplay.counterExtendVIP ? 1 : 0;
 			_trayPackages.updateClaimButtons ();

@@ -168,6 +168,20 @@ public class ShopTests
     }
 
     [Fact]
+    public void AVipPassBoughtWithCreditsExtendsTheVipAndItsTimerShowsTheTime()
+    {
+        HeadlessPlayer player = TestGame.InFleetHub();
+        string vip = Panel + "modalVip/contStatus/";
+        Tap(player, Top + "vip/background");
+        Assert.Equal("Not active", Label(vip + "vipTimer"));
+        Tap(player, vip + "timerPlus");
+        Tap(player, Panel + "modalVipExtend/trayExtends/grid/chickletVIPExtend/use");
+        Tap(player, Yes, 3f);
+        Assert.Equal("1 day", Label(vip + "vipTimer"));
+        Assert.Equal(400, Game.ME.currency(Currency.CREDITS));
+    }
+
+    [Fact]
     public void TheDailyRewardIsDueOnceADayAndItsPointsBuyPrizes()
     {
         HeadlessPlayer player = TestGame.InFleetHub();
