@@ -8,8 +8,8 @@ using Callback = System.Action<ServerRequest>;
 /// <summary>
 /// Game.CONTROLLER.server: one method per server action, sending its arguments as fields named after them (rows go
 /// as their id, users as their id, bools as 1/0, lists and dictionaries as JSON). A fail action, where given, runs
-/// instead of the callback when the call errs or its reply's code is not 1; without one, an erring call shows its
-/// error to the player instead of the callback. confirm asks the player first.
+/// instead of the callback when the call errs or its reply's code is not 1; without one, a call that errs shows its
+/// error to the player instead of the callback (or stays silent if it has none). confirm asks the player first.
 /// </summary>
 public class Server
 {
@@ -34,7 +34,7 @@ public class Server
             {
                 fail(code);
             }
-            else if (s.error != null)
+            else if (callback != null && s.error != null)
             {
                 Game.CONTROLLER.modalLauncher.basicMessage(s.error);
             }
