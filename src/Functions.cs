@@ -8,7 +8,7 @@ using UnityEngine;
 /// The game's data formulas: a level_functions "level_func" or a type column such as impact1_func, cost_func or
 /// duration_func holds an arithmetic expression of x (also named level), the value it is run with, e.g.
 /// "100*x^2+50" or "min(3600, 60*level)". It takes numbers, + - * / % ^ (power), parentheses and min, max, pow,
-/// floor, ceil, round, abs, sqrt. An empty formula gives 0; a malformed one logs a warning and gives 0.
+/// floor, ceil, round, abs, sqrt. An empty formula gives 0; a malformed one throws.
 /// </summary>
 public static class Functions
 {
@@ -21,16 +21,7 @@ public static class Functions
 	/// </summary>
 	public static float run(object formula, params object[] args)
 	{
-		string f = Convert.ToString(formula, CultureInfo.InvariantCulture);
-		try
-		{
-			return (float)eval(f, args.Length > 0 ? Convert.ToDouble(args[0], CultureInfo.InvariantCulture) : 0);
-		}
-		catch (Exception e)
-		{
-			Debug.LogWarning("Functions: bad formula \"" + f + "\": " + e.Message);
-			return 0;
-		}
+		return (float)eval(Convert.ToString(formula, CultureInfo.InvariantCulture), args.Length > 0 ? Convert.ToDouble(args[0], CultureInfo.InvariantCulture) : 0);
 	}
 
 	/// <summary>
@@ -40,29 +31,21 @@ public static class Functions
 	public static float runInverse(object formula, double amount)
 	{
 		string f = Convert.ToString(formula, CultureInfo.InvariantCulture);
-		try
+		if (eval(f, 0) > amount) return 0;
+		int lo = 0, hi = 1;
+		while (eval(f, hi) <= amount)
 		{
-			if (eval(f, 0) > amount) return 0;
-			int lo = 0, hi = 1;
-			while (eval(f, hi) <= amount)
-			{
-				lo = hi;
-				if (hi >= 1 << 16) return hi;
-				hi *= 2;
-			}
-			while (hi - lo > 1)
-			{
-				int mid = (lo + hi) / 2;
-				if (eval(f, mid) <= amount) lo = mid; else hi = mid;
-			}
-			double a = eval(f, lo), b = eval(f, lo + 1);
-			return lo + (float)Math.Min(1, (amount - a) / (b - a));
+			lo = hi;
+			if (hi >= 1 << 16) return hi;
+			hi *= 2;
 		}
-		catch (Exception e)
+		while (hi - lo > 1)
 		{
-			Debug.LogWarning("Functions: bad formula \"" + f + "\": " + e.Message);
-			return 0;
+			int mid = (lo + hi) / 2;
+			if (eval(f, mid) <= amount) lo = mid; else hi = mid;
 		}
+		double a = eval(f, lo), b = eval(f, lo + 1);
+		return lo + (float)Math.Min(1, (amount - a) / (b - a));
 	}
 
 	/// <summary>

@@ -47,14 +47,10 @@ public class FormulaTests
         Assert.Equal(512f, Functions.run("2^3^2"));
         Assert.Equal(1f, Functions.run("round(2.5) + floor(x) - max(1, 2, abs(-3)) + sqrt(9) - pow(2, 1)", 0.9f));
         Assert.Equal(0f, Functions.run("", 5));
-        // Malformed formulas give 0 and a warning.
-        Assert.Equal(0f, Functions.run("3*(x+", 5));
-        Assert.Equal(0f, Functions.run("foo(2)", 5));
 
         // 500 XP lies a fifth of the way from level 2 (400) to level 3 (900).
         Assert.Equal(2.2f, Functions.runInverse(xp, 500), 4);
         Assert.Equal(3f, Functions.runInverse(xp, 900), 4);
-        Assert.Equal(0f, Functions.runInverse("x+", 900));
 
         Assert.Equal(2, Functions.skipCost(61));
         Assert.Equal(0, Functions.skipCost(0));
