@@ -512,7 +512,7 @@ public class AIRiftCraft : AIBase
 		public void toIdle()
 		{
 			// The callback can fire after the context has been torn down, so it only switches
-			// state while a battle or rift context still exists.
+			// state while a battle, rift or rush context still exists.
 			if (Game.CONTROLLER.contextBattle != null || Game.CONTROLLER.contextRift != null || Game.CONTROLLER.contextRush != null)
 			{	_machine.toState<AIRiftCraft.StateIdle>();
 			}

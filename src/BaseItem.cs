@@ -67,7 +67,7 @@ public class BaseItem : MonoBehaviour
 
 	protected virtual void Start()
 	{
-		// Team lists and grids are only filled in battle and rift contexts.
+		// Team lists and grids are only filled in battle, rift and rush contexts.
 		if (Game.CONTROLLER.context is ContextBattle || Game.CONTROLLER.context is ContextRift || Game.CONTROLLER.context is ContextRush)
 		{
 			// Sort teams
@@ -370,8 +370,7 @@ public class BaseItem : MonoBehaviour
 
 		set
 		{
-			// Only items already placed in a grid are moved to the other grid. The bar reset below
-			// needs _vitals to exist.
+			// Only items already placed in a grid are moved to the other grid.
 			if (_gridPosition != null)
 			{
 				clearFromGrid();

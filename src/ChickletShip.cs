@@ -286,8 +286,7 @@ public class ChickletShip : Chicklet
     {
         int fleetId = Game.CONTROLLER.context.fleet.getInt("id");
         ParadigmRowSet fleetSlotRows = Game.ME["fleet_slots"];
-        // Expects exactly the slot in the current fleet that holds this ship. It fails for a null
-        // ship, which fill still calls it for.
+        // Expects exactly the slot in the current fleet that holds this ship.
         int bayIndex = Game.ME["fleet_slots"].where("fleet_id", fleetId, "=").where("contains_type", ship.rowSet.name, "=").where("contains", ship.getInt("id"), "=").first().getInt("type");
         return bayIndex;
     }
