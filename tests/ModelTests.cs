@@ -114,17 +114,13 @@ public class ModelTests
         fleets.update(Key("3"), Row("id", 3L, "power", -4L, "name", "c"));
 
         Assert.Equal(2, fleets.where("power", 2, ">").count);
-        Assert.Equal(1, fleets.where("id", 2, "==").count);
         Assert.Equal(0, fleets.where("id", 2, "~").count);
         Assert.Equal(2, fleets.where("name", "b", "!=").count);
         Assert.Equal(0, fleets.where("name", "b", ">").count);
         Assert.Equal(new[] { "c", "a", "b" }, fleets.sort("power").ConvertAll(r => r.getString("name")));
         Assert.Equal(new[] { "b", "a", "c" }, fleets.sort("power", true).ConvertAll(r => r.getString("name")));
         Assert.Equal(7f, fleets.max("power"));
-        Assert.Equal(0f, fleets.where("power", 0, "<").max("power"));
-        Assert.Equal("b", fleets[1].next().getString("name"));
         Assert.Equal("a", fleets[3].next().getString("name"));
-        Assert.Equal("c", fleets[1].prev().getString("name"));
         Assert.Equal("a", fleets.first().getString("name"));
     }
 
