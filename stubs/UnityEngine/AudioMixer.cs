@@ -10,19 +10,15 @@ namespace UnityEngine.Audio
         readonly Dictionary<string, float> m_Values = new Dictionary<string, float>();
         AudioMixer() { }
 
-        // The snapshot last transitioned to, and the length of that transition.
-        public AudioMixerSnapshot currentSnapshot { get; internal set; }
-        public float currentTransitionTime { get; internal set; }
-
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
-            if (!m_Groups.TryGetValue(subPath, out AudioMixerGroup g)) m_Groups[subPath] = g = new AudioMixerGroup { name = subPath, audioMixer = this };
+            if (!m_Groups.TryGetValue(subPath, out AudioMixerGroup g)) m_Groups[subPath] = g = new AudioMixerGroup { name = subPath };
             return new[] { g };
         }
 
         public AudioMixerSnapshot FindSnapshot(string name)
         {
-            if (!m_Snapshots.TryGetValue(name, out AudioMixerSnapshot s)) m_Snapshots[name] = s = new AudioMixerSnapshot { name = name, audioMixer = this };
+            if (!m_Snapshots.TryGetValue(name, out AudioMixerSnapshot s)) m_Snapshots[name] = s = new AudioMixerSnapshot { name = name };
             return s;
         }
 
@@ -32,13 +28,11 @@ namespace UnityEngine.Audio
     public class AudioMixerGroup : Object
     {
         internal AudioMixerGroup() { }
-        public AudioMixer audioMixer { get; internal set; }
     }
 
     public class AudioMixerSnapshot : Object
     {
         internal AudioMixerSnapshot() { }
-        public AudioMixer audioMixer { get; internal set; }
-        public void TransitionTo(float timeToReach) { audioMixer.currentSnapshot = this; audioMixer.currentTransitionTime = timeToReach; }
+        public void TransitionTo(float timeToReach) { }
     }
 }

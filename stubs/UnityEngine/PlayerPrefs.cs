@@ -32,7 +32,7 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) { DeleteKey(key); Data.floats[key] = value; Save(); }
         public static void SetString(string key, string value) { DeleteKey(key); Data.strings[key] = value; Save(); }
 
-        public static void DeleteKey(string key) { Data.ints.Remove(key); Data.floats.Remove(key); Data.strings.Remove(key); }
+        static void DeleteKey(string key) { Data.ints.Remove(key); Data.floats.Remove(key); Data.strings.Remove(key); }
         public static void Save() => File.WriteAllText(s_Path, JsonSerializer.Serialize(Data));
     }
 }
