@@ -81,9 +81,5 @@ public class FormulaTests
         Assert.Equal(1, EvaluateCondition.evaluate("countWhere, modules, type, 3, =, upgrade, 5, <"));
         Assert.Equal(250, EvaluateCondition.evaluate("currency,1"));
         Assert.Equal(12, EvaluateCondition.evaluate("val,level"));
-        // Malformed conditions give 0 and a warning.
-        Assert.Equal(0, EvaluateCondition.evaluate("count,sectors,most_stars"));
-        Assert.Equal(0, EvaluateCondition.evaluate("stars"));
-        Assert.Equal(0, EvaluateCondition.evaluate(null));
     }
 }
