@@ -65,7 +65,7 @@ public sealed partial class GameServer
         foreach (string type in new[] { "user", "alliance" })
             foreach (string file in Directory.Exists(Path.Combine(data, type)) ? Directory.GetFiles(Path.Combine(data, type), "*.json") : new string[0])
                 if (!Path.GetFileNameWithoutExtension(file).StartsWith("template"))
-                    m_Objects[type + "|" + Path.GetFileNameWithoutExtension(file)] = Fill(file, Path.GetFileNameWithoutExtension(file));
+                    m_Objects[type + "|" + Path.GetFileNameWithoutExtension(file)] = Crafts(Fill(file, Path.GetFileNameWithoutExtension(file)));
         for (int tries = 0; ; tries++)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -152,8 +152,25 @@ public sealed partial class GameServer
     string NewUser()
     {
         string id = (m_NextUser++).ToString(CultureInfo.InvariantCulture);
-        m_Objects["user|" + id] = Fill(Path.Combine(m_Data, "user", (Environment.GetEnvironmentVariable("GAME_PLAYER_TEMPLATE") ?? "template") + ".json"), id);
+        m_Objects["user|" + id] = Crafts(Fill(Path.Combine(m_Data, "user", (Environment.GetEnvironmentVariable("GAME_PLAYER_TEMPLATE") ?? "template") + ".json"), id));
         return id;
+    }
+
+    // A player's ships and interceptors carry the columns of their type that the game reads from them.
+    JsonObject Crafts(JsonObject sets)
+    {
+        foreach (string table in new[] { "ships", "interceptors" })
+            foreach (KeyValuePair<string, JsonNode> row in sets[table]?.AsObject() ?? new JsonObject())
+                CraftColumns(table, row.Value.AsObject());
+        return sets;
+    }
+
+    // Gives the craft row its type's name, rarity, flat, maxima, abilities and stat functions where it has none.
+    JsonObject CraftColumns(string table, JsonObject row)
+    {
+        foreach (string column in new[] { "name", "rarity", "flat", "max_level", "max_upgrade", "ability", "escort_bonus", "damage_func", "freq_func", "speed_func", "range_func", "plating_func" })
+            if (row[column] == null && m_Types[table][row["type"].ToString()]?[column] is JsonNode value) row[column] = value.DeepClone();
+        return row;
     }
 
     // The object's row sets from the file, where "$now" and "$today" become the time and the day number and $id its id.

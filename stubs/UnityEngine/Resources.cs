@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Resources; a prefab is a blank GameObject outside the scene, any other asset a blank instance, one per path.
 // A prefab whose view ships with the game (Resources/<path>.txt next to the program: the names of its objects, one a line,
 // indented by two spaces a level, each followed by ": " and the components it holds where it holds some; a line ": ..."
-// names the prefab's own) holds those objects, blank but for those components.
+// names the prefab's own; a line's " = TEXT" at its end is its label's text) holds those objects, blank but for those components.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +40,8 @@ namespace UnityEngine
             {
                 string child = line.TrimStart(' ');
                 if (child.Length == 0) continue;
-                string[] parts = child.Split(':');
+                int text = child.IndexOf(" = ");
+                string[] parts = (text < 0 ? child : child.Substring(0, text)).Split(':');
                 int depth = Math.Min((line.Length - child.Length) / 2 + 1, parents.Count);
                 parents.RemoveRange(depth, parents.Count - depth);
                 GameObject go = parts[0].Trim().Length == 0 ? prefab : GameObject.MakeBlank(parts[0].Trim(), parents[depth - 1]);
@@ -49,6 +50,7 @@ namespace UnityEngine
                 if (parts.Length > 1)
                     foreach (string component in parts[1].Split(','))
                         go.AddComponent(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetTypes().FirstOrDefault(t => t.Name == component.Trim() && typeof(Component).IsAssignableFrom(t))).First(t => t != null));
+                if (text >= 0) go.GetComponent<UILabel>().text = child.Substring(text + 3);
             }
             return prefab;
         }
