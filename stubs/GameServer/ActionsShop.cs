@@ -80,7 +80,7 @@ public sealed partial class GameServer
         JsonObject row = table == "ships"
             ? new JsonObject { ["id"] = id, ["type"] = type, ["level"] = 1, ["upgrade"] = 0, ["destroy_time"] = 0, ["skin"] = 0, ["ability_upgrade"] = 0, ["prestige_level"] = 0, ["fleet"] = 0, ["host_ship"] = 0 }
             : new JsonObject { ["id"] = id, ["type"] = type, ["level"] = 1, ["upgrade"] = 1, ["host_ship"] = 0, ["fuses"] = 0, ["skin"] = 0 };
-        Put(table, ShopId(id), CraftColumns(table, row));
+        Put(table, ShopId(id), row);
         return new JsonObject { ["type"] = table == "ships" ? "ship" : "int", ["id"] = id };
     }
 

@@ -65,7 +65,7 @@ public sealed partial class GameServer
         foreach (string type in new[] { "user", "alliance" })
             foreach (string file in Directory.Exists(Path.Combine(data, type)) ? Directory.GetFiles(Path.Combine(data, type), "*.json") : new string[0])
                 if (!Path.GetFileNameWithoutExtension(file).StartsWith("template"))
-                    m_Objects[type + "|" + Path.GetFileNameWithoutExtension(file)] = Crafts(Fill(file, Path.GetFileNameWithoutExtension(file)));
+                    m_Objects[type + "|" + Path.GetFileNameWithoutExtension(file)] = Items(Fill(file, Path.GetFileNameWithoutExtension(file)));
         for (int tries = 0; ; tries++)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -152,24 +152,26 @@ public sealed partial class GameServer
     string NewUser()
     {
         string id = (m_NextUser++).ToString(CultureInfo.InvariantCulture);
-        m_Objects["user|" + id] = Crafts(Fill(Path.Combine(m_Data, "user", (Environment.GetEnvironmentVariable("GAME_PLAYER_TEMPLATE") ?? "template") + ".json"), id));
+        m_Objects["user|" + id] = Items(Fill(Path.Combine(m_Data, "user", (Environment.GetEnvironmentVariable("GAME_PLAYER_TEMPLATE") ?? "template") + ".json"), id));
         return id;
     }
 
-    // A player's ships and interceptors carry the columns of their type that the game reads from them.
-    JsonObject Crafts(JsonObject sets)
+    // A player's crafts, XP cards, badges and currencies carry the columns of their type that the game reads from them.
+    JsonObject Items(JsonObject sets)
     {
-        foreach (string table in new[] { "ships", "interceptors" })
-            foreach (KeyValuePair<string, JsonNode> row in sets[table]?.AsObject() ?? new JsonObject())
-                CraftColumns(table, row.Value.AsObject());
+        foreach (string set in s_ItemSets)
+            foreach (KeyValuePair<string, JsonNode> row in sets[set]?.AsObject() ?? new JsonObject()) TypeColumns(set, row.Value.AsObject());
         return sets;
     }
 
-    // Gives the craft row its type's name, rarity, flat, maxima, abilities and stat functions where it has none.
-    JsonObject CraftColumns(string table, JsonObject row)
+    static readonly string[] s_ItemSets = { "ships", "interceptors", "xp_cards", "captain_badges", "currencies" };
+
+    // Gives a row of those sets its type's name, rarity, flat, maxima, ability, escort bonus and stat functions where it has none.
+    JsonObject TypeColumns(string set, JsonObject row)
     {
-        foreach (string column in new[] { "name", "rarity", "flat", "max_level", "max_upgrade", "ability", "escort_bonus", "damage_func", "freq_func", "speed_func", "range_func", "plating_func" })
-            if (row[column] == null && m_Types[table][row["type"].ToString()]?[column] is JsonNode value) row[column] = value.DeepClone();
+        if (s_ItemSets.Contains(set) && row["type"] is JsonNode type && m_Types[set][type.ToString()] is JsonNode typeRow)
+            foreach (string column in new[] { "name", "rarity", "flat", "max_level", "max_upgrade", "ability", "escort_bonus", "damage_func", "freq_func", "speed_func", "range_func", "plating_func" })
+                if (row[column] == null && typeRow[column] is JsonNode value) row[column] = value.DeepClone();
         return row;
     }
 
@@ -384,7 +386,7 @@ public sealed partial class GameServer
         user ??= m_Me;
         JsonObject sets = m_Objects["user|" + user];
         JsonObject rows = (sets[set] ??= new JsonObject()).AsObject();
-        JsonObject row = Merge(rows, key, columns);
+        JsonObject row = TypeColumns(set, Merge(rows, key, columns));
         m_Changes.Add(Change("user", user, set, key, row));
     }
 
