@@ -32,7 +32,7 @@ public class AllianceTests
     public void AFullAllianceIsNotOfferedAndAnInviteOnlyOneRefusesTheJoin()
     {
         HeadlessPlayer player = OpenAllianceButton();
-        Assert.Equal(new[] { "Star Wardens", "Iron Veil" }, Labels("textChickletName"));
+        Assert.Equal(new[] { "Star Wardens", "Iron Veil", "Forge Keepers" }, Labels("textChickletName"));
 
         player.Execute("type " + Join + "join/searchInput iron");
         Assert.True(TestGame.RunUntil(() => Labels("textChickletName").SequenceEqual(new[] { "Iron Veil" }), 5));

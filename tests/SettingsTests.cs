@@ -33,7 +33,7 @@ public class SettingsTests
         HeadlessPlayer player = InSettings();
         Assert.Equal("English", Label(Settings + "language/textLanguageValue"));
         player.Execute("tap " + Settings + "language/buttonChange/supportButton");
-        player.Execute("tap " + Panel + "modalSettingsLanguage/language/grid/chickletModalSettingsLanguage/background#3");
+        player.Execute("tap " + Panel + "modalSettingsLanguage/language/grid/chickletModalSettingsLanguage/background#2");
 
         Assert.True(TestGame.RunUntil(() => Label("UI Root/screenMain/topRight/vip/background/vipTime") == "Inactif", 5));
         Assert.Null(HeadlessPlayer.Existing(Settings));

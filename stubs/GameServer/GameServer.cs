@@ -11,6 +11,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Text.Json.Nodes;
 
@@ -175,9 +176,10 @@ public sealed partial class GameServer
         return row;
     }
 
-    // The object's row sets from the file, where "$now" and "$today" become the time and the day number and $id its id.
-    static JsonObject Fill(string file, string id) => JsonNode.Parse(File.ReadAllText(file)
-        .Replace("\"$now\"", Now.ToString(CultureInfo.InvariantCulture)).Replace("\"$today\"", (Now / 86400).ToString(CultureInfo.InvariantCulture))
+    // The object's row sets from the file, where "$now" (or "$now+SECONDS") and "$today" become the time (that much later)
+    // and the day number and $id its id.
+    static JsonObject Fill(string file, string id) => JsonNode.Parse(Regex.Replace(File.ReadAllText(file), "\"\\$now(\\+\\d+)?\"",
+            m => (Now + Num(m.Groups[1].Value)).ToString(CultureInfo.InvariantCulture)).Replace("\"$today\"", (Now / 86400).ToString(CultureInfo.InvariantCulture))
         .Replace("$id", id)).AsObject();
 
     static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
