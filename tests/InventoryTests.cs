@@ -74,6 +74,22 @@ public class InventoryTests
     }
 
     [Fact]
+    public void AShipsInfoShowsItsLevelAndItsStatsAtThatLevel()
+    {
+        HeadlessPlayer player = Hub();
+        Tap(player, "UI Root/screenMain/topRight/myItems/icon");
+        Tap(player, Picker + "gridBackground/gridArmoryPanel/gridArmory/1/full");
+        Tap(player, Picker + "buttonInfo/button");
+
+        const string Ship = Panel + "modalInventoryDetail/ship/";
+        Assert.Equal("Raptor (1/20)", Label(Ship + "textItemName"));
+        Assert.Equal("12", Label(Ship + "textDamage/textValue"));
+        Assert.Equal("120", Label(Ship + "textPlating/textValue"));
+        Assert.Equal("Salvo (0/10):", Label(Ship + "Active/textTitle"));
+        Assert.Null(HeadlessPlayer.Existing(Panel + "modalInventoryDetail/crew"));
+    }
+
+    [Fact]
     public void ASlotTakesNoCraftRarerThanItsUpgradeUntilItsConstructionIsRushed()
     {
         HeadlessPlayer player = Hub();
