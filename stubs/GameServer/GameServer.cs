@@ -11,6 +11,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Text.Json.Nodes;
 
@@ -65,7 +66,7 @@ public sealed partial class GameServer
         foreach (string type in new[] { "user", "alliance" })
             foreach (string file in Directory.Exists(Path.Combine(data, type)) ? Directory.GetFiles(Path.Combine(data, type), "*.json") : new string[0])
                 if (!Path.GetFileNameWithoutExtension(file).StartsWith("template"))
-                    m_Objects[type + "|" + Path.GetFileNameWithoutExtension(file)] = Fill(file, Path.GetFileNameWithoutExtension(file));
+                    m_Objects[type + "|" + Path.GetFileNameWithoutExtension(file)] = Items(Fill(file, Path.GetFileNameWithoutExtension(file)));
         for (int tries = 0; ; tries++)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -152,13 +153,33 @@ public sealed partial class GameServer
     string NewUser()
     {
         string id = (m_NextUser++).ToString(CultureInfo.InvariantCulture);
-        m_Objects["user|" + id] = Fill(Path.Combine(m_Data, "user", (Environment.GetEnvironmentVariable("GAME_PLAYER_TEMPLATE") ?? "template") + ".json"), id);
+        m_Objects["user|" + id] = Items(Fill(Path.Combine(m_Data, "user", (Environment.GetEnvironmentVariable("GAME_PLAYER_TEMPLATE") ?? "template") + ".json"), id));
         return id;
     }
 
-    // The object's row sets from the file, where "$now" and "$today" become the time and the day number and $id its id.
-    static JsonObject Fill(string file, string id) => JsonNode.Parse(File.ReadAllText(file)
-        .Replace("\"$now\"", Now.ToString(CultureInfo.InvariantCulture)).Replace("\"$today\"", (Now / 86400).ToString(CultureInfo.InvariantCulture))
+    // A player's crafts, XP cards, badges and currencies carry the columns of their type that the game reads from them.
+    JsonObject Items(JsonObject sets)
+    {
+        foreach (string set in s_ItemSets)
+            foreach (KeyValuePair<string, JsonNode> row in sets[set]?.AsObject() ?? new JsonObject()) TypeColumns(set, row.Value.AsObject());
+        return sets;
+    }
+
+    static readonly string[] s_ItemSets = { "ships", "interceptors", "xp_cards", "captain_badges", "currencies" };
+
+    // Gives a row of those sets its type's name, rarity, flat, maxima, ability, escort bonus and stat functions where it has none.
+    JsonObject TypeColumns(string set, JsonObject row)
+    {
+        if (s_ItemSets.Contains(set) && row["type"] is JsonNode type && m_Types[set][type.ToString()] is JsonNode typeRow)
+            foreach (string column in new[] { "name", "rarity", "flat", "max_level", "max_upgrade", "ability", "escort_bonus", "damage_func", "freq_func", "speed_func", "range_func", "plating_func" })
+                if (row[column] == null && typeRow[column] is JsonNode value) row[column] = value.DeepClone();
+        return row;
+    }
+
+    // The object's row sets from the file, where "$now" (or "$now+SECONDS") and "$today" become the time (that much later)
+    // and the day number and $id its id.
+    static JsonObject Fill(string file, string id) => JsonNode.Parse(Regex.Replace(File.ReadAllText(file), "\"\\$now(\\+\\d+)?\"",
+            m => (Now + Num(m.Groups[1].Value)).ToString(CultureInfo.InvariantCulture)).Replace("\"$today\"", (Now / 86400).ToString(CultureInfo.InvariantCulture))
         .Replace("$id", id)).AsObject();
 
     static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
@@ -367,7 +388,7 @@ public sealed partial class GameServer
         user ??= m_Me;
         JsonObject sets = m_Objects["user|" + user];
         JsonObject rows = (sets[set] ??= new JsonObject()).AsObject();
-        JsonObject row = Merge(rows, key, columns);
+        JsonObject row = TypeColumns(set, Merge(rows, key, columns));
         m_Changes.Add(Change("user", user, set, key, row));
     }
 
