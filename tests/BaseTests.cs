@@ -114,7 +114,7 @@ public class BaseTests
         player.Execute("tap UI Root/modalPanel/modalLeaderboard/tab_base/button");
         Assert.True(TestGame.RunUntil(() => Label(LabelObject("playerName", "Vega")?.transform.parent.Find("actionButton").gameObject) == "Visit", 5));
         UICamera.Tap(LabelObject("playerName", "Vega").transform.parent.Find("actionButton").gameObject);
-        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenVisit/topRight/background/textScreenVisiting") == "Visiting Vega  Base power 640", 5));
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenVisit/topRight/background/textScreenVisiting") == "Visiting Vega  Base power 4800", 5));
         Assert.Equal(Context.CONTEXT_MODE.VISIT, Game.CONTROLLER.context.mode);
         Assert.All(Modules(), m => Assert.Equal("2", m.row.rowSet.paradigmObject.id));
         Assert.Equal(3, Modules().Length);

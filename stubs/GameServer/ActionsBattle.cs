@@ -55,7 +55,8 @@ public sealed partial class GameServer
         .Select(s => s.Value).Where(s => Num(s["fleet"]) == fleet && Num(s["host_ship"]) == 0);
 
     // Records the begun battle's result: a sector's best stars (and the lowest fleet power that won it), its reward
-    // scaled by the stars and its first-time drop; a raid's stolen currencies. The loot is added to the player's currencies.
+    // scaled by the stars and its first-time drop; a raid's stolen currencies. The loot is added to the player's currencies,
+    // and a win's points to the joined ladders of its mode.
     JsonObject OnBattleSummary(JsonObject reply)
     {
         if (!m_Battles.TryGetValue(m_Me, out var battle) || battle.hash != Field("hash")) return Error("no such battle");
@@ -85,6 +86,7 @@ public sealed partial class GameServer
         foreach (KeyValuePair<string, JsonNode> currency in loot.Where(c => Num(c.Value) > 0)) ShopAdd(Num(currency.Key), Num(currency.Value));
         reply["stars"] = stars;
         reply["percent"] = double.Parse(Field("percent") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+        LadderPoints(reply, battle.mode, stars, (double)reply["percent"]);
         reply["loot"] = loot;
         reply["drops"] ??= new JsonArray();
         return reply;

@@ -38,6 +38,7 @@ public sealed partial class GameServer
         long max = table == "ships" ? Num(item["max_level"]) : Num(m_Types["captain_badges"][Num(item["rarity"]).ToString()]["max_level"]);
         long level = LevelUp(table == "ships" ? 1 : 3, Math.Max(1, Num(item["level"])), max, xp);
         Put(table, Field("item"), new JsonObject { ["xp"] = xp, ["level"] = level });
+        RepowerHolding(table, Field("item"));
         return reply;
     }
 
@@ -71,6 +72,7 @@ public sealed partial class GameServer
         if (to <= level || to > Num(costs["max_upgrade"]) || cost > has) return BaseRefused;
         Put("currencies", currency, new JsonObject { ["type"] = Num(currency), ["amount"] = has - cost });
         Put(table, Field("target"), new JsonObject { [column] = to });
+        RepowerHolding(table, Field("target"));
         return reply;
     }
     // Spends one badge of that type for a new crew member of the badge's rarity, level 1, with the sizes and abilities

@@ -174,6 +174,7 @@ public sealed partial class GameServer
     {
         m_Me = Field("user_id");
         if (m_Me == null || m_Sessions.GetValueOrDefault(m_Me) != Field("auth")) return new JsonObject { ["error"] = "not logged in" };
+        Seen();
         m_Changes = new JsonArray();
         JsonObject reply = Act(Field("action") ?? "");
         if (reply.ContainsKey("error")) return reply;
@@ -187,6 +188,7 @@ public sealed partial class GameServer
     {
         JsonObject reply = new JsonObject();
         if ((action.StartsWith("FleetCrew") || action == "CaptainSwap") && Me("crew", Field("crew")) == null) return Error("no such crew");
+        if ((action.StartsWith("FleetCrew") || action == "CaptainSwap") && CrewRefused(action) is JsonObject refused) return refused;
         switch (action)
         {
             case "GetTypes":
@@ -232,9 +234,7 @@ public sealed partial class GameServer
                 Remove(Field("table"), Field("item"));
                 break;
             case "PEAchievementClaim":
-                Put("achievements", Field("achType"), new JsonObject { ["type"] = Arg("achType"), ["claimed"] = 1 });
-                reply["type"] = Arg("achType");
-                break;
+                return AchievementClaim(reply);
             case "FleetRename":
                 Put("fleets", Field("fleet_id"), new JsonObject { ["name"] = Field("name") });
                 break;
@@ -287,13 +287,13 @@ public sealed partial class GameServer
                     Put("fleet_slots", SlotKey(), new JsonObject { ["fleet_id"] = Arg("fleet_id"), ["type"] = Arg("slot_type"), ["upgrade"] = 1, ["cons_start"] = 0, ["contains"] = 0, ["contains_type"] = "" });
                 break;
             case "SlotCraftAdd":
-                return Place(Arg("slot_type"));
+                return Repower(Place(Arg("slot_type")));
             case "SlotCraftRemove":
                 Empty(Arg("slot_type"), Flag("escorts"), Flag("interceptors"));
-                break;
+                return Repower(reply);
             case "SlotCraftSwap":
                 Empty(Arg("slot_type"), Flag("escorts"), Flag("interceptors"));
-                return Place(Arg("slot_type"));
+                return Repower(Place(Arg("slot_type")));
             case "SlotUpgradeBegin":
                 Put("fleet_slots", SlotKey(), new JsonObject { ["cons_start"] = Now });
                 break;
@@ -302,8 +302,8 @@ public sealed partial class GameServer
                 break;
             case "SlotUpgradeSkip":
             case "SlotUpgradeComplete":
-                // Only a slot under construction gets its next upgrade.
-                if (Num(Me("fleet_slots", SlotKey())?["cons_start"]) == 0) return BaseRefused;
+                // Only a slot under construction gets its next upgrade; a rush pays the skip cost of its time left in credits.
+                if (Num(Me("fleet_slots", SlotKey())?["cons_start"]) == 0 || (action == "SlotUpgradeSkip" && !ShopSpend(1, SkipCost(SlotLeft())))) return BaseRefused;
                 Put("fleet_slots", SlotKey(), new JsonObject { ["cons_start"] = 0, ["upgrade"] = Num(Me("fleet_slots", SlotKey())["upgrade"]) + 1 });
                 break;
             default:
@@ -386,6 +386,7 @@ public sealed partial class GameServer
     bool SendAll(string type, string id)
     {
         if (id == null || !m_Objects.TryGetValue(type + "|" + id, out JsonObject sets)) return false;
+        if (type == "user" && sets["users"]?[""] is JsonObject user) user["base_power"] = BasePower(sets);
         SendRows(type, id, sets);
         return true;
     }
