@@ -142,8 +142,8 @@ public class AllianceTests
         player.Execute("tap " + Operations + "tab_operations");
         Assert.True(TestGame.RunUntil(() => Labels("title").Length == 3, 5));
         player.Execute("tap " + Operations + "cont_operations/trayOps/grid/100_0000600/button");
-        Assert.True(TestGame.RunUntil(() => Labels("textModalDamage").Contains("150 damage dealt"), 5));
-        Assert.Equal(450, (Game.MODEL.get(Game.ME["fleets"][1].getString("operation_id"), "operation") as Operation).hpRemaining);
+        Assert.True(TestGame.RunUntil(() => Labels("textModalDamage").Contains("440 damage dealt"), 5));
+        Assert.Equal(160, (Game.MODEL.get(Game.ME["fleets"][1].getString("operation_id"), "operation") as Operation).hpRemaining);
         // The one operation that a single activated member allows is taken: none is left to start.
         Assert.Null(HeadlessPlayer.Existing(Operations + "tab_operations/opers_counter"));
 
@@ -163,6 +163,8 @@ public class AllianceTests
     {
         const string Members = Manage + "members/";
         HeadlessPlayer player = ManageMembers();
+        // The player, seen at each request, is online now; only Vega's entry tells when they were last seen.
+        Assert.Equal(new[] { "Last seen over 30 days ago" }, Labels("textStatus"));
         player.Execute("tap " + Member("Vega"));
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonKick") != null, 5));
         Assert.Null(HeadlessPlayer.Existing(Members + "trayButtons/grid/buttonDemote"));

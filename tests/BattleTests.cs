@@ -7,6 +7,7 @@ public class BattleTests
 {
     const string RaidButton = "UI Root/modalPanel/modalBattle/sharedBackgroundLarge/labe1/sharedOrangeButton/button";
     const string Continue = "UI Root/modalPanel/modalBattleSummary/continueButton/button";
+    const string LadderPoints = "UI Root/modalPanel/modalBattleSummary/ladderPoints/";
 
     // The raid from the hub's battle button, against the player whose fleet's power is nearest (the three corsairs
     // of user 902); the player's crafts shown in the tray until deployed.
@@ -67,6 +68,7 @@ public class BattleTests
     public void ARaidIsFoughtFromTheHubToItsSummaryAndBack()
     {
         HeadlessPlayer player = StartRaid();
+        GameServer.TestPut(Game.ME.id, "ladders", "1", new System.Text.Json.Nodes.JsonObject { ["id"] = 1, ["score"] = 0 });
         Assert.NotNull(HeadlessPlayer.Existing("UI Root/uIScreenBattleNew/bottom/bottomLeft/lineGuideShip/ship/trayShip/grid/0001"));
         Assert.Equal(BattleState.STATE.PRE_BATTLE, Game.CONTROLLER.context.getModule<BattleState>().state);
 
@@ -82,6 +84,10 @@ public class BattleTests
         Assert.Equal(15, Game.ME.currency(5));
         Assert.Equal(6, Game.ME.currency(6));
         Assert.Equal(4, Game.ME.currency(ResolveChances.CHANCES));
+        // The raid ladder, joined, gets the share of the enemy destroyed in points.
+        Assert.Equal("Raid Ladder", Label(LadderPoints + "name"));
+        Assert.Equal("100 points", Label(LadderPoints + "points"));
+        Assert.Equal(100, Game.ME["ladders"][1].getInt("score"));
 
         // The first tap on continue reveals the loot, the second goes home.
         player.Execute("tap " + Continue);
@@ -116,6 +122,7 @@ public class BattleTests
     public void ARaidIsLostWhenTheDeployedFleetIsDestroyed()
     {
         HeadlessPlayer player = StartRaid();
+        GameServer.TestPut(Game.ME.id, "ladders", "1", new System.Text.Json.Nodes.JsonObject { ["id"] = 1, ["score"] = 0 });
         player.Execute("tap BaseArea/Players/902/Fleet_1/corsair");
         EngineLoop.Frame();
         BaseCraft[] mine = BaseItem.ALL.OfType<BaseCraft>().Where(c => c.friendly).ToArray();
@@ -134,6 +141,8 @@ public class BattleTests
         Assert.True(TestGame.RunUntil(ContinueShown, 5));
         Assert.Equal("Defeat", Label("UI Root/modalPanel/modalBattleSummary/textModalTitle"));
         Assert.True(Game.ME["ships"][1].getInt("destroy_time") > 0);
+        // A lost raid gives the joined ladder no points.
+        Assert.Null(HeadlessPlayer.Existing(LadderPoints.TrimEnd('/')));
     }
 
     [Fact]

@@ -10,6 +10,7 @@ public class InventoryTests
     private const string Toaster = "UI Root/screenMain/bottomMid/sharedToaster/buttonContainer/sharedScreenButton/background";
     private const string Yes = Panel + "modalGeneral/buttons/sharedOrangeButton/button";
     private const string Fleet = Panel + "modalSidePanelFleet/background/trayMaster/container/page1/";
+    private const string Power = "UI Root/screenMain/bottomMid/sharedSelector/fleetPower";
 
     // The hub once its bays are set up (bay 2's host slot is unlocked on the first visit).
     private static HeadlessPlayer Hub()
@@ -33,9 +34,14 @@ public class InventoryTests
     public void EquipsAShipIntoAnEmptyBaySlotFromTheHub()
     {
         HeadlessPlayer player = Hub();
+        Assert.Equal("440", Label(Power));
         Tap(player, Bay(2));
         Assert.Equal("Lv.1", Label(Picker + "gridBackground/gridArmoryPanel/gridArmory/1/full/count/textCount"));
         Tap(player, Picker + "gridBackground/gridArmoryPanel/gridArmory/1/full");
+
+        // The fleet's power rises by the Raptor's: its plating and damage per second at level 1.
+        Assert.Equal(132, Game.ME["ships"][3].getInt("power"));
+        Assert.Equal("572", Label(Power));
 
         Assert.Equal(3, Slot(8).getInt("contains"));
         Assert.Equal(1, Game.ME["ships"][3].getInt("fleet"));
@@ -84,12 +90,19 @@ public class InventoryTests
         Assert.Equal(0, Slot(8).getInt("contains"));
         Assert.Equal(0, Game.ME["ships"][4].getInt("fleet"));
 
-        // Bay 3's host slot is being built up to rare: rushing it finishes the upgrade, and the rare Warden fits.
+        // Bay 3's host slot is being built up to rare: rushing it costs the skip of its 20 minutes left, 20 credits, and
+        // is refused when the player has less; then it finishes the upgrade, and the rare Warden fits.
+        GameServer.TestPut(Game.ME.id, "currencies", "1", new System.Text.Json.Nodes.JsonObject { ["type"] = 1, ["amount"] = 19 });
         Tap(player, Bay(3));
         Assert.Equal("Rush", Label(Toaster.Replace("background", "label")));
         Tap(player, Toaster);
         Tap(player, Yes);
+        Assert.Equal(1, Slot(15).getInt("upgrade"));
+        GameServer.TestPut(Game.ME.id, "currencies", "1", new System.Text.Json.Nodes.JsonObject { ["type"] = 1, ["amount"] = 500 });
+        Tap(player, Toaster);
+        Tap(player, Yes);
         Assert.Equal(2, Slot(15).getInt("upgrade"));
+        Assert.Equal(480, Game.ME.currency(Currency.CREDITS));
         Assert.Equal(1f, HeadlessPlayer.Existing(warden).GetComponent<UIWidget>().alpha);
         Tap(player, warden + "/full");
         Assert.Equal(4, Slot(15).getInt("contains"));
@@ -112,6 +125,7 @@ public class InventoryTests
         Assert.Equal(0, Game.ME["interceptors"][1].getInt("host_ship"));
         Assert.Null(HeadlessPlayer.Existing(Bay(1, "escortSlot0")));
         Assert.Null(HeadlessPlayer.Existing(Bay(1, "interSlot0")));
+        Assert.Equal("0", Label(Power));
     }
     [Fact]
     public void RenamesTheFleetFromTheHub()
@@ -149,6 +163,19 @@ public class InventoryTests
         Assert.Equal(0, recruit.getInt("fleet"));
         Assert.Equal(0, Game.ME["captain_badges"][2].getInt("amount"));
         Assert.NotNull(Modal.GetModal<ModalNewCrew>());
+
+        // The recruit allows a crew of one at level 1, so it cannot captain the fleet with Orion aboard; and the captain
+        // cannot leave a fleet that has ships (code -5).
+        Tap(player, Panel + "modalNewCrew/sharedBackgroundLarge/sharedCloseButton/background");
+        Tap(player, Fleet + "trayCrew/grid/chickletSidePanelFleet/full/buttonSwap");
+        Tap(player, Picker + "gridBackground/gridArmoryPanel/gridArmory/0/full");
+        Assert.Equal(1, Game.ME["crew"][1].getInt("is_captain"));
+        Assert.Equal(0, Game.ME["crew"][3].getInt("fleet"));
+        ServerRequest removal = null;
+        Game.CONTROLLER.server.FleetCrewRemove(Game.ME["crew"][1], s => removal = s);
+        Assert.True(TestGame.RunUntil(() => removal != null, 5));
+        Assert.Equal("-5", removal.parsed["code"].ToString());
+        Assert.Equal(1, Game.ME["crew"][1].getInt("fleet"));
     }
 
     [Fact]
@@ -163,6 +190,8 @@ public class InventoryTests
         Tap(player, buy + "background/upgradeButton");
         Assert.Equal(3, Game.ME["interceptors"][1].getInt("upgrade"));
         Assert.Equal(0, Game.ME.currency(Currency.CURRENCY_ID.RESEARCH_PROGRAM));
+        // The Dart's power at upgrade 3 (176 for 132) raises its fleet's.
+        Assert.Equal(484, Game.ME["fleets"][1].getInt("power"));
         Assert.Equal("Lv. 3/10", Label(inter + "textShipLevel"));
 
         Tap(player, inter + "buttonUpgrade");

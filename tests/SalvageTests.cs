@@ -145,7 +145,12 @@ public class SalvageTests
     [Fact]
     public void RiftsStayLockedBelowTheirFleetPower()
     {
+        // Neither fleet has the 100 power that the rifts ask.
         HeadlessPlayer player = Reload("fleets", "1", new JsonObject { ["power"] = 40 });
+        GameServer.TestPut(Game.ME.id, "fleets", "2", new JsonObject { ["power"] = 0 });
+        bool reloaded = false;
+        Game.CONTROLLER.server.GetMe(s => reloaded = true, false);
+        Assert.True(TestGame.RunUntil(() => reloaded, 5));
         Tap(player, "UI Root/screenMain/bottomRight/riftButton/button");
         Assert.Equal("Rifts locked", Label(Panel + "modalUnlock/textModalTitle"));
         Assert.Equal("40/100", Label(Panel + "modalUnlock/progressBarBackground/textProgressBarFleetPower"));

@@ -26,6 +26,15 @@ public class ShopTests
         Assert.True(TestGame.RunUntil(() => reloaded, 10));
     }
 
+    // The game's claim of an achievement; its reply's code.
+    private static string Claim(string achievement)
+    {
+        ServerRequest reply = null;
+        new ServerRequest("PEAchievementClaim", s => reply = s, new System.Collections.Generic.Dictionary<string, string> { ["achType"] = achievement });
+        Assert.True(TestGame.RunUntil(() => reply != null, 10));
+        return reply.parsed["code"].ToString();
+    }
+
     private static string Message()
     {
         return Label(Panel + "modalGeneral/sharedBackgroundSmall/background/textModalDescription");
@@ -56,10 +65,17 @@ public class ShopTests
         Tap(player, Panel + "modalShop/mainScreen/bottomRightBox");
         Assert.Equal("x500", Label(tray + "chickletModalShopShip(Clone)/lowerIconWidget/iconText"));
         int ships = Game.ME["ships"].count;
+        // Achievement 2 asks for 6 ships: not claimed with 5.
+        Assert.Equal("0", Claim("2"));
         Tap(player, tray + "chickletModalShopShip(Clone)/sharedOrangeButton/button");
         Assert.Equal("Common Raptor", Label(Panel + "modalOohLala/textModalCaption"));
         Assert.Equal(1500, Game.ME.currency(Currency.CARBON));
         Assert.Equal(ships + 1, Game.ME["ships"].count);
+        // With the sixth ship it is claimed (by the game's scan, or this claim) once, for its 25 credits.
+        Claim("2");
+        Assert.Equal(1, Game.ME["achievements"][2].getInt("claimed"));
+        Assert.Equal("0", Claim("2"));
+        Assert.Equal(525, Game.ME.currency(Currency.CREDITS));
         Tap(player, Panel + "modalOohLala/hit");
 
         // The elite pack costs 2000 Immortalis, which the player lacks: nothing is bought, no pack to open.

@@ -139,14 +139,14 @@ public sealed partial class GameServer
         return reply;
     }
 
-    // A leader not seen for 30 days (the asking player is seen now) hands the alliance to the highest ranked member seen
-    // since, the first to join of those, and becomes a member.
+    // A leader not seen for 30 days (last_request) hands the alliance to the highest ranked member seen since, the first to
+    // join of those, and becomes a member.
     JsonObject OnAllianceValidateAdmin(JsonObject reply)
     {
         string id = MyAlliance;
         if (id == null) return BaseRefused;
         JsonNode members = Ally(id)["members"];
-        Func<string, bool> seen = u => u == m_Me || Num(SocialUser(u)?["users"]?[""]?["last_request"]) >= Now - 2592000;
+        Func<string, bool> seen = u => Num(SocialUser(u)?["users"]?[""]?["last_request"]) >= Now - 2592000;
         string leader = Members(id).FirstOrDefault(u => Num(members[u]["rank"]) == 2);
         string heir = Members(id).Where(u => u != leader && seen(u)).OrderByDescending(u => Num(members[u]["rank"])).FirstOrDefault();
         if (leader == null || seen(leader) || heir == null) return reply;

@@ -92,15 +92,15 @@ public sealed partial class GameServer
     long CrewSize(JsonNode captain) => (long)Math.Round((Num(captain["crew_size_max"]) - Num(captain["crew_size_start"])) * Math.Min(1, Num(captain["level"]) / LevelFunc(20))
         + Num(captain["crew_size_start"]));
 
-    // The crew actions refused: a captain leaving a fleet that has ships (code -5), and a fleet's crew past its captain's
-    // crew size (code 0); null when allowed.
+    // The crew actions refused: a captain leaving a fleet that has other crew, ships or a capital ship (code -5), and a
+    // fleet's crew past its captain's crew size (code 0); null when allowed.
     JsonObject CrewRefused(string action)
     {
         JsonNode crew = Me("crew", Field("crew"));
         long fleet = action == "FleetCrewRemove" ? Num(crew["fleet"]) : Arg("fleet_id");
         var aboard = Rows("crew").Where(c => Num(c.Value["fleet"]) == fleet && c.Key != Field("crew")).Select(c => c.Value).ToList();
         if (action == "FleetCrewRemove")
-            return Num(crew["is_captain"]) == 1 && Rows("fleet_slots").Any(s => Num(s.Value["fleet_id"]) == fleet && Num(s.Value["contains"]) != 0)
+            return Num(crew["is_captain"]) == 1 && (aboard.Count > 0 || new[] { "ships", "capital_ship_joins" }.Any(set => Rows(set).Any(r => Num(r.Value["fleet"]) == fleet)))
                 ? new JsonObject { ["code"] = -5 } : null;
         JsonNode captain = action == "CaptainSwap" || Flag("captain") ? crew : aboard.FirstOrDefault(c => Num(c["is_captain"]) == 1);
         long count = aboard.Count(c => action != "CaptainSwap" || Num(c["is_captain"]) != 1) + 1;
