@@ -47,6 +47,32 @@ public class ShopTests
         Assert.Equal("400", Label("UI Root/screenMain/topLeft/credits/amount"));
     }
 
+    // The global sale is left of the assigned offer: bought for its 300 credits, it gives its 2000 carbon; a second buy,
+    // with 200 credits left, is refused and gives nothing.
+    [Fact]
+    public void BuyingTheGlobalSaleWithCreditsRefusedWhenShort()
+    {
+        HeadlessPlayer player = TestGame.InFleetHub();
+        string received = Panel + "modalItemsReceived/";
+        for (int buy = 0; buy < 2; buy++)
+        {
+            Tap(player, Top + "sales/icon");
+            Tap(player, Panel + "modalSpecialSale/sharedLeftSideArrowButton/leftButton");
+            Assert.Equal("x300", Label(Panel + "modalSpecialSale/middleIconWidget/textModalIconValue"));
+            Tap(player, Panel + "modalSpecialSale/sharedOrangeButton/button");
+            Tap(player, Yes);
+            Assert.Equal(200, Game.ME.currency(Currency.CREDITS));
+            Assert.Equal(4000, Game.ME.currency(Currency.CARBON));
+            if (buy == 0)
+            {
+                Assert.Equal("1 items received", Label(received + "textModalRecieved"));
+                Tap(player, received + "sharedBackgroundLarge/sharedCloseButton/background");
+            }
+        }
+        Assert.Null(HeadlessPlayer.Existing(received));
+        Assert.Null(HeadlessPlayer.Existing(Panel + "modalSpecialSale"));
+    }
+
     [Fact]
     public void BuyingFromTheShopWithCurrencyAndAPackRefusedWhenShort()
     {

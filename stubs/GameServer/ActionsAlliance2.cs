@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the alliance's further actions (the lab's schematic decodes, the members' ranks,
-// the operations and their outposts, the gifts of the alliance chat), kept in the alliance and player objects.
+// the operations and their outposts, the bonus of boosts received, the AP forge, the gifts of the alliance chat), kept in
+// the alliance and player objects.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -155,6 +156,17 @@ public sealed partial class GameServer
         return reply;
     }
 
+    // An alliance with no leader (as after its leader left) takes its highest ranked member, the first to join of those.
+    JsonObject OnAllianceAssignAdmin(JsonObject reply)
+    {
+        string id = MyAlliance;
+        if (id == null) return BaseRefused;
+        JsonNode members = Ally(id)["members"];
+        if (Members(id).Any(u => Num(members[u]["rank"]) == 2)) return reply;
+        AllyPut(id, "members", Members(id).OrderByDescending(u => Num(members[u]["rank"])).First(), new JsonObject { ["rank"] = 2 });
+        return reply;
+    }
+
     int m_NextOperation = 1338;
 
     JsonNode Outpost(string id) => id == null ? null : m_Objects.GetValueOrDefault("operation|" + id)?["operations"]?[""];
@@ -263,6 +275,42 @@ public sealed partial class GameServer
         if (Idle(fleet) || Homecoming(fleet) < 0 || boosts.Contains(m_Me)) return BaseRefused;
         Put("fleets", Field("fleet_id"), new JsonObject { ["boosts"] = string.Join(",", boosts.Append(m_Me)) }, owner);
         Put("currencies", "26", new JsonObject { ["type"] = 26, ["amount"] = Num(SocialUser(owner)["currencies"]?["26"]?["amount"]) + 1 }, owner);
+        return reply;
+    }
+
+    // The boosts received (currency 26) that level function 59 asks for become one gift of the rarest alliance gift type.
+    JsonObject OnBoostReceivedBonusClaim(JsonObject reply)
+    {
+        if (!ShopSpend(26, (long)LevelFunc(59))) return BaseRefused;
+        reply["drops"] = SocialGrant(SocialDrop("currency", m_Types["alliance_gifts"].Select(g => g.Value).OrderByDescending(g => Num(g["rarity"])).First()["currency"].ToString(), 1));
+        return reply;
+    }
+
+    // The player's AP (currency 25) go into the alliance's forge of that type, up to its price, and count as the member's
+    // forge_in; "got" is 1 once the forge holds its price.
+    JsonObject OnAPForgeContributeNew(JsonObject reply)
+    {
+        string id = MyAlliance, forge = Field("index");
+        JsonNode type = m_Types["alliance_ap_forge"][forge ?? ""];
+        if (id == null || type == null) return Error("no such forge");
+        long has = Num(Ally(id)["alliance_ap_forge"]?[forge]?["amount"]), amount = Math.Min(Arg("amount"), Num(type["price"]) - has);
+        if (amount <= 0 || !ShopSpend(25, amount)) return new JsonObject { ["code"] = 0, ["got"] = 0 };
+        AllyPut(id, "alliance_ap_forge", forge, new JsonObject { ["id"] = Num(forge), ["amount"] = has + amount });
+        AllyPut(id, "members", m_Me, new JsonObject { ["forge_in"] = Num(Ally(id)["members"][m_Me]["forge_in"]) + amount });
+        reply["got"] = has + amount >= Num(type["price"]) ? 1 : 0;
+        return reply;
+    }
+
+    // A forge that holds its price gives the player its reward and starts again from what is past the price.
+    JsonObject OnAPForgeClaimReward(JsonObject reply)
+    {
+        string id = MyAlliance, forge = Field("type");
+        JsonNode type = m_Types["alliance_ap_forge"][forge ?? ""];
+        if (id == null || type == null) return Error("no such forge");
+        long has = Num(Ally(id)["alliance_ap_forge"]?[forge]?["amount"]);
+        if (has < Num(type["price"])) return BaseRefused;
+        AllyPut(id, "alliance_ap_forge", forge, new JsonObject { ["amount"] = has - Num(type["price"]) });
+        reply["drops"] = ShopGrant(type["reward"]);
         return reply;
     }
 

@@ -1,4 +1,5 @@
-// Stand-in for the game's server: the battle actions (sector battles and raids), their begin and summary.
+// Stand-in for the game's server: the battle actions (sector battles and raids), their begin and summary, and the prizes
+// of prize sectors.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -87,6 +88,17 @@ public sealed partial class GameServer
         reply["percent"] = double.Parse(Field("percent") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
         reply["loot"] = loot;
         reply["drops"] ??= new JsonArray();
+        return reply;
+    }
+
+    // A prize sector gives the payout of its drop set (target_id) once; its row then counts it done.
+    JsonObject OnSectorPrizeClaim(JsonObject reply)
+    {
+        JsonNode sector = m_Types["sectors2"][Field("sector") ?? ""];
+        if ((string)sector?["type"] != "prize") return Error("no such prize sector");
+        if (Num(Me("sectors", Field("sector"))?["most_stars"]) > 0) return BaseRefused;
+        Put("sectors", Field("sector"), new JsonObject { ["type"] = Arg("sector"), ["most_stars"] = 1 });
+        reply["drops"] = ShopGrant(m_Types["drop_sets"][sector["target_id"].ToString()]["payout"]);
         return reply;
     }
 

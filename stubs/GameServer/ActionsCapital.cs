@@ -1,6 +1,6 @@
 // Stand-in for the game's server, the capital ships' part: building one in the alliance shipyard (begun for platinum,
 // boosted by alliance members, rushed or claimed), fusing its hull to the next rarity, fitting its weapons, plating and
-// abilities, its place in a fleet, and the prestige of ships.
+// abilities, its place in a fleet, discarding it or its parts, and the prestige of ships.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,6 +93,22 @@ public sealed partial class GameServer
         JsonNode item = s_Slots.ContainsKey(table ?? "") ? Me(table, Field("item")) : null;
         if (item == null || Num(item["host"]) != Arg("capital_ship")) return Error("no such part on the ship");
         Put(table, Field("item"), new JsonObject { ["host"] = 0 });
+        return reply;
+    }
+
+    // A free capital ship (in no fleet) or free part is thrown away; its parts come off it. The request names the item
+    // by its id alone, so an id that more than one free item holds is refused (code 0).
+    JsonObject OnCapitalItemDiscard(JsonObject reply)
+    {
+        string key = Field("item");
+        List<string> tables = new[] { "capital_ships" }.Concat(s_Slots.Keys).Where(t => Me(t, key) is JsonNode row
+            && (t == "capital_ships" ? Me("capital_ship_joins", key) == null : Num(row["host"]) == 0)).ToList();
+        if (tables.Count == 0) return Error("no such item");
+        if (tables.Count > 1) return BaseRefused;
+        Remove(tables[0], key);
+        foreach (string table in tables[0] == "capital_ships" ? s_Slots.Keys : Enumerable.Empty<string>())
+            foreach (KeyValuePair<string, JsonNode> part in Rows(table).Where(p => Num(p.Value["host"]) == Num(key)).ToList())
+                Put(table, part.Key, new JsonObject { ["host"] = 0 });
         return reply;
     }
 

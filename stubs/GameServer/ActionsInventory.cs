@@ -1,5 +1,6 @@
 // Stand-in for the game's server, the inventory's part: upgrading a ship or crew member with the items it burns, and
-// buying levels of an interceptor or of a ship's or crew member's ability, and recruiting crew with badges.
+// buying levels of an interceptor or of a ship's or crew member's ability, and recruiting crew with badges and rolling
+// them again.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,13 +83,36 @@ public sealed partial class GameServer
         if (type == null || stack.Value == null) return BaseRefused;
         Put("captain_badges", stack.Key, new JsonObject { ["amount"] = Num(stack.Value["amount"]) - 1 });
         long id = Rows("crew").Select(r => Num(r.Key)).DefaultIfEmpty().Max() + 1;
-        JsonNode face = m_Types["captain_images"].ElementAt((int)(id % m_Types["captain_images"].Count)).Value;
         JsonObject crew = new JsonObject { ["id"] = id, ["type"] = Arg("badge"), ["rarity"] = Num(type["rarity"]), ["level"] = 1, ["xp"] = 0, ["fleet"] = 0, ["is_captain"] = 0,
-            ["rolls"] = 1, ["name"] = face["name"]?.DeepClone(), ["image"] = face["id"]?.DeepClone(), ["active_ability_upgrade"] = 1 };
+            ["rolls"] = 1, ["active_ability_upgrade"] = 1 };
+        Put("crew", id.ToString(), CrewRoll(crew, type, (int)id));
+        reply["new_crew_id"] = id;
+        return reply;
+    }
+
+    // The crew member's face and name (the captain_images' one at that turn), sizes and abilities as its badge type gives.
+    JsonObject CrewRoll(JsonObject crew, JsonNode type, int turn)
+    {
+        JsonNode face = m_Types["captain_images"].ElementAt(turn % m_Types["captain_images"].Count).Value;
+        crew["name"] = face["name"]?.DeepClone();
+        crew["image"] = face["id"]?.DeepClone();
         foreach (string column in new[] { "fleet_size_start", "fleet_size_max", "crew_size_start", "crew_size_max", "max_crew", "active_ability", "passive_ability" })
             crew[column] = type[column]?.DeepClone();
-        Put("crew", id.ToString(), crew);
-        reply["new_crew_id"] = id;
+        return crew;
+    }
+
+    // A new crew member is rolled again from its badge type, with the next face of the captain_images;
+    // the re-rolls past the free ones of VIP benefit 17 at the player's VIP level cost level function 6 at their count in
+    // credits. Refused (code 0) when the player can't pay.
+    JsonObject OnCrewReRoll(JsonObject reply)
+    {
+        JsonNode crew = Me("crew", Field("crew")), benefit = m_Types["vip_benefits"]["17"];
+        if (crew == null) return Error("no such crew");
+        long vip = Num(Me("users", "")["vip"]), rerolls = Num(crew["rolls"]) - 1;
+        long free = benefit == null || Num(benefit["vip_level"]) > vip ? 0 : (long)Math.Floor(BaseFormula.Value(benefit["impact_func1"].ToString(), vip));
+        if (!ShopSpend(1, rerolls < free ? 0 : (long)Math.Floor(LevelFunc(6, Math.Max(0, rerolls - free))))) return BaseRefused;
+        int face = m_Types["captain_images"].Select(i => i.Key).ToList().IndexOf(crew["image"]?.ToString()) + 1;
+        Put("crew", Field("crew"), CrewRoll(new JsonObject { ["rolls"] = Num(crew["rolls"]) + 1 }, m_Types["captain_badges"][crew["type"].ToString()], face));
         return reply;
     }
 }

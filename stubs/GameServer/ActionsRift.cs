@@ -1,5 +1,6 @@
-// Stand-in for the game's server: the rift actions, the online friends to invite, the wave opponents (the NPC users of
-// data/rift/<id>.json, sent as changes and kept out of the stored players) and each cleared wave's results.
+// Stand-in for the game's server: the rift actions, the online friends to invite and the invites, the wave opponents
+// (the NPC users of data/rift/<id>.json, sent as changes and kept out of the stored players) and each cleared wave's
+// results.
 using System;
 using System.Globalization;
 using System.IO;
@@ -52,6 +53,16 @@ public sealed partial class GameServer
     {
         reply["list"] = new JsonArray(Rows("friends").Where(f => m_Sessions.ContainsKey(f.Key) && m_Objects.ContainsKey("user|" + f.Key))
             .Select(f => (JsonNode)new JsonArray(f.Key, m_Objects["user|" + f.Key]["users"][""]["name"]?.DeepClone())).ToArray());
+        return reply;
+    }
+
+    // An invite into the player's rift room is kept with the invited player, as the push that the game reads
+    // (User.processPush) carries it; the push stand-in delivers none.
+    JsonObject OnRiftInvite(JsonObject reply)
+    {
+        if (SocialUser(Field("target")) == null) return Error("no such player");
+        Put("rift_invites", m_Me, new JsonObject { ["type"] = "rift", ["from"] = Me("users", "")["name"]?.DeepClone(), ["room"] = Field("room"),
+            ["tier"] = Arg("tier"), ["region"] = Arg("region"), ["send_time"] = Now }, Field("target"));
         return reply;
     }
 

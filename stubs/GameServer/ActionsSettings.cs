@@ -1,11 +1,20 @@
-// Stand-in for the game's server: the settings' actions (bonus codes, titles, support email, referral code, the
-// encyclopedia's first visit) and the skinner's (skins put on and taken off crafts).
+// Stand-in for the game's server: the settings' actions (the player's push and sign-in keys, bonus codes, titles, support
+// email, referral code, the encyclopedia's first visit) and the skinner's (skins put on and taken off crafts).
+using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.Json.Nodes;
 
 public sealed partial class GameServer
 {
+    // The player's keys of the push service and the sign-ins (payload: base64 JSON), kept with the player.
+    JsonObject OnPESaveKeys(JsonObject reply)
+    {
+        Put("keys", "", JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(Field("payload") ?? ""))).AsObject());
+        return reply;
+    }
+
     // A code of data/bonus_codes.json gives its payout once a player for its group (-4 once claimed), until it expires
     // (-5); an unknown code gets code 0.
     JsonObject OnBonusCode(JsonObject reply)

@@ -193,6 +193,22 @@ public sealed partial class GameServer
         return reply;
     }
 
+    // A global sale (row of sales_global) sold for credits while it runs and is under its max_buys: it costs its price,
+    // less the offer discount of VIP benefit 11 while VIP time runs, and gives its payout; the player's row counts the buy.
+    JsonObject OnBuySaleNew(JsonObject reply)
+    {
+        JsonNode sale = ShopType("sales_global", Field("sale")), benefit = m_Types["vip_benefits"]["11"], user = Me("users", "");
+        if (sale == null) return Error("no such sale");
+        long buys = Num(Me("sales_global", Field("sale"))?["buys"]), price = Num(sale["cost"]), vip = Num(user["vip"]);
+        if (Num(user["vip_until"]) > Now && benefit != null && Num(benefit["vip_level"]) <= vip)
+            price = (long)Math.Round(price * (1 - BaseFormula.Value(benefit["impact_func1"].ToString(), vip) / 100));
+        if (Num(sale["iap"]) != 0 || Now < Num(sale["start_time"]) || Now >= Num(sale["end_time"]) || (Num(sale["max_buys"]) > 0 && buys >= Num(sale["max_buys"]))
+            || !ShopSpend(1, price)) return BaseRefused;
+        Put("sales_global", Field("sale"), new JsonObject { ["id"] = Arg("sale"), ["buys"] = buys + 1 });
+        reply["drops"] = ShopGrant(sale["payout_ml"]);
+        return reply;
+    }
+
     // Whether the player's offer runs and is under its max_buys; if so it counts one more buy.
     bool ShopOffer(string key)
     {

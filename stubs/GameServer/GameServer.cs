@@ -307,10 +307,10 @@ public sealed partial class GameServer
                 Put("fleet_slots", SlotKey(), new JsonObject { ["cons_start"] = 0, ["upgrade"] = Num(Me("fleet_slots", SlotKey())["upgrade"]) + 1 });
                 break;
             default:
-                // The other parts' actions: a method On<Action>(reply) in their own file of this class.
+                // The other parts' actions: a method On<Action>(reply) in their own file of this class; any other is refused.
                 MethodInfo handler = typeof(GameServer).GetMethod("On" + action, BindingFlags.Instance | BindingFlags.NonPublic);
                 if (handler != null) return (JsonObject)handler.Invoke(this, new object[] { reply });
-                break;
+                return Error("unknown action " + action);
         }
         return reply;
     }
