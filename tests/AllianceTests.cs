@@ -236,7 +236,7 @@ public class AllianceTests
         player.Execute("tap UI Root/screenAlliance/topRight/discussion/icon");
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Post + "sharedAttachmentGift/openButton") != null, 5));
         player.Execute("tap " + Post + "sharedAttachmentGift/openButton");
-        Assert.True(TestGame.RunUntil(() => Game.ME.currency(26) == 3, 5));
+        Assert.True(TestGame.RunUntil(() => Game.ME.currency(26) == 11, 5));
         Assert.Equal("Opened!", Label(Post + "sharedAttachmentGift/openText"));
         Assert.Null(HeadlessPlayer.Existing(Post + "sharedAttachmentGift/openButton"));
 

@@ -63,6 +63,27 @@ public class BattleTests
         Assert.Equal("6", Label("UI Root/modalPanel/modalSector/sharedBackgroundLarge/background/sharedTrayV/grid/chickletSectorLarge(Clone)/numberText"));
     }
 
+    // With sectors 5 and 6 won (on the server, then loaded again), the prize sector is the current one: its claim gives
+    // its drop set's 1500 carbon and 2 XP cards, and it shows as claimed.
+    [Fact]
+    public void ThePrizeSectorAfterTheWonSectorsIsClaimed()
+    {
+        const string Grid = "UI Root/modalPanel/modalSector/sharedBackgroundLarge/background/sharedTrayV/grid/";
+        HeadlessPlayer player = InSettledHub();
+        foreach (int sector in new[] { 5, 6 })
+            GameServer.TestPut(Game.ME.id, "sectors", sector.ToString(), new System.Text.Json.Nodes.JsonObject { ["type"] = sector, ["most_stars"] = 3 });
+        bool reloaded = false;
+        Game.CONTROLLER.server.GetMe(s => reloaded = true, false);
+        Assert.True(TestGame.RunUntil(() => reloaded, 10));
+        int carbon = Game.ME.currency(2);
+        player.Execute("tap UI Root/screenMain/bottomRight/sectorButton/button");
+        Assert.Equal("Claim", Label(Grid + "chickletSectorLarge/background/sharedOrangeButton/button/textButtonAttack"));
+        player.Execute("tap " + Grid + "chickletSectorLarge/background/sharedOrangeButton/button");
+        Assert.True(TestGame.RunUntil(() => Game.ME.currency(2) == carbon + 1500, 5));
+        Assert.Equal("2 items received", Label("UI Root/modalPanel/modalItemsReceived/textModalRecieved"));
+        Assert.Equal("Claimed", Label(Grid + "chickletSectorSmall/textChickletTitle"));
+    }
+
     [Fact]
     public void ARaidIsFoughtFromTheHubToItsSummaryAndBack()
     {
