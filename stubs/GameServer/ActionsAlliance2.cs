@@ -156,7 +156,7 @@ public sealed partial class GameServer
         return reply;
     }
 
-    // An alliance with no leader (as after its leader left) takes its highest ranked member, the first to join of those.
+    // An alliance with no leader takes its highest ranked member as leader, the first to join of those.
     JsonObject OnAllianceAssignAdmin(JsonObject reply)
     {
         string id = MyAlliance;

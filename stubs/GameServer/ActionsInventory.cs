@@ -101,9 +101,9 @@ public sealed partial class GameServer
         return crew;
     }
 
-    // A new crew member is rolled again from its badge type, with the next face of the captain_images;
-    // the re-rolls past the free ones of VIP benefit 17 at the player's VIP level cost level function 6 at their count in
-    // credits. Refused (code 0) when the player can't pay.
+    // A new crew member is rolled again from its badge type, with the next face of the captain_images; the re-rolls past
+    // the free ones of VIP benefit 17 at the player's VIP level cost level function 6 at their count in credits. Refused
+    // (code 0) when the player can't pay.
     JsonObject OnCrewReRoll(JsonObject reply)
     {
         JsonNode crew = Me("crew", Field("crew")), benefit = m_Types["vip_benefits"]["17"];
