@@ -121,8 +121,14 @@ public class HeadlessPlayer
                 }
                 else
                 {
+                    // A finger on the scene outside the UI is lifted at the end of the frame; the game sees it up on the next.
+                    bool scene = target.transform.root != UICamera.eventHandler.transform.root && target.GetComponentInParent<UIRect>() == null;
                     UICamera.Tap(target);
                     EngineLoop.Frame();
+                    if (scene)
+                    {
+                        EngineLoop.Frame();
+                    }
                 }
                 break;
             case "type":

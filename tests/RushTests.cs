@@ -40,7 +40,8 @@ public class RushTests
 
     // Sector 6, the next after sector 5, is a rush: from a portal come two waves of two corsairs and a boss, against a
     // pylon to defend. Each kill may drop loot of the sector's table and the last drops what is left and the chest; the
-    // player taps the chest and what it holds, the rest is collected by itself.
+    // player taps the chest and every drop, one after another, and once all are picked the summary comes, before the
+    // drops would be picked by themselves (6 s after the win).
     [Fact]
     public void ARushIsFoughtFromTheSectorModalToItsLootAndBack()
     {
@@ -53,20 +54,27 @@ public class RushTests
         Assert.Equal(WinLossManager.Status.Win, Game.CONTROLLER.context.getModule<WinLossManager>().status);
         player.Execute("tap " + Drop + "dropChest");
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Drop + "dropItemCommon") != null, 1));
-        player.Execute("tap " + Drop + "dropCurrencyMatterPrime");
-        player.Execute("tap " + Drop + "dropItemCommon");
-        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Summary + "bottom/collectButton/button") != null, 10));
+        foreach (string name in new[] { "dropCurrencyMatterOmega", "dropXp", "dropCurrencyMatterPrime", "dropItemCommon" })
+        {
+            int n = 0;
+            while (HeadlessPlayer.Existing(Drop + name + "#" + (n + 1)) != null) n++;
+            for (; n > 0; n--) player.Execute("tap " + Drop + name + "#" + n);
+        }
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Summary + "bottom/collectButton/button") != null, 3));
         Assert.NotNull(HeadlessPlayer.Existing(Summary + "top/textVictoryContainer"));
         Assert.Null(HeadlessPlayer.Existing(Summary + "top/textDefeatedContainer"));
+        // Three XP drops of 30; a fourth when the boss falls before the last corsair (the kill after it rolls again).
+        int dropped = Game.CONTROLLER.context.getModule<Droppables>().xp.getXPLog().Values.Sum();
+        Assert.Contains(dropped, new[] { 90, 120 });
 
         // The loot is the player's once collected: 20 of currency 6 and an XP card from the chest, the 10 of currency 5
-        // and 90 XP that the corsairs dropped; the sector is won and its chest claimed.
+        // and the XP that the corsairs dropped; the sector is won and its chest claimed.
         player.Execute("tap " + Summary + "bottom/collectButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet, 5));
         Assert.Equal(prime + 20, Game.ME.currency(6));
         Assert.Equal(omega + 10, Game.ME.currency(5));
         Assert.Equal(4, Game.ME["xp_cards"][1].getInt("amount"));
-        Assert.Equal(xp + 90, Xp);
+        Assert.Equal(xp + dropped, Xp);
         Assert.Equal(3, Game.ME.sectorStars(6));
         Assert.Equal(1, Game.ME["sectors"][6].getInt("first_time_prize"));
     }
