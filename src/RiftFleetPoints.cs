@@ -132,7 +132,7 @@ public class RiftFleetPoints : IModule {
 	private GameObject _tracker;
 	public void dispose () {
 		if(_tracker != null) {
-			GameObject.DestroyImmediate(_tracker);
+			GameObject.Destroy(_tracker);
 			_tracker = null;
 		}
 	}

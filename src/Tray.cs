@@ -100,9 +100,8 @@ public class Tray
 	{
 		if(_disposed || visual == null || visual.GetComponentInChildren<UIScrollView>() == null) return;
 		visual.GetComponentInChildren<UIScrollView>().ResetPosition();
-		GameObject grid = visual.transform.Find("grid").gameObject;
 		Game.SINGLETON.WaitOneFrame(() => {
-			NGUITools.BringForward(grid);
+			NGUITools.BringForward(visual.transform.Find("grid").gameObject);
 		});
 	}
 
