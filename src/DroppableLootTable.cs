@@ -138,6 +138,7 @@ public class DroppableLootTable {
                     d.registerDrop();
                 }
             }
+            _droppableIndexList.Clear();
             return remaining;
         }
 

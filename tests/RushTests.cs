@@ -63,9 +63,9 @@ public class RushTests
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Summary + "bottom/collectButton/button") != null, 3));
         Assert.NotNull(HeadlessPlayer.Existing(Summary + "top/textVictoryContainer"));
         Assert.Null(HeadlessPlayer.Existing(Summary + "top/textDefeatedContainer"));
-        // Three XP drops of 30; a fourth when the boss falls before the last corsair (the kill after it rolls again).
+        // Three XP drops of 30, whichever kill drops them.
         int dropped = Game.CONTROLLER.context.getModule<Droppables>().xp.getXPLog().Values.Sum();
-        Assert.Contains(dropped, new[] { 90, 120 });
+        Assert.Equal(90, dropped);
 
         // The loot is the player's once collected: 20 of currency 6 and an XP card from the chest, the 10 of currency 5
         // and the XP that the corsairs dropped; the sector is won and its chest claimed.
@@ -125,7 +125,7 @@ public class RushTests
 
     // A kill drops loot with the chance of the group's loot left over its enemies (3 over 3: always), one of the drops
     // still left, each as often as its count; the last kill drops what is left but the chest's, which drops by itself,
-    // once. A group without loot never drops.
+    // once. A group without loot never drops, nor one whose loot the last kill has dropped.
     [Fact]
     public void KillsDropTheLootOfTheirGroupByItsCountsAndTheChestItsOwn()
     {
@@ -143,6 +143,7 @@ public class RushTests
 
         table = new DroppableLootTable("[" + LootRow("ships", 3, "currency", 2, 5, "5") + "," + LootRow("chest", 0, "currency", 1, 20, "6") + "]");
         Assert.Equal(2, table.dropAllRemainingLoot().Count);
+        Assert.Null(table.drop("ships"));
         Assert.Empty(table.dropAllRemainingLoot());
         Assert.Single(table.dropChest());
     }
