@@ -99,6 +99,29 @@ public class AllianceTests
     }
 
     [Fact]
+    public void AMemberWhoFillsAForgeTierThroughItsContributeScreenClaimsItsReward()
+    {
+        const string Forge = "UI Root/modalPanel/modalAPForge/trayRewards/grid/chickletAPForgeReward(Clone)/";
+        HeadlessPlayer player = JoinAlliance("#3", "Forge Keepers");
+        player.Execute("tap UI Root/screenAlliance/bottomRight/operationsButton/button");
+        player.Execute("tap " + Operations + "tab_upgrades");
+        string forge = Operations + "cont_upgrades/tierActivatedTray/grid/chickletAllianceOperationTierForge/button";
+        Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(forge) != null, 5));
+        player.Execute("tap " + forge);
+        Assert.Equal("1500/2000 (75%)", Label(Forge + "progressBar/label"));
+
+        // The rare chest's 500 missing AP are all that the player holds: one step gives them.
+        player.Execute("tap " + Forge + "button");
+        player.Execute("tap " + Contribute + "contributePlus");
+        player.Execute("tap " + Contribute + "contributeButton");
+        Assert.True(TestGame.RunUntil(() => Labels("textModalDescription").Contains("Nice work! The alliance forged a Rare Chest."), 5));
+        Assert.Equal(0, Game.ME.currency(25));
+        Assert.Equal(1, Game.ME.currency(20));
+        Assert.Equal("0/2000 (0%)", Label(Forge + "progressBar/label"));
+        Assert.Equal(500, Game.ME.alliance["members"][Game.ME.id].getInt("forge_in"));
+    }
+
+    [Fact]
     public void ADecodeInTheLabSpendsASchematicAndOnceRushedGivesACapitalShipItem()
     {
         const string Lab = "UI Root/modalPanel/modalAllianceLab/sharedBackgroundLarge/";
@@ -272,16 +295,22 @@ public class AllianceTests
 
     static HeadlessPlayer JoinStarWardens()
     {
+        return JoinAlliance("", "Star Wardens");
+    }
+
+    // Joins the alliance of the join list's entry that the suffix names ("" the first, "#2" the second, ...).
+    static HeadlessPlayer JoinAlliance(string entry, string name)
+    {
         HeadlessPlayer player = OpenAllianceButton();
         // The chat, which a join announces to, is up three seconds after the start.
         TestGame.RunUntil(() => false, 3);
-        player.Execute("tap " + Join + "join/sharedTrayV/grid/chickletAllianceJoin(Clone)/joinButton");
+        player.Execute("tap " + Join + "join/sharedTrayV/grid/chickletAllianceJoin(Clone)/joinButton" + entry);
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Manage + "info/buttonJoin/button") != null, 5));
         player.Execute("tap " + Manage + "info/buttonJoin/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBase && HeadlessPlayer.Existing("UI Root/modalPanel/modalOohLala/hit") != null, 5));
         player.Execute("tap UI Root/modalPanel/modalOohLala/hit");
         player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
-        Assert.Equal("Star Wardens", Game.ME.alliance.val("name"));
+        Assert.Equal(name, Game.ME.alliance.val("name"));
         return player;
     }
 
