@@ -13,7 +13,7 @@ public class BaseTests
     public void ThePlayerCollectsAndUpgradesAModuleOfTheBase()
     {
         HeadlessPlayer player = InBase();
-        Assert.Equal(new[] { "commandCenter", "carbonExtractor", "carbonStorage" }, Modules().Select(m => m.name.Replace("(Clone)", "")));
+        Assert.Equal(new[] { "commandCenter", "carbonExtractor", "carbonStorage", "laserTurret" }, Modules().Select(m => m.name.Replace("(Clone)", "")));
         Assert.All(Modules(), m => Assert.NotNull(m.cBar));
         Assert.Equal(2000.ToString("N0"), Label("UI Root/screenMain/topLeft/carbon/amount"));
 
@@ -87,11 +87,11 @@ public class BaseTests
         BaseArea area = Game.CONTROLLER.context.getModule<BaseArea>();
         GameObject[] ghosts = EngineLoop.AllSceneObjects().Where(o => o.m_Components.OfType<BaseDummy>().Any()).ToArray();
         Vector2[] cells = ghosts.Select(o => area.spaceToGrid(o.transform.position)).Select(p => new Vector2(p.x, p.z)).ToArray();
-        Assert.Equal(10, cells.Length);
+        Assert.Equal(12, cells.Length);
         Assert.Contains(new Vector2(0, 2), cells);
         Assert.DoesNotContain(new Vector2(1, 1), cells);
         UICamera.Tap(ghosts[System.Array.IndexOf(cells, new Vector2(0, 2))]);
-        Assert.True(TestGame.RunUntil(() => Game.ME["modules"].count == 4, 5));
+        Assert.True(TestGame.RunUntil(() => Game.ME["modules"].count == 5, 5));
         ParadigmRow built = Game.ME["modules"].where("x", 0).where("z", 2).first();
         Assert.Equal(3, built.getInt("type"));
         Assert.True(built.getInt("cons_start") > 0);
@@ -175,7 +175,7 @@ public class BaseTests
         HeadlessPlayer player = TestGame.InFleetHub();
         // Two planetary extractors hold a won planet's resources: one for two hours at 60 an hour (due), one from now.
         long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        foreach ((string id, long start, string payout, int x) in new[] { ("4", now - 7200, "{\"5\":40,\"6\":20}", 0), ("5", now, "{\"5\":60}", 2) })
+        foreach ((string id, long start, string payout, int x) in new[] { ("5", now - 7200, "{\"5\":40,\"6\":20}", 0), ("6", now, "{\"5\":60}", 2) })
             GameServer.TestPut(Game.ME.id, "modules", id, new JsonObject { ["id"] = int.Parse(id), ["type"] = 6, ["upgrade"] = 1, ["cons_start"] = 0, ["ex_time_start"] = start,
                 ["ex_payout_ml"] = payout, ["currency_stored"] = 0, ["c_bonus"] = 0, ["x"] = x, ["z"] = 2 });
         InBase(player);
@@ -201,20 +201,19 @@ public class BaseTests
     [Fact]
     public void NanobotsEarnedByTheDefenseAreClaimedOnEnteringTheBaseAndBuyATurretsNextLevel()
     {
-        HeadlessPlayer player = TestGame.InFleetHub();
-        // The defense fought three raids and destroyed three ships while the player was away; a sector 11 star allows
-        // nanobot upgrades.
-        GameServer.TestPut(Game.ME.id, "nanobots", "1", new JsonObject { ["id"] = 1, ["upgrade"] = 1, ["wins"] = 2, ["losses"] = 1, ["ships"] = 3, ["carbon"] = 150 });
-        GameServer.TestPut(Game.ME.id, "currencies", "10", new JsonObject { ["type"] = 10, ["amount"] = 40 });
-        GameServer.TestPut(Game.ME.id, "sectors", "11", new JsonObject { ["type"] = 11, ["most_stars"] = 1 });
-        GameServer.TestPut(Game.ME.id, "modules", "4", new JsonObject { ["id"] = 4, ["type"] = 5, ["upgrade"] = 1, ["cons_start"] = 0, ["ex_time_start"] = 0,
-            ["currency_stored"] = 0, ["c_bonus"] = 0, ["x"] = 0, ["z"] = 2 });
-        InBase(player);
+        // The default player's defense fought three raids and destroyed three ships while the player was away; a
+        // sector 11 star allows nanobot upgrades.
+        HeadlessPlayer player = InBase();
         const string Notice = "UI Root/modalPanel/modalAttackNoticeBots/";
         Assert.True(TestGame.RunUntil(() => Label(Notice + "bigAmount") != null, 5));
         // 2 wins, 1 loss and 3 ships make 15 nanobots (level functions 34-36), of which the storage (50) takes 10.
         Assert.Equal(new[] { "2", "1", "3", "+10 Nanobots", "x50" }, new[] { "raidsWonValue", "raidsLostValue", "shipsValue", "bigAmount", "balanceValue" }.Select(n => Label(Notice + n)));
         Assert.Equal(0, Game.ME["nanobots"].first().getInt("wins"));
+        // The full log shows the three raids, the lost one first with the carbon taken.
+        player.Execute("tap " + Notice + "viewLogButton/button");
+        Assert.Equal(new[] { "Defeat", "Victory", "Victory" }, EngineLoop.AllSceneObjects().Where(o => o.name == "victoryTitle").Select(Label));
+        Assert.Equal(new[] { "150" }, EngineLoop.AllSceneObjects().Where(o => o.name == "iconText" && o.transform.parent.name.StartsWith("chickletMessageReward")).Select(Label));
+        player.Execute("tap UI Root/modalPanel/modalMessages/sharedBackgroundLarge/sharedCloseButton/background");
         // The storage's next level (level function 38) costs 100 credits.
         player.Execute("tap " + Notice + "upgradeButton/button");
         Assert.True(TestGame.RunUntil(() => Label(Notice + "textModalUpgrade") == "Nanobot storage: 100", 5));

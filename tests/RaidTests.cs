@@ -32,11 +32,11 @@ public class RaidTests
     {
         HeadlessPlayer player = TestGame.InFleetHub();
         ContextLoader.PLANETARY_INDEX = 3;
-        GameServer.TestPut(Game.ME.id, "modules", "4", new JsonObject { ["id"] = 4, ["type"] = 6, ["upgrade"] = 1, ["cons_start"] = 0, ["ex_time_start"] = 0,
+        GameServer.TestPut(Game.ME.id, "modules", "5", new JsonObject { ["id"] = 5, ["type"] = 6, ["upgrade"] = 1, ["cons_start"] = 0, ["ex_time_start"] = 0,
             ["currency_stored"] = 0, ["c_bonus"] = 0, ["x"] = 0, ["z"] = 2 });
         player.Execute("wait 0.5");
         player.Execute("tap UI Root/screenMain/bottomLeft/baseButton/background");
-        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBase && Game.ME["modules"].count == 4, 5));
+        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBase && Game.ME["modules"].count == 5, 5));
         player.Execute("tap UI Root/screenMain/bottomRight/battleButton/button");
         player.Execute("tap " + Battle + "label3/sharedOrangeButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBattle && BaseItem.ENEMY_SHIPS.Count == 2, 5));
@@ -147,7 +147,7 @@ public class RaidTests
         Assert.Equal("1 hour 30 minutes", Label(Chicklet + "sharedIconWidget/textChickletBusy"));
         player.Execute("tap " + Chicklet + "sharedGreyButton/button");
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Extract) == null && HeadlessPlayer.Existing("extractionBar") != null, 5));
-        ParadigmRow extractor = Game.ME["modules"][4];
+        ParadigmRow extractor = Game.ME["modules"][5];
         Assert.Equal("{\"5\":60,\"6\":30}", extractor.getString("ex_payout_ml"));
         Assert.Equal(0, Game.ME["extractor"].count);
 

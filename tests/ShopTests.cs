@@ -157,31 +157,32 @@ public class ShopTests
         Assert.Equal(10, Game.ME.currency(1));
     }
 
+    // The default player last claimed the daily reward yesterday, with a streak of one day: the hub offers today's.
     [Fact]
     public void TheDailyRewardIsDueOnceADayAndItsPointsBuyPrizes()
     {
-        HeadlessPlayer player = TestGame.InFleetHub();
-        Assert.True(Game.ME.hasClaimedDailyRewardToday());
-        Assert.Null(Modal.GetModal<ModalDailyLoginReward>());
-
-        long today = ServerTime.get() / 86400;
-        Reload("users", "", new JsonObject { ["daily_last"] = today - 1, ["daily_streak"] = 2 });
-        Game.CONTROLLER.toContext(Context.CONTEXT_MODE.FLEET);
-        Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalDailyLoginReward>() != null, 10));
+        HeadlessPlayer player = TestGame.Start();
+        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER?.context is ContextFleet && Modal.GetModal<ModalDailyLoginReward>() != null, 30));
         string daily = Panel + "modalDailyLoginReward/";
-        Assert.Equal("Login streak: 2 days", Label(daily + "dailyStreakCount"));
-        Assert.Equal("30", Label(daily + "claimButton/rewardText"));
+        Assert.Equal("Login streak: 1 days", Label(daily + "dailyStreakCount"));
+        Assert.Equal("20", Label(daily + "claimButton/rewardText"));
 
         Tap(player, daily + "claimButton/button", 3f);
-        Assert.Equal(30, Game.ME.currency(48));
-        Assert.Equal(3, Game.ME.getDailyStreak());
+        Assert.Equal(20, Game.ME.currency(48));
+        Assert.Equal(2, Game.ME.getDailyStreak());
         Assert.True(Game.ME.hasClaimedDailyRewardToday());
         Assert.Equal("Collected", Label(daily + "claimButton/rewardText"));
 
         int carbon = Game.ME.currency(Currency.CARBON);
         Tap(player, daily + "bottom/reward0/currencyIcon");
         Tap(player, Yes);
-        Assert.Equal(20, Game.ME.currency(48));
+        Assert.Equal(10, Game.ME.currency(48));
         Assert.Equal(carbon + 500, Game.ME.currency(Currency.CARBON));
+
+        // Closed, it is not offered again that day.
+        Tap(player, daily + "claimButton/button");
+        Game.CONTROLLER.toContext(Context.CONTEXT_MODE.FLEET);
+        EngineLoop.RunSeconds(1);
+        Assert.Null(Modal.GetModal<ModalDailyLoginReward>());
     }
 }

@@ -56,17 +56,23 @@ public static class TestGame
     }
 
     /// <summary>
-    /// The game booted into the fleet hub.
+    /// The game booted into the fleet hub, where the default player (who last claimed the daily reward yesterday) first
+    /// claims the day's reward and closes it through its screen.
     /// </summary>
     public static HeadlessPlayer InFleetHub()
     {
         HeadlessPlayer player = Start();
-        if (!RunUntil(() => Game.CONTROLLER != null && Game.CONTROLLER.context is ContextFleet))
+        if (!RunUntil(() => Game.CONTROLLER != null && Game.CONTROLLER.context is ContextFleet && Modal.GetModal<ModalDailyLoginReward>() != null))
         {
-            throw new InvalidOperationException("the game did not reach the fleet hub");
+            throw new InvalidOperationException("the game did not reach the fleet hub and its daily reward");
         }
+        Tap(player, DailyClaim, 3f);
+        Tap(player, DailyClaim);
+        Assert.Null(Modal.GetModal<ModalDailyLoginReward>());
         return player;
     }
+
+    public const string DailyClaim = "UI Root/modalPanel/modalDailyLoginReward/claimButton/button";
 
     /// <summary>
     /// Taps the object at the path, which must be there, then runs the given seconds of frames.

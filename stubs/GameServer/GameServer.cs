@@ -11,6 +11,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Text.Json.Nodes;
 
@@ -156,9 +157,10 @@ public sealed partial class GameServer
         return id;
     }
 
-    // The object's row sets from the file, where "$now" and "$today" become the time and the day number and $id its id.
-    static JsonObject Fill(string file, string id) => JsonNode.Parse(File.ReadAllText(file)
-        .Replace("\"$now\"", Now.ToString(CultureInfo.InvariantCulture)).Replace("\"$today\"", (Now / 86400).ToString(CultureInfo.InvariantCulture))
+    // The object's row sets from the file, where "$now" and "$today" become the time and the day number, "$now-60" or
+    // "$today-1" that many seconds or days off, and $id its id.
+    static JsonObject Fill(string file, string id) => JsonNode.Parse(Regex.Replace(File.ReadAllText(file), "\"\\$(now|today)([-+][0-9]+)?\"",
+        m => ((m.Groups[1].Value == "now" ? Now : Now / 86400) + (m.Groups[2].Success ? long.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) : 0)).ToString(CultureInfo.InvariantCulture))
         .Replace("$id", id)).AsObject();
 
     static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
