@@ -181,8 +181,9 @@ public class ShopTests
 
         // Closed, it is not offered again that day.
         Tap(player, daily + "claimButton/button");
+        Context hub = Game.CONTROLLER.context;
         Game.CONTROLLER.toContext(Context.CONTEXT_MODE.FLEET);
-        EngineLoop.RunSeconds(1);
+        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet && Game.CONTROLLER.context != hub, 5));
         Assert.Null(Modal.GetModal<ModalDailyLoginReward>());
     }
 }
