@@ -176,10 +176,10 @@ public sealed partial class GameServer
         return row;
     }
 
-    // The object's row sets from the file, where "$now" (or "$now+SECONDS") and "$today" become the time (that much later)
-    // and the day number and $id its id.
-    static JsonObject Fill(string file, string id) => JsonNode.Parse(Regex.Replace(File.ReadAllText(file), "\"\\$now(\\+\\d+)?\"",
-            m => (Now + Num(m.Groups[1].Value)).ToString(CultureInfo.InvariantCulture)).Replace("\"$today\"", (Now / 86400).ToString(CultureInfo.InvariantCulture))
+    // The object's row sets from the file, where "$now" and "$today" become the time and the day number, "$now-60" or
+    // "$today-1" that many seconds or days off, and $id its id.
+    static JsonObject Fill(string file, string id) => JsonNode.Parse(Regex.Replace(File.ReadAllText(file), "\"\\$(now|today)([-+][0-9]+)?\"",
+        m => ((m.Groups[1].Value == "now" ? Now : Now / 86400) + (m.Groups[2].Success ? long.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) : 0)).ToString(CultureInfo.InvariantCulture))
         .Replace("$id", id)).AsObject();
 
     static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
