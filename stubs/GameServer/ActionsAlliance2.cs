@@ -78,9 +78,7 @@ public sealed partial class GameServer
     JsonObject OnSchematicsReroll(JsonObject reply)
     {
         var (_, key, decode, left) = LabDecode();
-        JsonNode benefit = m_Types["vip_benefits"]["16"];
-        long vip = Num(Me("users", "")["vip"]), free = benefit == null || Num(benefit["vip_level"]) > vip ? 0 : (long)Math.Floor(BaseFormula.Value(benefit["impact_func1"].ToString(), vip));
-        long rerolls = Num(decode?["rerolls"]), price = rerolls < free ? 0 : (long)Math.Floor(LevelFunc(55, rerolls - free));
+        long price = RerollPrice("16", 55, Num(decode?["rerolls"]));
         if (decode == null || left > 0 || !BasePay("1", price)) return BaseRefused;
         Put("schematics_decode", key, new JsonObject { ["rerolls"] = Num(decode["rerolls"]) + 1, ["item"] = LabRoll(Num(decode["rarity"])) });
         return reply;

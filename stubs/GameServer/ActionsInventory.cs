@@ -108,11 +108,9 @@ public sealed partial class GameServer
     // (code 0) when the player can't pay.
     JsonObject OnCrewReRoll(JsonObject reply)
     {
-        JsonNode crew = Me("crew", Field("crew")), benefit = m_Types["vip_benefits"]["17"];
+        JsonNode crew = Me("crew", Field("crew"));
         if (crew == null) return Error("no such crew");
-        long vip = Num(Me("users", "")["vip"]), rerolls = Num(crew["rolls"]) - 1;
-        long free = benefit == null || Num(benefit["vip_level"]) > vip ? 0 : (long)Math.Floor(BaseFormula.Value(benefit["impact_func1"].ToString(), vip));
-        if (!ShopSpend(1, rerolls < free ? 0 : (long)Math.Floor(LevelFunc(6, Math.Max(0, rerolls - free))))) return BaseRefused;
+        if (!ShopSpend(1, RerollPrice("17", 6, Num(crew["rolls"]) - 1))) return BaseRefused;
         int face = m_Types["captain_images"].Select(i => i.Key).ToList().IndexOf(crew["image"]?.ToString()) + 1;
         Put("crew", Field("crew"), CrewRoll(new JsonObject { ["rolls"] = Num(crew["rolls"]) + 1 }, m_Types["captain_badges"][crew["type"].ToString()], face));
         return reply;

@@ -194,16 +194,31 @@ public sealed partial class GameServer
     // less the offer discount of VIP benefit 11 while VIP time runs, and gives its payout; the player's row counts the buy.
     JsonObject OnBuySaleNew(JsonObject reply)
     {
-        JsonNode sale = ShopType("sales_global", Field("sale")), benefit = m_Types["vip_benefits"]["11"], user = Me("users", "");
+        JsonNode sale = ShopType("sales_global", Field("sale"));
         if (sale == null) return Error("no such sale");
-        long buys = Num(Me("sales_global", Field("sale"))?["buys"]), price = Num(sale["cost"]), vip = Num(user["vip"]);
-        if (Num(user["vip_until"]) > Now && benefit != null && Num(benefit["vip_level"]) <= vip)
-            price = (long)Math.Round(price * (1 - BaseFormula.Value(benefit["impact_func1"].ToString(), vip) / 100));
+        long buys = Num(Me("sales_global", Field("sale"))?["buys"]), price = Num(sale["cost"]);
+        if (Num(Me("users", "")["vip_until"]) > Now) price = (long)Math.Round(price * (1 - VipBenefit("11") / 100));
         if (Num(sale["iap"]) != 0 || Now < Num(sale["start_time"]) || Now >= Num(sale["end_time"]) || (Num(sale["max_buys"]) > 0 && buys >= Num(sale["max_buys"]))
             || !ShopSpend(1, price)) return BaseRefused;
         Put("sales_global", Field("sale"), new JsonObject { ["id"] = Arg("sale"), ["buys"] = buys + 1 });
         reply["drops"] = ShopGrant(sale["payout_ml"]);
         return reply;
+    }
+
+    // What VIP benefit id gives at the player's VIP level (its impact_func1); 0 below the benefit's level.
+    double VipBenefit(string id)
+    {
+        JsonNode benefit = m_Types["vip_benefits"][id];
+        long vip = Num(Me("users", "")["vip"]);
+        return benefit == null || Num(benefit["vip_level"]) > vip ? 0 : BaseFormula.Value(benefit["impact_func1"].ToString(), vip);
+    }
+
+    // A reroll's price in credits: free for the rerolls that VIP benefit id gives, then level function func at the
+    // rerolls past those.
+    long RerollPrice(string id, int func, long rerolls)
+    {
+        long free = (long)Math.Floor(VipBenefit(id));
+        return rerolls < free ? 0 : (long)Math.Floor(LevelFunc(func, rerolls - free));
     }
 
     // Whether the player's offer runs and is under its max_buys; if so it counts one more buy.

@@ -208,8 +208,11 @@ public sealed partial class GameServer
     JsonObject Act(string action)
     {
         JsonObject reply = new JsonObject();
-        if ((action.StartsWith("FleetCrew") || action == "CaptainSwap") && Me("crew", Field("crew")) == null) return Error("no such crew");
-        if ((action.StartsWith("FleetCrew") || action == "CaptainSwap") && CrewRefused(action) is JsonObject refused) return refused;
+        if (action.StartsWith("FleetCrew") || action == "CaptainSwap")
+        {
+            if (Me("crew", Field("crew")) == null) return Error("no such crew");
+            if (CrewRefused(action) is JsonObject refused) return refused;
+        }
         switch (action)
         {
             case "GetTypes":
