@@ -228,7 +228,7 @@ public class HeadlessPlayer
     private static bool TakesTaps(GameObject o)
     {
         Collider collider = o.m_Components.OfType<Collider>().FirstOrDefault();
-        return (collider != null && collider.enabled) || o.m_Components.Any(c => c is UIEventListener || c is UIButton);
+        return ((collider != null && collider.enabled) || o.m_Components.Any(c => c is UIEventListener || c is UIButton)) && UICamera.Drawn(o);
     }
 
     private static string PathOf(Transform t)

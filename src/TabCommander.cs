@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// A row of tabs: a tap on one marks it as the current tab and calls its callback; while locked, taps do nothing.
-/// With tapFirst, the first tab added is tapped on the next frame.
+/// With tapFirst, the first tab added is marked as the current one on the next frame (its callback is not called: the
+/// caller draws its first tab itself).
 /// </summary>
 public class TabCommander
 {
@@ -35,7 +36,7 @@ public class TabCommander
         UIEventListener.Get(collider).onClick += tabTapped;
         if (_tapFirst && _tabs.Count == 1)
         {
-            Game.SINGLETON.WaitOneFrame(delegate { tabTapped(collider); });
+            Game.SINGLETON.WaitOneFrame(delegate { setCurTab(tab); });
         }
     }
 

@@ -155,7 +155,7 @@ public class BaseTests
         Assert.Equal(1, checks());
         player.Execute("tap BaseArea/Players/" + Game.ME.id + "/commandCenter");
         Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalModuleUpgraded/newLevel") == "2", 5));
-        player.Execute("tap UI Root/modalPanel/modalModuleUpgraded/claimButton");
+        TestGame.Tap(player, "UI Root/modalPanel/modalModuleUpgraded/claimButton");
         Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalItemsReceived/sharedOrangeButton/textButtonCollect") == "Reveal all", 5));
         Assert.Equal(548, Game.ME.currency(1));
         Assert.Equal(0, center.row.getInt("c_bonus"));
@@ -210,7 +210,7 @@ public class BaseTests
         Assert.Equal(new[] { "2", "1", "3", "+10 Nanobots", "x50" }, new[] { "raidsWonValue", "raidsLostValue", "shipsValue", "bigAmount", "balanceValue" }.Select(n => Label(Notice + n)));
         Assert.Equal(0, Game.ME["nanobots"].first().getInt("wins"));
         // The full log shows the three raids, the lost one first with the carbon taken.
-        player.Execute("tap " + Notice + "viewLogButton/button");
+        TestGame.Tap(player, Notice + "viewLogButton/button");
         Assert.Equal(new[] { "Defeat", "Victory", "Victory" }, EngineLoop.AllSceneObjects().Where(o => o.name == "victoryTitle").Select(Label));
         Assert.Equal(new[] { "150" }, EngineLoop.AllSceneObjects().Where(o => o.name == "iconText" && o.transform.parent.name.StartsWith("chickletMessageReward")).Select(Label));
         player.Execute("tap UI Root/modalPanel/modalMessages/sharedBackgroundLarge/sharedCloseButton/background");
@@ -229,7 +229,7 @@ public class BaseTests
         Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalModuleUpgraded/newLevel") == "2", 5));
         Assert.Equal(30, Game.ME.currency(10));
         Assert.Equal(0, turret.row.getInt("cons_start"));
-        player.Execute("tap UI Root/modalPanel/modalModuleUpgraded/claimButton");
+        TestGame.Tap(player, "UI Root/modalPanel/modalModuleUpgraded/claimButton");
         Assert.True(TestGame.RunUntil(() => Label("UI Root/modalPanel/modalItemsReceived/textModalRecieved") == "1 items received", 5));
         Assert.Equal(405, Game.ME.currency(1));
     }
@@ -237,7 +237,7 @@ public class BaseTests
     [Fact]
     public void TheDefenseCooldownIsRepairedForTheCreditsOfItsSecondsLeftOnlyWhenThePlayerHasThem()
     {
-        TestGame.InFleetHub();
+        HeadlessPlayer player = TestGame.InFleetHub();
         GameServer.TestPut(Game.ME.id, "users", "", new JsonObject { ["defense_cnode"] = 30, ["defense_ctime"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
         GameServer.TestPut(Game.ME.id, "currencies", "1", new JsonObject { ["type"] = 1, ["amount"] = 20 });
         bool? repaired = null;
@@ -248,7 +248,7 @@ public class BaseTests
         // 30 minutes left cost 30 credits (level function 2): with 20 the repair is refused.
         ask();
         Assert.True(TestGame.RunUntil(() => Label(Cost) == "x30", 5));
-        UICamera.Tap(HeadlessPlayer.Existing(Repair));
+        TestGame.Tap(player, Repair);
         Assert.True(TestGame.RunUntil(() => repaired == false, 5));
         Assert.True(Game.ME.defenseCooldownLeft > 1700);
 
@@ -256,7 +256,7 @@ public class BaseTests
         repaired = null;
         ask();
         Assert.True(TestGame.RunUntil(() => repaired == null && Label(Cost) == "x30" && Game.ME.currency(1) == 100, 5));
-        UICamera.Tap(HeadlessPlayer.Existing(Repair));
+        TestGame.Tap(player, Repair);
         Assert.True(TestGame.RunUntil(() => repaired == true, 5));
         Assert.Equal(0, Game.ME.defenseCooldownLeft);
         Assert.Equal(70, Game.ME.currency(1));

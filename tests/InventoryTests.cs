@@ -107,13 +107,15 @@ public class InventoryTests
         Assert.Equal(0, Game.ME["ships"][4].getInt("fleet"));
 
         // Bay 3's host slot is being built up to rare: rushing it costs the skip of its 20 minutes left, 20 credits, and
-        // is refused when the player has less; then it finishes the upgrade, and the rare Warden fits.
+        // is refused with its reason when the player has less; then it finishes the upgrade, and the rare Warden fits.
         GameServer.TestPut(Game.ME.id, "currencies", "1", new System.Text.Json.Nodes.JsonObject { ["type"] = 1, ["amount"] = 19 });
         Tap(player, Bay(3));
         Assert.Equal("Rush", Label(Toaster.Replace("background", "label")));
         Tap(player, Toaster);
         Tap(player, Yes);
         Assert.Equal(1, Slot(15).getInt("upgrade"));
+        Assert.Equal("not enough currency", Label(Panel + "modalGeneral/sharedBackgroundSmall/background/textModalDescription"));
+        Tap(player, Panel + "modalGeneral/buttons/sharedGreyButton/button");
         GameServer.TestPut(Game.ME.id, "currencies", "1", new System.Text.Json.Nodes.JsonObject { ["type"] = 1, ["amount"] = 500 });
         Tap(player, Toaster);
         Tap(player, Yes);

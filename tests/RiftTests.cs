@@ -26,6 +26,8 @@ public class RiftTests
 
     static void Tap(HeadlessPlayer player, string end)
     {
+        // A screen fades in as it opens: the tap waits until the object is drawn.
+        TestGame.RunUntil(() => Shown(end) is string path && UICamera.Drawn(HeadlessPlayer.Existing(path)), 5);
         player.Execute("tap " + (Shown(end) ?? end));
     }
 

@@ -69,7 +69,7 @@ public class RushTests
 
         // The loot is the player's once collected: 20 of currency 6 and an XP card from the chest, the 10 of currency 5
         // and the XP that the corsairs dropped; the sector is won and its chest claimed.
-        player.Execute("tap " + Summary + "bottom/collectButton/button");
+        Tap(player, Summary + "bottom/collectButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet, 5));
         Assert.Equal(prime + 20, Game.ME.currency(6));
         Assert.Equal(omega + 10, Game.ME.currency(5));
@@ -96,7 +96,7 @@ public class RushTests
         Assert.StartsWith("Repairing: ", Label(Repair + "sharedTrayH/grid/chickletRepairFleet/textChickletTime"));
 
         // Going back starts no battle; paying does, once the server has repaired the ship.
-        player.Execute("tap " + Repair + "sharedGreyButtonR/button");
+        Tap(player, Repair + "sharedGreyButtonR/button");
         Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalRepairFleet>() == null, 1));
         Assert.True(Game.CONTROLLER.context is ContextFleet);
         player.Execute("tap " + Sector);
@@ -118,7 +118,7 @@ public class RushTests
         Assert.Equal(WinLossManager.Status.Loss, Game.CONTROLLER.context.getModule<WinLossManager>().status);
         Assert.True(TestGame.RunUntil(() => HeadlessPlayer.Existing(Summary + "bottom/collectButton/button") != null, 5));
         Assert.NotNull(HeadlessPlayer.Existing(Summary + "top/textDefeatedContainer"));
-        player.Execute("tap " + Summary + "bottom/collectButton/button");
+        Tap(player, Summary + "bottom/collectButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet, 5));
         Assert.Equal(0, Game.ME.sectorStars(6));
     }
@@ -169,12 +169,12 @@ public class RushTests
         Game.CONTROLLER.modalLauncher.repairFleet(fleet, e => { });
         Assert.Equal("Your fleet is damaged.", Label(Repair + "textModalDescription"));
         Assert.Equal(" x2", Label(Repair + "sharedGreyButtonL/iconText"));
-        player.Execute("tap " + Repair + "sharedGreyButtonR/button");
+        Tap(player, Repair + "sharedGreyButtonR/button");
         SetMine("users", "", new Dictionary<string, object> { { "vip", 2 }, { "vip_until", now + 100 } });
         bool engaged = false;
         Game.CONTROLLER.modalLauncher.repairFleet(fleet, e => engaged = e);
         Assert.Equal(" Free", Label(Repair + "sharedGreyButtonL/iconText"));
-        player.Execute("tap " + Repair + "sharedGreyButtonM/button");
+        Tap(player, Repair + "sharedGreyButtonM/button");
         Assert.True(engaged);
     }
 

@@ -24,7 +24,7 @@ public class SettingsTests
         player.Execute("type " + Panel + "modalBonusCode/codeText " + code);
         player.Execute("tap " + Panel + "modalBonusCode/submitButton");
         Assert.True(TestGame.RunUntil(() => Label(Message) == answer, 5));
-        player.Execute("tap " + Okay);
+        Tap(player, Okay);
     }
 
     [Fact]
@@ -49,7 +49,7 @@ public class SettingsTests
         Redeem(player, "stargazer", "Welcome aboard, Stargazer!");
         Assert.Equal(credits + 100, Game.ME.currency(1));
         Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalItemsReceived>() != null, 1));
-        player.Execute("tap " + Panel + "modalItemsReceived/sharedOrangeButton/button");
+        Tap(player, Panel + "modalItemsReceived/sharedOrangeButton/button");
         Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalItemsReceived>() == null, 1));
 
         // The same code, or another of its group, is refused; so is an expired one.
@@ -90,7 +90,7 @@ public class SettingsTests
         EngineLoop.RunSeconds(1);
         player.Execute("tap BaseArea/Players/" + Game.ME.id + "/fleetHub/fleetBays/bay1/fleetHubBay/hostSlot");
         Assert.True(TestGame.RunUntil(() => Label(Panel + "modalSidePanelShip/background/ship/textShipName") == "Sovereign", 5));
-        player.Execute("tap " + Panel + "modalSidePanelShip/background/ship/iconShip");
+        Tap(player, Panel + "modalSidePanelShip/background/ship/iconShip");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextSkinner && HeadlessPlayer.Existing(Skins + "0/full") != null, 3));
     }
 
@@ -160,19 +160,19 @@ public class SettingsTests
         player.Execute("type " + support + "labelBody/displayCont The hub froze when I opened the shop.");
         player.Execute("tap " + support + "sendButton");
         Assert.True(TestGame.RunUntil(() => Label(Message) == "Set your email first, so that we can answer you.", 5));
-        player.Execute("tap " + Okay);
+        Tap(player, Okay);
 
         player.Execute("tap " + support + "emailButton");
         player.Execute("type " + email + " pilot.example.com");
         Assert.True(TestGame.RunUntil(() => Label(Message) == "That is not an email address.", 1));
-        player.Execute("tap " + Okay);
+        Tap(player, Okay);
         player.Execute("type " + email + " pilot@example.com");
         Assert.True(TestGame.RunUntil(() => Label(Message) == "Your email is saved.", 5));
-        player.Execute("tap " + Okay);
+        Tap(player, Okay);
 
         player.Execute("tap " + support + "sendButton");
         Assert.True(TestGame.RunUntil(() => Label(Message) == "Give your message a title of at least 5 letters.", 5));
-        player.Execute("tap " + Okay);
+        Tap(player, Okay);
         player.Execute("type " + support + "labelTitle/textModalTitleInput Hub froze");
         player.Execute("tap " + support + "sendButton");
         Assert.True(TestGame.RunUntil(() => Label(Message) == "Thank you! Your message was sent.", 5));

@@ -10,12 +10,7 @@ public class ShopTests
     private const string Panel = "UI Root/modalPanel/";
     private const string Yes = Panel + "modalGeneral/buttons/sharedOrangeButton/button";
 
-    private static void Tap(HeadlessPlayer player, string path, float seconds = 1f)
-    {
-        Assert.NotNull(HeadlessPlayer.Existing(path));
-        player.Execute("tap " + path);
-        EngineLoop.RunSeconds(seconds);
-    }
+    private static void Tap(HeadlessPlayer player, string path, float seconds = 1f) => TestGame.Tap(player, path, seconds);
 
     // The player's data changed on the server (as by another device or a day gone by): the game loads it again.
     private static void Reload(string set, string key, JsonObject columns)

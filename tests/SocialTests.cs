@@ -53,7 +53,7 @@ public class SocialTests
         player.Execute("type UI Root/modalPanel/modalFriendAdd/uidInput 999");
         Assert.True(TestGame.RunUntil(() => Label(Message) == "No player has that id or code."));
 
-        player.Execute("tap UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
+        Tap(player, "UI Root/modalPanel/modalGeneral/buttons/sharedGreyButton/button");
         player.Execute("type UI Root/modalPanel/modalFriendAdd/uidInput " + Game.ME.id);
         Assert.True(TestGame.RunUntil(() => Label(Message) == "You cannot add yourself."));
         Assert.Equal(1, Game.ME["friends"].count);

@@ -75,11 +75,13 @@ public static class TestGame
     public const string DailyClaim = "UI Root/modalPanel/modalDailyLoginReward/claimButton/button";
 
     /// <summary>
-    /// Taps the object at the path, which must be there, then runs the given seconds of frames.
+    /// Taps the object at the path, which must be there and drawn (a screen fades in as it opens), then runs the given
+    /// seconds of frames.
     /// </summary>
     public static void Tap(HeadlessPlayer player, string path, float seconds = 0.5f)
     {
         Assert.NotNull(HeadlessPlayer.Existing(path));
+        Assert.True(RunUntil(() => UICamera.Drawn(HeadlessPlayer.Existing(path)), 5));
         player.Execute("tap " + path);
         EngineLoop.RunSeconds(seconds);
     }

@@ -206,7 +206,7 @@ public class TutorialTests
         Assert.True(TestGame.RunUntil(() => Progress == 1, 5));
         Game.CONTROLLER.tutorialManager.run();
         Assert.Equal("Skip the tutorial?", Label(General + "sharedBackgroundSmall/background/textModalDescription"));
-        player.Execute("tap " + General + "buttons/sharedGreyButton/button");
+        Tap(player, General + "buttons/sharedGreyButton/button");
         Assert.True(TestGame.RunUntil(() => Modal.GetModal<ModalGeneral>() == null, 5));
         Assert.Equal(1, Progress);
         Assert.False(TutorialManager.skipped);

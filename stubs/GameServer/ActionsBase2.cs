@@ -48,8 +48,8 @@ public sealed partial class GameServer
         JsonNode module = Me("modules", Field("module"));
         if (module == null) return Error("no such module");
         long level = Num(module["upgrade"]) + 1;
-        if (Num(BaseType(module)["defense"]) != 1 || Num(module["cons_start"]) > 0 || level > Num(BaseType(module)["max_upgrade"])
-            || !BasePay("10", (long)Math.Floor(LevelFunc(42, level)))) return BaseRefused;
+        if (Num(BaseType(module)["defense"]) != 1 || Num(module["cons_start"]) > 0 || level > Num(BaseType(module)["max_upgrade"])) return BaseRefused;
+        if (!BasePay("10", (long)Math.Floor(LevelFunc(42, level)))) return Error("not enough nanobots");
         Put("modules", Field("module"), new JsonObject { ["upgrade"] = level });
         BaseBonus(Field("module"));
         return reply;

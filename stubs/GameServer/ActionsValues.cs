@@ -93,7 +93,7 @@ public sealed partial class GameServer
         + Num(captain["crew_size_start"]));
 
     // The crew actions refused: a captain leaving a fleet that has other crew, ships or a capital ship (code -5), and a
-    // fleet's crew past its captain's crew size (code 0); null when allowed.
+    // fleet's crew past its captain's crew size (an error with its reason); null when allowed.
     JsonObject CrewRefused(string action)
     {
         JsonNode crew = Me("crew", Field("crew"));
@@ -104,7 +104,7 @@ public sealed partial class GameServer
                 ? new JsonObject { ["code"] = -5 } : null;
         JsonNode captain = action == "CaptainSwap" || Flag("captain") ? crew : aboard.FirstOrDefault(c => Num(c["is_captain"]) == 1);
         long count = aboard.Count(c => action != "CaptainSwap" || Num(c["is_captain"]) != 1) + 1;
-        return captain != null && count > CrewSize(captain) ? BaseRefused : null;
+        return captain != null && count > CrewSize(captain) ? Error("crew size reached") : null;
     }
 
     // The player's row keeps the time of their last request (not sent as a change: the next load of the user has it).

@@ -327,7 +327,8 @@ public sealed partial class GameServer
             case "SlotUpgradeSkip":
             case "SlotUpgradeComplete":
                 // Only a slot under construction gets its next upgrade; a rush pays the skip cost of its time left in credits.
-                if (Num(Me("fleet_slots", SlotKey())?["cons_start"]) == 0 || (action == "SlotUpgradeSkip" && !ShopSpend(1, SkipCost(SlotLeft())))) return BaseRefused;
+                if (Num(Me("fleet_slots", SlotKey())?["cons_start"]) == 0) return BaseRefused;
+                if (action == "SlotUpgradeSkip" && !ShopSpend(1, SkipCost(SlotLeft()))) return Error("not enough currency");
                 Put("fleet_slots", SlotKey(), new JsonObject { ["cons_start"] = 0, ["upgrade"] = Num(Me("fleet_slots", SlotKey())["upgrade"]) + 1 });
                 break;
             default:

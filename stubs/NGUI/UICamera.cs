@@ -40,7 +40,7 @@ public class UICamera : MonoBehaviour
     }
 
     // Stand-in only: a tap on go as a touch would give it. What the touch cannot hit (inactive, disabled collider,
-    // a layer outside the mask, or no object) goes to fallThrough. Sends OnPress(true), OnPress(false), OnClick.
+    // a layer outside the mask, drawn with no alpha, or no object) goes to fallThrough. Sends OnPress(true), OnPress(false), OnClick.
     // An active scene object outside the UI (which this camera does not draw: neither under its root nor a widget's) is
     // touched through fallThrough: the finger goes down on it (given the collider its prefab holds when blank), then
     // lifts at the end of the next frame.
@@ -54,10 +54,17 @@ public class UICamera : MonoBehaviour
             return;
         }
         if (go == null || !go.activeInHierarchy || (eventHandler.eventReceiverMask.value & (1 << go.layer)) == 0
-            || NGUITools.Own<Collider>(go) is Collider c && !c.enabled) go = fallThrough;
+            || NGUITools.Own<Collider>(go) is Collider c && !c.enabled || !Drawn(go)) go = fallThrough;
         Notify(go, "OnPress", true);
         Notify(go, "OnPress", false);
         Notify(go, "OnClick", null);
+    }
+
+    // As NGUI's raycast: a hit whose widget, or else the rect above it, is drawn with an alpha of 0 is skipped.
+    public static bool Drawn(GameObject go)
+    {
+        UIRect[] rects = go.GetComponentsInParent<UIRect>(true);
+        return rects.Length == 0 || rects[0].finalAlpha >= 0.001f;
     }
 
     static void Notify(GameObject go, string method, object arg)
