@@ -105,10 +105,16 @@ public sealed partial class GameServer
         string path = request.Url.AbsolutePath.TrimEnd('/');
         if (request.HttpMethod == "GET" && path.EndsWith("/json"))
         {
-            // The strings of a language: <any path>/<lang>/json.
+            // The strings of a language: <any path>/<lang>/json, over the English ones (sections merged key by key, the
+            // language's key winning), so that a missing translation shows in English.
             string[] parts = path.Split('/');
             string file = Path.Combine(m_Data, "strings", parts[parts.Length - 2] + ".json");
-            return File.ReadAllText(File.Exists(file) ? file : Path.Combine(m_Data, "strings", "en.json"));
+            JsonObject strings = JsonNode.Parse(File.ReadAllText(Path.Combine(m_Data, "strings", "en.json"))).AsObject();
+            if (File.Exists(file))
+                foreach (KeyValuePair<string, JsonNode> section in JsonNode.Parse(File.ReadAllText(file)).AsObject())
+                    foreach (KeyValuePair<string, JsonNode> key in section.Value.AsObject())
+                        (strings[section.Key] ??= new JsonObject())[key.Key] = key.Value?.DeepClone();
+            return strings.ToJsonString();
         }
         // Other files that the game fetches (skin images): data/files/<path>.
         if (request.HttpMethod == "GET" && File.Exists(Path.Combine(m_Data, "files", path.TrimStart('/'))))
