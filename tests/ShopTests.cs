@@ -49,6 +49,11 @@ public class ShopTests
         Assert.Equal(3000, Game.ME.currency(Currency.CARBON));
         Assert.Equal(1, Game.ME.currency(Currency.FREE_PACK));
         Assert.Equal("400", Label("UI Root/screenMain/topLeft/credits/amount"));
+
+        // Its one allowed buy ends it: the sales open on the next offer.
+        Tap(player, Panel + "modalItemsReceived/sharedBackgroundLarge/sharedCloseButton/background");
+        Tap(player, Top + "sales/icon");
+        Assert.Equal("$0.99 USD", Label(Panel + "modalSpecialSale/middleIconWidget/textModalIconValue"));
     }
 
     // The global sale is left of the assigned offer: bought for its 300 credits, it gives its 2000 carbon; a second buy,
@@ -92,11 +97,12 @@ public class ShopTests
         Assert.Equal("Common Raptor", Label(Panel + "modalOohLala/textModalCaption"));
         Assert.Equal(1500, Game.ME.currency(Currency.CARBON));
         Assert.Equal(ships + 1, Game.ME["ships"].count);
-        // With the sixth ship it is claimed (by the game's scan, or this claim) once, for its 25 credits.
+        // With the sixth ship it is claimed (by the game's scan, or this claim) once, for its title.
         Claim("2");
         Assert.Equal(1, Game.ME["achievements"][2].getInt("claimed"));
         Assert.Equal("0", Claim("2"));
-        Assert.Equal(525, Game.ME.currency(Currency.CREDITS));
+        Assert.Equal("Squadron Leader", TypeSelect.select("titles", Game.ME["titles"][3].getInt("type")).getString("name"));
+        Assert.Equal(500, Game.ME.currency(Currency.CREDITS));
         Tap(player, Panel + "modalOohLala/hit");
 
         // Short of carbon, the server refuses the ship and the player is told so.

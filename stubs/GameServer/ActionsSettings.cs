@@ -25,16 +25,8 @@ public sealed partial class GameServer
         if (Me("bonus_codes", group) != null) return new JsonObject { ["code"] = -4 };
         if (Num(code["expires"]) > 0 && Num(code["expires"]) < Now) return new JsonObject { ["code"] = -5 };
         Put("bonus_codes", group, new JsonObject { ["code"] = Field("code"), ["time"] = Now });
-        JsonArray drops = ShopGrant(code["payout"]);
-        foreach (JsonNode reward in JsonNode.Parse((string)code["payout"]).AsArray().Where(r => (string)r["type"] == "titles" || (string)r["type"] == "skins"))
-        {
-            string type = (string)reward["type"], id = reward["subtype"].ToString();
-            if (type == "titles") Put("titles", id, new JsonObject { ["id"] = Num(id), ["type"] = Num(id) });
-            else SettingsSkins(id, 1);
-            drops.Add(new JsonObject { ["type"] = type, ["typeid"] = Num(id) });
-        }
         reply["message"] = (string)code["message"];
-        reply["drops"] = drops;
+        reply["drops"] = ShopGrant(code["payout"]);
         return reply;
     }
 

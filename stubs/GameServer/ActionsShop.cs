@@ -48,7 +48,7 @@ public sealed partial class GameServer
     static bool ShopOnSale(JsonNode type) => Num(type["sale_start"]) <= Now && Now <= Num(type["sale_end"]);
 
     // Gives the rewards of a payout list ([{type, subtype, amount}], as JSON text) and returns them as the drops that the
-    // game shows: currencies, new ship and interceptor rows, and XP cards.
+    // game shows: currencies, new ship and interceptor rows, XP cards, titles and skins.
     JsonArray ShopGrant(JsonNode payout)
     {
         JsonArray drops = new JsonArray();
@@ -69,6 +69,12 @@ public sealed partial class GameServer
                 Put("xp_cards", ShopId(subtype), new JsonObject { ["id"] = subtype, ["type"] = subtype, ["amount"] = Num(Me("xp_cards", ShopId(subtype))?["amount"]) + amount,
                     ["rarity"] = Num(card["rarity"]), ["flat"] = card["flat"]?.DeepClone() });
                 drops.Add(new JsonObject { ["type"] = "xpcard", ["typeid"] = subtype, ["amount"] = amount });
+            }
+            else if (type == "titles" || type == "skins")
+            {
+                if (type == "titles") Put("titles", ShopId(subtype), new JsonObject { ["id"] = subtype, ["type"] = subtype });
+                else SettingsSkins(ShopId(subtype), amount);
+                drops.Add(new JsonObject { ["type"] = type, ["typeid"] = subtype });
             }
         }
         return drops;
@@ -221,14 +227,17 @@ public sealed partial class GameServer
         return rerolls < free ? 0 : (long)Math.Floor(LevelFunc(func, rerolls - free));
     }
 
-    // Whether the player's offer runs and is under its max_buys; if so it counts one more buy.
+    // Whether the player's offer runs and is under its max_buys; if so it counts one more buy, and the buy that reaches
+    // max_buys ends the offer (its run, with the delay that the game counts twice, moved before now).
     bool ShopOffer(string key)
     {
         JsonNode sale = Me("sales_assigned", key), type = ShopType("sales_assigned", key);
         if (sale == null || type == null) return false;
         long start = Num(sale["start_time"]) + Num(type["assign_delay"]), buys = Num(sale["buys"]);
         if (Now < start || Now > start + Num(type["duration"]) + Num(type["assign_delay"]) || (Num(type["max_buys"]) > 0 && buys >= Num(type["max_buys"]))) return false;
-        Put("sales_assigned", key, new JsonObject { ["buys"] = buys + 1 });
+        JsonObject row = new JsonObject { ["buys"] = buys + 1 };
+        if (buys + 1 == Num(type["max_buys"])) row["start_time"] = Now - Num(type["duration"]) - 2 * Num(type["assign_delay"]) - 1;
+        Put("sales_assigned", key, row);
         return true;
     }
 
