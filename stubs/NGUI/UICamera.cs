@@ -60,11 +60,13 @@ public class UICamera : MonoBehaviour
         Notify(go, "OnClick", null);
     }
 
-    // As NGUI's raycast: a hit whose widget, or else the rect above it, is drawn with an alpha of 0 is skipped.
+    // As NGUI's raycast: a hit drawn with an alpha of 0 (its widget's, or else the rect's above it, times its panels') is
+    // skipped.
     public static bool Drawn(GameObject go)
     {
-        UIRect[] rects = go.GetComponentsInParent<UIRect>(true);
-        return rects.Length == 0 || rects[0].finalAlpha >= 0.001f;
+        float alpha = 1f;
+        foreach (UIRect rect in go.GetComponentsInParent<UIRect>(true)) alpha *= rect.alpha;
+        return alpha >= 0.001f;
     }
 
     static void Notify(GameObject go, string method, object arg)

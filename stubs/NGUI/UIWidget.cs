@@ -6,16 +6,6 @@ public abstract class UIRect : MonoBehaviour
     public class AnchorPoint { public Transform target; public float relative; public int absolute; }
     public AnchorPoint leftAnchor = new AnchorPoint(), rightAnchor = new AnchorPoint(), bottomAnchor = new AnchorPoint(), topAnchor = new AnchorPoint();
     public abstract float alpha { get; set; }
-
-    // The alpha drawn: its own times that of the rect above it (a widget's or panel's, up to its panels').
-    public float finalAlpha
-    {
-        get
-        {
-            UIRect[] up = transform.parent == null ? new UIRect[0] : transform.parent.gameObject.GetComponentsInParent<UIRect>(true);
-            return alpha * (up.Length > 0 ? up[0].finalAlpha : 1f);
-        }
-    }
 }
 
 public class UIWidget : UIRect
