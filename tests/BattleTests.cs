@@ -85,6 +85,17 @@ public class BattleTests
         Assert.Equal("Claimed", Label(Grid + "chickletSectorSmall/textChickletTitle"));
     }
 
+    // The battle screen's fleet choice lists the player's fleets; the one picked is the fleet that the battle uses.
+    [Fact]
+    public void TheFleetForABattleIsPickedFromTheFleetList()
+    {
+        HeadlessPlayer player = InSettledHub();
+        Tap(player, "UI Root/screenMain/bottomRight/battleButton/button");
+        Tap(player, "UI Root/modalPanel/modalBattle/sharedBackgroundLarge/lowerBanner/sharedGreyButton/button");
+        Tap(player, "UI Root/modalPanel/modalSelectFleet/sharedTrayV/grid/chickletSelectFleet/sharedGreyButton/button#2");
+        Assert.Equal("Using Fleet 2", Label("UI Root/modalPanel/modalBattle/textModalFleet"));
+    }
+
     [Fact]
     public void ARaidIsFoughtFromTheHubToItsSummaryAndBack()
     {
