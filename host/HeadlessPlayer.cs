@@ -96,7 +96,7 @@ public class HeadlessPlayer
     }
 
     /// <summary>
-    /// One command: tap PATH, type PATH TEXT, wait SECONDS, show or quit. Returns false on quit.
+    /// One command: tap PATH, type PATH TEXT, wait SECONDS, show, push JSON or quit. Returns false on quit.
     /// </summary>
     public bool Execute(string command)
     {
@@ -152,8 +152,13 @@ public class HeadlessPlayer
             case "show":
                 Show();
                 break;
+            case "push":
+                // The push service's part: a push whose additional data is the JSON, as the game's server sends it.
+                OneSignal.Deliver(string.Empty, MiniJSON.Json.Deserialize(argument) as Dictionary<string, object>);
+                EngineLoop.Frame();
+                break;
             default:
-                _out.WriteLine("unknown command: " + parts[0] + " (tap PATH, type PATH TEXT, wait SECONDS, show, quit)");
+                _out.WriteLine("unknown command: " + parts[0] + " (tap PATH, type PATH TEXT, wait SECONDS, show, push JSON, quit)");
                 break;
         }
         return true;

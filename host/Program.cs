@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// The start: the game-server stand-in on this machine, then the player with the game's first scene, taking
-/// commands from standard input (tap PATH, type PATH TEXT, wait SECONDS, show, quit).
+/// commands from standard input (tap PATH, type PATH TEXT, wait SECONDS, show, push JSON, quit).
 /// </summary>
 public static class Program
 {

@@ -43,6 +43,7 @@ public class PublishingEngineKeyTracker
         if(Application.platform == RuntimePlatform.Android
             || Config.DISTRIBUTION_PLATFORM == PublishingEngine.DistributionPlatform.AppleAppStore){
             OneSignal.StartInit("YOUR_ONESIGNAL_APP_ID", "YOUR_GOOGLE_PROJECT_NUMBER")
+                .HandleNotificationReceived(OneSignalGotNotification)
                 .EndInit();
             
             OneSignal.SetLogLevel(OneSignal.LOG_LEVEL.NONE, OneSignal.LOG_LEVEL.NONE);
@@ -53,6 +54,12 @@ public class PublishingEngineKeyTracker
     static void OneSignalGotIds(string playerID, string pushToken){
         if (OnOneSingleIdsAvailable != null) {
             OnOneSingleIdsAvailable (playerID, pushToken);
+        }
+    }
+
+    static void OneSignalGotNotification(string message, Dictionary<string, object> additionalData, bool isActive){
+        if (OnOneSignalNotification != null) {
+            OnOneSignalNotification (message, additionalData, isActive);
         }
     }
 

@@ -181,4 +181,27 @@ public class RiftTests
         // A code without a room leads to the player's base.
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBase, 3f));
     }
+    [Fact]
+    public void AnAcceptedRiftInvitePushPutsThePlayerInTheInvitersRoom()
+    {
+        HeadlessPlayer player = TestGame.InFleetHub();
+        TestGame.RunUntil(() => false, 4f);
+        // The inviter's room in America (region 1), opened by its own Photon client.
+        PhotonClient first = PhotonClient.current;
+        PhotonClient.current = new PhotonClient();
+        PhotonNetwork.player.SetCustomProperties(new Hashtable { { "userid", "1001" }, { "fleet", 1 } });
+        PhotonNetwork.ConnectToRegion(CloudRegionCode.us, "0.12");
+        PhotonNetwork.CreateRoom("Orion_1001_7_1", new RoomOptions { MaxPlayers = 4, CustomRoomProperties = new Hashtable { { "tier", "1" } } }, TypedLobby.Default);
+        PhotonClient.current = first;
+
+        player.Execute("push {\"type\":\"rift\",\"from\":\"Orion\",\"room\":\"Orion_1001_7_1\",\"tier\":1,\"region\":1,\"send_time\":" + ServerTime.get() + "}");
+        const string Accept = "modalGeneral/buttons/sharedOrangeButton/button";
+        Assert.True(TestGame.RunUntil(() => Shown(Accept) != null, 3f));
+        Assert.Equal("Orion invites you to Rift I in America.", HeadlessPlayer.Existing(Shown(Accept)).transform.parent.parent.parent.Find("sharedBackgroundSmall/background/textModalDescription").GetComponent<UILabel>().text);
+        Tap(player, Accept);
+        // With two fleets the player picks one first.
+        Tap(player, "modalSelectFleet/sharedTrayV/grid/chickletSelectFleet/sharedGreyButton/button");
+        Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextRift && PhotonNetwork.room?.name == "Orion_1001_7_1", 10f));
+        Assert.Equal(2, PhotonNetwork.room.playerCount);
+    }
 }

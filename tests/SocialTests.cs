@@ -88,4 +88,14 @@ public class SocialTests
         Assert.True(TestGame.RunUntil(() => (Label(Chat + "/background/global/displayCont") ?? "").Contains("Hello, galaxy!"), 3));
         Assert.Contains(Game.ME.name + "[-][/b]", Label(Chat + "/background/global/displayCont"));
     }
+    [Fact]
+    public void ABoostPushIsShownOnlyWithinAMinuteOfItsSending()
+    {
+        HeadlessPlayer player = TestGame.InFleetHub();
+        const string Notice = "UI Root/sharedQuickNotif";
+        player.Execute("push {\"type\":\"boost\",\"from\":\"Vega\",\"send_time\":" + (ServerTime.get() - 120) + "}");
+        Assert.False(TestGame.RunUntil(() => Label(Notice) == "Vega boosted your base!", 1f));
+        player.Execute("push {\"type\":\"boost\",\"from\":\"Orion\",\"send_time\":" + ServerTime.get() + "}");
+        Assert.True(TestGame.RunUntil(() => Label(Notice) == "Orion boosted your base!", 2f));
+    }
 }

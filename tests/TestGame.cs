@@ -37,6 +37,7 @@ public static class TestGame
         Static(typeof(Tutorial), "tutorialNumber").SetValue(null, 0);
         Static(typeof(Modal), "_MODAL_COUNT").SetValue(null, 0);
         ((IList)Static(typeof(Modal), "_OPEN_MODALS").GetValue(null)).Clear();
+        Static(typeof(PublishingEngineKeyTracker), "OnOneSignalNotification").SetValue(null, null);
         Environment.SetEnvironmentVariable("GAME_PLAYER_TEMPLATE", template);
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "test-prefs-" + Guid.NewGuid() + ".json");
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServer.Start());

@@ -57,7 +57,7 @@ public sealed partial class GameServer
     }
 
     // An invite into the player's rift room is kept with the invited player, as the push that the game reads
-    // (User.processPush) carries it; the push stand-in delivers none.
+    // (User.processPush) carries it; nothing reads it here and no push is sent (the start's push command hands one over).
     JsonObject OnRiftInvite(JsonObject reply)
     {
         if (SocialUser(Field("target")) == null) return Error("no such player");

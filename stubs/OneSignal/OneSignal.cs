@@ -1,4 +1,5 @@
-// Stand-in for the OneSignal push SDK: push is silent; IdsAvailable hands out a stable player id and no push token.
+// Stand-in for the OneSignal push SDK: IdsAvailable hands out a stable player id and no push token; a push that the
+// push service hands over (Deliver) goes to the game's notification callback, the game running.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -11,7 +12,20 @@ public class OneSignal
     public delegate void IdsAvailableCallback(string playerID, string pushToken);
     public delegate void NotificationReceived(string message, Dictionary<string, object> additionalData, bool isActive);
 
-    public class UnityBuilder { public void EndInit() { } }
+    public class UnityBuilder
+    {
+        public UnityBuilder HandleNotificationReceived(NotificationReceived callback)
+        {
+            s_Received = callback;
+            return this;
+        }
+
+        public void EndInit() { }
+    }
+
+    static NotificationReceived s_Received;
+
+    public static void Deliver(string message, Dictionary<string, object> additionalData) => s_Received?.Invoke(message, additionalData, true);
 
     public static UnityBuilder StartInit(string appID, string googleProjectNumber = null) => new UnityBuilder();
     public static void SetLogLevel(LOG_LEVEL logLevel, LOG_LEVEL visualLevel) { }
