@@ -38,6 +38,8 @@ public static class TestGame
         Static(typeof(Modal), "_MODAL_COUNT").SetValue(null, 0);
         ((IList)Static(typeof(Modal), "_OPEN_MODALS").GetValue(null)).Clear();
         Static(typeof(PublishingEngineKeyTracker), "OnOneSignalNotification").SetValue(null, null);
+        Static(typeof(QuickNotifs), "_BUSY").SetValue(null, false);
+        ((IList)Static(typeof(QuickNotifs), "_NOTICES").GetValue(null)).Clear();
         Environment.SetEnvironmentVariable("GAME_PLAYER_TEMPLATE", template);
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "test-prefs-" + Guid.NewGuid() + ".json");
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServer.Start());
