@@ -181,10 +181,12 @@ public class RiftTests
         // A code without a room leads to the player's base.
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextBase, 3f));
     }
+
     [Fact]
     public void AnAcceptedRiftInvitePushPutsThePlayerInTheInvitersRoom()
     {
         HeadlessPlayer player = TestGame.InFleetHub();
+        // World chat is up first (a rift switches its channel).
         TestGame.RunUntil(() => false, 4f);
         // The inviter's room in America (region 1), opened by its own Photon client.
         PhotonClient first = PhotonClient.current;

@@ -88,6 +88,7 @@ public class SocialTests
         Assert.True(TestGame.RunUntil(() => (Label(Chat + "/background/global/displayCont") ?? "").Contains("Hello, galaxy!"), 3));
         Assert.Contains(Game.ME.name + "[-][/b]", Label(Chat + "/background/global/displayCont"));
     }
+
     [Fact]
     public void ABoostPushIsShownOnlyWithinAMinuteOfItsSending()
     {
