@@ -138,7 +138,9 @@ public class AIFleetHubCraft : AIBase {
 		}
 
 		private void done() {
-			_machine.toState<StateHover>();
+			if(_machine != null && _machine._state == this) {
+				_machine.toState<StateHover>();
+			}
 		}
 	}
 
