@@ -262,7 +262,7 @@ public class AIRiftProjectile : AIBase {
 		public override void update() {
 			_life -= Time.deltaTime;
 
-			if (_machine.art == null || targetStats.isDestroyed || shooterStats.isDestroyed) {
+			if (_machine.art == null || _machine.endTransform == null || targetStats.isDestroyed || shooterStats.isDestroyed) {
 				_machine.toState<StateComplete>();
 				return;
 			}
@@ -337,7 +337,7 @@ public class AIRiftProjectile : AIBase {
 			if (line != null) {
 				// We want to increment the amount of the beam that is gone
 				if (_beamProgress < 1) _beamProgress += _machine.speed * Time.deltaTime;
-				if (_machine.endTransform == null) return;
+				if (_machine.endTransform == null) { _machine.toState<StateComplete>(); return; }
 
 				var end = _machine.endTransform.position;
 
