@@ -39,7 +39,7 @@ public class AIShipExplore : AIBase {
 			gameObject.GetComponent<NavMeshAgent>().SetDestination(randomPoint());
 			_state = 1;
 		} else if (_state == 1) {
-			if ((gameObject.GetComponent<NavMeshAgent>().remainingDistance)<= 40.0f) {
+			if (!gameObject.GetComponent<NavMeshAgent>().pathPending && (gameObject.GetComponent<NavMeshAgent>().remainingDistance)<= 40.0f) {
 				_state = 0;
 			}
 		}

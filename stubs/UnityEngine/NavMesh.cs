@@ -12,6 +12,8 @@ namespace UnityEngine.AI
         public int avoidancePriority { get; set; } = 50;
         public bool isStopped { get; set; }
         public bool hasPath { get; private set; }
+        // Paths are found at once, so none is ever pending.
+        public bool pathPending => false;
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
         public float remainingDistance => hasPath ? Vector3.Distance(transform.position, m_Destination) : 0f;
 
