@@ -152,7 +152,8 @@ public class AbilityCollection
 			}
 			else
 			{
-				canTick = Game.CONTROLLER.context.getModule <BattleState>().state == BattleState.STATE.BATTLE;
+				BattleState battleState = Game.CONTROLLER.context.getModule <BattleState>();
+				canTick = battleState != null && battleState.state == BattleState.STATE.BATTLE;
 			}
 
 			// Starting at -1, decrementing never reaches 0, so an unlimited ability keeps running.
