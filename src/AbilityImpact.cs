@@ -378,9 +378,8 @@ public class AbilityImpact
 		else
 		{
 			// Example: a 2.5 second duration with a total of 50 gives 25 ticks of 2 each. A
-			// duration under 0.1 gives zero ticks, and the decrement in applyImpact then never
-			// reaches zero.
-			_steps = (int)(duration / 0.1f);
+			// duration under 0.1 still gets one tick.
+			_steps = Math.Max(1, (int)(duration / 0.1f));
 			_impactPerStep = _totalImpact / _steps;
 		}
 
@@ -431,7 +430,8 @@ public class AbilityImpact
 
 	private void cleanUp()
 	{
-		if (_cleanUpMethod != null)
+		// A target gone before the end has no stats left to clean up; the callback still runs.
+		if (_cleanUpMethod != null && vitals != null)
 		{
 			// Passive abilities keep their bonus, so clean-up is skipped for them and the effect
 			// stays on the unit.
@@ -583,7 +583,7 @@ public class AbilityImpact
 
 	private void heal()
 	{
-		vitals.restorePlating(_impactPerStep);
+		if (vitals != null) vitals.restorePlating(_impactPerStep);
 	}
 
 	private void healPercent()
@@ -701,8 +701,8 @@ public class AbilityImpact
 	private void attackFreqAdjustPercentOn()
 	{
 		_statBonus = new VitalStat.StatBonus(Convert.ToString(_type["name"]), _totalImpact, VitalStat.StatBonusType.PercentageValue);
-		// The percentage frequency bonus is multiplied onto the unit's attack frequency but onto
-		// each weapon's damage per attack, and removal mirrors that.
+		// The percentage frequency bonus is multiplied onto the unit's attack frequency and onto
+		// each weapon's attack frequency, and removal mirrors that.
 		vitals.attackFrequency.addMultiplicativeBonus(_statBonus);
 		if (vitals.subVitals != null)
 		{
@@ -710,7 +710,7 @@ public class AbilityImpact
 			{
 				if (vitals.subVitals.weapons[i] != null && vitals.subVitals.weapons[i].vitals != null)
 				{
-					vitals.subVitals.weapons[i].vitals.damagePerAttack.addMultiplicativeBonus(_statBonus);
+					vitals.subVitals.weapons[i].vitals.attackFrequency.addMultiplicativeBonus(_statBonus);
 				}
 			}
 		}
@@ -724,7 +724,7 @@ public class AbilityImpact
 			{
 				if (vitals.subVitals.weapons[i] != null && vitals.subVitals.weapons[i].vitals != null)
 				{
-					vitals.subVitals.weapons[i].vitals.damagePerAttack.removeMultiplicativeBonus(_statBonus);
+					vitals.subVitals.weapons[i].vitals.attackFrequency.removeMultiplicativeBonus(_statBonus);
 				}
 			}
 		}
