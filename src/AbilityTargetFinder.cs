@@ -533,8 +533,8 @@ public class AbilityTargetFinder
 	void addDeadFriend()
 	{
 		BaseItem found = null;
-		// This starts high, so only a destroyed unit with plating above 1000000 is selected.
-		float currentArmor = 1000000;
+		// This starts at the lowest value, so any destroyed, unresurrected unit can be selected.
+		float currentArmor = float.MinValue;
 		
 		BaseFleet myFleet = _creator.fleet;
 		for (int i = 0; i < myFleet.transform.childCount; i++)
@@ -608,13 +608,12 @@ public class AbilityTargetFinder
 		BaseShip found = null;
 		float currentArmor = 0;
 
-		// The candidate host is searched in alliedList even though the method targets an enemy.
-		// The chosen host's escorts and interceptors are then added with range and cap, but
-		// without a destroyed check.
-		int count = _creator.alliedList.Count;
+		// The candidate host is searched in enemyList.
+		// The chosen host's live escorts and interceptors are then added with range and cap.
+		int count = _creator.enemyList.Count;
 		for (int i = 0; i < count; i++)
 		{
-			BaseItem item = _creator.alliedList[i];
+			BaseItem item = _creator.enemyList[i];
 
 			if (!(item is BaseShip))
 			{
@@ -648,12 +647,14 @@ public class AbilityTargetFinder
 			count = ship.escortsList.Count;
 			for (int i = 0; i < count; i++)
 			{
+				if (ship.escortsList[i].vitals.isDestroyed) continue;
 				addToRet(ship.escortsList[i], true, true);
 			}//for
 
 			count = ship.interceptorsList.Count;
 			for (int i = 0; i < count; i++)
 			{
+				if (ship.interceptorsList[i].vitals.isDestroyed) continue;
 				addToRet(ship.interceptorsList[i], true, true);
 			}//for
 		}//if
