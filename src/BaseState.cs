@@ -62,9 +62,8 @@ public class BaseState : IModule
     /// </summary>
     public void selected(GameObject o, bool viaTouch = true)
     {
-        // This dereferences o before the null checks below, so a null o throws here rather than
-        // clearing focus.
-        if (o.GetComponent<AIEventGiver>() != null)
+        // A null o skips this check and falls through to the null handling below.
+        if (o != null && o.GetComponent<AIEventGiver>() != null)
         {
             o.GetComponent<AIEventGiver>().tapped();
         }
@@ -76,9 +75,10 @@ public class BaseState : IModule
             // BaseDummy placement cell.
             if (_state == "focused" || _state == "idle")
             {
-                // A null tap or a tap on "meshMaker" counts as tapping empty space: the state goes
-                // idle and the toaster is cleared.
-                if (o != null && o.name != "meshMaker")
+                // A null tap, a tap on "meshMaker" or a tap on an item that is not a module counts
+                // as tapping empty space: the state goes idle and the toaster is cleared.
+                if (o != null && o.name != "meshMaker" &&
+                    (o.GetComponent<BaseItem>() is BaseModule || o.GetComponent<BaseItem>() is BaseAllianceModule))
                 {
                     BaseItem b = o.GetComponent<BaseItem>();
                     if (b is BaseModule || b is BaseAllianceModule)
