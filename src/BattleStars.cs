@@ -83,6 +83,8 @@ public class BattleStars : IModule
     }
     private void enemyCraftDestroyed(BaseCraft craft)
     {
+        if (_context.mode == Context.CONTEXT_MODE.BASERAID)
+            return;
         if (craft is BaseShip || craft is BaseCapitalShip)
             _shipsDestroyed++;
         // An empty defense fleet counts as fully destroyed, so the ratio never divides by zero.
@@ -147,17 +149,17 @@ public class BattleStars : IModule
         {
             // Once every ship is deployed and no friendly ship survives, the battle scores 0.
             // Otherwise each living pylon is one star.
+            bool loseByShipLeft = false;
             if (Game.CONTROLLER.context.getModule<DeploymentManager>().availability.undeployedShipCount == 0)
             {
-                bool loseByShipLeft = true;
+                loseByShipLeft = true;
                 foreach (BaseItem item in BaseItem.ALLIED_SHIPS)
                 {
                     if (!item.vitals.isDestroyed && item.friendly) { loseByShipLeft = false; break; }
                 }
-                if (loseByShipLeft) { return 0; }
             }
             starCount = getNumberOfPylonsAlive();
-            if (_surrendered)
+            if (_surrendered || loseByShipLeft)
                 starCount = 0;
         }
         // The event is compared against the last score, so repeated calls with the same result
