@@ -77,6 +77,6 @@ internal class BestShipComparer : Comparer<ParadigmRow>
 			return -1;
 		}
 
-		return 1;
+		return (yn == "capital_ships") ? 1 : 0;
 	}
 }
