@@ -80,6 +80,10 @@ public class CameraSetterUpper : IModule
 		if (!tween)
 		{
 			Camera.main.transform.position = newPos;
+			if (lockCameraWhileMoving)
+			{
+                Game.CONTROLLER.context.getModule<PauseManager>().unpause(PauseManager.PauseType.CameraMove);
+			}
 			if (finishCallback != null)
 			{
 				finishCallback();
