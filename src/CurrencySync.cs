@@ -56,6 +56,11 @@ public class CurrencySync : IModule {
 			}
 		}
 
+		// re-check the capped currencies on every timer
+		if (_live && _csn != null) {
+			_csn.poll();
+		}
+
 		// schedule next timer
 		if (_live) {
 			scheduleNextTimer();
@@ -135,6 +140,11 @@ public class CurrencySync : IModule {
 		private bool _syncing;
 
 		public CurrencySyncNew()
+		{
+			check();
+		}
+
+		public void poll()
 		{
 			check();
 		}
