@@ -141,11 +141,13 @@ public class DeploymentManagerSelection {
     /// Deselects ALL ships.
     /// </summary>
     public void removeAllSelections() {
-        // _shipsWithSelection is never cleared, so it grows on every selection and previously
-        // ringed crafts are hidden again on each call.
+        // _shipsWithSelection is cleared after each call, and crafts already destroyed are skipped.
         foreach (var b in _shipsWithSelection) {
-            b.showSelect(false);
+            if (b != null) {
+                b.showSelect(false);
+            }
         }
+        _shipsWithSelection.Clear();
     }
 
     /// <summary>
