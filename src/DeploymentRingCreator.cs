@@ -101,6 +101,10 @@ public class DeploymentRingCreator
         }
         Game.CONTROLLER.context.getModule<PauseManager>().unpause(PauseManager.PauseType.CameraMove);
         UIBlocker.unblock();
+        if (_totalShipCount == 0)
+        {
+            onShipDeploy();
+        }
     }
 
     private void onShipDeploy()
