@@ -121,7 +121,9 @@ public class DroppableLootTable {
             _drops.Add(new LootDrop(drop));
             // _droppableIndexList holds the indexes of drops that still have count left, so random
             // picks skip exhausted entries.
-            _droppableIndexList.Add(_drops.Count - 1);
+            if (_drops[_drops.Count - 1].canDrop()) {
+                _droppableIndexList.Add(_drops.Count - 1);
+            }
         }
 
         /// <summary>
