@@ -190,10 +190,10 @@ public class Dropper
 
     }
     public String getImage(int num){
-        if (this[0]["type"] as String == "drop"){
-            return TypeSelect.select("drop_sets",Convert.ToInt32(this[0]["subtype"]))["image"] as String;
-        }else if (this[0]["type"] as String == "currency"){
-            return TypeSelect.select("currencies",Convert.ToInt32(this[0]["subtype"]))["icon"] as String;
+        if (this[num]["type"] as String == "drop"){
+            return TypeSelect.select("drop_sets",Convert.ToInt32(this[num]["subtype"]))["image"] as String;
+        }else if (this[num]["type"] as String == "currency"){
+            return TypeSelect.select("currencies",Convert.ToInt32(this[num]["subtype"]))["icon"] as String;
         }
         // Types other than drop and currency get the generic "icon" name.
         return "icon";
