@@ -947,6 +947,7 @@ public class FleetHubBaySlot : StateMachine
 			// The handler is rebuilt so that the new levels become the baseline, and the same
 			// level-up does not fire again.
 			_levelUpHandler = new ShipLevelupHandler(_row);
+			_levelUpHandler.SHIP_LEVELED += shipLevelUpdate;
 			
 
 		}
