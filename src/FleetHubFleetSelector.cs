@@ -41,8 +41,8 @@ public class FleetHubFleetSelector : IModule
 	}
 
 	/// <summary>
-	/// When viewing someone else's base, picks the fleet with the highest "power". If every fleet
-	/// has power 0 or less, or there are none, maxFleet stays null and setFleet is passed null.
+	/// When viewing someone else's base, picks the fleet with the highest "power". If there are no
+	/// fleets, maxFleet stays null and setFleet is not called.
 	/// </summary>
 	private void autoDetectFleet()
 	{
@@ -55,9 +55,9 @@ public class FleetHubFleetSelector : IModule
 		{
 			// Find the strongest fleet in the field
 			ParadigmRow maxFleet = null;
-			// Starts at 0, so only a fleet with power above 0 can be picked. Ties keep the first
+			// Starts at the lowest value, so any fleet can be picked. Ties keep the first
 			// fleet found.
-			int maxPower = 0;
+			int maxPower = int.MinValue;
 			foreach (ParadigmRow f in Game.CONTROLLER.contextFleet.who.getRowSet("fleets"))
 			{
 				int tempPower = f.getInt("power");
@@ -67,7 +67,10 @@ public class FleetHubFleetSelector : IModule
 					maxFleet = f;
 				}
 			}
-			setFleet(maxFleet);
+			if (maxFleet != null)
+			{
+				setFleet(maxFleet);
+			}
 		}
 	}
 
