@@ -16,7 +16,8 @@ public class MeshCombineAgent : MonoBehaviour
 
 		combiner.addFilter (filter);
 
-		Destroy (GetComponent<Material> ());
+		if (combiner.meshRenderer.sharedMaterial != mr.sharedMaterial)
+			Destroy (mr.sharedMaterial);
 		// The renderer is removed so only the combined mesh draws this object.
 		Destroy (GetComponent<MeshRenderer> ());
 	}
@@ -37,13 +38,13 @@ public class MeshCombiner : MonoBehaviour
 		ensureMeshGroupRoot ();
 
 		// One combiner object is created per key and reused afterwards.
-		if (!combinerMap.ContainsKey (name))
+		if (!combinerMap.ContainsKey (name) || combinerMap [name] == null)
 		{
 			GameObject mcn = Helpers.create ("etc/support/combinedMeshGroup");
 			mcn.transform.SetParent (meshGroupRoot.transform);
 			mcn.name = name;
 
-			combinerMap.Add (name, mcn);
+			combinerMap [name] = mcn;
 		}
 
 		return combinerMap [name].GetComponent<MeshCombiner> ();
