@@ -284,7 +284,7 @@ public class MissionHelpers {
 
     public static string buildUniqueMissionIdentifier (int missionID, string contextOverride = null)
     {
-        string missionType = Game.ME["mission2_lines"][missionID].getString("mission_type");
+        string missionType = Game.ME["mission2_lines"][missionID] != null ? Game.ME["mission2_lines"][missionID].getString("mission_type") : string.Empty;
         if (contextOverride != null)
         {
             missionType = contextOverride;
