@@ -179,6 +179,7 @@ public class ModalAdvisor : Modal
 
         public void open()
         {
+            currentPage = 0;
             this.toState<OpeningState>();
         }
 
