@@ -532,7 +532,7 @@ using UnityEngine;
 			
 			// Power is checked on the client before any request is made. The server can still
 			// refuse with code -6.
-			if(Convert.ToInt32(_selectedUser["fleets"].sum("power")) < _allianceInfo.getInt("min_fp"))
+			if(Convert.ToInt32(Game.ME["fleets"].sum("power")) < _allianceInfo.getInt("min_fp"))
 			{
 				Game.CONTROLLER.modalLauncher.basicMessage(Stringuistics.get("ModalAllianceManageNew","not_enough_fleet_power_to_join"));
 			}
