@@ -212,8 +212,8 @@ public class ModalAllianceUpgradeModule : Modal
 	{
 		User u = Game.MODEL.get(r.getString("userid"), "user") as User;
 		// A name of "0" means the user's name is unknown locally. The name fetched from the server
-		// is used once any have arrived. This throws if that user's id was not in the reply.
-		if (u.val("name").ToString().Equals("0") && _nameList.Count != 0)
+		// is used if that user's id was in the reply.
+		if (u.val("name").ToString().Equals("0") && _nameList.ContainsKey(r.getInt("userid")))
 		{
 			setText("textChickletName", _nameList[r.getInt("userid")].Trim(), c);
 		}
