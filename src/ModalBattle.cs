@@ -98,6 +98,7 @@ public class ModalBattle : Modal
     private void fillChancesDisplay()
     {
         deactivate("sharedBackgroundLarge/label1/sharedGreyButton");
+        activate("sharedBackgroundLarge/label1/sharedOrangeButton");
         setText("textPanelChances", Stringuistics.get("ModalBattle", "chances_today", Convert.ToString(Game.ME["currencies"][8]["amount"])));
         _timerLabel.alpha = 1;
         // With no chances left, the launch button is swapped for the refill button. At 10 or more
@@ -147,8 +148,8 @@ public class ModalBattle : Modal
     private void chancesResolved()
     {
         setText("textPanelChances", Stringuistics.get("ModalBattle", "chances_today", Convert.ToString(Game.ME["currencies"][8]["amount"]), Convert.ToString(_chancesMax)));
-        deactivate("sharedBackgroundLarge/leftFrame/sharedGreyButton");
-        activate("sharedBackgroundLarge/leftFrame/sharedOrangeButton");
+        deactivate("sharedBackgroundLarge/label1/sharedGreyButton");
+        activate("sharedBackgroundLarge/label1/sharedOrangeButton");
     }
 
     private void battleStarted()
