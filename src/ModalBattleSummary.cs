@@ -248,6 +248,7 @@ public class ModalBattleSummary: Modal
 	}
 	
 	private GameObject _chest;
+	private bool _chestOpened = false;
 	private void createChest() {
 		_chest = Helpers.create("etc/chest");
 		// The chest is parented to the 3D UI camera rather than to this modal, so it must be
@@ -267,6 +268,10 @@ public class ModalBattleSummary: Modal
 	}
 	
 	private void openChest() {
+		if(_chestOpened) {
+			return;
+		}
+		_chestOpened = true;
 		SoundPlayer.PlaySound("chest_opening");
 		
 		Animator anim = _chest.GetComponent<Animator>();
