@@ -55,7 +55,7 @@ public class ModalCapitalShipSource : Modal
 			
 			// Currency 49 is the one gathered toward building a capital ship; tapGatheringBegin
 			// and updateCSArea test the same id against quickInt(82).
-			_gatheringText.text = Stringuistics.get("ModalCapitalShipSource", "collect_for_construction\t", TypeSelect.select(Table.CURRENCIES, 49).getString("name"));			
+			_gatheringText.text = Stringuistics.get("ModalCapitalShipSource", "collect_for_construction", TypeSelect.select(Table.CURRENCIES, 49).getString("name"));			
 		}
 
 		_traySources.fill(_noSources);
@@ -216,6 +216,12 @@ public class ModalCapitalShipSource : Modal
 		void doNext()
 		{
 			// Plays each source in turn, one second apart, and calls back after the last index.
+			if(_traySources.count == 0)
+			{
+				_callback();
+				return;
+			}
+			
 			_traySources.scrollTo(_index);
 	
 			(_traySources.getChicklet(_index) as ChickletSources).payday();
@@ -225,8 +231,7 @@ public class ModalCapitalShipSource : Modal
 		
 		void endNext()
 		{
-			// Assumes at least one source: with an empty tray getChicklet(0) has nothing to
-			// animate.
+			// There is at least one source here: doNext calls back at once on an empty tray.
 			if(_index +1 == _traySources.count)
 			{
 				_callback();
