@@ -208,7 +208,7 @@ public class ModalChat : Modal {
 		// alter reply button if we have one
 		if (replyObj != null) {
 			// Pins the button to the top-right corner, 15px in from each edge.
-			first("reply", main).transform.position = new Vector3(width - 15, -15);
+			first("reply", main).transform.localPosition = new Vector3(width - 15, -15);
 		}
 
 		return main;
