@@ -53,7 +53,7 @@ public class ModalCrewSlotRequirements : Modal {
 			first("swapCapButton", null).GetComponentInChildren<UILabel>().text = Stringuistics.get("ModalCrewSlotRequirements", "upgrade_captain");
 			setButton(() => {
 				Game.CONTROLLER.modalLauncher.inventoryUpgrade(
-					Game.ME["crew"].where("is_captain", 1, "=").where("fleet", Game.CONTROLLER.contextFleet.getModule<FleetHubFleetSelector>().current.getInt("id"), "=").first(),
+					captain,
 					null,
 					false
 				);
