@@ -464,7 +464,7 @@ public class ModalEncyclopedia : Modal {
 			// frame before the new one is picked.
 			_highlightedCategory.GetComponent<UISprite>().spriteName = "FRAME_THIN_GREY";
 		}
-		_highlightedCategory = first("background", first(chickletName,first("sharedTrayV",first("leftTray",null))));
+		_highlightedCategory = first("background", first(chickletName,first("sharedTrayV",first("trayLeft",null))));
 		_highlightedCategory.GetComponent<UISprite>().spriteName = "barBg";
 	}
 
