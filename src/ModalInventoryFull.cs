@@ -71,5 +71,6 @@ public class ModalInventoryFull : Modal
         {
             _boughtCallback();
         }
+        close();
     }
 }
