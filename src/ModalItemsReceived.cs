@@ -55,7 +55,7 @@ public class ModalItemsReceived : Modal
 
 	/// <summary>
 	/// Single-reward variant. It does not call createVisual or setTopBox, so the orange button gets
-	/// no collectAll handler here.
+	/// its collectAll handler here only in reveal mode.
 	/// </summary>
 	public ModalItemsReceived(Dictionary<string, object> s, bool revealMode = false) {
 
@@ -64,6 +64,7 @@ public class ModalItemsReceived : Modal
 		if(_revealMode)
 		{
 			setRevealButton();
+			setButton (collectAll, first("sharedOrangeButton"));
 		}
 
 		tray2CreateChicklet(s, "chickletItemReceived", initItemChicklet, first("sharedTrayH"));
