@@ -98,6 +98,8 @@ public class ModalLadder : Modal
         _curLadderIndex = index;
         // Joined means the player's own "ladders" collection holds an entry with this ladder's id.
         _joined = Game.ME["ladders"].where("id", _curLadder.id, "=").count > 0;
+        _myBucket = 0;
+        _topPlayers = null;
         _trayOverview.clear();
         _trayRewards.clear();
         
@@ -289,7 +291,7 @@ public class ModalLadder : Modal
         _trayOverview.show = true;
         _textDescription.GetComponent<UILabel>().text =
             TypeSelect.select("ladder_names", _curLadder.typeId).getString("description");
-        if (_joined)
+        if (_joined && _topPlayers != null)
         {
             _trayOverview.updateLadder(_topPlayers);
         }
@@ -319,10 +321,15 @@ public class ModalLadder : Modal
         int secondsLeft = Math.Max(0, _curLadder.endTime - ServerTime.get());
         if (secondsLeft == 0)
         {
-            loadSeasons();
+            if (!_busy)
+            {
+                _busy = true;
+                loadSeasons();
+            }
         }
         else
         {
+            _busy = false;
             _textTimer.text = Helpers.TimeToHuman(secondsLeft, 4);
         }
     }
