@@ -201,8 +201,8 @@ public class ModalMessages : Modal {
 		if (link == string.Empty) {
 			NGUITools.Destroy (first ("linkButton", chicklet));
 		} else {
-			setText ("text", linkText, first ("linkButton"));
-			setButton (() => Helpers.OpenURL (link), first ("linkButton"), "button");
+			setText ("text", linkText, first ("linkButton", chicklet));
+			setButton (() => Helpers.OpenURL (link), first ("linkButton", chicklet), "button");
 		}
 
 		// The name works as a sort key: claimed messages are all named "1", unclaimed ones "0_"
