@@ -180,9 +180,8 @@ public class ModalRift : Modal {
         }
 
         private void tapLocked() {
-            // Uses summed fleet power, while hasPreReq tests the single strongest fleet for tier
-            // 1, so the message can differ from the lock reason.
-            if ((int)Game.ME["fleets"].sum("power") < ModalRift._min_fp) {
+            // Uses the same test as hasPreReq: the single strongest fleet, for tier 1 only.
+            if (_tier.getInt("id") == 1 && Game.ME["fleets"].max("power") < ModalRift._min_fp) {
                 Game.CONTROLLER.modalLauncher.basicMessage(Stringuistics.get("ModalRift","lacking_fleet_power"));
             }else{
                 string prog = TypeSelect.select("rift_tiers",_tier.getInt("prereq")).getString("name");
