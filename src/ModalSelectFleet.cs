@@ -171,10 +171,9 @@ public class ModalSelectFleet : Modal {
 		}
 		
 		for (int i = 0; i < first("grid").transform.childCount; i++) {
-			// Grid child i is matched with fleet row i + 1, as the fleet rows here are indexed
-			// from 1.
-			int timeLeft = Repairs.timeLeft(Game.ME["fleets"][i + 1]);
-			setText("textChickletLaunch", timeLeft == 0 ? Stringuistics.get("ModalSelectFleet", "ready_to_launch") : Stringuistics.get("ModalSelectFleet", "ready_in", Helpers.TimeToHuman(Repairs.timeLeft(Game.ME["fleets"][i + 1]), 2, false, true)), first("grid").GetComponent<UIGrid>().transform.GetChild(i).gameObject);
+			// Grid child i is matched with entry i of the fleet list the chicklets were built from.
+			int timeLeft = Repairs.timeLeft(this._fleets[i]);
+			setText("textChickletLaunch", timeLeft == 0 ? Stringuistics.get("ModalSelectFleet", "ready_to_launch") : Stringuistics.get("ModalSelectFleet", "ready_in", Helpers.TimeToHuman(Repairs.timeLeft(this._fleets[i]), 2, false, true)), first("grid").GetComponent<UIGrid>().transform.GetChild(i).gameObject);
 		}
 		Helpers.Socket.DelayedCallback(scheduleNextTick, 1.0f);
 	}
