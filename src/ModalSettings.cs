@@ -210,7 +210,6 @@ public class ModalSettings : Modal {
 			deactivate("sharedBackgroundLarge/rightBox/sharedToggleButtonSounds/leftGreyImage");
 			activate("sharedBackgroundLarge/rightBox/sharedToggleButtonSounds/rightGreyImage");
 			ServerBackedPlayerPrefs.SetInt("soundMute",1); 
-			RedshiftMusicPlayer.getInstance().MusicMute=false;
 		}
 	}
 	
