@@ -75,10 +75,10 @@ public class ModalShipCapitalModification : Modal
 
             setButton(tapLevelUp, first("levelUpButton", first("bottomLeftBox")), "button");
             setButton(tapTierUp, first("tierUpButton", first("bottomLeftBox")), "button");
-
-            // _tab still has its default value here, so the first tray shown is Weaponry.
-            refreshTab();
         }
+
+        // On the first fill _tab still has its default value, so the first tray shown is Weaponry.
+        refreshTab();
 
         //set the pretty shit
         var template = first("sharedMedBlueFrameEmblemTitle");
@@ -501,7 +501,7 @@ public class ModalShipCapitalModification : Modal
 
             setRarity("background", _rarity);
             setText("textChickletTitle", _type.getString("name", true) + " [" + _upgrade + "/" + _maxUpgrade + "]");
-            setImage("Sprite", _type.getString("flat", true));
+            setImage("Sprite", _type.getString("flat", false));
 
             var desc = string.Empty;
 
