@@ -1076,7 +1076,7 @@ public class ModalSidePanelCs : Modal
         private void setLevelAndTitle(TypeRow<string, object> typeRow)
         {
             int current_level = _item.getInt("upgrade");
-            int max_level = _item.getInt("max_upgrade");
+            int max_level = _item.type().getInt("max_upgrade");
 
             float xp_subtotal = (float)current_level / (float)max_level;
 
