@@ -45,9 +45,9 @@ public class ModalSidePanelShip :Modal
 	TrayEquipment _trayEquipment;
 	bool _readOnly;
     /// <summary>
-    /// These are percentage bonuses added on top of base stats. They are built once from host and
-    /// prestige values in the first fill, and then increased by each equipped weapon chicklet
-    /// during the tray fill.
+    /// These are percentage bonuses added on top of base stats. Each fill resets them to the host
+    /// and prestige values of the first fill, and then each equipped weapon chicklet increases
+    /// them during the tray fill.
     /// </summary>
     float extraSpeed = 0;
     float speedReduction = 0;
@@ -57,6 +57,8 @@ public class ModalSidePanelShip :Modal
 
     float extraDamage = 0;
     float dmgReduction = 0;
+
+    float prestigeBonus = 0;
 
 	
 	public ModalSidePanelShip(FleetHubBaySlot slot, bool readOnly)
@@ -109,7 +111,7 @@ public class ModalSidePanelShip :Modal
 			_escortPassive = first ("escortPassive");
 
 			// A ship with a host starts with these plating and damage values. The reduction fields
-			// keep them so reFillModal can reset the extras to this base.
+			// keep them so each fill can reset the extras to this base.
 			if (_ship.getInt ("host_ship") != 0) {
 				platingReduction = TypeSelect.select ("level_functions", 88).getFloat ("level_func");
 				extraPlating = platingReduction;
@@ -121,7 +123,7 @@ public class ModalSidePanelShip :Modal
 			// The prestige bonus is added equally to plating, damage and speed.
 			if (_ship.getInt ("prestige_level") > 0) {
 				string bonusFunc = TypeSelect.select ("level_functions", 108).getString ("level_func", true);
-				float prestigeBonus = Functions.run (bonusFunc, _ship.getInt ("prestige_level"));
+				prestigeBonus = Functions.run (bonusFunc, _ship.getInt ("prestige_level"));
 				extraPlating += prestigeBonus;
 				extraDamage += prestigeBonus;
 				extraSpeed += prestigeBonus;
@@ -172,6 +174,9 @@ public class ModalSidePanelShip :Modal
 
 
 		}
+		extraDamage = dmgReduction + prestigeBonus;
+		extraPlating = platingReduction + prestigeBonus;
+		extraSpeed = prestigeBonus;
 		// The tray must be filled before the stats are computed. Each weapon chicklet adds its
 		// bonus to extraDamage, extraSpeed or extraPlating during this call.
 		_trayEquipment.fill ();
