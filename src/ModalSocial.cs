@@ -48,6 +48,7 @@ public class ModalSocial : Modal
 
         _trayChests.dispose();
         _trayFriends.dispose();
+        _trayPrizes.dispose();
 
         Game.ME["users"][""].UPDATE          -= updateDots;
         Game.ME["currencies"].UPDATE         -= updateDots;
@@ -1050,9 +1051,9 @@ public class ModalSocial : Modal
             int startStart = message.IndexOf(urlStart);
             int startEnd = message.IndexOf(urlEnd);
 
-            // With no start marker the body is left as it is and an empty URL is returned. The
-            // caller then hides the action button.
-            if (startStart == -1) { return string.Empty; }
+            // With no start or end marker the body is left as it is and an empty URL is returned.
+            // The caller then hides the action button.
+            if (startStart == -1 || startEnd == -1) { return string.Empty; }
 
             // The URL is the text between the first "[URL]" and the first "[/URL]". The markers
             // and the URL are removed from the body, and the text on each side is kept.
