@@ -207,6 +207,8 @@ public class ModalSpecialSale:Modal
         // An expired sale keeps showing but cannot be bought.
         if(_currentSale.saleTimeLeft <= 0)
             deactivate(first("sharedOrangeButton"));
+        else
+            activate(first("sharedOrangeButton"));
         
         _trayAllianceGifts.fill(_currentSale);
     }
