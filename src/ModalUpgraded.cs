@@ -294,7 +294,7 @@ public class ModalUpgraded : Modal
 
 		// On the last level the bar stops at the final remainder; every earlier level fills it
 		// completely and loops.
-		if (_curAnimation == _levelEnd)
+		if (_curAnimation >= _levelEnd)
 			animateToEnd ();
 		else
 			animateToFull ();
@@ -373,13 +373,13 @@ public class ModalUpgraded : Modal
 			float amtAbCrewSizeMult = Functions.run (_abilityImpactFunc, _curAnimation + 1);
 
 			if (amtCrewSize > _crewSize)
-				playBuff (1, roundIt (amtCrewSize - _crewSize));
+				playBuff (3, roundIt (amtCrewSize - _crewSize));
 
 			if (amtFleetSize > _fleetSize)
 				playBuff (2, roundIt (amtFleetSize - _fleetSize));
 
 			if (amtAbCrewSizeMult > _abilityImpact)
-				playBuff (3, roundIt (amtAbCrewSizeMult - _abilityImpact));
+				playBuff (1, roundIt (amtAbCrewSizeMult - _abilityImpact));
 		}
 
 		// Advance only after the buffs are computed; fillCurrentSpecs then shows the new level's
