@@ -142,9 +142,15 @@ public class PackOpener
 		} 
 		else if (Game.ME.currency(_opening) > 0)
 		{
-			// This always prompts for the currency 13 type and sets _opening back to 13, even
-			// after an elite pack was opened.
-			promptToOpen();
+			// This prompts again for the same pack type that was just opened.
+			if (_opening == 43)
+			{
+				promptToOpenElite();
+			}
+			else
+			{
+				promptToOpen();
+			}
 		}
 		else
 		{
