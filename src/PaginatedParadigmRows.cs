@@ -114,8 +114,8 @@ public class PaginatedParadigmRows
     
     bool[] cachePerPage(List<ParadigmRowCountPair> returnList, List<ParadigmRow> selectedList)
     {
-        // Sized 9, so this throws if a page has more than 9 slots.
-        bool[] itemSelected = new bool[9];
+        // Sized to the page, one flag per slot.
+        bool[] itemSelected = new bool[returnList.Count];
             
         for (int i = 0; i < returnList.Count; i++)
         {
