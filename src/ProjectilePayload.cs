@@ -11,6 +11,7 @@ public class ProjectilePayload
     DamageAmount _damageAmount;
     Action<ProjectilePayload> _callback;
     bool _delivered;
+    bool _pendingAdded;
     DamageDealer _dealer;
 
     private bool _allowDodge = true;
@@ -24,11 +25,12 @@ public class ProjectilePayload
         _damageAmount = damageAmount;
         _callback = callback;
 		
-        // No damage is reserved while damage is paused, but deliver and cancel still remove it.
+        // No damage is reserved while damage is paused, and deliver and cancel then remove nothing.
         if (_damageAmount.damage != 0f &&
             !Game.CONTROLLER.context.getModule<PauseManager>().isPaused(PauseManager.PauseType.Damage))
         {
             _target.GetComponent<BaseItem>().vitals.addPendingDamage(_damageAmount.damage);
+            _pendingAdded = true;
         }
     }
     
@@ -37,7 +39,8 @@ public class ProjectilePayload
         _delivered = true;
         // Clears the reservation before the real damage is applied, so the same amount is never
         // counted twice.
-        _target.GetComponent<BaseItem>().vitals.removePendingDamage(_damageAmount.damage);
+        if (_pendingAdded)
+            _target.GetComponent<BaseItem>().vitals.removePendingDamage(_damageAmount.damage);
         _dealer = new DamageDealer(_damageAmount, _target, _creator, _allowDodge, afterDealer);
     }
 
@@ -52,7 +55,7 @@ public class ProjectilePayload
     
     public void cancelPendingDamage()
     {
-        if (_damageAmount.damage != 0f && _target != null)
+        if (_pendingAdded && _damageAmount.damage != 0f && _target != null)
         {
             _target.GetComponent<BaseItem>().vitals.removePendingDamage(_damageAmount.damage);
         }
