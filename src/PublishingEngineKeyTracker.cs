@@ -24,6 +24,7 @@ public class PublishingEngineKeyTracker
 
     string _oneSignalPlayerId;
     string _oneSignalPushToken;
+    bool _sent;
 
     void setUp(){
         // The handler is attached only once, to the first tracker, so later trackers never receive
@@ -66,9 +67,13 @@ public class PublishingEngineKeyTracker
     void idsAvailable(string playerID, string pushToken){
         _oneSignalPlayerId = playerID;
         _oneSignalPushToken = pushToken;
+        if (_sent) {
+            send ();
+        }
     }
 
     void send(){
+        _sent = true;
         Dictionary<string, string> keys = new Dictionary<string, string> ();
         if (Facebook.Unity.FB.IsLoggedIn) {
             keys ["fb_token"] = Facebook.Unity.AccessToken.CurrentAccessToken.TokenString;
