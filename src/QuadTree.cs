@@ -110,6 +110,10 @@ public class QuadTree
                     if (!_subTrees[i].searchIsActive)
                     {
                         best = _subTrees[i].nearestUpwardsSearch(point, bestDist, best);
+                        if (best != null)
+                        {
+                            bestDist = Vector2.SqrMagnitude(point - best.getPosition());
+                        }
                     }
                 }
             }
