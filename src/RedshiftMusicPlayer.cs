@@ -137,6 +137,10 @@ public class RedshiftMusicPlayer : MonoBehaviour
 	public bool MusicMute {
 		get { return ServerBackedPlayerPrefs.GetInt("musicMute", 0) == 1; }
 		set {
+			if(playNextTrackCoroutine != null) {
+				StopCoroutine(playNextTrackCoroutine);
+				playNextTrackCoroutine = null;
+			}
 			if(value) {
 				audioSource.Stop();
 			} else {
