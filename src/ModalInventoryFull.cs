@@ -50,9 +50,9 @@ public class ModalInventoryFull : Modal
 
     void tapBuySlots()
     {
-        // Slots needed = items held + new drops - slot capacity, e.g. 48 + 5 - 50 = 3. If
-        // resolving fails it falls back to discarding.
-        ResolveSlots r = new ResolveSlots(Game.ME.itemsCount + _drops.Count - Game.ME.itemSlots, boughtSlots, tapDiscard);
+        // ResolveSlots takes the items to add: the surplus drops plus the open slots they
+        // overflow. If resolving fails it falls back to discarding.
+        ResolveSlots r = new ResolveSlots(_drops.Count + Game.ME.itemSlotsOpen, boughtSlots, tapDiscard);
     }
 
     void tapDiscard()

@@ -60,7 +60,7 @@ public class ResolveSlots {
             Game.CONTROLLER.server.ItemSlotAdd(_needed, (r) => { handleBuySlotsServerCallback(r); });
         } else {
             // They do not have enough credits to pay for the slots; prompt to buy credits.
-            ResolveCurrency resCurr = new ResolveCurrency(Currency.CREDITS, (int) cost, () => { handleBuySlots(); }, () => { new ResolveSlots(_needed, _success, failCallback); }, ResolveCurrency.PromptMode.Prompt);
+            ResolveCurrency resCurr = new ResolveCurrency(Currency.CREDITS, (int) cost, () => { handleBuySlots(); }, () => { new ResolveSlots(_needed - Game.ME.itemSlotsOverage, _success, failCallback); }, ResolveCurrency.PromptMode.Prompt);
         }
     }
 
