@@ -378,8 +378,10 @@ public class RiftGameState : StateMachine, IModule {
 		get {
 			if(_bossWaves == null) {
 				_bossWaves = new List<int>();
-				string[] w = TypeSelect.select("rift_tiers", Game.CONTROLLER.contextRift.riftSettings.tier).getString("boss_waves", false).Split(',');
+				string s = TypeSelect.select("rift_tiers", Game.CONTROLLER.contextRift.riftSettings.tier).getString("boss_waves", false);
+				string[] w = string.IsNullOrEmpty(s) ? new string[0] : s.Split(',');
 				foreach(string i in w) {
+					if(i.Trim().Length == 0) continue;
 					_bossWaves.Add(System.Convert.ToInt32(i));
 				}
 			}
