@@ -102,7 +102,7 @@ public class RiftItemFactory : IModule
 		h[(object)"row"] = Game.CONTROLLER.context.getModule<RiftIdManager>().rowToString( row );
 		h[(object)"agent"] = creator == null ? null : creator.GetComponent<RiftAgent>().id;
 		h[(object)"health"] = health;
-		h[(object)"player"] = Game.CONTROLLER.context.getModule<RiftIdManager>().idToPlayerId( creator.GetComponent<RiftAgent>().id );
+		h[(object)"player"] = creator == null ? (object)PhotonNetwork.player.ID : Game.CONTROLLER.context.getModule<RiftIdManager>().idToPlayerId( creator.GetComponent<RiftAgent>().id );
 		
 		Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToMaster(h);
 	}
