@@ -11,6 +11,7 @@ public class RiftPassiveInstantiator
 	private RiftState _riftState;
 	private Action<User> _addForUser;
 	private Action<ParadigmRow> _addForFleet;
+	private HashSet<int> _syncedPlayers = new HashSet<int>();
 
 	public RiftPassiveInstantiator(Action<User> addForUser, Action<ParadigmRow> addForFleet)
 	{
@@ -53,6 +54,11 @@ public class RiftPassiveInstantiator
 	{
 		foreach (PhotonPlayer p in PhotonNetwork.playerList)
 		{
+			if (p.isLocal || _syncedPlayers.Contains(p.ID))
+			{
+				continue;
+			}
+
 			// The userid and fleet custom properties are set in RiftSocket.toLobby before
 			// connecting.
 			string userId = p.customProperties["userid"] + "";
@@ -63,6 +69,7 @@ public class RiftPassiveInstantiator
 
 			if (fleet != null)
 			{
+				_syncedPlayers.Add(p.ID);
 				_addForFleet(fleet);
 			}
 		}

@@ -36,6 +36,7 @@ public class PhotonPlayer
     public string name = string.Empty;
     public Hashtable customProperties { get; } = new Hashtable();
     internal readonly PhotonClient client;
+    public bool isLocal => client == PhotonClient.current;
 
     internal PhotonPlayer(PhotonClient client) { this.client = client; }
 
