@@ -293,6 +293,6 @@ public class RiftState : StateMachine, IModule
 	/// </summary>
 	public bool isPreGameOrLateJoin()
 	{
-		return _state is StatePreGame || _state is StateLateJoin;
+		return _state is StatePreGame || _state is StateLateJoin || _state is StateLateJoinWait;
 	}
 }
