@@ -33,16 +33,19 @@ public class RushSpawner : IModule
 
 	/// <summary>
 	/// Every spawner bound to the destroyed portal is disposed and its unspawned ships are
-	/// reported, but _pending is decremented once per destroyed portal, not once per spawner.
+	/// reported, and _pending is decremented once for each of those spawners not yet done.
 	/// </summary>
 	private void itemDestroyed(object sender, DestroyedItemTracker.ItemDestroyedEventArgs e) {
 		if(e.item is BasePortal) {
 			foreach(Spawner s in _spawners) {
 				if(s.portalId == (e.item as BasePortal).portalId) {
+					bool wasDone = s.isDone;
 					s.portalWasDestroyed(e.item as BasePortal);
+					if(!wasDone) {
+						spawnerComplete ();
+					}
 				}
 			}
-			spawnerComplete ();
 		}
 	}
 
@@ -347,17 +350,28 @@ public class RushSpawner : IModule
 		}
 
 		private void done() {
+			// A camera pan still ends after its entry is disposed; a destroyed portal has already
+			// counted that entry.
+			if(_disposed) {
+				return;
+			}
 			_isDone = true;
-			// portal_id 0 is skipped. For -1, portalGet falls back to a random live portal, so
-			// this can dereference null when no portal is alive.
-			if(_special == string.Empty && _portalId != 0) {
-				_spawner.portalGet(_portalId).spawnerComplete();
+			// portal_id 0 is skipped. Only the entry's own living portal is credited.
+			BasePortal ownPortal;
+			if(_special == string.Empty && _portalId != 0 && _spawner._portalIdMap.TryGetValue(_portalId, out ownPortal) && ownPortal.vitals.isDestroyed == false) {
+				ownPortal.spawnerComplete();
 			}
 			_callback();
 		}
 
 		public void portalWasDestroyed(BasePortal p) {
 			// Example: 2 waves left at count 3 reports 6 ships that never spawned.
+			if(_row == null && _special == string.Empty) {
+				_ticksLeft = Math.Max(Convert.ToInt32(_def["ticks"]), 1);
+				_count = _def.ContainsKey("count") ? Convert.ToInt32(_def["count"]) : 1;
+				User user = Game.MODEL.get(_def["user"].ToString(), "user") as User;
+				_row = user[_def["rowSet"].ToString()][Convert.ToInt32(_def["rowId"])];
+			}
 			int delta = _ticksLeft * _count;
 			Game.CONTROLLER.context.getModule<Droppables>().itemEarlyDestroyed(_row, delta, p);
 			dispose();
