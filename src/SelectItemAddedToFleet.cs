@@ -21,10 +21,13 @@ public class SelectItemAddedToFleet
 		{
 			_row = Game.ME["capital_ships"].where("id", item.getInt("host"), "=").first();
 			_component = item;
-			// The fleet is read through _row before the null check below, so a missing capital
-			// ship fails here.
-			_fleet = Game.ME["capital_ship_joins"].where("capital_ship", _row.getInt("id"), "=").first().getInt("fleet");
-			if (_row != null)	{ selectItem(); }
+			// The fleet is read through _row only once the null check passes, so a missing capital
+			// ship is skipped.
+			if (_row != null)
+			{
+				_fleet = Game.ME["capital_ship_joins"].where("capital_ship", _row.getInt("id"), "=").first().getInt("fleet");
+				selectItem();
+			}
 		}
 		else
 		{
