@@ -58,9 +58,9 @@ public class SoundEffectQueue
 				s.dopplerLevel = 0;
 				s.outputAudioMixerGroup = _seMixer.FindMatchingGroups("Master")[0];
 			}
-			// The position goes on the parent, which is the shared persistantPool, so every active
-			// source moves with it.
-			s.transform.parent.position = position;
+			// The position goes on the source itself, so each active source keeps its own
+			// position.
+			s.transform.position = position;
 			s.spatialBlend = isUi ? 0 : 1;
 			s.volume = volume;
 			s.clip = _clip;
