@@ -358,14 +358,17 @@ public class TouchManager : IModule
 			{
 				if(zeroDown())
 				{
+					_pinch.endPinch();
 					toIdle();
 				}
 				else if(oneDown())
 				{
+					_pinch.endPinch();
 					toPush();
 				}
 				else if(threeOrMoreDown())
 				{
+					_pinch.endPinch();
 					toThreeOrMore();
 				}
 				else
