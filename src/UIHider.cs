@@ -30,8 +30,17 @@ public class UIHider
 
     public void showFleetHubUi()
     {
-        // Throws if the chat widget is not present.
-        GameObject.Find("sharedChatWidget(Clone)").GetComponent<UIPanel>().alpha = 1f;
+        if (_chatFindTimer != null)
+        {
+            _chatFindTimer.dispose();
+            _chatFindTimer = null;
+        }
+        // Does nothing if the chat widget is not present.
+        GameObject chat = GameObject.Find("sharedChatWidget(Clone)");
+        if (chat != null)
+        {
+            chat.GetComponent<UIPanel>().alpha = 1f;
+        }
     }
 
     private bool findAndHideUi()
