@@ -255,7 +255,7 @@ public class UIManager : MonoBehaviour  {
         }   else    {
             int reqLevel = TypeSelect.select("level_functions", 57).getInt("level_func");
 
-            Game.CONTROLLER.modalLauncher.unlock(Stringuistics.get("UIManager","rift_locked_title"), Stringuistics.get("UIManager","rifts_locked_message"),reqLevel);
+            Game.CONTROLLER.modalLauncher.unlock(Stringuistics.get("UIManager","alliance_locked"), Stringuistics.get("UIManager","alliance_locked_message"),reqLevel);
         }
     }
 
@@ -265,7 +265,7 @@ public class UIManager : MonoBehaviour  {
         // Rift opens only once the player's strongest fleet reaches the configured power; below
         // that the unlock dialog shows the required power instead.
         if (Game.ME["fleets"].max("power") < riftLockedPower) {
-            Game.CONTROLLER.modalLauncher.unlock(Stringuistics.get("UIManager","alliance_locked"), Stringuistics.get("UIManager","alliance_locked_message"), riftLockedPower);
+            Game.CONTROLLER.modalLauncher.unlock(Stringuistics.get("UIManager","rift_locked_title"), Stringuistics.get("UIManager","rifts_locked_message"), riftLockedPower);
             return;
         }
 
