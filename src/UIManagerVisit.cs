@@ -110,6 +110,16 @@ public class UIManagerVisit : MonoBehaviour, IModule
             _sidePanelManager = null;
         }
 
+        if (_visual != null)
+        {
+            UIManagerVisit shown = _visual.GetComponent<UIManagerVisit>();
+            if (shown != null && shown != this && shown._sidePanelManager != null)
+            {
+                shown._sidePanelManager.dispose();
+                shown._sidePanelManager = null;
+            }
+        }
+
         Destroy(_visual);
 
         // `this != null` uses Unity's overloaded check, which is false once the component has been
