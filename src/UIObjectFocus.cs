@@ -19,6 +19,7 @@ public class UIObjectFocus
     private float _blackoutAlpha = .3f;
     private UIObjectPointer _uiPointer;
     private UIHighlighter _uiHighlighter;
+    private UIPanel _objectPanel;
 
     public UIObjectFocus(GameObject uiObject, string subButtonName = null, System.Action callback = null, float blackoutAlpha = .3f, bool treatAsModal = true, bool destroyLiftedItemOnClick = false, bool removeOnClick = true)
     {
@@ -103,6 +104,7 @@ public class UIObjectFocus
             // rest of the UI.
             UIPanel objectUi = _uiObject.AddComponent<UIPanel>();
             objectUi.depth = 1000;
+            _objectPanel = objectUi;
             _blackout.GetComponent<UIPanel>().depth = 20000;
             NGUITools.BringForward(_blackout);
         }
@@ -133,6 +135,11 @@ public class UIObjectFocus
         if (_blackout != null)
         {
             GameObject.Destroy(_blackout);
+        }
+
+        if (_objectPanel != null)
+        {
+            GameObject.Destroy(_objectPanel);
         }
 
         // The callback runs after all visuals are gone; dispose afterwards leaves the object
