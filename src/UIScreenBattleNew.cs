@@ -261,6 +261,7 @@ public class UIScreenBattleNew : ScreenSuper
 		base.dispose();
 		_shipTray.dispose();
 		_crewTray.dispose();
+		_playerKillsTray.dispose();
 		_battleButtons.dispose();
 		if (_riftRegionTimer != null)
 		{
