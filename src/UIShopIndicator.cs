@@ -222,7 +222,7 @@ public class UIShopIndicator
             private void tick()
             {
                 var remaining = _sale.getInt("sale_end") - ServerTime.get();
-                if (remaining <= 0)
+                if (remaining < 0)
                 {
                     // Going back to Init once a sale ends picks up any overlapping sale, or hides
                     // the timer.
