@@ -229,7 +229,7 @@ public class User : ParadigmObject
 		if (calcForCrewSize) {
 			fieldSizeToUse = "crew_size_max";
 		}
-		int goalFleetSize = captainFleetSize(captain,-1);
+		int goalFleetSize = calcForCrewSize ? captainCrewSize(captain,-1) : captainFleetSize(captain,-1);
 		if (toMax) {
 			//way makes is zero indexed level,which it really needs to be for other reasons when this is false
 			goalFleetSize =  Convert.ToInt32(captain[fieldSizeToUse]) - 1;
@@ -237,7 +237,7 @@ public class User : ParadigmObject
 		int maxLevel = Convert.ToInt32(TypeSelect.select("level_functions",20)["level_func"]);
 		int curLevel = Convert.ToInt32(captain["level"]);
 		for (;curLevel < maxLevel;curLevel++) {
-			int possibleSize = captainFleetSize(captain,curLevel);
+			int possibleSize = calcForCrewSize ? captainCrewSize(captain,curLevel) : captainFleetSize(captain,curLevel);
 			if (possibleSize > goalFleetSize) {
 				//we found level we need to go to
 				break;
@@ -696,7 +696,7 @@ public class User : ParadigmObject
 					int tier = -1;
 					int region = -1;
 					//handling older builds that dont pass thru tier and region as well
-					if (message["tier"] == null || message["region"] == null) {
+					if (!message.ContainsKey("tier") || !message.ContainsKey("region") || message["tier"] == null || message["region"] == null) {
 						tier = -1;
 						region = -1;
 					} else {
@@ -1094,7 +1094,6 @@ public class User : ParadigmObject
 					return cap;
 				}
 			}
-			return null;
 		}
 		return null;
 	}
