@@ -243,15 +243,22 @@ public class VitalStats {
 
 	/// <summary>
 	/// Stat bonuses, destroyed and nearly-destroyed flags, damage taken, pending damage and the
-	/// counters are not cleared here; setHost later resets base values but adds bonuses on top of
-	/// whatever bonuses remain.
+	/// counters are cleared here; setHost later resets base values and adds the new host's bonuses.
 	/// </summary>
 	public void reset() {
 		_host = null;
 		_subItem = null;
 		_type = null;
 		_agent = null;
-		if(_subVitals != null) _subVitals.dispose();
+		if(_subVitals != null) { _subVitals.dispose(); _subVitals = null; }
+		clearStatBonuses();
+		_destroyed = false;
+		_nearlyDestroyed = false;
+		_totalDamageTaken = 0f;
+		_totalPendingDamage = 0f;
+		_untargetable = 0;
+		_invulnerable = 0;
+		_mindControl = 0;
 		// Clearing subscribers stops listeners of the previous host being told about health
 		// changes on the reused instance.
 		HEALTH_MODIFIED = null;
