@@ -54,5 +54,6 @@ public class UISidePanelManager
             _sidePanelModal.close();
             _sidePanelModal = null;
         }
+        Game.CONTROLLER.worldChatDisplay.hidden(false);
     }
 }

@@ -152,8 +152,8 @@ public class WorldChatDisplay
 
 		if (_cont != null)
 		{
-			// Passing true activates the container and false deactivates it.
-			_cont.gameObject.SetActive(b);
+			// Passing true deactivates the container and false activates it.
+			_cont.gameObject.SetActive(!b);
 		}
 	}
 
@@ -252,8 +252,8 @@ public class WorldChatDisplay
 				// Deactivation is deferred one frame.
 				Game.SINGLETON.WaitOneFrame(delegate(){_cont.gameObject.SetActive(false);});
 			}
-			// Unparents the widget from the UI root after its anchors and lookups are set up.
-			_visual.transform.parent = null;
+			// Keeps the widget parented to the UI root after its anchors and lookups are set up.
+			_visual.transform.parent = GameObject.Find("UI Root").transform;
 		}
 	}
 

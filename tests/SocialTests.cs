@@ -7,7 +7,7 @@ public class SocialTests
     const string Missions = "UI Root/modalPanel/modalMissions/sharedTrayV/grid";
     const string Social = "UI Root/modalPanel/modalSocial";
     const string Message = "UI Root/modalPanel/modalGeneral/sharedBackgroundSmall/background/textModalDescription";
-    const string Chat = "sharedChatWidget(Clone)/sharedBackgroundLarge";
+    const string Chat = "UI Root/sharedChatWidget(Clone)/sharedBackgroundLarge";
     const string Events = "UI Root/modalPanel/modalEvents";
 
     [Fact]
@@ -84,7 +84,7 @@ public class SocialTests
         player.Execute("tap " + Chat + "/tab");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.worldChatDisplay.data != null && Game.CONTROLLER.worldChatDisplay.data.isConnected));
 
-        player.Execute("type sharedChatWidget(Clone) Hello, galaxy!");
+        player.Execute("type UI Root/sharedChatWidget(Clone) Hello, galaxy!");
         Assert.True(TestGame.RunUntil(() => (Label(Chat + "/background/global/displayCont") ?? "").Contains("Hello, galaxy!"), 3));
         Assert.Contains(Game.ME.name + "[-][/b]", Label(Chat + "/background/global/displayCont"));
     }
