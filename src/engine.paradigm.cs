@@ -276,8 +276,8 @@ public class ParadigmRowSet : IEnumerable<ParadigmRow>
     }
 
     /// <summary>
-    /// The comparer casts the float difference to int, so values closer than 1 compare equal, e.g.
-    /// 2.3 and 2.9 give (int)(-0.6) = 0, and their relative order is not kept stable.
+    /// The comparer compares the float values directly; equal values do not keep their relative
+    /// order, as the sort is not stable.
     /// </summary>
     public List<ParadigmRow> sort(string column, bool desc = false)
     {
@@ -292,9 +292,9 @@ public class ParadigmRowSet : IEnumerable<ParadigmRow>
             delegate(ParadigmRow a, ParadigmRow b)
             {
                 if (!desc) {
-                    return (int)(Convert.ToSingle(a[column]) - Convert.ToSingle(b[column]));
+                    return Convert.ToSingle(a[column]).CompareTo(Convert.ToSingle(b[column]));
                 } else {
-                    return (int)(Convert.ToSingle(b[column]) - Convert.ToSingle(a[column]));
+                    return Convert.ToSingle(b[column]).CompareTo(Convert.ToSingle(a[column]));
                 }
                 
             }
