@@ -299,18 +299,17 @@ public class TypeTable : IEnumerable<TypeRow<string, System.Object>>
             containerList.Add(val.Value);
         }
 
-        // Same truncating comparer as ParadigmRowSet.sort: values differing by less than 1 compare
-        // equal.
+        // Compares the column values as floats.
         containerList.Sort(
             delegate(TypeRow<string, System.Object> a, TypeRow<string, System.Object> b)
             {
                 if (!desc)
                 {
-                    return (int)(Convert.ToSingle(a[column]) - Convert.ToSingle(b[column]));
+                    return Convert.ToSingle(a[column]).CompareTo(Convert.ToSingle(b[column]));
                 }
                 else
                 {
-                    return (int)(Convert.ToSingle(b[column]) - Convert.ToSingle(a[column]));
+                    return Convert.ToSingle(b[column]).CompareTo(Convert.ToSingle(a[column]));
                 }
 
             }
