@@ -103,7 +103,7 @@ public class Operation : ParadigmObject {
 				return Vector3.zero;
 			}
 			string[] vals = str.Split(new char[] {','});
-			Vector3 loc = new Vector3(Convert.ToSingle(vals[0]), Convert.ToSingle(vals[1]), Convert.ToSingle(vals[2]));
+			Vector3 loc = new Vector3(Convert.ToSingle(vals[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(vals[1], System.Globalization.CultureInfo.InvariantCulture), Convert.ToSingle(vals[2], System.Globalization.CultureInfo.InvariantCulture));
 			return loc;
 		}
 	}
