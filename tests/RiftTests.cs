@@ -147,6 +147,24 @@ public class RiftTests
     }
 
     [Fact]
+    public void RiftIIsLockedWhileNoSingleFleetHasTheRiftsPower()
+    {
+        HeadlessPlayer player = TestGame.InFleetHub();
+        // Together the fleets reach the rift's 100 power; neither does alone, so the rift button shows the unlock
+        // modal, and the settings' version, tapped five times, opens the rifts.
+        Game.ME["fleets"][1].update(new Dictionary<string, object> { ["power"] = 60 });
+        Game.ME["fleets"][2].update(new Dictionary<string, object> { ["power"] = 50 });
+        Tap(player, "screenMain/topRight/settings/icon");
+        for (int i = 0; i < 5; i++)
+        {
+            Tap(player, "modalSettings/textModalVersion");
+        }
+        Tap(player, "modalRift/trayRifts/grid/chickletRiftTier/info/buttonPlay");
+        Assert.True(TestGame.RunUntil(() => Shown(Okay) != null, 3f));
+        Assert.Equal("Your fleets lack the power for rifts.", HeadlessPlayer.Existing(Shown(Okay)).transform.parent.parent.parent.Find("sharedBackgroundSmall/background/textModalDescription").GetComponent<UILabel>().text);
+    }
+
+    [Fact]
     public void ACustomRiftIsJoinedOnlyByAValidCodeOfARoomOfAnOpenTier()
     {
         HeadlessPlayer player = InRiftModal();
@@ -196,8 +214,15 @@ public class RiftTests
         PhotonNetwork.CreateRoom("Orion_1001_7_1", new RoomOptions { MaxPlayers = 4, CustomRoomProperties = new Hashtable { { "tier", "1" } } }, TypedLobby.Default);
         PhotonClient.current = first;
 
-        player.Execute("push {\"type\":\"rift\",\"from\":\"Orion\",\"room\":\"Orion_1001_7_1\",\"tier\":1,\"region\":1,\"send_time\":" + ServerTime.get() + "}");
         const string Accept = "modalGeneral/buttons/sharedOrangeButton/button";
+        // Older builds send no tier or region.
+        player.Execute("push {\"type\":\"rift\",\"from\":\"Orion\",\"room\":\"Orion_1001_7_1\",\"send_time\":" + ServerTime.get() + "}");
+        Assert.True(TestGame.RunUntil(() => Shown(Accept) != null, 3f));
+        Assert.Equal("Orion invites you to a rift.", HeadlessPlayer.Existing(Shown(Accept)).transform.parent.parent.parent.Find("sharedBackgroundSmall/background/textModalDescription").GetComponent<UILabel>().text);
+        Tap(player, Okay);
+        Assert.True(TestGame.RunUntil(() => Shown(Accept) == null, 3f));
+
+        player.Execute("push {\"type\":\"rift\",\"from\":\"Orion\",\"room\":\"Orion_1001_7_1\",\"tier\":1,\"region\":1,\"send_time\":" + ServerTime.get() + "}");
         Assert.True(TestGame.RunUntil(() => Shown(Accept) != null, 3f));
         Assert.Equal("Orion invites you to Rift I in America.", HeadlessPlayer.Existing(Shown(Accept)).transform.parent.parent.parent.Find("sharedBackgroundSmall/background/textModalDescription").GetComponent<UILabel>().text);
         Tap(player, Accept);
