@@ -39,6 +39,10 @@ public class BaseTests
         Assert.True(TestGame.RunUntil(() => extractor.row.getInt("cons_start") == 0 && HeadlessPlayer.Existing("constructionBar") == null, 5));
         Assert.Equal(499, Game.ME.currency(1));
         Assert.True(TestGame.RunUntil(() => Label(Toaster) == "Carbon Extractor (level 2)" && Buttons().Length == 2, 5));
+
+        // A tap on a ship of the fleet in the base takes the module's buttons away.
+        player.Execute("tap BaseArea/Players/" + Game.ME.id + "/Fleet_1/raptor");
+        Assert.True(TestGame.RunUntil(() => Buttons().Length == 0, 5));
     }
 
     [Fact]
@@ -125,6 +129,14 @@ public class BaseTests
 
         player.Execute("tap UI Root/screenVisit/topLeft/homeButton/button");
         Assert.True(TestGame.RunUntil(() => Game.CONTROLLER.context is ContextFleet, 5));
+
+        // A player whose fleets all have power 0 is viewed with the first fleet shown.
+        GameServer.TestPut("2", "fleets", "1", new JsonObject { ["power"] = 0 });
+        player.Execute("tap UI Root/screenMain/topRight/leaders/icon");
+        Assert.True(TestGame.RunUntil(() => LabelObject("playerName", "Vega") != null, 5));
+        UICamera.Tap(LabelObject("playerName", "Vega").transform.parent.Find("actionButton").gameObject);
+        Assert.True(TestGame.RunUntil(() => Label("UI Root/screenVisit/topRight/background/textScreenVisiting") == "Visiting Vega  Fleet power 0", 5));
+        Assert.Equal(1, Game.CONTROLLER.contextFleet.getModule<FleetHubFleetSelector>().current.getInt("id"));
     }
 
     [Fact]
