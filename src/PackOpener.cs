@@ -8,18 +8,18 @@ public class PackOpener
 
 	private Action _laterCallback;
 
-	private int _opening = 13;
+	private int _opening = Currency.FREE_PACK;
 
 	public PackOpener(Action laterCallback = null)
 	{
 		_laterCallback = laterCallback;
 
-		// Currency 43 packs are offered before currency 13 packs.
-		if (Game.ME.currency(43) > 0)
+		// Elite packs are offered before standard packs.
+		if (Game.ME.currency(Currency.PACK) > 0)
 		{
 			promptToOpenElite();
 		}
-		else if (Game.ME.currency(13) > 0)
+		else if (Game.ME.currency(Currency.FREE_PACK) > 0)
 		{
 			promptToOpen();
 		} 
@@ -31,7 +31,7 @@ public class PackOpener
 
 	private void promptToOpenElite()
 	{
-		_opening = 43; 
+		_opening = Currency.PACK; 
 		
 		List<ModalGeneralButton> buttons = new List<ModalGeneralButton>();
 
@@ -39,7 +39,7 @@ public class PackOpener
 
 		// If standard packs are also held, "later" on the elite prompt moves on to the standard
 		// prompt instead of ending the flow.
-		if (Game.ME.currency(13) > 0)
+		if (Game.ME.currency(Currency.FREE_PACK) > 0)
 		{
 			failCallback = promptToOpen;
 		}
@@ -47,33 +47,33 @@ public class PackOpener
 		buttons.Add(new ModalGeneralButton(Stringuistics.get("PackOpener", "later"), failCallback, "grey"));
 		buttons.Add(new ModalGeneralButton(Stringuistics.get("PackOpener", "open"), replyOpenOne, "orange"));
 
-		if (Game.ME.currency(43) > 1)
+		if (Game.ME.currency(Currency.PACK) > 1)
 		{
 			buttons.Add(new ModalGeneralButton(Stringuistics.get("PackOpener", "open_all"), replyOpenAll, "orange"));
 		}
 		
 		string body =
-			Stringuistics.get("PackOpener", "open_elite",  Game.ME.currency(43).ToString(), Game.ME.currency(43) == 1 ? "" : "s");
+			Stringuistics.get("PackOpener", "open_elite",  Game.ME.currency(Currency.PACK).ToString(), Game.ME.currency(Currency.PACK) == 1 ? "" : "s");
 
 		ModalGeneral modal = Game.CONTROLLER.modalLauncher.general(body, buttons, null, null, null);
 	}
 
 	private void promptToOpen()
 	{
-		_opening = 13; 
+		_opening = Currency.FREE_PACK; 
 
 		List<ModalGeneralButton> buttons = new List<ModalGeneralButton>();
 		
 		buttons.Add(new ModalGeneralButton(Stringuistics.get("PackOpener", "later"), replyOpenNone, "grey"));
 		buttons.Add(new ModalGeneralButton(Stringuistics.get("PackOpener", "open"), replyOpenOne, "orange"));
 
-		if (Game.ME.currency(13) > 1)
+		if (Game.ME.currency(Currency.FREE_PACK) > 1)
 		{
 			buttons.Add(new ModalGeneralButton(Stringuistics.get("PackOpener", "open_all"), replyOpenAll, "orange"));
 		}
 		
 		string body =
-		    Stringuistics.get("PackOpener", "open_pack",  Game.ME.currency(13).ToString(), Game.ME.currency(13) == 1 ? "" : "s");
+		    Stringuistics.get("PackOpener", "open_pack",  Game.ME.currency(Currency.FREE_PACK).ToString(), Game.ME.currency(Currency.FREE_PACK) == 1 ? "" : "s");
 		
 		ModalGeneral modal = Game.CONTROLLER.modalLauncher.general(body, buttons, null, null, null);
 	}
@@ -143,7 +143,7 @@ public class PackOpener
 		else if (Game.ME.currency(_opening) > 0)
 		{
 			// This prompts again for the same pack type that was just opened.
-			if (_opening == 43)
+			if (_opening == Currency.PACK)
 			{
 				promptToOpenElite();
 			}
@@ -162,7 +162,7 @@ public class PackOpener
 	{
 		// When elite packs run out, the flow moves on to standard packs before showing the shop
 		// offer.
-		if (_opening == 43 &&  Game.ME.currency(13) > 0)
+		if (_opening == Currency.PACK &&  Game.ME.currency(Currency.FREE_PACK) > 0)
 		{
 			promptToOpen(); 
 		}
