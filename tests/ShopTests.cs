@@ -124,6 +124,16 @@ public class ShopTests
         Assert.Null(Modal.GetModal<ModalGeneral>());
         Assert.Equal(0, Game.ME.currency(Currency.PACK));
         Assert.Equal(150, Game.ME.currency(Currency.CREDIT_FE));
+
+        // With two elite packs, one opened from the pack box leaves the elite prompt with one.
+        Reload("currencies", "43", new JsonObject { ["type"] = 43, ["amount"] = 2 });
+        Tap(player, Top + "shop/icon");
+        Tap(player, Panel + "modalShop/mainScreen/topLeftBox");
+        Assert.Equal("You have 2 elite packs. Open one now?", Message());
+        Tap(player, Yes, 2f);
+        Assert.Equal("2 items received", Label(Panel + "modalItemsReceived/textModalRecieved"));
+        Tap(player, Panel + "modalItemsReceived/sharedBackgroundLarge/sharedCloseButton/background");
+        Assert.Equal("You have 1 elite pack. Open one now?", Message());
     }
 
     [Fact]
