@@ -113,7 +113,7 @@ public class Modal
     protected int _rootPanelDepth = 0;
     protected bool _fastTray = false;
 
-    protected bool acf = false;
+    protected bool _isClosed = false;
     protected WindowMode _windowMode = WindowMode.Standard;
 
     /// <summary>
@@ -346,7 +346,7 @@ public class Modal
 
         // This flag backs the closed property and is never reset, even if open() is called again
         // on the same instance.
-        acf = true;
+        _isClosed = true;
 
         NGUITools.Destroy(_panel);
         _panel = null;
@@ -1644,7 +1644,7 @@ public class Modal
     {
         get
         {
-            return acf;
+            return _isClosed;
         }
     }
 

@@ -289,7 +289,7 @@ public class ModalBattleSummary: Modal
 		// need to automatically close to prevent dialog from pausing the editor
 		tweener.animationCurve = AnimationCurve.Linear(0.0f,0.0F, 0.25f, 1.0F);
 		Game.SINGLETON.DelayedCallback(() => {
-			if(!acf) {
+			if(!_isClosed) {
 				tweener.PlayReverse();
 				tweener.ResetToBeginning();
 			}

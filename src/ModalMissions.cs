@@ -42,7 +42,7 @@ public class ModalMissions : Modal {
 	}
 	public override void close() {
 		// Set before closing so a late tick stops updating the countdown.
-		acf = true;
+		_isClosed = true;
 		base.close();
 		_ticker.dispose();
 
@@ -123,7 +123,7 @@ public class ModalMissions : Modal {
 	}
 	
 	private void updateTimeLeft() {
-		if (acf) {
+		if (_isClosed) {
 			return;
 		}
 		

@@ -75,7 +75,7 @@ public class ModalOperationsSummary : Modal {
 	}
 
 	private void tapButton() {
-		if (acf) return;
+		if (_isClosed) return;
 
 		// Closes only once nothing is left to reveal; otherwise one tap reveals everything.
 		if (_trayRewards.pending == 0) {
