@@ -1131,7 +1131,7 @@ using UnityEngine;
 			}
 			else
 			{
-				lastSeen = Stringuistics.get("ModalAllianceManage","last_seen_when",((object)Helpers.TimeToHuman(ServerTime.get()-lastSeenSeconds, 2, false, true)).ToString());
+				lastSeen = Stringuistics.get("ModalAllianceManage","last_seen_when",Helpers.TimeToHuman(ServerTime.get()-lastSeenSeconds, 2, false, true));
 			}
 			
 			return lastSeen;

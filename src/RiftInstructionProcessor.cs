@@ -8,7 +8,7 @@ public class RiftInstructionProcessor
 	// process the instructions
 	public static void run(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
 	{
-		string instruction = System.Convert.ToString(_h[(object)"0"]);
+		string instruction = System.Convert.ToString(_h["0"]);
 		if(instruction == "factory")
 		{
 			runFactory(_h, _asMaster);
@@ -51,14 +51,14 @@ public class RiftInstructionProcessor
 	
 	private static void runWave(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
 	{
-		Game.CONTROLLER.context.getModule<RiftGameState>().wave = System.Convert.ToInt32(_h[(object)"wave"]);
+		Game.CONTROLLER.context.getModule<RiftGameState>().wave = System.Convert.ToInt32(_h["wave"]);
 	}
 	
 	private static void runPylonHeal(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
 	{
 		if(_asMaster)
 		{
-			int amount = System.Convert.ToInt32(_h[(object)"amount"]);
+			int amount = System.Convert.ToInt32(_h["amount"]);
 			
 			BasePylon p = null;
 			BasePylon[] pylons = Game.CONTROLLER.context.getModule<PlayerManager>().gameObject.GetComponentsInChildren<BasePylon>();
@@ -81,10 +81,10 @@ public class RiftInstructionProcessor
 	
 	private static void runResurrect(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
 	{
-		string agentId = System.Convert.ToString(_h[(object)"agent"]);
+		string agentId = System.Convert.ToString(_h["agent"]);
 		GameObject agentGO = (Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(agentId) as Component).gameObject;
-		float health = System.Convert.ToSingle(_h[(object)"health"]);
-		int pid = System.Convert.ToInt32(_h[(object)"player"]);
+		float health = System.Convert.ToSingle(_h["health"]);
+		int pid = System.Convert.ToInt32(_h["player"]);
 
 		GameObject go = Game.CONTROLLER.context.getModule<ItemFactory>().resurrect (agentGO, health);
 		if(go == null) return;
@@ -92,15 +92,15 @@ public class RiftInstructionProcessor
 		if(_asMaster)
 		{
 			string id = Game.CONTROLLER.context.getModule<RiftIdManager>().allocate( pid, go.GetComponent<BaseItem>() );
-			_h[(object)"riftId"] = id;
+			_h["riftId"] = id;
 			Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h );
 			
 			go.AddComponent<RiftAgent>().id = id;
 		}
 		else 
 		{
-			Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h[(object)"riftId"] as string, go.GetComponent<BaseItem>() );
-			go.AddComponent<RiftAgent>().id = _h[(object)"riftId"] as string;
+			Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h["riftId"] as string, go.GetComponent<BaseItem>() );
+			go.AddComponent<RiftAgent>().id = _h["riftId"] as string;
 		}
 		
 		go.GetComponent<BaseItem>().team = agentGO.GetComponent<BaseItem>().team;
@@ -108,12 +108,12 @@ public class RiftInstructionProcessor
 	
 	private static void runCloneCraft(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
 	{
-		float health = System.Convert.ToSingle(_h[(object)"health"]);
-		int pid = System.Convert.ToInt32(_h[(object)"player"]);
+		float health = System.Convert.ToSingle(_h["health"]);
+		int pid = System.Convert.ToInt32(_h["player"]);
 
-		BaseCraft creator = (BaseCraft)Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(System.Convert.ToString(_h[(object)"agent"]));
+		BaseCraft creator = (BaseCraft)Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(System.Convert.ToString(_h["agent"]));
 		
-		ParadigmRow row = Game.CONTROLLER.context.getModule<RiftIdManager>().stringToRow( System.Convert.ToString(_h[(object)"row"]) );
+		ParadigmRow row = Game.CONTROLLER.context.getModule<RiftIdManager>().stringToRow( System.Convert.ToString(_h["row"]) );
 		
 		GameObject go = Game.CONTROLLER.context.getModule<ItemFactory>().cloneCraft(row, creator, health);
 		if(go == null) return;
@@ -121,15 +121,15 @@ public class RiftInstructionProcessor
 		if(_asMaster)
 		{
 			string id = Game.CONTROLLER.context.getModule<RiftIdManager>().allocate( pid, go.GetComponent<BaseItem>()  );
-			_h[(object)"riftId"] = id;
+			_h["riftId"] = id;
 			Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h );
 			
 			go.AddComponent<RiftAgent>().id = id;
 		}
 		else 
 		{
-			Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h[(object)"riftId"] as string, go.GetComponent<BaseItem>() );
-			go.AddComponent<RiftAgent>().id = _h[(object)"riftId"] as string;
+			Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h["riftId"] as string, go.GetComponent<BaseItem>() );
+			go.AddComponent<RiftAgent>().id = _h["riftId"] as string;
 		}
 		
 		go.GetComponent<BaseItem>().team = creator.team;
@@ -137,15 +137,15 @@ public class RiftInstructionProcessor
 	
 	private static void runAbility(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
 	{
-		int typeId = System.Convert.ToInt32(_h[(object)"typeId"]);
-		int level = System.Convert.ToInt32(_h[(object)"level"]);
+		int typeId = System.Convert.ToInt32(_h["typeId"]);
+		int level = System.Convert.ToInt32(_h["level"]);
 		
-		BaseItem creator = Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(System.Convert.ToString(_h[(object)"creator"]));
-		BaseItem other = Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(System.Convert.ToString(_h[(object)"otherItem"]));
+		BaseItem creator = Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(System.Convert.ToString(_h["creator"]));
+		BaseItem other = Game.CONTROLLER.context.getModule<RiftIdManager>().lookUp(System.Convert.ToString(_h["otherItem"]));
 		
-		ParadigmRow row = Game.CONTROLLER.context.getModule<RiftIdManager>().stringToRow(System.Convert.ToString(_h[(object)"row"]));
+		ParadigmRow row = Game.CONTROLLER.context.getModule<RiftIdManager>().stringToRow(System.Convert.ToString(_h["row"]));
 		
-		int pid = System.Convert.ToInt32(_h[(object)"player"]);
+		int pid = System.Convert.ToInt32(_h["player"]);
 		
 		// only executed as master
 		if(_asMaster)
@@ -156,27 +156,27 @@ public class RiftInstructionProcessor
 	
 	private static void runFactory(ExitGames.Client.Photon.Hashtable _h, bool _asMaster)
 	{
-		string type = System.Convert.ToString(_h[(object)"type"]);
+		string type = System.Convert.ToString(_h["type"]);
 		if(type == "pylon")
 		{
-			Vector3 location = (Vector3)_h[(object)"location"];
-			User owner = Game.MODEL.get(System.Convert.ToString(_h[(object)"owner"]), "user") as User;
+			Vector3 location = (Vector3)_h["location"];
+			User owner = Game.MODEL.get(System.Convert.ToString(_h["owner"]), "user") as User;
 			GameObject go = Game.CONTROLLER.context.getModule<ItemFactory>().createPylon(owner, location);
-			go.GetComponentInChildren<BaseItem>().team = System.Convert.ToInt32(_h[(object)"team"]);
-			int pid = System.Convert.ToInt32(_h[(object)"player"]);
+			go.GetComponentInChildren<BaseItem>().team = System.Convert.ToInt32(_h["team"]);
+			int pid = System.Convert.ToInt32(_h["player"]);
 			
 			if(_asMaster)
 			{
 				string id = Game.CONTROLLER.context.getModule<RiftIdManager>().allocate(pid, go.GetComponent<BaseItem>());
-				_h[(object)"riftId"] = id;
+				_h["riftId"] = id;
 				Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h);
 				
 				go.AddComponent<RiftAgent>().id = id;
 			}
 			else
 			{
-				Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h[(object)"riftId"] as string, go.GetComponent<BaseItem>() );
-				go.AddComponent<RiftAgent>().id = _h[(object)"riftId"] as string;
+				Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h["riftId"] as string, go.GetComponent<BaseItem>() );
+				go.AddComponent<RiftAgent>().id = _h["riftId"] as string;
 			}
 		}
 		else if(type == "shipGroup")
@@ -186,11 +186,11 @@ public class RiftInstructionProcessor
 				return;
 			}
 			
-			User owner = Game.MODEL.get(System.Convert.ToString(_h[(object)"owner"]), "user") as User;
-			int shipId = System.Convert.ToInt32(_h[(object)"shipId"]);
-			Vector3 location = (Vector3)_h[(object)"location"];
-			int team = System.Convert.ToInt32(_h[(object)"team"]);
-			int pid = System.Convert.ToInt32(_h[(object)"player"]);
+			User owner = Game.MODEL.get(System.Convert.ToString(_h["owner"]), "user") as User;
+			int shipId = System.Convert.ToInt32(_h["shipId"]);
+			Vector3 location = (Vector3)_h["location"];
+			int team = System.Convert.ToInt32(_h["team"]);
+			int pid = System.Convert.ToInt32(_h["player"]);
 			
 			List<GameObject> list = Game.CONTROLLER.context.getModule<ItemFactory>().createShipGroup(owner["ships"][shipId], location, false, true);
 			
@@ -206,13 +206,13 @@ public class RiftInstructionProcessor
 					go.AddComponent<RiftAgent>().id = id;
 				}
 				
-				_h[(object)"ids"] = ids.ToArray();
+				_h["ids"] = ids.ToArray();
 				
 				Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h);
 			}
 			else
 			{
-				string[] idArray = _h[(object)"ids"] as string[];
+				string[] idArray = _h["ids"] as string[];
 				int i = 0;
 				foreach(GameObject go in list)
 				{
@@ -234,16 +234,16 @@ public class RiftInstructionProcessor
 				return;
 			}
 			
-			string ownerId = System.Convert.ToString(_h[(object)"owner"]);
-			int shipId = System.Convert.ToInt32(_h[(object)"shipId"]);
-			int fleetId = System.Convert.ToInt32(_h[(object)"fleetId"]);
-			Vector3 location = (Vector3)_h[(object)"location"];
-			int team = System.Convert.ToInt32(_h[(object)"team"]);
+			string ownerId = System.Convert.ToString(_h["owner"]);
+			int shipId = System.Convert.ToInt32(_h["shipId"]);
+			int fleetId = System.Convert.ToInt32(_h["fleetId"]);
+			Vector3 location = (Vector3)_h["location"];
+			int team = System.Convert.ToInt32(_h["team"]);
 			
 			User owner = Game.MODEL.get(ownerId, "user") as User;
 			ParadigmRow captialShip = owner["capital_ships"][shipId];
 			ParadigmRow fleet = owner["fleets"][fleetId];
-			int pid = System.Convert.ToInt32(_h[(object)"player"]);
+			int pid = System.Convert.ToInt32(_h["player"]);
 			
 			GameObject go = Game.CONTROLLER.context.getModule<ItemFactory>().createCapitalShip(captialShip, fleet, location, false, false, true);
 			go.GetComponentInChildren<BaseItem>().team = team;
@@ -251,15 +251,15 @@ public class RiftInstructionProcessor
 			if(_asMaster)
 			{
 				string id = Game.CONTROLLER.context.getModule<RiftIdManager>().allocate(pid, go.GetComponent<BaseItem>());
-				_h[(object)"riftId"] = id;
+				_h["riftId"] = id;
 				Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToTerminals( _h);
 				
 				go.AddComponent<RiftAgent>().id = id;
 			}
 			else
 			{
-				Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h[(object)"riftId"] as string, go.GetComponent<BaseItem>() );
-				go.AddComponent<RiftAgent>().id = _h[(object)"riftId"] as string;
+				Game.CONTROLLER.context.getModule<RiftIdManager>().assign( _h["riftId"] as string, go.GetComponent<BaseItem>() );
+				go.AddComponent<RiftAgent>().id = _h["riftId"] as string;
 			}
 			
 			// track

@@ -29,13 +29,13 @@ public class RiftItemFactory : IModule
 	public void createPylonRift(User owner, Vector3 location, int team = 0)
 	{
 		Hashtable h = new Hashtable();
-		h[(object)"0"] = "factory";
-		h[(object)"type"] = "pylon";
-		h[(object)"owner"] = owner.id;
-		h[(object)"player"] = PhotonNetwork.player.ID;
+		h["0"] = "factory";
+		h["type"] = "pylon";
+		h["owner"] = owner.id;
+		h["player"] = PhotonNetwork.player.ID;
 		
-		h[(object)"location"] = location;
-		h[(object)"team"] = team;
+		h["location"] = location;
+		h["team"] = team;
 		
 		Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToMaster( h);
 	}
@@ -43,13 +43,13 @@ public class RiftItemFactory : IModule
 	public void createShipGroupRift(ParadigmRow row, Vector3 location, int team = 0)
 	{	
 		Hashtable h = new Hashtable();
-		h[(object)"0"] = "factory";
-		h[(object)"type"] = "shipGroup";
-		h[(object)"owner"] = row.rowSet.paradigmObject.id;
-		h[(object)"shipId"] = row.getInt("id");
-		h[(object)"location"] = location;
-		h[(object)"team"] = team;
-		h[(object)"player"] = PhotonNetwork.player.ID;
+		h["0"] = "factory";
+		h["type"] = "shipGroup";
+		h["owner"] = row.rowSet.paradigmObject.id;
+		h["shipId"] = row.getInt("id");
+		h["location"] = location;
+		h["team"] = team;
+		h["player"] = PhotonNetwork.player.ID;
 		
 		Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToMaster( h);
 	}
@@ -57,14 +57,14 @@ public class RiftItemFactory : IModule
 	public void createCapShipRift(ParadigmRow capShip, ParadigmRow fleet, Vector3 location, int team = 0)
 	{	
 		Hashtable h = new Hashtable();
-		h[(object)"0"] = "factory";
-		h[(object)"type"] = "capShip";
-		h[(object)"owner"] = capShip.rowSet.paradigmObject.id;
-		h[(object)"shipId"] = capShip.getInt("id");
-		h[(object)"fleetId"] = fleet.getInt("id");
-		h[(object)"location"] = location;
-		h[(object)"team"] = team;
-		h[(object)"player"] = PhotonNetwork.player.ID;
+		h["0"] = "factory";
+		h["type"] = "capShip";
+		h["owner"] = capShip.rowSet.paradigmObject.id;
+		h["shipId"] = capShip.getInt("id");
+		h["fleetId"] = fleet.getInt("id");
+		h["location"] = location;
+		h["team"] = team;
+		h["player"] = PhotonNetwork.player.ID;
 		
 		Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToMaster( h);
 	}
@@ -72,13 +72,13 @@ public class RiftItemFactory : IModule
 	public void instantiateAbilityRift(int typeId, int level, BaseItem creator = null, ParadigmRow rowCreator = null, BaseItem otherItem = null)
 	{
 		Hashtable h = new Hashtable();
-		h[(object)"0"] = "ability";
-		h[(object)"typeId"] = typeId;
-		h[(object)"level"] = level;
-		h[(object)"creator"] = creator == null ? null : creator.GetComponent<RiftAgent>().id;
-		h[(object)"row"] = Game.CONTROLLER.context.getModule<RiftIdManager>().rowToString( rowCreator );
-		h[(object)"otherItem"] = otherItem == null ? null : otherItem.GetComponent<RiftAgent>().id;
-		h[(object)"player"] = PhotonNetwork.player.ID;
+		h["0"] = "ability";
+		h["typeId"] = typeId;
+		h["level"] = level;
+		h["creator"] = creator == null ? null : creator.GetComponent<RiftAgent>().id;
+		h["row"] = Game.CONTROLLER.context.getModule<RiftIdManager>().rowToString( rowCreator );
+		h["otherItem"] = otherItem == null ? null : otherItem.GetComponent<RiftAgent>().id;
+		h["player"] = PhotonNetwork.player.ID;
 		
 		Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToMaster( h );
 	}
@@ -87,10 +87,10 @@ public class RiftItemFactory : IModule
 	{
 		BaseItem bi = g.GetComponent<BaseItem>();
 		Hashtable h = new Hashtable();
-		h[(object)"0"] = "resurrect";
-		h[(object)"agent"] = bi.GetComponent<RiftAgent>().id;
-		h[(object)"health"] = health;
-		h[(object)"player"] = Game.CONTROLLER.context.getModule<RiftIdManager>().idToPlayerId( bi.GetComponent<RiftAgent>().id );
+		h["0"] = "resurrect";
+		h["agent"] = bi.GetComponent<RiftAgent>().id;
+		h["health"] = health;
+		h["player"] = Game.CONTROLLER.context.getModule<RiftIdManager>().idToPlayerId( bi.GetComponent<RiftAgent>().id );
 		
 		Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToMaster(h);
 	}
@@ -98,11 +98,11 @@ public class RiftItemFactory : IModule
 	public void cloneCraftRift(ParadigmRow row, BaseCraft creator, float health)
 	{
 		Hashtable h = new Hashtable();
-		h[(object)"0"] = "cloneCraft";
-		h[(object)"row"] = Game.CONTROLLER.context.getModule<RiftIdManager>().rowToString( row );
-		h[(object)"agent"] = creator == null ? null : creator.GetComponent<RiftAgent>().id;
-		h[(object)"health"] = health;
-		h[(object)"player"] = creator == null ? (object)PhotonNetwork.player.ID : Game.CONTROLLER.context.getModule<RiftIdManager>().idToPlayerId( creator.GetComponent<RiftAgent>().id );
+		h["0"] = "cloneCraft";
+		h["row"] = Game.CONTROLLER.context.getModule<RiftIdManager>().rowToString( row );
+		h["agent"] = creator == null ? null : creator.GetComponent<RiftAgent>().id;
+		h["health"] = health;
+		h["player"] = creator == null ? (object)PhotonNetwork.player.ID : Game.CONTROLLER.context.getModule<RiftIdManager>().idToPlayerId( creator.GetComponent<RiftAgent>().id );
 		
 		Game.CONTROLLER.context.getModule<RiftInstructionrReceiver>().sendToMaster(h);
 	}
