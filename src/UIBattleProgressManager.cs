@@ -34,15 +34,12 @@ public class UIBattleProgressManager
 		   _bar = _visual.GetComponentInChildren<UIProgressBar>();
 		   _text = _visual.GetComponentInChildren<UILabel>();
 		
-		   // Marker x runs from -extents to +extents, e.g. a 400 wide bar gives -200 to 200,
-		   // measured before the bar is destroyed.
+		   // Marker x runs from -extents to +extents, e.g. a 400 wide bar gives -200 to 200.
 		   Bounds bounds = NGUIMath.CalculateAbsoluteWidgetBounds(_bar.transform);
 		   farRight = (int)bounds.extents.x;
 		   farLeft = farRight * -1;
 		   
 			initializeStars();
-		   // Only the bar object goes; its bounds are already stored in farLeft and farRight.
-		   NGUITools.Destroy (_bar.gameObject);
 			}
 			else
 			{

@@ -49,6 +49,11 @@ public class RushTests
         Assert.Equal(6, Game.CONTROLLER.contextRush.sectorId);
         int prime = Game.ME.currency(6), omega = Game.ME.currency(5), xp = Xp;
 
+        // The bar at the top shows how far the waves have come.
+        player.Execute("wait 3");
+        UIProgressBar bar = HeadlessPlayer.Existing("UI Root/uIScreenBattleNew/top/ProgressBar").GetComponent<UIProgressBar>();
+        Assert.InRange(bar.value, 0.01f, 0.99f);
+
         // Deploying the fleet started the waves; when all are sent and destroyed the pylon stands: a win.
         Assert.True(TestGame.RunUntil(() => State == BattleState.STATE.COLLECT, 20));
         Assert.Equal(WinLossManager.Status.Win, Game.CONTROLLER.context.getModule<WinLossManager>().status);
