@@ -110,6 +110,8 @@ public class ModalSelectCrew : Modal {
         }
 
         if(!_showMaxLevelCrew) {
+            // Deleted from a copy, so the player's own crew set keeps every row.
+            crew = new ParadigmRowSet(crew.paradigmObject, crew.name, new System.Collections.Generic.Dictionary<string, ParadigmRow>(crew.rows));
             // Ids are collected first and deleted after the loop, because deleting while iterating
             // the same set would change it under the enumerator.
             var rowsToDelete = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>>();
