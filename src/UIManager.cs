@@ -79,6 +79,7 @@ public class UIManager : MonoBehaviour  {
         // Only the fleet context shows the fleet selector layer and highlights the fleets button;
         // the base context gets the toaster instead. Any other context gets neither.
         if (Game.CONTROLLER.context is ContextFleet)    {
+            _fleetSelector = new UIFleetSelector(gameObject.transform.Find("bottomMid").gameObject);
             _uiBottomMiddleManager.addLayer("fleetSelector", _fleetSelector.visual);
             _uiBottomMiddleManager.displayLayer("fleetSelector", false, null, true);
 
@@ -98,8 +99,9 @@ public class UIManager : MonoBehaviour  {
             // other context _toaster is null when the delegate runs.
             _toaster = new UIToaster(gameObject.transform.Find("bottomMid").gameObject);
             // Replaces the manager created above, so the base context ends up with a fresh one
-            // that has no fleet selector layer.
+            // that has the toaster layer and no fleet selector layer.
             _uiBottomMiddleManager = new UIBottomMiddleManager();
+            _uiBottomMiddleManager.addLayer("toaster", _toaster.visual);
 
         }
 
