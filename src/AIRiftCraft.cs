@@ -349,17 +349,16 @@ public class AIRiftCraft : AIBase
 		private bool movePause = false;
 		public override void update()
 		{
-			// Stopping happens once, on the first paused frame, and that frame returns early.
-			// Later paused frames fall through and keep scanning. Resume is called once when the
-			// pause lifts.
+			// Stopping happens once, on the first paused frame, and every paused frame returns
+			// early. Resume is called once when the pause lifts.
 			if (Game.CONTROLLER.context.getModule<PauseManager>().isPaused (PauseManager.PauseType.Movemenet))
 			{
 				if(!movePause)
 				{
 					stopAgent();
 					movePause = true;
-					return;
-				}		
+				}
+				return;
 			}
 			else
 			{
@@ -440,8 +439,8 @@ public class AIRiftCraft : AIBase
 				{
 					stopAgent();
 					movePause = true;
-					return;
-				}		
+				}
+				return;
 			}
 			else
 			{
@@ -461,10 +460,9 @@ public class AIRiftCraft : AIBase
 			if ( vitals.attackReady && !_machine.isStun() )
 			{	
 				// The opportunistic target is looked up again when it is missing, destroyed, or
-				// farther away than the range of _machine.target. This check needs _machine.target
-				// to be set.
+				// farther away than this craft's range.
 				if ( (_tempTarget == null) || _tempBaseItem.vitals.isDestroyed ||
-				       ( Vector3.Distance(hostTransform.position, new Vector3(_tempTransform.position.x, hostTransform.position.y, _tempTransform.position.z) ) >  _machine.target.GetComponent <BaseItem> ().vitals.range.value )
+				       ( Vector3.Distance(hostTransform.position, new Vector3(_tempTransform.position.x, hostTransform.position.y, _tempTransform.position.z) ) >  vitals.range.value )
 				   )
 				{	_tempTarget = TargetFinder.findTargetRift (host, true, false);
 					if (_tempTarget != null)
@@ -658,9 +656,9 @@ public class AIRiftCraft : AIBase
 		base.mindControlEnded();
 		_hostItem.vitals.mindControlOff();		
 		
-		// This checks the flag after mindControlOff, so the removal only happens if the flag is
-		// still set.
-		if (_hostItem.vitals.isMindControled) _hostItem.enemyList.Remove(_hostItem);
+		// Checked after mindControlOff, so the craft leaves its own enemy list once no mind
+		// control is left, as mindControlStarted added it when the first one began.
+		if (!_hostItem.vitals.isMindControled) _hostItem.enemyList.Remove(_hostItem);
 
 		toState<AIRiftCraft.StateIdle>();
 		if (PhotonNetwork.isMasterClient && !_hostItem.vitals.isDestroyed && _riftAgent != null) {
