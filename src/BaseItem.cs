@@ -271,6 +271,7 @@ public class BaseItem : MonoBehaviour
 		if (!_destroyed)
 		{
 			// Make sure it's not destroyed twice
+			_destroyed = true;
 
 			new TheDestroyer(this, byWho, TheDestroyer.DESTRUCTION_TYPE.STANDARD);
 			
