@@ -73,6 +73,11 @@ public class ModalSetName : Modal {
 	}
 
 	private void afterSave(ServerRequest s) {
+		// Only code 1 means the name was saved; otherwise the modal stays open for another name.
+		if (Convert.ToInt32(s.parsed["code"]) != 1) {
+			return;
+		}
+
 		MissionEventTracker.EventOccured("playerName", 1);
 
 		close();
