@@ -1212,7 +1212,7 @@ public class User : ParadigmObject
 		int equipCount = 0;
 		var requiredCapSlots = TypeSelect.select("fleet_slots").where("bay_index",bayId,"=");
 		foreach(var slotType in requiredCapSlots) {
-			ParadigmRowSet fSlots = this["fleet_slots"].where("type",slotType["id"].ToString(),"=");
+			ParadigmRowSet fSlots = this["fleet_slots"].where("fleet_id",fleetId,"=").where("type",slotType["id"].ToString(),"=");
 			if (fSlots != null && fSlots.count > 0 && fSlots.first().getInt("contains") != 0) {
 				equipCount += 1;
 			}
