@@ -246,11 +246,17 @@ public class ChickletShip : Chicklet
         {
             _craft.DEATH_NOTIFICATION -= checkStateChange;
         }
+
+        if (_healthMonitorTarget != null)
+        {
+            _healthMonitorTarget.vitals.HEALTH_MODIFIED -= healthUpdate;
+        }
     }
 
     private void setupClick(){
-        UIEventListener.Get(_visual).onClick += g => tapped();
-        UIEventListener.Get(_visual).onPress += (g, b) => pressDeploy(b);
+        // Set, not added, as reset fills the same card again.
+        UIEventListener.Get(_visual).onClick = g => tapped();
+        UIEventListener.Get(_visual).onPress = (g, b) => pressDeploy(b);
     }
 
     /// <summary>
