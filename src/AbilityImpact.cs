@@ -503,11 +503,11 @@ public class AbilityImpact
 		{
 			if (Game.CONTROLLER.context is ContextRift)
 			{
-				Game.CONTROLLER.context.getModule<RiftItemFactory>().cloneCraftRift(highestInterceptorRow, _creator.GetComponent<BaseCraft>(), Functions.run(type["impact"], _level));
+				Game.CONTROLLER.context.getModule<RiftItemFactory>().cloneCraftRift(highestInterceptorRow, _creator.GetComponent<BaseCraft>(), _totalImpact);
 			}
 			else if (Game.CONTROLLER.context is ContextArea)
 			{
-				Game.CONTROLLER.context.getModule<ItemFactory>().cloneCraft(highestInterceptorRow, _creator.GetComponent<BaseCraft>(), Functions.run(type["impact"], _level));
+				Game.CONTROLLER.context.getModule<ItemFactory>().cloneCraft(highestInterceptorRow, _creator.GetComponent<BaseCraft>(), _totalImpact);
 			}
 		}
 	}
@@ -534,11 +534,11 @@ public class AbilityImpact
 		{
 			if (Game.CONTROLLER.context is ContextRift)
 			{
-				Game.CONTROLLER.context.getModule<RiftItemFactory>().cloneCraftRift(highestEscortLevelRow, _creator.GetComponent<BaseCraft>(), Functions.run(type["impact"], _level));
+				Game.CONTROLLER.context.getModule<RiftItemFactory>().cloneCraftRift(highestEscortLevelRow, _creator.GetComponent<BaseCraft>(), _totalImpact);
 			}
 			else if (Game.CONTROLLER.context is ContextArea)
 			{
-				Game.CONTROLLER.context.getModule<ItemFactory>().cloneCraft(highestEscortLevelRow, _creator.GetComponent<BaseCraft>(), Functions.run(type["impact"], _level));
+				Game.CONTROLLER.context.getModule<ItemFactory>().cloneCraft(highestEscortLevelRow, _creator.GetComponent<BaseCraft>(), _totalImpact);
 			}
 		}
 	}
@@ -562,11 +562,11 @@ public class AbilityImpact
 		{
 			if (Game.CONTROLLER.context is ContextRift)
 			{
-				Game.CONTROLLER.context.getModule<RiftItemFactory>().cloneCraftRift(highestLevelShipRow, _creator.GetComponent<BaseCraft>(), Functions.run(type["impact"], _level));
+				Game.CONTROLLER.context.getModule<RiftItemFactory>().cloneCraftRift(highestLevelShipRow, _creator.GetComponent<BaseCraft>(), _totalImpact);
 			}
 			else if (Game.CONTROLLER.context is ContextArea)
 			{
-				Game.CONTROLLER.context.getModule<ItemFactory>().cloneCraft(highestLevelShipRow, _creator.GetComponent<BaseCraft>(), Functions.run(type["impact"], _level));
+				Game.CONTROLLER.context.getModule<ItemFactory>().cloneCraft(highestLevelShipRow, _creator.GetComponent<BaseCraft>(), _totalImpact);
 			}
 		}
 	}
