@@ -65,6 +65,9 @@ public class RiftTests
             // Deploy points: 100 to start, a ship costs 10, a kill gives 10 and a new wave 50.
             string points = Screen + "bottom/bottomMiddle/pointDrop";
             Assert.Equal(wave == 1 ? "100" : "150", Label(points));
+            // The ship's card, filled again as the last wave ended, still runs a tap once.
+            Assert.All(HeadlessPlayer.Existing(Screen + "bottom/bottomLeft/lineGuideShip/ship/trayShip/grid").GetComponentsInChildren<UIEventListener>(),
+                listener => Assert.Single(listener.onClick.GetInvocationList()));
             player.Execute("tap BaseArea/Players/" + Game.ME.id + "/riftTowerGreen");
             Assert.True(TestGame.RunUntil(() => Label(points) == (wave == 1 ? "90" : "140"), 1f));
             Assert.True(TestGame.RunUntil(() => Label("modalWaveSummary/textModalEarnedValue") == "x10 Energy", 60f));
