@@ -65,7 +65,7 @@ public class RiftTests
             // Deploy points: 100 to start, a ship costs 10, a kill gives 10 and a new wave 50.
             string points = Screen + "bottom/bottomMiddle/pointDrop";
             Assert.Equal(wave == 1 ? "100" : "150", Label(points));
-            // The ship's card, filled again as the last wave ended, still runs a tap once.
+            // The ship's card runs a tap once, also after a wave's end has filled it again.
             Assert.All(HeadlessPlayer.Existing(Screen + "bottom/bottomLeft/lineGuideShip/ship/trayShip/grid").GetComponentsInChildren<UIEventListener>(),
                 listener => Assert.Single(listener.onClick.GetInvocationList()));
             player.Execute("tap BaseArea/Players/" + Game.ME.id + "/riftTowerGreen");
